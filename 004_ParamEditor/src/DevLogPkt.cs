@@ -1,6 +1,4 @@
 using System;
-using CNCNetLib.Data;
-using CNCNetLib.Utils;
 namespace ParamEditor
 {
     public class DevLogPkt
