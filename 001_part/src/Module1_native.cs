@@ -8,7 +8,7 @@ internal unsafe partial class Module1
     /// point at a live object of the declared type. Cdecl imports have no implicit object.
     /// SetLastError makes the runtime save the Win32 last error after each call.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern std.locale.id* apw(std.locale.id* p0, uint p1);
@@ -17,7 +17,7 @@ internal unsafe partial class Module1
     /// The U1 return reads a one-byte C++ bool. Without it, the default four-byte BOOL marshalling
     /// would read stray upper bytes as part of the result.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -27,7 +27,7 @@ internal unsafe partial class Module1
     /// Acts on the same ios_base target as apx. A plain 32-bit int return needs no marshalling
     /// attribute.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int apy(std.ios_base* p0);
@@ -36,12 +36,12 @@ internal unsafe partial class Module1
     /// apz has two forms, one without and one with a 64-bit p1. The argument count decides which
     /// one binds, and both return a 64-bit long.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern long apz(std.ios_base* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern long apz(std.ios_base* p0, long p1);
@@ -50,7 +50,7 @@ internal unsafe partial class Module1
     /// aqa is overloaded on p1 as QLatin1Char, int and uint. The C# type of the argument picks the
     /// native form, so an int argument binds the int form unless cast to uint.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QChar* aqa(QChar* p0, QLatin1Char p1);
@@ -59,7 +59,7 @@ internal unsafe partial class Module1
     /// In Module1_cpp this is the last call on a QByteArray before its memory is released or
     /// reused, as in afb, afc and afe.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void aqb(QByteArray* p0);
@@ -68,7 +68,7 @@ internal unsafe partial class Module1
     /// acv reads aso(p0) bytes through this pointer one at a time, so the pointer must cover at
     /// least that many bytes.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* aqc(QByteArray* p0);
@@ -77,12 +77,12 @@ internal unsafe partial class Module1
     /// aqd takes QChar, QString*, QLatin1String or QStringRef* as p1. QChar and QLatin1String are
     /// passed by value, the others by address.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* aqd(QString* p0, QChar p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* aqd(QString* p0, QString* p1);
@@ -91,12 +91,12 @@ internal unsafe partial class Module1
     /// aqe has many forms, picked by the type and count of arguments after p0. abj uses the
     /// QString* form to fill list-node storage with a copy of t.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* aqe(QString* p0, QLatin1String p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int aqf(QString* p0);
@@ -105,13 +105,13 @@ internal unsafe partial class Module1
     /// Like every U1 return in this file, this reads one byte. A change to a four-byte return type
     /// would also change what the caller sees.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool aqg(QString* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QChar* aqh(QString* p0);
@@ -120,7 +120,7 @@ internal unsafe partial class Module1
     /// The QString* form of aqe, which abj calls on a list node's own storage rather than on a
     /// separately allocated string.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* aqe(QString* p0, QString* p1);
@@ -128,7 +128,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The form of aqe that takes only the target string.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* aqe(QString* p0);
@@ -137,7 +137,7 @@ internal unsafe partial class Module1
     /// Module1_cpp calls this on every QString before its memory is freed or overwritten: in aax,
     /// acb, ace, abk, aci, abq and abt.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void aqi(QString* p0);
@@ -146,7 +146,7 @@ internal unsafe partial class Module1
     /// This is the instance form. The Cdecl aqj further down takes the QListData.Data block
     /// instead, and abi, abo, abs, abv and aby call it only after destroying the elements.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void aqj(QListData* p0);
@@ -155,12 +155,12 @@ internal unsafe partial class Module1
     /// Module1_cpp treats the result as the element count. agq compares an index with it to detect
     /// an append, aia bounds-checks against it, and agi loops up to it.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int aqk(QListData* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -170,17 +170,17 @@ internal unsafe partial class Module1
     /// aia passes the slot returned for index p1 straight to ack, so the slot must hold an element
     /// pointer, not a copy.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void** aqm(QListData* p0, int p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void** aqn(QListData* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void** aqo(QListData* p0);
@@ -189,7 +189,7 @@ internal unsafe partial class Module1
     /// afo, afp, afw and afy pass this result straight to aqq on the copy, so a copied tree keeps
     /// the original red and black colouring.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QMapNodeBase.Color aqp(QMapNodeBase* p0);
@@ -197,7 +197,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The colour is passed as the enum's value. Only values of QMapNodeBase.Color belong here.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void aqq(QMapNodeBase* p0, QMapNodeBase.Color p1);
@@ -206,7 +206,7 @@ internal unsafe partial class Module1
     /// afo and the other copy routines call this as (child, parent) right after storing the child
     /// link in the parent, so p1 must already exist.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void aqr(QMapNodeBase* p0, QMapNodeBase* p1);
@@ -214,22 +214,22 @@ internal unsafe partial class Module1
     /// <summary>
     /// U1 on p2 keeps the bool one byte wide, as the native signature declares.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void aqs(std.bl* p0, int p1, [MarshalAs(UnmanagedType.U1)] bool p2);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern std.bk* aqt(std.bl* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern std.bb* aqu(std.bl* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern std.bb* aqv(std.bb* p0);
@@ -238,12 +238,12 @@ internal unsafe partial class Module1
     /// p1 is a signed 8-bit char, so bytes above 127 have to be passed as their negative sbyte
     /// form.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int aqw(std.bk* p0, sbyte p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void aqx(std.bb* p0);
@@ -252,17 +252,17 @@ internal unsafe partial class Module1
     /// p2 is a 64-bit count even though pointers in this module are 4 bytes wide. Callers must
     /// widen rather than truncate.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern long aqy(std.bk* p0, sbyte* p1, long p2);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern sbyte aqz(std.bl* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QListData.Data* ara(QListData* p0, int* p1, int p2);
@@ -270,12 +270,12 @@ internal unsafe partial class Module1
     /// <summary>
     /// Cdecl with no arguments, so nothing in it depends on a this pointer.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QMapDataBase* arb();
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void arc(QMapDataBase* p0, QMapNodeBase* p1);
@@ -283,17 +283,17 @@ internal unsafe partial class Module1
     /// <summary>
     /// p4 is also a one-byte bool. p0 is the map data and p3 a node pointer, both by address.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QMapNodeBase* ard(QMapDataBase* p0, int p1, int p2, QMapNodeBase* p3, [MarshalAs(UnmanagedType.U1)] bool p4);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void are();
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void arf(QMapDataBase* p0);
@@ -301,12 +301,12 @@ internal unsafe partial class Module1
     /// <summary>
     /// ari has two forms: one with p0 alone and one that also takes a second QListData* p1.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void** ari(QListData* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QListData.Data* arj(QListData* p0, int p1);
@@ -314,13 +314,13 @@ internal unsafe partial class Module1
     /// <summary>
     /// A Cdecl bool query with no arguments. U1 applies here just as on the ThisCall forms.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool ark();
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void arl(sbyte* p0);
@@ -329,29 +329,29 @@ internal unsafe partial class Module1
     /// arm is overloaded on the needle as QChar, QLatin1String or QString*. Every form takes a
     /// Qt.CaseSensitivity, passed as the enum's int.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool arm(QString* p0, QChar p1, Qt.CaseSensitivity p2);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* arn(QString* p0, int p1, int p2);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool arm(QString* p0, QLatin1String p1, Qt.CaseSensitivity p2);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QStringList* aro(QStringList* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void arp(QCoreApplication* p0);
@@ -360,7 +360,7 @@ internal unsafe partial class Module1
     /// p1 is passed by address, not by value, so the native side can see and change that int. p2 is
     /// an array of C strings.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QCoreApplication* arq(QCoreApplication* p0, int* p1, sbyte** p2, int p3);
@@ -369,7 +369,7 @@ internal unsafe partial class Module1
     /// arr has four forms, told apart by argument count and by whether the third argument is
     /// QString*, int or long.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* arr(QString* p0, QString* p1, QString* p2, int p3, QChar p4);
@@ -377,27 +377,27 @@ internal unsafe partial class Module1
     /// <summary>
     /// Cdecl, with three C-string pointers and an int. Each string must be zero-terminated.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* ars(QString* p0, sbyte* p1, sbyte* p2, sbyte* p3, int p4);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void art(QDir* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QDir* aru(QDir* p0, QString* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QByteArray* arv(QString* p0, QByteArray* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* arw(QString* p0, QString* p1);
@@ -405,7 +405,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Cdecl, taking the list by address and the separator as a QChar pointer plus an int.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* arx(QString* p0, QStringList* p1, QChar* p2, int p3);
@@ -414,18 +414,18 @@ internal unsafe partial class Module1
     /// This Cdecl form releases a list data block. The callers in Module1_cpp reach it only after
     /// every element in the begin-to-end range has been destroyed.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void aqj(QListData.Data* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool ary(QString* p0, QLatin1String p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void arz(sbyte* p0);
@@ -434,7 +434,7 @@ internal unsafe partial class Module1
     /// Qt's assertion reporter: p0 names where, p1 gives the message, p2 the file and p3 the line.
     /// All strings must be zero-terminated, and the call is not expected to return.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void qt_assert_x(sbyte* p0, sbyte* p1, sbyte* p2, int p3);
@@ -442,12 +442,12 @@ internal unsafe partial class Module1
     /// <summary>
     /// asa and asb each take an int and hand back a C-string pointer.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* asa(int p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* asb(int p0);
@@ -456,7 +456,7 @@ internal unsafe partial class Module1
     /// The size p0 is in bytes and limited to 32 bits. ajh still checks the result for null before
     /// constructing into it.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void* @new(uint p0);
@@ -465,27 +465,27 @@ internal unsafe partial class Module1
     /// The __Cxx* imports handle exception objects as raw void* pointers. Their int results are
     /// status values.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void __CxxUnregisterExceptionObject(void* p0, int p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int __CxxQueryExceptionSize();
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int __CxxDetectRethrow(void* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int __CxxRegisterExceptionObject(void* p0, void* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
@@ -494,12 +494,12 @@ internal unsafe partial class Module1
     /// StdCall, unlike the Cdecl imports around it. p0 is the thrown object and p1 its throw
     /// information.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void asc(void* p0);
@@ -508,17 +508,17 @@ internal unsafe partial class Module1
     /// Standard C memmove: p2 is a byte count, and overlapping source and destination ranges are
     /// allowed.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void* memmove(void* p0, void* p1, uint p2);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void delete(void* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QByteArray* asd(QByteArray* p0, QByteArray* p1);
@@ -526,7 +526,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The QLatin1String form of aqd, with p1 passed by value.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* aqd(QString* p0, QLatin1String p1);
@@ -534,17 +534,17 @@ internal unsafe partial class Module1
     /// <summary>
     /// Cdecl with a C string and an int after the result slot p0.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* ase(QString* p0, sbyte* p1, int p2);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* asf(QLocale* p0, QString* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QLocale.Language asg(QLocale* p0);
@@ -552,12 +552,12 @@ internal unsafe partial class Module1
     /// <summary>
     /// Cdecl with a C string p1 and an int p2 after the byte array p0.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QByteArray* ash(QByteArray* p0, sbyte* p1, int p2);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void asi(QLocale* p0);
@@ -565,7 +565,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Cdecl, with the case rule passed by value after the list.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void asj(QStringList* p0, Qt.CaseSensitivity p1);
@@ -574,7 +574,7 @@ internal unsafe partial class Module1
     /// p1 and p3 are C strings and p2 an int. All three are passed by value behind the this
     /// pointer.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QMessageLogger* ask(QMessageLogger* p0, sbyte* p1, int p2, sbyte* p3);
@@ -582,22 +582,22 @@ internal unsafe partial class Module1
     /// <summary>
     /// The int form of aqa. An int argument binds here rather than to the uint form.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QChar* aqa(QChar* p0, int p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern ushort asl(QChar* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int asm(QByteArray* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QByteArray* asn(QByteArray* p0);
@@ -606,18 +606,18 @@ internal unsafe partial class Module1
     /// acv uses this as the byte length of each array. It compares the two lengths before reading
     /// any bytes.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int aso(QByteArray* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool asp(QByteArray* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* asq(QByteArray* p0);
@@ -626,7 +626,7 @@ internal unsafe partial class Module1
     /// adi checks this pointer for null and reads bytes only up to the first zero, so a null result
     /// hashes as empty.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* axc(QByteArray* p0);
@@ -634,12 +634,12 @@ internal unsafe partial class Module1
     /// <summary>
     /// asn has three forms: no argument, another QByteArray*, or a C string with an int length.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QByteArray* asn(QByteArray* p0, QByteArray* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QByteArray* asr(QByteArray* p0, QByteArray* p1);
@@ -648,12 +648,12 @@ internal unsafe partial class Module1
     /// ano and anq move QStrings between 4-byte slots through this, always as (destination,
     /// source).
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* axa(QString* p0, QString* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QChar* ass(QString* p0, QChar* p1, int p2);
@@ -661,7 +661,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The QLatin1String form of arw. agp uses the QString* form for every string field.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* arw(QString* p0, QLatin1String p1);
@@ -669,12 +669,12 @@ internal unsafe partial class Module1
     /// <summary>
     /// The arr form with two ints and a QChar after the source string.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* arr(QString* p0, QString* p1, int p2, int p3, int p4, QChar p5);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QCharRef* ast(QCharRef* p0, QChar p1);
@@ -682,7 +682,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The returned QCharRef is written into p1, which the caller supplies.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QCharRef* asu(QString* p0, QCharRef* p1, int p2);
@@ -690,18 +690,18 @@ internal unsafe partial class Module1
     /// <summary>
     /// Takes p1 by address and the case rule by value, returning one byte.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool asv(QString* p0, QString* p1, Qt.CaseSensitivity p2);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QMapNodeBase* asw(QMapNodeBase* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QIODevice* asx(QDataStream* p0);
@@ -710,7 +710,7 @@ internal unsafe partial class Module1
     /// asy is overloaded on the width of p1: byte, ushort and uint. ado casts each tag to byte to
     /// pick the one-byte form, and chains on the stream it returns.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QDataStream* asy(QDataStream* p0, byte p1);
@@ -718,7 +718,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The ushort form of asy, picked when p1 is a 16-bit value.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QDataStream* asy(QDataStream* p0, ushort p1);
@@ -726,7 +726,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The uint form of asy, picked when p1 is an unsigned 32-bit value.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QDataStream* asy(QDataStream* p0, uint p1);
@@ -734,12 +734,12 @@ internal unsafe partial class Module1
     /// <summary>
     /// Cdecl taking a zero-terminated name.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QTextCodec* asz(sbyte* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QTextCodec.ConverterState* ata(QTextCodec.ConverterState* p0, eb p1);
@@ -748,7 +748,7 @@ internal unsafe partial class Module1
     /// Converts p3 bytes from the buffer at p2 into the string slot p1. p4 carries conversion state
     /// between calls.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* atb(QTextCodec* p0, QString* p1, sbyte* p2, int p3, QTextCodec.ConverterState* p4);
@@ -756,7 +756,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// aej, ael, aem and aen always end with this, even for an empty map.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void atc(QMapDataBase* p0);
@@ -764,7 +764,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Those callers reach atd only when a root node exists, and always pass 4 as p2.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void atd(QMapDataBase* p0, QMapNodeBase* p1, int p2);
@@ -772,7 +772,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The aqe form that takes a QChar pointer and an int length.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* aqe(QString* p0, QChar* p1, int p2);
@@ -780,12 +780,12 @@ internal unsafe partial class Module1
     /// <summary>
     /// Cdecl free function taking the stream first.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QDataStream* ate(QDataStream* p0, QString* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -794,17 +794,17 @@ internal unsafe partial class Module1
     /// <summary>
     /// atg has three forms: QByteArray* alone, QByteArray* with a mode value, and QIODevice*.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QDataStream* atg(QDataStream* p0, QByteArray* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QByteArray* ath(QIODevice* p0, QByteArray* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QByteArray* axb(QByteArray* p0, QByteArray* p1);
@@ -812,17 +812,17 @@ internal unsafe partial class Module1
     /// <summary>
     /// p1 is a plain int, passed by value.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void atj(QByteArray* p0, int p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QDataStream* atg(QDataStream* p0, QByteArray* p1, aw p2);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void atk(QByteArray* p0);
@@ -830,17 +830,17 @@ internal unsafe partial class Module1
     /// <summary>
     /// Takes a raw buffer with an int length and returns an int.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int atl(QDataStream* p0, sbyte* p1, int p2);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void atm(QDataStream* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QDataStream* atg(QDataStream* p0, QIODevice* p1);
@@ -849,7 +849,7 @@ internal unsafe partial class Module1
     /// atn takes the stream first and returns it. ado feeds it the stream that asy returns so the
     /// tag and value go out in order.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QDataStream* atn(QDataStream* p0, QByteArray* p1);
@@ -857,22 +857,22 @@ internal unsafe partial class Module1
     /// <summary>
     /// The QString form of atn, with the same argument order as the byte-array form.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QDataStream* atn(QDataStream* p0, QString* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void ato(QTextCodec.ConverterState* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QMapNodeBase* axd(QMapNodeBase* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QByteArray* atp(QString* p0, QByteArray* p1);
@@ -881,7 +881,7 @@ internal unsafe partial class Module1
     /// These Cdecl forms of acv compare QStrings. The managed acv in Module1_cpp handles
     /// QByteArray, and agg relies on the QString forms.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -890,7 +890,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The asn form taking a C string with an explicit int length, so the bytes need no terminator.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QByteArray* asn(QByteArray* p0, sbyte* p1, int p2);
@@ -899,7 +899,7 @@ internal unsafe partial class Module1
     /// Qt's byte-array compare, which returns a negative, zero or positive value. adj, afs and afx
     /// act only on the result being below 0.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int qstrcmp(QByteArray* p0, QByteArray* p1);
@@ -908,7 +908,7 @@ internal unsafe partial class Module1
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void* atq(uint p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int atr(QString* p0);
@@ -916,7 +916,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// ats takes a second void** slot pointer after the list.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void** ats(QListData* p0, void** p1);
@@ -924,7 +924,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// att takes an int after the list, as atu does.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void** att(QListData* p0, int p1);
@@ -933,7 +933,7 @@ internal unsafe partial class Module1
     /// aia calls this only after the element at p1 has been destroyed through ack, and only for an
     /// index inside the list.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void atu(QListData* p0, int p1);
@@ -942,12 +942,12 @@ internal unsafe partial class Module1
     /// The three-argument Qt assertion: p0 is the failed condition text, p1 the file and p2 the
     /// line.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void qt_assert(sbyte* p0, sbyte* p1, int p2);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -956,48 +956,48 @@ internal unsafe partial class Module1
     /// <summary>
     /// The arr form taking three QString* arguments after the result.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* arr(QString* p0, QString* p1, QString* p2, QString* p3);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool atw(QHashData* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void atx(QHashData* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QHashData.Node* aty(QHashData* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QDir* atz(QDir* p0, QDir* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern sbyte aub(std.bl* p0, sbyte p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern std.bb* auc(std.bb* p0, sbyte p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void aud(QHashData* p0, void* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void* aue(QHashData* p0, int p1);
@@ -1005,22 +1005,22 @@ internal unsafe partial class Module1
     /// <summary>
     /// Cdecl, taking and returning a hash node pointer.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QHashData.Node* auf(QHashData.Node* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void aug(QRegExp* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* auh(QString* p0, QString* p1, int p2, int p3);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QLocale* aui(QLocale* p0, QString* p1);
@@ -1028,7 +1028,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Both enums are passed by value after the pattern string.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QRegExp* auj(QRegExp* p0, QString* p1, Qt.CaseSensitivity p2, QRegExp.PatternSyntax p3);
@@ -1036,7 +1036,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// p1, p2 and p3 are enum pointers, so the caller has to supply storage for all three.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void auk(QString* p0, QLocale.Language* p1, QLocale.Script* p2, QLocale.Country* p3);
@@ -1045,18 +1045,18 @@ internal unsafe partial class Module1
     /// aul has two forms. The second also takes a C stream pointer and a further mode value. Both
     /// return a one-byte bool.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool aul(QFile* p0, aw p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void aum(QFile* p0, QString* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* aun(QIODevice* p0, QString* p1);
@@ -1064,7 +1064,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// p1 takes a C runtime stream, such as one reached through __iob_func.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -1074,43 +1074,43 @@ internal unsafe partial class Module1
     /// The C runtime's _setmode: p0 is a file descriptor and p1 the new translation mode. It
     /// returns the previous mode, or -1 on failure.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int _setmode(int p0, int p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void auo(QFile* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QFile* aup(QFile* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void auq(QFileInfo* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QFileInfo* aur(QFileInfo* p0, QString* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QDir* aus(QFileInfo* p0, QDir* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool aut(QString* p0, QString* p1, Qt.CaseSensitivity p2);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* auu(QString* p0, QString* p1, int p2);
@@ -1119,7 +1119,7 @@ internal unsafe partial class Module1
     /// Qt's seeded QString hash with the seed in p1. qHash(TMMKey*) always passes 0, so the same
     /// strings always give the same value within a run.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern uint qHash(QString* p0, uint p1);
@@ -1127,7 +1127,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The QChar form of aqe, with p1 passed by value.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* aqe(QString* p0, QChar p1);
@@ -1135,12 +1135,12 @@ internal unsafe partial class Module1
     /// <summary>
     /// auv has QString* and QChar forms for p1.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* auv(QString* p0, QString* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* auv(QString* p0, QChar p1);
@@ -1149,7 +1149,7 @@ internal unsafe partial class Module1
     /// auw has a QRegExp* form and a QChar form that adds a case rule. Both take an int starting
     /// position.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int auw(QString* p0, QRegExp* p1, int p2);
@@ -1157,17 +1157,17 @@ internal unsafe partial class Module1
     /// <summary>
     /// Returns the C runtime's standard stream array. Its entries fit the _iobuf* parameter of aul.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern _iobuf* __iob_func();
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void aux(QString* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void** ari(QListData* p0, QListData* p1);
@@ -1175,17 +1175,17 @@ internal unsafe partial class Module1
     /// <summary>
     /// The uint form of aqa. Only an argument already typed uint binds here.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QChar* aqa(QChar* p0, uint p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* awz(QString* p0, QString* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void auy(QString* p0, QString* p1);
@@ -1193,7 +1193,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The QStringRef* form of aqd.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* aqd(QString* p0, QStringRef* p1);
@@ -1201,17 +1201,17 @@ internal unsafe partial class Module1
     /// <summary>
     /// QStringDataPtr is passed by value, not by address.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* aqe(QString* p0, QStringDataPtr p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void auz(QString* p0, int p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void ava(QStringRef* p0);
@@ -1220,55 +1220,55 @@ internal unsafe partial class Module1
     /// avb to avi are one-byte bool queries on the reader at p0, each needing U1 like the other
     /// bool returns.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool avb(QXmlStreamReader* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool avc(QXmlStreamReader* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool avd(QXmlStreamReader* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool ave(QXmlStreamReader* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool avf(QXmlStreamReader* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool avg(QXmlStreamReader* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool avh(QXmlStreamReader* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool avi(QXmlStreamReader* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void avj(QXmlStreamAttributes* p0);
@@ -1276,12 +1276,12 @@ internal unsafe partial class Module1
     /// <summary>
     /// Cdecl with two ints after the result slot.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* avk(QString* p0, int p1, int p2);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* avl(QDir* p0, QString* p1, QString* p2);
@@ -1289,7 +1289,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Both characters are passed by value, followed by the case rule.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* avm(QString* p0, QChar p1, QChar p2, Qt.CaseSensitivity p3);
@@ -1297,17 +1297,17 @@ internal unsafe partial class Module1
     /// <summary>
     /// The copy form of auj, taking another QRegExp by address.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QRegExp* auj(QRegExp* p0, QRegExp* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void avn(QTextStream* p0, QTextCodec* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -1317,7 +1317,7 @@ internal unsafe partial class Module1
     /// p1 is a raw bool*, not marshalled, and a C# bool is one byte, so the native side writes
     /// exactly one byte there.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int avp(QString* p0, bool* p1, int p2);
@@ -1325,7 +1325,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The QString* form of arm.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -1334,22 +1334,22 @@ internal unsafe partial class Module1
     /// <summary>
     /// The behaviour enum is passed by value after the result slot.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* avq(QXmlStreamReader* p0, QString* p1, QXmlStreamReader.ReadElementTextBehaviour p2);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QXmlStreamAttributes* avr(QXmlStreamReader* p0, QXmlStreamAttributes* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QXmlStreamReader.TokenType avs(QXmlStreamReader* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -1358,17 +1358,17 @@ internal unsafe partial class Module1
     /// <summary>
     /// Like avp, this takes a raw one-byte bool* p1, but returns a uint.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern uint avu(QString* p0, bool* p1, int p2);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* avv(QXmlStreamReader* p0, QString* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void avw(QXmlStreamReader* p0, QString* p1);
@@ -1376,52 +1376,52 @@ internal unsafe partial class Module1
     /// <summary>
     /// avx and avy return 64-bit values, wider than the 4-byte pointers used in this module.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern long avx(QXmlStreamReader* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern long avy(QXmlStreamReader* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QStringRef* avz(QXmlStreamReader* p0, QStringRef* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* awa(QString* p0, QString* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QStringRef* awb(QXmlStreamReader* p0, QStringRef* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void awc(QXmlStreamReader* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QXmlStreamReader* awd(QXmlStreamReader* p0, QIODevice* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* awe(QStringRef* p0, QString* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QXmlStreamReader.Error awf(QXmlStreamReader* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QXmlStreamReader.TokenType awg(QXmlStreamReader* p0);
@@ -1429,7 +1429,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Looks up the name p2 and writes the result into the QStringRef slot p1.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QStringRef* awh(QXmlStreamAttributes* p0, QStringRef* p1, QString* p2);
@@ -1437,22 +1437,22 @@ internal unsafe partial class Module1
     /// <summary>
     /// awi has a QString* form and a C-string form. The C string must be zero-terminated.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QTextStream* awi(QTextStream* p0, QString* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QTextStream* awi(QTextStream* p0, sbyte* p1);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void awj(QTextStream* p0);
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QTextStream* awk(QTextStream* p0, QIODevice* p1);
@@ -1460,7 +1460,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// This Cdecl acv compares a QString with a QStringRef.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -1469,7 +1469,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The QChar form of auw, with a start position and a case rule.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int auw(QString* p0, QChar p1, int p2, Qt.CaseSensitivity p3);
@@ -1477,7 +1477,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Here p2 is a 64-bit long, which selects this arr form over the int one.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern QString* arr(QString* p0, QString* p1, long p2, int p3, int p4, QChar p5);
@@ -1486,7 +1486,7 @@ internal unsafe partial class Module1
     /// ano uses this as its heap test. While it returns true for (parent, value), the parent moves
     /// down into the hole.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -1499,7 +1499,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The C runtime's fatal exit: p0 is a runtime error number, and the call does not return.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void _amsg_exit(int p0);
@@ -1516,7 +1516,7 @@ internal unsafe partial class Module1
     /// Win32 Sleep, StdCall as the Win32 API uses. p0 is in milliseconds, and 0 gives up the rest
     /// of the time slice.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void Sleep(uint p0);
@@ -1525,12 +1525,12 @@ internal unsafe partial class Module1
     /// Runs the C runtime's exit-time cleanup without ending the process. aou calls it only while
     /// xi is set.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void _cexit();
     
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
@@ -1538,7 +1538,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The standard library's terminate. It does not return.
     /// </summary>
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("C++_lconvert_library.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern void terminate();

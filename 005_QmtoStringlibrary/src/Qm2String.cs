@@ -25,7 +25,7 @@ namespace QmtoString_library
                 try{
                 if (File.Exists(INQmFileName) == false)
                         throw new FileNotFoundException();
-                    call(INQmFileName.ToCharArray(),OUTTsFileName.ToCharArray());
+                    call((INQmFileName+"\0").ToCharArray(),(OUTTsFileName+"\0").ToCharArray());
                 }
                 catch (FileNotFoundException)
                 {
