@@ -8,7 +8,7 @@ namespace CNCNetLib {
 			int executeResult = 0;
 
 			if (LocalIP == null || RemoteIP == null) {
-				return (int)CMDExecuteError.ERROR_CONNECT;
+				return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			}
 
 			CommonClass Data = new CommonClass();
@@ -59,24 +59,24 @@ namespace CNCNetLib {
 							// This early return still releases the semaphore through the finally
 							// block.
 							if (DataSize == 0)
-								return (int)CMDExecuteError.ERROR_RECEIVE;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 							executeResult = BitConverter.ToInt32(pSendPacket, nIndex);
 							nIndex += sizeof(int);
 						} else if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), "ERR") == 0) {
 							executeResult = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RevCMDDataBuffer, 0, DataSize));
 						} else {
-							executeResult = (int)CMDExecuteError.ERROR_FILE_SEND;
+							executeResult = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					} else {
-						executeResult = (int)CMDExecuteError.ERROR_SEND;
+						executeResult = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 				} else {
-					executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+					executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 				}
 			} catch {
 				// Every exception, including an unparseable ERR payload or a read timeout, is
 				// reported as ERROR_CONNECT.
-				executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+				executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			} finally {
 				// Released on every path, early returns included, so the next command can take the
 				// connection.
@@ -91,7 +91,7 @@ namespace CNCNetLib {
 			int executeResult = 0;
 
 			if (LocalIP == null || RemoteIP == null) {
-				return (int)CMDExecuteError.ERROR_CONNECT;
+				return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			}
 
 			CommonClass Data = new CommonClass();
@@ -134,22 +134,22 @@ namespace CNCNetLib {
 							// because the reply name matched mCMD.
 							int nIndex = 13 + CMDNameBuffer.Length;
 							if (DataSize == 0)
-								return (int)CMDExecuteError.ERROR_RECEIVE;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 							executeResult = BitConverter.ToInt32(pSendPacket, nIndex);
 							nIndex += sizeof(int);
 						} else if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), "ERR") == 0) {
 							executeResult = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RevCMDDataBuffer, 0, DataSize));
 						} else {
-							executeResult = (int)CMDExecuteError.ERROR_FILE_SEND;
+							executeResult = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					} else {
-						executeResult = (int)CMDExecuteError.ERROR_SEND;
+						executeResult = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 				} else {
-					executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+					executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 				}
 			} catch {
-				executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+				executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			} finally {
 				CMDSemaphore.Release();
 			}
@@ -162,7 +162,7 @@ namespace CNCNetLib {
 			int executeResult = 0;
 
 			if (LocalIP == null || RemoteIP == null) {
-				return (int)CMDExecuteError.ERROR_CONNECT;
+				return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			}
 
 			CommonClass Data = new CommonClass();
@@ -206,22 +206,22 @@ namespace CNCNetLib {
 							// because the reply name matched mCMD.
 							int nIndex = 13 + CMDNameBuffer.Length;
 							if (DataSize == 0)
-								return (int)CMDExecuteError.ERROR_RECEIVE;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 							executeResult = BitConverter.ToInt32(pSendPacket, nIndex);
 							nIndex += sizeof(int);
 						} else if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), "ERR") == 0) {
 							executeResult = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RevCMDDataBuffer, 0, DataSize));
 						} else {
-							executeResult = (int)CMDExecuteError.ERROR_FILE_SEND;
+							executeResult = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					} else {
-						executeResult = (int)CMDExecuteError.ERROR_SEND;
+						executeResult = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 				} else {
-					executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+					executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 				}
 			} catch {
-				executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+				executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			} finally {
 				CMDSemaphore.Release();
 			}
@@ -233,7 +233,7 @@ namespace CNCNetLib {
 			int executeResult = 0;
 
 			if (LocalIP == null || RemoteIP == null) {
-				return (int)CMDExecuteError.ERROR_CONNECT;
+				return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			}
 
 			CommonClass Data = new CommonClass();
@@ -276,22 +276,22 @@ namespace CNCNetLib {
 							// because the reply name matched mCMD.
 							int nIndex = 13 + CMDNameBuffer.Length;
 							if (DataSize == 0)
-								return (int)CMDExecuteError.ERROR_RECEIVE;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 							executeResult = BitConverter.ToInt32(pSendPacket, nIndex);
 							nIndex += sizeof(int);
 						} else if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), "ERR") == 0) {
 							executeResult = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RevCMDDataBuffer, 0, DataSize));
 						} else {
-							executeResult = (int)CMDExecuteError.ERROR_FILE_SEND;
+							executeResult = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					} else {
-						executeResult = (int)CMDExecuteError.ERROR_SEND;
+						executeResult = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 				} else {
-					executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+					executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 				}
 			} catch {
-				executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+				executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			} finally {
 				CMDSemaphore.Release();
 			}
@@ -317,7 +317,7 @@ namespace CNCNetLib {
 			CutterNo = null;
 
 			if (LocalIP == null || RemoteIP == null) {
-				return (int)CMDExecuteError.ERROR_CONNECT;
+				return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			}
 
 			pDataBuffer = new byte[WaitSize];
@@ -399,11 +399,11 @@ namespace CNCNetLib {
 										break;
 									}
 									else {
-										executeResult = (int)CMDExecuteError.ERROR_FILE_SEND;
+										executeResult = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 										break;
 									}
 								} else {
-									executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+									executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 									break;
 								}
 							}
@@ -417,17 +417,17 @@ namespace CNCNetLib {
 							executeResult = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RecvCMDDataBuffer, 0, DataSize));
 						}
 						else {
-							executeResult = (int)CMDExecuteError.ERROR_FILE_SEND;
+							executeResult = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					} else {
-						executeResult = (int)CMDExecuteError.ERROR_SEND;
+						executeResult = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 
 					if (executeResult == 0) {
 						// Nothing received means nothing to decompress; the finally block still
 						// releases the semaphore.
 						if (nDataTotal == 0) {
-							return (int)CMDExecuteError.ERROR_REGULAR;
+							return (int)APIReturnCode.API_RET_RETURN_NULL;
 						}
 						Data.DecompressData(pDataBuffer, out pDataBuffer2);
 
@@ -471,11 +471,11 @@ namespace CNCNetLib {
 					}
 				}
 				else {
-					executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+					executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 				}
 			}
 			catch {
-				executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+				executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			}
 			finally {
 				CMDSemaphore.Release();
@@ -506,7 +506,7 @@ namespace CNCNetLib {
 			int executeResult = 0;
 
 			if (LocalIP == null || RemoteIP == null) {
-				return (int)CMDExecuteError.ERROR_CONNECT;
+				return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			}
 
 			string[] arrStrGcode;
@@ -525,7 +525,7 @@ namespace CNCNetLib {
 				// Input is validated and packed before the semaphore is taken, so rejected
 				// programs never touch the connection or block other commands.
 				if (GCode_Buffer == null || GCode_Buffer.Length == 0 || GCode_Buffer.Length > nMaxSize) {
-					return (int)CMDExecuteError.ERROR_GCODE_DATA;
+					return (int)APIReturnCode.API_RET_GCODEBUFFER_SIZE_ERR;
 				}
 
 				uint nGCodeLine = 0;
@@ -540,7 +540,7 @@ namespace CNCNetLib {
 				// controller as the first header value.
 				nLine = arrStrGcode.Length;
 				if (nLine > nMaxLine) {
-					return (int)CMDExecuteError.ERROR_GCODE_LINE;
+					return (int)APIReturnCode.API_RET_GCODEBUFFER_LINE_ERR;
 				}
 				// Each record is a 4-byte source line number followed by 256 bytes of text, 260
 				// bytes in all. Example: 3 kept lines fill 780 bytes.
@@ -554,11 +554,11 @@ namespace CNCNetLib {
 						// spaces, so "M98" is rejected but "M980" or "m98" pass.
 						foreach (string str in gcode.Split(' ')) {
 							if (string.Compare(str, "M98") == 0 || string.Compare(str, "M99") == 0)
-								return (int)CMDExecuteError.ERROR_GCODE_FUNC;
+								return (int)APIReturnCode.API_RET_GCODEBUFFER_CODE_ERR_1;
 							else if (string.Compare(str, "WHILE") == 0)
-								return (int)CMDExecuteError.ERROR_GCODE_WHILE;
+								return (int)APIReturnCode.API_RET_GCODEBUFFER_CODE_ERR_2;
 							else if (string.Compare(str, "GOTO") == 0)
-								return (int)CMDExecuteError.ERROR_GCODE_GOTO;
+								return (int)APIReturnCode.API_RET_GCODEBUFFER_CODE_ERR_3;
 						}
 
 						// A line whose first token is N followed by an integer, such as "N10", is
@@ -567,7 +567,7 @@ namespace CNCNetLib {
 							string nLineNum = gcode.Split(' ')[0].Substring(1);
 							int n;
 							if (int.TryParse(nLineNum, out n)) {
-								return (int)CMDExecuteError.ERROR_GCODE_NLINE;
+								return (int)APIReturnCode.API_RET_GCODEBUFFER_CODE_ERR_4;
 							}
 						}
 
@@ -599,7 +599,7 @@ namespace CNCNetLib {
 			}
 			catch {
 				// Any exception during parsing or packing is reported as ERROR_SIZE.
-				return (int)CMDExecuteError.ERROR_SIZE;
+				return (int)APIReturnCode.API_RET_GCODEBUFFER_WRITE_ERR;
 			}
 
 			CommonClass Data = new CommonClass();
@@ -700,11 +700,11 @@ namespace CNCNetLib {
 										break;
 									}
 									else {
-										executeResult = (int)CMDExecuteError.ERROR_FILE_SEND;
+										executeResult = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 										break;
 									}
 								} else {
-									executeResult = (int)CMDExecuteError.ERROR_SEND;
+									executeResult = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 									break;
 								}
 							}
@@ -712,19 +712,19 @@ namespace CNCNetLib {
 							executeResult = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RevCMDDataBuffer, 0, DataSize));
 						}
 						else {
-							executeResult = (int)CMDExecuteError.ERROR_FILE_SEND;
+							executeResult = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					} else {
-						executeResult = (int)CMDExecuteError.ERROR_SEND;
+						executeResult = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 
 
 				} else {
-					executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+					executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 				}
 			}
 			catch {
-				executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+				executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			}
 			finally {
 				CMDSemaphore.Release();
@@ -737,7 +737,7 @@ namespace CNCNetLib {
 			int executeResult = 0;
 
 			if (LocalIP == null || RemoteIP == null) {
-				return (int)CMDExecuteError.ERROR_CONNECT;
+				return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			}
 
 			CommonClass Data = new CommonClass();
@@ -780,24 +780,24 @@ namespace CNCNetLib {
 							// because the reply name matched mCMD.
 							int nIndex = 13 + CMDNameBuffer.Length;
 							if (DataSize == 0)
-								return (int)CMDExecuteError.ERROR_RECEIVE;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 							executeResult = BitConverter.ToInt32(pSendPacket, nIndex);
 							nIndex += sizeof(int);
 						} else if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), "ERR") == 0) {
 							executeResult = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RevCMDDataBuffer, 0, DataSize));
 						}
 						else {
-							executeResult = (int)CMDExecuteError.ERROR_FILE_SEND;
+							executeResult = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					} else {
-						executeResult = (int)CMDExecuteError.ERROR_SEND;
+						executeResult = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 				} else {
-					executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+					executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 				}
 			}
 			catch {
-				executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+				executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			}
 			finally {
 				CMDSemaphore.Release();
@@ -810,7 +810,7 @@ namespace CNCNetLib {
 			int executeResult = 0;
 
 			if (LocalIP == null || RemoteIP == null) {
-				return (int)CMDExecuteError.ERROR_CONNECT;
+				return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			}
 
 			CommonClass Data = new CommonClass();
@@ -853,23 +853,23 @@ namespace CNCNetLib {
 							// because the reply name matched mCMD.
 							int nIndex = 13 + CMDNameBuffer.Length;
 							if (DataSize == 0)
-								return (int)CMDExecuteError.ERROR_RECEIVE;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 							executeResult = BitConverter.ToInt32(pSendPacket, nIndex);
 							nIndex += sizeof(int);
 						} else if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), "ERR") == 0) {
 							executeResult = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RevCMDDataBuffer, 0, DataSize));
 						} else {
-							executeResult = (int)CMDExecuteError.ERROR_FILE_SEND;
+							executeResult = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					} else {
-						executeResult = (int)CMDExecuteError.ERROR_SEND;
+						executeResult = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 				} else {
-					executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+					executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 				}
 			}
 			catch {
-				executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+				executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			}
 			finally {
 				CMDSemaphore.Release();
@@ -882,7 +882,7 @@ namespace CNCNetLib {
 			int executeResult = 0;
 
 			if (LocalIP == null || RemoteIP == null) {
-				return (int)CMDExecuteError.ERROR_CONNECT;
+				return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			}
 
 			string[] arrStrGcode;
@@ -901,7 +901,7 @@ namespace CNCNetLib {
 				// Input is validated before the semaphore is taken, so rejected programs never
 				// reach the controller.
 				if (GCode_Buffer == null || GCode_Buffer.Length == 0 || GCode_Buffer.Length > nMaxSize) {
-					return (int)CMDExecuteError.ERROR_GCODE_DATA;
+					return (int)APIReturnCode.API_RET_GCODEBUFFER_SIZE_ERR;
 				}
 
 				uint nGCodeLine = 0;
@@ -912,7 +912,7 @@ namespace CNCNetLib {
 				arrStrGcode = strGcode.TrimEnd('\0').Replace("\r\n", "\0").Replace("\n\r", "\0").Replace("\r", "\0").Replace("\t", " ").Split('\0');
 				nLine = arrStrGcode.Length;
 				if (nLine > nMaxLine) {
-					return (int)CMDExecuteError.ERROR_GCODE_LINE;
+					return (int)APIReturnCode.API_RET_GCODEBUFFER_LINE_ERR;
 				}
 				TBuffer = new byte[nLine * 260];
 				Array.Clear(TBuffer, 0, TBuffer.Length);
@@ -922,18 +922,18 @@ namespace CNCNetLib {
 					if (gcode != "") {
 						foreach (string str in gcode.Split(' ')) {
 							if (string.Compare(str, "M98") == 0 || string.Compare(str, "M99") == 0)
-								return (int)CMDExecuteError.ERROR_GCODE_FUNC;
+								return (int)APIReturnCode.API_RET_GCODEBUFFER_CODE_ERR_1;
 							else if (string.Compare(str, "WHILE") == 0)
-								return (int)CMDExecuteError.ERROR_GCODE_WHILE;
+								return (int)APIReturnCode.API_RET_GCODEBUFFER_CODE_ERR_2;
 							else if (string.Compare(str, "GOTO") == 0)
-								return (int)CMDExecuteError.ERROR_GCODE_GOTO;
+								return (int)APIReturnCode.API_RET_GCODEBUFFER_CODE_ERR_3;
 						}
 
 						if (gcode.IndexOf('N') == 0) {
 							string nLineNum = gcode.Split(' ')[0].Substring(1);
 							int n;
 							if (int.TryParse(nLineNum, out n)) {
-								return (int)CMDExecuteError.ERROR_GCODE_NLINE;
+								return (int)APIReturnCode.API_RET_GCODEBUFFER_CODE_ERR_4;
 							}
 						}
 
@@ -958,7 +958,7 @@ namespace CNCNetLib {
 				}
 			}
 			catch {
-				return (int)CMDExecuteError.ERROR_SIZE;
+				return (int)APIReturnCode.API_RET_GCODEBUFFER_WRITE_ERR;
 			}
 
 			CommonClass Data = new CommonClass();
@@ -1045,11 +1045,11 @@ namespace CNCNetLib {
 										break;
 									}
 									else {
-										executeResult = (int)CMDExecuteError.ERROR_FILE_SEND;
+										executeResult = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 										break;
 									}
 								} else {
-									executeResult = (int)CMDExecuteError.ERROR_SEND;
+									executeResult = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 									break;
 								}
 							}
@@ -1057,19 +1057,19 @@ namespace CNCNetLib {
 							executeResult = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RevCMDDataBuffer, 0, DataSize));
 						}
 						else {
-							executeResult = (int)CMDExecuteError.ERROR_FILE_SEND;
+							executeResult = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					} else {
-						executeResult = (int)CMDExecuteError.ERROR_SEND;
+						executeResult = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 
 
 				} else {
-					executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+					executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 				}
 			}
 			catch {
-				executeResult = (int)CMDExecuteError.ERROR_CONNECT;
+				executeResult = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 			}
 			finally {
 				CMDSemaphore.Release();

@@ -74,7 +74,7 @@ namespace CNCNetLib
 
 					// The reply is read back into _sendMessage, so every offset below indexes the
 					// raw received packet. A read no longer than the header counts as a timeout.
-					if (stream.Read(_sendMessage, 0, 4000) > ConstDefine.PACKET_HEADER_LEN)
+					if (stream.Read(_sendMessage, 0, 4000) > CommonClass.HEADER_SIZE)
 					{
 						// ParsePacket also refreshes the alarm, reset and running flags of this
 						// instance from every reply header, whatever the command.
@@ -89,7 +89,7 @@ namespace CNCNetLib
 							// A matching reply with an empty data area is reported as ERR_RECVDATA
 							// rather than read as an alarm code.
 							if (_RecvDataLen == 0)
-								return (int)ERRORCODE.ERR_RECVDATA;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
 							// The first 4 bytes of the data area are the machine's alarm code,
 							// returned to the caller as the result.
@@ -106,12 +106,12 @@ namespace CNCNetLib
 						{	//Machine에서 잘못된 CMD 데이타 리턴
 							// Any other command name in the reply means it does not answer this
 							// request.
-							_result = (int)ERRORCODE.ERR_RECVCMD;
+							_result = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					}
 					else
 					{	//Data receive TIMEOUT
-						_result = (int)ERRORCODE.ERR_RECVTIMEOUT;
+						_result = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 				}
 				else
@@ -182,7 +182,7 @@ namespace CNCNetLib
 					//Send Packet
 					stream.Write(_sendMessage, 0, _sendLength);
 
-					if (stream.Read(_sendMessage, 0, 4000) > ConstDefine.PACKET_HEADER_LEN)
+					if (stream.Read(_sendMessage, 0, 4000) > CommonClass.HEADER_SIZE)
 					{
 						_common.ParsePacket(_sendMessage, _RecvCmdMessage, ref _RecvCMDLength, _RecvData, ref _MachineID, ref _seq, ref _RecvDataLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -192,7 +192,7 @@ namespace CNCNetLib
 							// For "W_EQUIPVAR" the alarm code starts at 13 + 10 = 23.
 							int idx = 13 + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
-								return (int)ERRORCODE.ERR_RECVDATA;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
 							_result = BitConverter.ToInt32(_sendMessage, idx);
 							idx += sizeof(Int32);	//Alarm Code
@@ -203,12 +203,12 @@ namespace CNCNetLib
 						}
 						else
 						{	//Machine에서 잘못된 CMD 데이타 리턴
-							_result = (int)ERRORCODE.ERR_RECVCMD;
+							_result = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					}
 					else
 					{	//Data receive TIMEOUT
-						_result = (int)ERRORCODE.ERR_RECVTIMEOUT;
+						_result = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 				}
 				else
@@ -273,7 +273,7 @@ namespace CNCNetLib
 					//Send Packet
 					stream.Write(_sendMessage, 0, _sendLength);
 
-					if (stream.Read(_sendMessage, 0, 4000) > ConstDefine.PACKET_HEADER_LEN)
+					if (stream.Read(_sendMessage, 0, 4000) > CommonClass.HEADER_SIZE)
 					{
 						_common.ParsePacket(_sendMessage, _RecvCmdMessage, ref _RecvCMDLength, _RecvData, ref _MachineID, ref _seq, ref _RecvDataLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -283,7 +283,7 @@ namespace CNCNetLib
 							// For "C_EQUIPVAR" the alarm code starts at 23.
 							int idx = 13 + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
-								return (int)ERRORCODE.ERR_RECVDATA;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
 							_result = BitConverter.ToInt32(_sendMessage, idx);
 							idx += sizeof(Int32);	//Alarm Code
@@ -294,12 +294,12 @@ namespace CNCNetLib
 						}
 						else
 						{	//Machine에서 잘못된 CMD 데이타 리턴
-							_result = (int)ERRORCODE.ERR_RECVCMD;
+							_result = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					}
 					else
 					{	//Data receive TIMEOUT
-						_result = (int)ERRORCODE.ERR_RECVTIMEOUT;
+						_result = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 				}
 				else
@@ -373,7 +373,7 @@ namespace CNCNetLib
 					stream.Write(_sendMessage, 0, _sendLength);
 
 					//STATUS는 Data의 크기가 상당 할 수 있으므로 readtimeout
-					if (stream.Read(_sendMessage, 0, 4000) > ConstDefine.PACKET_HEADER_LEN)
+					if (stream.Read(_sendMessage, 0, 4000) > CommonClass.HEADER_SIZE)
 					{
 						_common.ParsePacket(_sendMessage, _RecvCmdMessage, ref _RecvCMDLength, _RecvData, ref _MachineID, ref _seq, ref _RecvDataLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -384,7 +384,7 @@ namespace CNCNetLib
 							// and the parameter count at 29.
 							int idx = 13 + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
-								return (int)ERRORCODE.ERR_RECVDATA;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
 							_result = BitConverter.ToInt32(_sendMessage, idx);
 							idx += sizeof(Int32);	//Alarm Code
@@ -439,12 +439,12 @@ namespace CNCNetLib
 						}
 						else
 						{	//Machine에서 잘못된 CMD 데이타 리턴
-							_result = (int)ERRORCODE.ERR_RECVCMD;
+							_result = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					}
 					else
 					{	//Data receive TIMEOUT
-						_result = (int)ERRORCODE.ERR_RECVTIMEOUT;
+						_result = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 
 				}
@@ -522,7 +522,7 @@ namespace CNCNetLib
 					stream.Write(_sendMessage, 0, _sendLength);
 
 					//STATUS는 Data의 크기가 상당 할 수 있으므로 readtimeout
-					if (stream.Read(_sendMessage, 0, 4000) > ConstDefine.PACKET_HEADER_LEN)
+					if (stream.Read(_sendMessage, 0, 4000) > CommonClass.HEADER_SIZE)
 					{
 						_common.ParsePacket(_sendMessage, _RecvCmdMessage, ref _RecvCMDLength, _RecvData, ref _MachineID, ref _seq, ref _RecvDataLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -532,7 +532,7 @@ namespace CNCNetLib
 							// For "R_FW_VERSION" the alarm code starts at 25 and the count at 29.
 							int idx = 13 + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
-								return (int)ERRORCODE.ERR_RECVDATA;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
 							_result = BitConverter.ToInt32(_sendMessage, idx);
 							idx += sizeof(Int32);	//Alarm Code
@@ -575,12 +575,12 @@ namespace CNCNetLib
 						}
 						else
 						{	//Machine에서 잘못된 CMD 데이타 리턴
-							_result = (int)ERRORCODE.ERR_RECVCMD;
+							_result = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					}
 					else
 					{	//Data receive TIMEOUT
-						_result = (int)ERRORCODE.ERR_RECVTIMEOUT;
+						_result = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 
 				}
@@ -652,7 +652,7 @@ namespace CNCNetLib
 					stream.Write(_sendMessage, 0, _sendLength);
 
 					//STATUS는 Data의 크기가 상당 할 수 있으므로 readtimeout
-					if (stream.Read(_sendMessage, 0, 4000) > ConstDefine.PACKET_HEADER_LEN)
+					if (stream.Read(_sendMessage, 0, 4000) > CommonClass.HEADER_SIZE)
 					{
 						_common.ParsePacket(_sendMessage, _RecvCmdMessage, ref _RecvCMDLength, _RecvData, ref _MachineID, ref _seq, ref _RecvDataLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -662,7 +662,7 @@ namespace CNCNetLib
 							// For "R_HW_VERSION" the alarm code starts at 25.
 							int idx = 13 + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
-								return (int)ERRORCODE.ERR_RECVDATA;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
 							_result = BitConverter.ToInt32(_sendMessage, idx);
 							idx += sizeof(Int32);	//Alarm Code
@@ -704,12 +704,12 @@ namespace CNCNetLib
 						}
 						else
 						{	//Machine에서 잘못된 CMD 데이타 리턴
-							_result = (int)ERRORCODE.ERR_RECVCMD;
+							_result = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					}
 					else
 					{	//Data receive TIMEOUT
-						_result = (int)ERRORCODE.ERR_RECVTIMEOUT;
+						_result = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 
 				}
@@ -778,7 +778,7 @@ namespace CNCNetLib
 					//Send Packet
 					stream.Write(_sendMessage, 0, _sendLength);
 
-					if (stream.Read(_sendMessage, 0, 4000) > ConstDefine.PACKET_HEADER_LEN)
+					if (stream.Read(_sendMessage, 0, 4000) > CommonClass.HEADER_SIZE)
 					{
 						_common.ParsePacket(_sendMessage, _RecvCmdMessage, ref _RecvCMDLength, _RecvData, ref _MachineID, ref _seq, ref _RecvDataLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -788,7 +788,7 @@ namespace CNCNetLib
 							// For "R_EQUIP_INFO" the alarm code starts at 25 and the count at 29.
 							int idx = 13 + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
-								return (int)ERRORCODE.ERR_RECVDATA;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
 							_result = BitConverter.ToInt32(_sendMessage, idx);
 							idx += sizeof(Int32);	//Alarm Code
@@ -816,12 +816,12 @@ namespace CNCNetLib
 						}
 						else
 						{	//Machine에서 잘못된 CMD 데이타 리턴
-							_result = (int)ERRORCODE.ERR_RECVCMD;
+							_result = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					}
 					else
 					{	//Data receive TIMEOUT
-						_result = (int)ERRORCODE.ERR_RECVTIMEOUT;
+						_result = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 
 				}
@@ -849,7 +849,7 @@ namespace CNCNetLib
 			// The slot must be 0 to 4, and the text is limited to the 25-byte field used on the
 			// wire. The length limit counts characters, which matches bytes only for ASCII.
 			if (EquipID >= 5 || strInfo == null || strInfo.Length > 25)
-				return (int)ERRORCODE.ERR_WRONGPARAMS;
+				return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
 			//check to TCP/IP connection
 			if (LocalIP == null || RemoteIP == null)
@@ -900,7 +900,7 @@ namespace CNCNetLib
 					//Send Packet
 					stream.Write(_sendMessage, 0, _sendLength);
 
-					if (stream.Read(_sendMessage, 0, 4000) > ConstDefine.PACKET_HEADER_LEN)
+					if (stream.Read(_sendMessage, 0, 4000) > CommonClass.HEADER_SIZE)
 					{
 						_common.ParsePacket(_sendMessage, _RecvCmdMessage, ref _RecvCMDLength, _RecvData, ref _MachineID, ref _seq, ref _RecvDataLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -910,7 +910,7 @@ namespace CNCNetLib
 							// For "W_EQUIP_INFO" the alarm code starts at 25.
 							int idx = 13 + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
-								return (int)ERRORCODE.ERR_RECVDATA;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
 							_result = BitConverter.ToInt32(_sendMessage, idx);
 							idx += sizeof(Int32);	//Alarm Code
@@ -921,12 +921,12 @@ namespace CNCNetLib
 						}
 						else
 						{	//Machine에서 잘못된 CMD 데이타 리턴
-							_result = (int)ERRORCODE.ERR_RECVCMD;
+							_result = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					}
 					else
 					{	//Data receive TIMEOUT
-						_result = (int)ERRORCODE.ERR_RECVTIMEOUT;
+						_result = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 				}
 				else
@@ -951,7 +951,7 @@ namespace CNCNetLib
 
 			// Only slots 0 to 4 exist, the same range the write accepts.
 			if (EquipID >= 5)
-				return (int)ERRORCODE.ERR_WRONGPARAMS;
+				return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
 			//check to TCP/IP connection
 			if (LocalIP == null || RemoteIP == null)
@@ -995,7 +995,7 @@ namespace CNCNetLib
 					//Send Packet
 					stream.Write(_sendMessage, 0, _sendLength);
 
-					if (stream.Read(_sendMessage, 0, 4000) > ConstDefine.PACKET_HEADER_LEN)
+					if (stream.Read(_sendMessage, 0, 4000) > CommonClass.HEADER_SIZE)
 					{
 						_common.ParsePacket(_sendMessage, _RecvCmdMessage, ref _RecvCMDLength, _RecvData, ref _MachineID, ref _seq, ref _RecvDataLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1005,7 +1005,7 @@ namespace CNCNetLib
 							// For "C_EQUIP_INFO" the alarm code starts at 25.
 							int idx = 13 + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
-								return (int)ERRORCODE.ERR_RECVDATA;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
 							_result = BitConverter.ToInt32(_sendMessage, idx);
 							idx += sizeof(Int32);	//Alarm Code
@@ -1016,12 +1016,12 @@ namespace CNCNetLib
 						}
 						else
 						{	//Machine에서 잘못된 CMD 데이타 리턴
-							_result = (int)ERRORCODE.ERR_RECVCMD;
+							_result = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					}
 					else
 					{	//Data receive TIMEOUT
-						_result = (int)ERRORCODE.ERR_RECVTIMEOUT;
+						_result = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 				}
 				else
@@ -1047,7 +1047,7 @@ namespace CNCNetLib
 			// The accepted range is 1 to 60000 ms; 0 is rejected together with values over the
 			// limit, before any connection check.
 			if (SetValue == 0 || SetValue > 60000)	// 설정가능 TIME최대 60000ms
-				return (int)ERRORCODE.ERR_OVERPARAM;
+				return (int)APIReturnCode.API_RET_ParValue_Over;
 
 			//check to TCP/IP connection
 			if (LocalIP == null || RemoteIP == null)
@@ -1091,7 +1091,7 @@ namespace CNCNetLib
 					//Send Packet
 					stream.Write(_sendMessage, 0, _sendLength);
 
-					if (stream.Read(_sendMessage, 0, 4000) > ConstDefine.PACKET_HEADER_LEN)
+					if (stream.Read(_sendMessage, 0, 4000) > CommonClass.HEADER_SIZE)
 					{
 						_common.ParsePacket(_sendMessage, _RecvCmdMessage, ref _RecvCMDLength, _RecvData, ref _MachineID, ref _seq, ref _RecvDataLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1101,7 +1101,7 @@ namespace CNCNetLib
 							// For "W_SF_S" (6 bytes) the alarm code starts at 13 + 6 = 19.
 							int idx = 13 + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
-								return (int)ERRORCODE.ERR_RECVDATA;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
 							_result = BitConverter.ToInt32(_sendMessage, idx);
 							idx += sizeof(Int32);	//Alarm Code
@@ -1112,12 +1112,12 @@ namespace CNCNetLib
 						}
 						else
 						{	//Machine에서 잘못된 CMD 데이타 리턴
-							_result = (int)ERRORCODE.ERR_RECVCMD;
+							_result = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					}
 					else
 					{	//Data receive TIMEOUT
-						_result = (int)ERRORCODE.ERR_RECVTIMEOUT;
+						_result = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 				}
 				else
@@ -1142,7 +1142,7 @@ namespace CNCNetLib
 			int _result = 0;
 			// Same 1 to 60000 ms range as WRITE_S_setting.
 			if (SetValue == 0 || SetValue > 60000)	// 설정가능 TIME최대 60000ms
-				return (int)ERRORCODE.ERR_OVERPARAM;
+				return (int)APIReturnCode.API_RET_ParValue_Over;
 
 			//check to TCP/IP connection
 			if (LocalIP == null || RemoteIP == null)
@@ -1187,7 +1187,7 @@ namespace CNCNetLib
 					//Send Packet
 					stream.Write(_sendMessage, 0, _sendLength);
 
-					if (stream.Read(_sendMessage, 0, 4000) > ConstDefine.PACKET_HEADER_LEN)
+					if (stream.Read(_sendMessage, 0, 4000) > CommonClass.HEADER_SIZE)
 					{
 						_common.ParsePacket(_sendMessage, _RecvCmdMessage, ref _RecvCMDLength, _RecvData, ref _MachineID, ref _seq, ref _RecvDataLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1197,7 +1197,7 @@ namespace CNCNetLib
 							// For "W_SF_F" the alarm code starts at 19.
 							int idx = 13 + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
-								return (int)ERRORCODE.ERR_RECVDATA;
+								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
 							_result = BitConverter.ToInt32(_sendMessage, idx);
 							idx += sizeof(Int32);	//Alarm Code
@@ -1208,12 +1208,12 @@ namespace CNCNetLib
 						}
 						else
 						{	//Machine에서 잘못된 CMD 데이타 리턴
-							_result = (int)ERRORCODE.ERR_RECVCMD;
+							_result = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
 						}
 					}
 					else
 					{	//Data receive TIMEOUT
-						_result = (int)ERRORCODE.ERR_RECVTIMEOUT;
+						_result = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
 					}
 				}
 				else

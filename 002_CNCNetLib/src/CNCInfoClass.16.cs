@@ -13,11 +13,11 @@ namespace CNCNetLib
         /// Sends up to 14 MDI lines to the controller in two phases. First a header packet
         /// announces the total size and waits for ACK. Then the data goes in chunks of at most
         /// MDIDataSec bytes, and each chunk needs an ACK before the next. Returns a controller code
-        /// or an ErrorCodeType value.
+        /// or an APIReturnCode value.
         /// </summary>
         public int WRITE_MDI_Load(ushort Cursor, string[] MDIBuffer)
         {
-            int rtn = (int)ErrorCodeType.SUCCESS;
+            int rtn = (int)APIReturnCode.API_RET_SUCCESS;
             bool sendFinish = true;
 
             // 10 KB is enough for the largest payload. A 4-byte cursor plus 14 slots of 256 bytes
@@ -31,11 +31,11 @@ namespace CNCNetLib
 
             //1.檢查緩衝區
             if (Cursor >= 14 || MDIBuffer == null)
-                return (int)ErrorCodeType.WRITE_MDI_LOAD_PRARM_ERR;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             // Both limits match the 14 fixed 256-byte line slots the payload holds, so the cursor
             // must fall in 0..13.
             if (MDIBuffer.Length > 14)
-                return (int)ErrorCodeType.WRITE_MDI_LOAD_PRARM_ERR; 
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR; 
 
             // The buffer is zeroed so unused and null slots, and the bytes after a short line, go
             // out as zeros and read back as empty text.
@@ -67,14 +67,14 @@ namespace CNCNetLib
             }
 
             if (!sendFinish)
-                return (int)ErrorCodeType.WRITE_MDI_LOAD_PRARM_ERR;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             //檢查封包大小
             sentSize = TotalSize;
 
             //2.檢查local IP和FANUC IP是否為空
             if (LocalIP == null || RemoteIP == null)
-                return (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 
             // The IP check above returns before the semaphore is taken, so those early returns
             // need no Release.
@@ -197,13 +197,13 @@ namespace CNCNetLib
                                     }
                                     else
                                     {
-                                        rtn = (int)ErrorCodeType.REPLY_DATA_ERR;
+                                        rtn = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    rtn = (int)ErrorCodeType.SOCKET_TIMEOUT; //傳送資料逾時
+                                    rtn = (int)APIReturnCode.API_RET_NETWORK_TRANSFER; //傳送資料逾時
                                     break;
                                 }
                             }
@@ -214,22 +214,22 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            rtn = (int)ErrorCodeType.REPLY_DATA_ERR;
+                            rtn = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        rtn = (int)ErrorCodeType.SOCKET_TIMEOUT; //傳送資料逾時
+                        rtn = (int)APIReturnCode.API_RET_NETWORK_TRANSFER; //傳送資料逾時
                     }
                 }
                 else
                 {
-                    rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                    rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -247,7 +247,7 @@ namespace CNCNetLib
         /// </summary>
         public int READ_MDI_code(out UInt32 LineNo, out string[] strCode)
         {
-            int rtn = (int)ErrorCodeType.SUCCESS;
+            int rtn = (int)APIReturnCode.API_RET_SUCCESS;
             byte[] DataSection = null;
             byte[] DataBuf = null;
             bool recvAllData = false;
@@ -261,7 +261,7 @@ namespace CNCNetLib
 
             //1.檢查local IP和FANUC IP是否為空
             if (LocalIP == null || RemoteIP == null)
-                return (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 
             DataBuf = new byte[nBufSize];
 
@@ -379,7 +379,7 @@ namespace CNCNetLib
                                         }
                                         else
                                         {
-                                            rtn = (int)ErrorCodeType.REPLY_DATA_ERR;
+                                            rtn = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                             break;
                                         }
 
@@ -389,7 +389,7 @@ namespace CNCNetLib
                                 {
                                     // In this loop a short read is reported as NETWORK_PARAM_FAIL,
                                     // not SOCKET_TIMEOUT as after the first request.
-                                    rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                                    rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                                     break;
                                 }
 
@@ -409,21 +409,21 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            rtn = (int)ErrorCodeType.REPLY_DATA_ERR;
+                            rtn = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        rtn = (int)ErrorCodeType.SOCKET_TIMEOUT; //傳送資料逾時
+                        rtn = (int)APIReturnCode.API_RET_NETWORK_TRANSFER; //傳送資料逾時
                     }
 
                     //6.提取MDI資料
-                    if (rtn == (int)ErrorCodeType.SUCCESS)
+                    if (rtn == (int)APIReturnCode.API_RET_SUCCESS)
                     {
                         // This return happens inside the try, so the finally still releases the
                         // semaphore.
                         if (LastCnt == 0)
-                            return (int)ErrorCodeType.UNKNOW_ERROR; //-23未定義錯誤
+                            return (int)APIReturnCode.API_RET_RETURN_NULL; //-23未定義錯誤
 
                         //---------解壓縮資料---------***
                         clsCmd.DecompressData(DataSection, out DataBuf);
@@ -450,14 +450,14 @@ namespace CNCNetLib
                 }
                 else
                 {
-                    rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                    rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
 
 
             }
             catch
             {
-                rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -474,15 +474,15 @@ namespace CNCNetLib
         /// </summary>
         public int CLEAR_MDI()
         {
-            int rtn = (int)ErrorCodeType.SUCCESS;
+            int rtn = (int)APIReturnCode.API_RET_SUCCESS;
 
             //1.檢查local IP和FANUC IP是否為空
             if (LocalIP == null || RemoteIP == null)
-                return (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 
             rtn = this.CheckPermOnWorking();
 
-            if (rtn != (int)ErrorCodeType.SUCCESS)
+            if (rtn != (int)APIReturnCode.API_RET_SUCCESS)
                 return rtn;
 
             CommonClass clsCmd = new CommonClass();
@@ -535,7 +535,7 @@ namespace CNCNetLib
                             // bytes there are the controller's result.
                             int offset = 13 + strCMD.Length;
                             // A matching reply with no data section returns -999, which is outside
-                            // the ErrorCodeType values used here. The finally still releases the
+                            // the APIReturnCode values used here. The finally still releases the
                             // semaphore.
                             if (RcvDataSecLen == 0)
                                 return -999;
@@ -548,23 +548,23 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            rtn = (int)ErrorCodeType.REPLY_DATA_ERR;
+                            rtn = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
 
                     }
                     else
                     {
-                        rtn = (int)ErrorCodeType.SOCKET_TIMEOUT; //傳送資料逾時
+                        rtn = (int)APIReturnCode.API_RET_NETWORK_TRANSFER; //傳送資料逾時
                     }
                 }
                 else
                 {
-                    rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                    rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -581,12 +581,12 @@ namespace CNCNetLib
         {
             LoadStatus = false;
 
-            int rtn = (int)ErrorCodeType.SUCCESS;
+            int rtn = (int)APIReturnCode.API_RET_SUCCESS;
 
 
             //1.檢查local IP和FANUC IP是否為空
             if (LocalIP == null || RemoteIP == null)
-                return (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 
             CommonClass clsCmd = new CommonClass();
 
@@ -648,22 +648,22 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            rtn = (int)ErrorCodeType.REPLY_DATA_ERR;
+                            rtn = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        rtn = (int)ErrorCodeType.SOCKET_TIMEOUT; //傳送資料逾時
+                        rtn = (int)APIReturnCode.API_RET_NETWORK_TRANSFER; //傳送資料逾時
                     }
                 }
                 else
                 {
-                    rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                    rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -681,11 +681,11 @@ namespace CNCNetLib
             LayerIndex = -1;
             FileName = string.Empty;
 
-            int rtn = (int)ErrorCodeType.SUCCESS;
+            int rtn = (int)APIReturnCode.API_RET_SUCCESS;
 
             //1.檢查local IP和FANUC IP是否為空
             if (LocalIP == null || RemoteIP == null)
-                return (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 
             CommonClass clsCmd = new CommonClass();
 
@@ -750,22 +750,22 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            rtn = (int)ErrorCodeType.REPLY_DATA_ERR;
+                            rtn = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        rtn = (int)ErrorCodeType.SOCKET_TIMEOUT; //傳送資料逾時
+                        rtn = (int)APIReturnCode.API_RET_NETWORK_TRANSFER; //傳送資料逾時
                     }
                 }
                 else
                 {
-                    rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                    rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -782,11 +782,11 @@ namespace CNCNetLib
         /// </summary>
         public int READ_Gain_Para(Int16 Mode, out int[] Para)
         {
-            int rtn = (int)ErrorCodeType.SUCCESS;
+            int rtn = (int)APIReturnCode.API_RET_SUCCESS;
             Para = null;
 
             if (LocalIP == null || RemoteIP == null)
-                return (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 
             CommonClass clsCmd = new CommonClass();
 
@@ -841,7 +841,7 @@ namespace CNCNetLib
                             rtn = BitConverter.ToInt32(SendBuf, offset);
                             offset += sizeof(Int32);
 
-                            if (rtn == (int)ErrorCodeType.SUCCESS)
+                            if (rtn == (int)APIReturnCode.API_RET_SUCCESS)
                             {
                                 // The number of values read equals the number of ServoGainPara
                                 // names. Adding or removing an enum member changes how many ints
@@ -861,23 +861,23 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            rtn = (int)ErrorCodeType.REPLY_DATA_ERR;
+                            rtn = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
 
                     }
                     else
                     {
-                        rtn = (int)ErrorCodeType.SOCKET_TIMEOUT; //傳送資料逾時
+                        rtn = (int)APIReturnCode.API_RET_NETWORK_TRANSFER; //傳送資料逾時
                     }
                 }
                 else
                 {
-                    rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                    rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -892,10 +892,10 @@ namespace CNCNetLib
         /// </summary>
         public int WRITE_Gain_Para(UInt16 Mode, int[] Para)
         {
-            int rtn = (int)ErrorCodeType.SUCCESS;
+            int rtn = (int)APIReturnCode.API_RET_SUCCESS;
 
             if (LocalIP == null || RemoteIP == null)
-                return (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 
             CommonClass clsCmd = new CommonClass();
 
@@ -960,22 +960,22 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            rtn = (int)ErrorCodeType.REPLY_DATA_ERR;
+                            rtn = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        rtn = (int)ErrorCodeType.SOCKET_TIMEOUT; //傳送資料逾時
+                        rtn = (int)APIReturnCode.API_RET_NETWORK_TRANSFER; //傳送資料逾時
                     }
                 }
                 else
                 {
-                    rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                    rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -990,15 +990,15 @@ namespace CNCNetLib
         /// </summary>
         public int READ_ComputeGain_Para(ref int[] Para)
         {
-            int rtn = (int)ErrorCodeType.SUCCESS;
+            int rtn = (int)APIReturnCode.API_RET_SUCCESS;
 
             //1.判斷輸出入陣列大小
             if (Para.Length != Enum.GetNames(typeof(ServoGainPara)).Length)
-                return (int)ErrorCodeType.WRITE_MDI_LOAD_PRARM_ERR;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             //2.檢查local IP和FANUC IP是否為空
             if (LocalIP == null || RemoteIP == null)
-                return (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 
             CommonClass clsCmd = new CommonClass();
 
@@ -1055,7 +1055,7 @@ namespace CNCNetLib
 
                             // Para is overwritten only when the controller result is SUCCESS.
                             // Otherwise the caller keeps its input values.
-                            if (rtn == (int)ErrorCodeType.SUCCESS)
+                            if (rtn == (int)APIReturnCode.API_RET_SUCCESS)
                             {
 
                                 for (int i = 0; i < Para.Length; i++)
@@ -1071,23 +1071,23 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            rtn = (int)ErrorCodeType.REPLY_DATA_ERR;
+                            rtn = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
 
                     }
                     else
                     {
-                        rtn = (int)ErrorCodeType.SOCKET_TIMEOUT; //傳送資料逾時
+                        rtn = (int)APIReturnCode.API_RET_NETWORK_TRANSFER; //傳送資料逾時
                     }
                 }
                 else
                 {
-                    rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                    rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -1102,10 +1102,10 @@ namespace CNCNetLib
         /// </summary>
         public int WRITE_Gain_Position(Int16 Index, ref double Position)
         {
-            int rtn = (int)ErrorCodeType.SUCCESS;
+            int rtn = (int)APIReturnCode.API_RET_SUCCESS;
 
             if (LocalIP == null || RemoteIP == null)
-                return (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 
             CommonClass clsCmd = new CommonClass();
 
@@ -1160,7 +1160,7 @@ namespace CNCNetLib
                                 return -999;
                             rtn = BitConverter.ToInt32(SendBuf, offset);
                             offset += sizeof(Int32);
-                            if (rtn == (int)ErrorCodeType.SUCCESS)
+                            if (rtn == (int)APIReturnCode.API_RET_SUCCESS)
                             {
                                 Position = BitConverter.ToDouble(SendBuf, offset);
                                 offset += sizeof(Int64);
@@ -1172,23 +1172,23 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            rtn = (int)ErrorCodeType.REPLY_DATA_ERR;
+                            rtn = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
 
                     }
                     else
                     {
-                        rtn = (int)ErrorCodeType.SOCKET_TIMEOUT; //傳送資料逾時
+                        rtn = (int)APIReturnCode.API_RET_NETWORK_TRANSFER; //傳送資料逾時
                     }
                 }
                 else
                 {
-                    rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                    rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -1202,10 +1202,10 @@ namespace CNCNetLib
         /// </summary>
         public int WRITE_Gain_JOG(bool Direction, bool ActiveType)
         {
-            int rtn = (int)ErrorCodeType.SUCCESS;
+            int rtn = (int)APIReturnCode.API_RET_SUCCESS;
 
             if (LocalIP == null || RemoteIP == null)
-                return (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 
             CommonClass clsCmd = new CommonClass();
 
@@ -1268,23 +1268,23 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            rtn = (int)ErrorCodeType.REPLY_DATA_ERR;
+                            rtn = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
 
                     }
                     else
                     {
-                        rtn = (int)ErrorCodeType.SOCKET_TIMEOUT; //傳送資料逾時
+                        rtn = (int)APIReturnCode.API_RET_NETWORK_TRANSFER; //傳送資料逾時
                     }
                 }
                 else
                 {
-                    rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                    rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                rtn = (int)ErrorCodeType.NETWORK_PARAM_FAIL;
+                rtn = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {

@@ -84,7 +84,7 @@ namespace CNCNetLib
                             // This return leaves through the finally block, so the semaphore is
                             // still released.
                             if (uiRspLen == 0)
-                                return (int)EM_CNC_ERR.CNCERR_API_PACKET_ERROR;
+                                return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
                             //取得函式返回值
                             iRet = (int)BitConverter.ToInt32(iReqPacket, PktIdx);
@@ -108,11 +108,11 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            iRet = (int)EM_CNC_ERR.CNCERR_NETWORK_COMMAND_ERROR;
+                            iRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
-                        iRet = (int)EM_CNC_ERR.CNCERR_TIMEOUT;
+                        iRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                 }
                 else
                     iRet = -1;
@@ -190,7 +190,7 @@ namespace CNCNetLib
                             int PktIdx = 13 + strCmd.Length;
 
                             if (uiRspLen == 0)
-                                return (int)EM_CNC_ERR.CNCERR_API_PACKET_ERROR;
+                                return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
                             //取得函式返回值
                             iRet = (int)BitConverter.ToInt32(iReqPacket, PktIdx);
@@ -202,11 +202,11 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            iRet = (int)EM_CNC_ERR.CNCERR_NETWORK_COMMAND_ERROR;
+                            iRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
-                        iRet = (int)EM_CNC_ERR.CNCERR_TIMEOUT;
+                        iRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                 }
                 else
                     iRet = -1;
@@ -274,7 +274,7 @@ namespace CNCNetLib
                             int PktIdx = 13 + strCmd.Length;
 
                             if (uiRspLen == 0)
-                                return (int)EM_CNC_ERR.CNCERR_API_PACKET_ERROR;
+                                return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
                             //取得函式返回值
                             iRet = (int)BitConverter.ToInt32(iReqPacket, PktIdx);
@@ -286,11 +286,11 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            iRet = (int)EM_CNC_ERR.CNCERR_NETWORK_COMMAND_ERROR;
+                            iRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
-                        iRet = (int)EM_CNC_ERR.CNCERR_TIMEOUT;
+                        iRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                 }
                 else
                     iRet = -1;
@@ -357,7 +357,7 @@ namespace CNCNetLib
                             int PktIdx = 13 + strCmd.Length;
 
                             if (uiRspLen == 0)
-                                return (int)EM_CNC_ERR.CNCERR_API_PACKET_ERROR;
+                                return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
                             //取得函式返回值
                             iRet = (int)BitConverter.ToInt32(iReqPacket, PktIdx);
@@ -369,11 +369,11 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            iRet = (int)EM_CNC_ERR.CNCERR_NETWORK_COMMAND_ERROR;
+                            iRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
-                        iRet = (int)EM_CNC_ERR.CNCERR_TIMEOUT;
+                        iRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                 }
                 else
                     iRet = -1;
@@ -439,7 +439,7 @@ namespace CNCNetLib
                             int PktIdx = 13 + strCmd.Length;
 
                             if (uiRspLen == 0)
-                                return (int)EM_CNC_ERR.CNCERR_API_PACKET_ERROR;
+                                return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
                             //取得函式返回值
                             iRet = (int)BitConverter.ToInt32(iReqPacket, PktIdx);
@@ -451,11 +451,11 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            iRet = (int)EM_CNC_ERR.CNCERR_NETWORK_COMMAND_ERROR;
+                            iRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
-                        iRet = (int)EM_CNC_ERR.CNCERR_TIMEOUT;
+                        iRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                 }
                 else
                     iRet = -1;
@@ -523,7 +523,7 @@ namespace CNCNetLib
                             int PktIdx = 13 + strCmd.Length;
 
                             if (uiRspLen == 0)
-                                return (int)EM_CNC_ERR.CNCERR_API_PACKET_ERROR;
+                                return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
                             //取得函式返回值
                             iRet = (int)BitConverter.ToInt32(iReqPacket, PktIdx);
@@ -544,11 +544,11 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            iRet = (int)EM_CNC_ERR.CNCERR_NETWORK_COMMAND_ERROR;
+                            iRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
-                        iRet = (int)EM_CNC_ERR.CNCERR_TIMEOUT;
+                        iRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                 }
                 else
                     iRet = -1;
@@ -585,7 +585,7 @@ namespace CNCNetLib
 
             iRet = CheckIPSetting();
 
-            if (iRet == (int)EM_CNC_ERR.CNCERR_NO_ERR)
+            if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
             {
                 try
                 {
@@ -596,7 +596,7 @@ namespace CNCNetLib
                     iRet = NormalCommand(ref CMDSemaphore, strCmd,
                                        bRspPoint, (UInt16)uiRspLen,
                                        out bReqPoint, out uiReqLen);
-                    if (iRet == (int)EM_CNC_ERR.CNCERR_NO_ERR)
+                    if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                     {
                         // On a non-zero controller code the status value is still read from the
                         // bytes that follow it, so homeStatus may hold data even when the call
@@ -638,7 +638,7 @@ namespace CNCNetLib
 
             iRet = CheckIPSetting();
 
-            if (iRet == (int)EM_CNC_ERR.CNCERR_NO_ERR)
+            if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
             {
                 try
                 {
@@ -647,7 +647,7 @@ namespace CNCNetLib
                     iRet = NormalCommand(ref CMDSemaphore, strCmd,
                                        bRspPoint, (UInt16)uiRspLen,
                                        out bReqPoint, out uiReqLen);
-                    if (iRet == (int)EM_CNC_ERR.CNCERR_NO_ERR)
+                    if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                     {
                         // As above, the controller code replaces iRet and encodingType is read
                         // whether or not that code is 0.
@@ -732,7 +732,7 @@ namespace CNCNetLib
 
             iRet = CheckIPSetting();
 
-            if (iRet == (int)EM_CNC_ERR.CNCERR_NO_ERR)
+            if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
             {
                 try
                 {
@@ -741,7 +741,7 @@ namespace CNCNetLib
                     iRet = NormalCommand(ref CMDSemaphore, strCmd,
                                        bRspPoint, (UInt16)uiRspLen,
                                        out bReqPoint, out uiReqLen);
-                    if (iRet == (int)EM_CNC_ERR.CNCERR_NO_ERR)
+                    if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                     {
                         iRet = (int)BitConverter.ToInt32(bReqPoint, PktIdx);
                         PktIdx += sizeof(Int32);
@@ -791,11 +791,11 @@ namespace CNCNetLib
                 memValue = new UInt16[length];
             }
             else
-                return (int)EM_CNC_ERR.CNCERR_API_OUT_OF_RANGE;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             iRet = CheckIPSetting();
 
-            if (iRet == (int)EM_CNC_ERR.CNCERR_NO_ERR)
+            if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
             {
                 try
                 {
@@ -820,7 +820,7 @@ namespace CNCNetLib
                     iRet = NormalCommand(ref CMDSemaphore, strCmd,
                                        bRspPoint, (UInt16)uiRspLen,
                                        out bReqPoint, out uiReqLen);
-                    if (iRet == (int)EM_CNC_ERR.CNCERR_NO_ERR)
+                    if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                     {
                         PktIdx = 0;
                         iRet = (int)BitConverter.ToInt32(bReqPoint, PktIdx);
@@ -869,11 +869,11 @@ namespace CNCNetLib
                && (memValue.Length == length))
             { }
             else
-                return (int)EM_CNC_ERR.CNCERR_API_OUT_OF_RANGE;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             iRet = CheckIPSetting();
 
-            if (iRet == (int)EM_CNC_ERR.CNCERR_NO_ERR)
+            if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
             {
                 try
                 {
@@ -900,7 +900,7 @@ namespace CNCNetLib
                     iRet = NormalCommand(ref CMDSemaphore, strCmd,
                                        bRspPoint, (UInt16)uiRspLen,
                                        out bReqPoint, out uiReqLen);
-                    if (iRet == (int)EM_CNC_ERR.CNCERR_NO_ERR)
+                    if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                     {
                         PktIdx = 0;
                         iRet = (int)BitConverter.ToInt32(bReqPoint, PktIdx);
@@ -928,7 +928,7 @@ namespace CNCNetLib
                                        out byte[] BarcodeValue
             )
         {
-            int Ret = (int)EM_CNC_ERR.CNCERR_NO_ERR;
+            int Ret = (int)APIReturnCode.API_RET_SUCCESS;
             string strCmd = "R_SP_INTERMEM";
             // Type 2 selects the barcode area through the same R_SP_INTERMEM command used for PLC
             // memory.
@@ -948,11 +948,11 @@ namespace CNCNetLib
                 )
                 BarcodeValue = new byte[length];
             else
-                return (int)EM_CNC_ERR.CNCERR_API_OUT_OF_RANGE;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             Ret = CheckIPSetting();
 
-            if (Ret == (int)EM_CNC_ERR.CNCERR_NO_ERR)
+            if (Ret == (int)APIReturnCode.API_RET_SUCCESS)
             {
                 try
                 {
@@ -975,7 +975,7 @@ namespace CNCNetLib
                                        bRspPoint, (UInt16)uiRspLen,
                                        out bReqPoint, out uiReqLen);
 
-                    if (Ret == (int)EM_CNC_ERR.CNCERR_NO_ERR)
+                    if (Ret == (int)APIReturnCode.API_RET_SUCCESS)
                     {
                         PktIdx = 0;
                         Ret = (int)BitConverter.ToInt32(bReqPoint, PktIdx);
@@ -1006,7 +1006,7 @@ namespace CNCNetLib
                                         byte[] memValue
             )
         {
-            int Ret = (int)EM_CNC_ERR.CNCERR_NO_ERR;
+            int Ret = (int)APIReturnCode.API_RET_SUCCESS;
             string strCmd = "W_SP_INTERMEM";
             UInt16 memType = 2;     //固定對2(InterMem)進行回送
             UInt16 uiRspLen = 0;
@@ -1024,11 +1024,11 @@ namespace CNCNetLib
                    && memValue.Length == length)
             { }
             else
-                return (int)EM_CNC_ERR.CNCERR_API_OUT_OF_RANGE;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             Ret = CheckIPSetting();
 
-            if (Ret == (int)EM_CNC_ERR.CNCERR_NO_ERR)
+            if (Ret == (int)APIReturnCode.API_RET_SUCCESS)
             {
                 try
                 {
@@ -1054,7 +1054,7 @@ namespace CNCNetLib
                     Ret = NormalCommand(ref CMDSemaphore, strCmd,
                                        bRspPoint, (UInt16)uiRspLen,
                                        out bReqPoint, out uiReqLen);
-                    if (Ret == (int)EM_CNC_ERR.CNCERR_NO_ERR)
+                    if (Ret == (int)APIReturnCode.API_RET_SUCCESS)
                     {
                         PktIdx = 0;
                         Ret = (int)BitConverter.ToInt32(bReqPoint, PktIdx);
@@ -1081,7 +1081,7 @@ namespace CNCNetLib
         public int SplitFile(string SpliteFile, string CreateDirPath, out UInt16 SpliteFileCount, char CheckChar = '_')
         {
 
-            int iRet = (int)EM_CNC_ERR.CNCERR_NO_ERR;
+            int iRet = (int)APIReturnCode.API_RET_SUCCESS;
 
             string sSplitFile = SpliteFile;
             string sCreateDirPath = CreateDirPath;
@@ -1293,13 +1293,13 @@ namespace CNCNetLib
                             int PktIdx = 13 + strCmd.Length;
 
                             if (uiRspLen == 0)
-                                return (int)EM_CNC_ERR.CNCERR_API_PACKET_ERROR;
+                                return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
                             //取得函式返回值
                             iRet = (int)BitConverter.ToInt32(iReqPacket, PktIdx);
                             PktIdx += sizeof(Int32);
 
-                            if (iRet == (int)EM_CNC_ERR.CNCERR_NO_ERR)
+                            if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                             {
                                 //计数器
                                 BufCnt = (int)BitConverter.ToInt32(iReqPacket, PktIdx);
@@ -1382,11 +1382,11 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            iRet = (int)EM_CNC_ERR.CNCERR_NETWORK_COMMAND_ERROR;
+                            iRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
-                        iRet = (int)EM_CNC_ERR.CNCERR_TIMEOUT;
+                        iRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                 }
                 else
                     iRet = -1;

@@ -74,26 +74,26 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            nRet = (int)ERR_CODE_STATUS.STRING_CHK_ERROR;
+                            nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        nRet = (int)ERR_CODE_STATUS.NOT_TIME_OUT;
+                        nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    nRet = (int)ERR_CODE_STATUS.NOT_CONNECTED;
+                    nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch (IndexOutOfRangeException)
             {
-                nRet = (int)ERR_CODE_STATUS.INDEX_ERROR;
+                nRet = (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             }
             catch
             {
-                nRet = (int)ERR_CODE_STATUS.NOT_CONNECTTED;
+                nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -112,8 +112,8 @@ namespace CNCNetLib
         /// </summary>
         private int CheckIPSetting()
         {
-            if ((LocalIP == null) || (RemoteIP == null))  return (int)ERR_CODE_STATUS.NOT_SET_IPADDRESS;
-            else return (int)ERR_CODE_STATUS.CNC_NOERROR; 
+            if ((LocalIP == null) || (RemoteIP == null))  return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
+            else return (int)APIReturnCode.API_RET_SUCCESS; 
         }
         /// <summary>
         /// Returns the position of InputValue within the enum's declared values, not the value
@@ -125,7 +125,7 @@ namespace CNCNetLib
             int index = 0;
             bool bCheck = false;
 
-            if (!EnumType.IsEnum) return (int)ERR_CODE_STATUS.INVALID_DATA_TYPE;
+            if (!EnumType.IsEnum) return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             // The int loop variable assumes the enum's underlying type converts to int. Values of
             // another underlying type cause a cast failure.
@@ -140,7 +140,7 @@ namespace CNCNetLib
                 index++;
             }
 
-            if (!bCheck) index = (int)ERR_CODE_STATUS.INVALID_DATA_VALUE;
+            if (!bCheck) index = (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             return index;
         }
@@ -203,7 +203,7 @@ namespace CNCNetLib
                             // stays null.
                             if (m_sequenceNumber == 0) 
                             {
-                                nRet = (int)ERR_CODE_STATUS.TIME_OUT; 
+                                nRet = (int)APIReturnCode.API_RET_UNKNOWN_ERR; 
                                 return nRet;
                             }
                             // The reply's sequence-number field is used as its data length, so the
@@ -218,23 +218,23 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            nRet = (int)ERR_CODE_STATUS.STRING_CHK_ERROR;
+                            nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                         #endregion
                     }
                     else
                     {
-                        nRet = (int)ERR_CODE_STATUS.NOT_TIME_OUT;
+                        nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    nRet = (int)ERR_CODE_STATUS.NOT_CONNECTED;
+                    nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                nRet = (int)ERR_CODE_STATUS.NOT_CONNECTTED;
+                nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -296,22 +296,22 @@ namespace CNCNetLib
                     {
                         m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalLengthReceiveData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 
-                        return (int)ERR_CODE_STATUS.CNC_NOERROR;
+                        return (int)APIReturnCode.API_RET_SUCCESS;
 
                     }
                     else
                     {
-                        nRet = (int)ERR_CODE_STATUS.NOT_TIME_OUT;
+                        nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    nRet = (int)ERR_CODE_STATUS.NOT_CONNECTED;
+                    nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                nRet = (int)ERR_CODE_STATUS.NOT_CONNECTTED;
+                nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -331,7 +331,7 @@ namespace CNCNetLib
         /// </summary>
         private int ReadCNCStatus()
         {
-            int nRet = (int)ERR_CODE_STATUS.CNC_NOERROR;
+            int nRet = (int)APIReturnCode.API_RET_SUCCESS;
             ushort nLength = 0;
             byte[] inputData = new byte[4096];
 
@@ -339,7 +339,7 @@ namespace CNCNetLib
             byte[] outputData = new byte[4096];
             nRet = CheckIPSetting();
 
-            if (nRet == (int)ERR_CODE_STATUS.CNC_NOERROR)
+            if (nRet == (int)APIReturnCode.API_RET_SUCCESS)
             {
                 try
                 {
@@ -351,7 +351,7 @@ namespace CNCNetLib
                 }
                 catch
                 {
-                    nRet = (int)ERR_CODE_STATUS.NOT_CONNECTTED;
+                    nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
 
@@ -376,16 +376,16 @@ namespace CNCNetLib
             int nSequenceLength = 3000;
             FileStream fs = null;
 
-            if ((LocalIP == null) || (RemoteIP == null)) return (int)ERR_CODE_STATUS.NOT_SET_IPADDRESS;
+            if ((LocalIP == null) || (RemoteIP == null)) return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             bool bRunning;
             bool bAlarm;
             // This status check happens before CMDSemaphore is taken, because READ_CNCFlag may
             // take the same semaphore itself. Uploads are refused while the machine is running.
             nRet = this.READ_CNCFlag(out bRunning, out bAlarm);
 
-            if (nRet == (int)ERR_CODE_STATUS.CNC_NOERROR)
+            if (nRet == (int)APIReturnCode.API_RET_SUCCESS)
             {
-                if (bRunning) return (int)ERR_CODE_STATUS.RUNNING_NOT_UPLOAD_FILE;
+                if (bRunning) return (int)APIReturnCode.API_RET_WORKING;
             }
             else
             {
@@ -404,7 +404,7 @@ namespace CNCNetLib
 
                 if (!fi.Exists)
                 {
-                    return (int)ERR_CODE_STATUS.FILE_IS_NOT_EXIST;
+                    return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
                 }
 
                 long nFileLength = fi.Length;
@@ -413,7 +413,7 @@ namespace CNCNetLib
                 // below needs at least one byte, or tmpFileLength would never move off 0.
                 if (nFileLength == 0)
                 {
-                    return (int)ERR_CODE_STATUS.INDEX_ERROR;
+                    return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
                 }
 
                 fs = new FileStream(strFileName, FileMode.Open, FileAccess.Read);
@@ -520,13 +520,13 @@ namespace CNCNetLib
                                     }
                                     else
                                     {
-                                        nRet = (int)ERR_CODE_STATUS.STRING_CHK_ERROR;
+                                        nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    nRet = (int)ERR_CODE_STATUS.NOT_TIME_OUT;
+                                    nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                     break;
                                 }
                             }
@@ -570,22 +570,22 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            nRet = (int)ERR_CODE_STATUS.STRING_CHK_ERROR;
+                            nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        nRet = (int)ERR_CODE_STATUS.NOT_TIME_OUT;
+                        nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    return (int)ERR_CODE_STATUS.NOT_CONNECTED;
+                    return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                return (int)ERR_CODE_STATUS.NOT_CONNECTTED;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -612,7 +612,7 @@ namespace CNCNetLib
             bool bEOF = false;
             FileStream fs = null;
 
-            if ((LocalIP == null) || (RemoteIP == null)) return (int)ERR_CODE_STATUS.NOT_SET_IPADDRESS;
+            if ((LocalIP == null) || (RemoteIP == null)) return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 
             CommonClass m_common = new CommonClass();
 
@@ -716,12 +716,12 @@ namespace CNCNetLib
                                     }
                                     else
                                     {
-                                        nRet = (int)ERR_CODE_STATUS.STRING_CHK_ERROR;
+                                        nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                     }
                                 }
                                 else 
                                 {
-                                    nRet = (int)ERR_CODE_STATUS.NOT_TIME_OUT;
+                                    nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                     break;
                                 }
                             }
@@ -736,18 +736,18 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            nRet = (int)ERR_CODE_STATUS.STRING_CHK_ERROR;
+                            nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                 }
                 else
                 {
-                    return (int)ERR_CODE_STATUS.NOT_CONNECTED;
+                    return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                nRet = (int)ERR_CODE_STATUS.NOT_CONNECTTED;
+                nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -773,16 +773,16 @@ namespace CNCNetLib
             int nSequenceLength = 3000;
             FileStream fs = null;
 
-            if ((LocalIP == null) || (RemoteIP == null)) return (int)ERR_CODE_STATUS.NOT_SET_IPADDRESS;
+            if ((LocalIP == null) || (RemoteIP == null)) return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 
             bool bRunning;
             bool bAlarm;
 
             nRet = this.READ_CNCFlag(out bRunning, out bAlarm);
 
-            if (nRet == (int)ERR_CODE_STATUS.CNC_NOERROR)
+            if (nRet == (int)APIReturnCode.API_RET_SUCCESS)
             {
-                if (bRunning) return (int)ERR_CODE_STATUS.RUNNING_NOT_UPLOAD_FILE;
+                if (bRunning) return (int)APIReturnCode.API_RET_WORKING;
             }
             else 
             {
@@ -799,7 +799,7 @@ namespace CNCNetLib
 
                 if (!fi.Exists)
                 {
-                    return (int)ERR_CODE_STATUS.FILE_IS_NOT_EXIST;
+                    return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
                 }
 
                 fs = new FileStream(strFileName, FileMode.Open, FileAccess.Read);
@@ -888,13 +888,13 @@ namespace CNCNetLib
                                     }
                                     else
                                     {
-                                        nRet = (int)ERR_CODE_STATUS.STRING_CHK_ERROR;
+                                        nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    nRet = (int)ERR_CODE_STATUS.NOT_TIME_OUT;
+                                    nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                     break;
                                 }
 
@@ -903,7 +903,7 @@ namespace CNCNetLib
                                 // running.
                                 if (m_bRunning)
                                 {
-                                    nRet = (int)ERR_CODE_STATUS.RUNNING_NOT_UPLOAD_FILE;
+                                    nRet = (int)APIReturnCode.API_RET_WORKING;
                                     break;
                                 }
                             }
@@ -931,22 +931,22 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            nRet = (int)ERR_CODE_STATUS.STRING_CHK_ERROR;
+                            nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        nRet = (int)ERR_CODE_STATUS.NOT_TIME_OUT;
+                        nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    nRet = (int)ERR_CODE_STATUS.NOT_CONNECTED;
+                    nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                nRet = (int)ERR_CODE_STATUS.NOT_CONNECTTED;
+                nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -972,7 +972,7 @@ namespace CNCNetLib
             bool bEOF = false;
             FileStream fs = null;
 
-            if ((LocalIP == null) || (RemoteIP == null)) return (int)ERR_CODE_STATUS.NOT_SET_IPADDRESS;
+            if ((LocalIP == null) || (RemoteIP == null)) return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 
             CommonClass m_common = new CommonClass();
 
@@ -1062,7 +1062,7 @@ namespace CNCNetLib
                                     }
                                     else
                                     {
-                                        nRet = (int)ERR_CODE_STATUS.STRING_CHK_ERROR;
+                                        nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
@@ -1085,22 +1085,22 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            nRet = (int)ERR_CODE_STATUS.STRING_CHK_ERROR;
+                            nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        nRet = (int)ERR_CODE_STATUS.NOT_TIME_OUT;
+                        nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    nRet = (int)ERR_CODE_STATUS.NOT_CONNECTED;
+                    nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                nRet = (int)ERR_CODE_STATUS.NOT_CONNECTTED;
+                nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -1126,16 +1126,16 @@ namespace CNCNetLib
             int nSequenceLength = 3000;
             FileStream fs = null;
 
-            if ((LocalIP == null) || (RemoteIP == null)) return (int)ERR_CODE_STATUS.NOT_SET_IPADDRESS;
+            if ((LocalIP == null) || (RemoteIP == null)) return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 
             bool bRunning;
             bool bAlarm;
 
             nRet = this.READ_CNCFlag(out bRunning, out bAlarm);
 
-            if (nRet == (int)ERR_CODE_STATUS.CNC_NOERROR)
+            if (nRet == (int)APIReturnCode.API_RET_SUCCESS)
             {
-                if (bRunning) return (int)ERR_CODE_STATUS.RUNNING_NOT_UPLOAD_FILE;
+                if (bRunning) return (int)APIReturnCode.API_RET_WORKING;
             }
             else
             {
@@ -1152,7 +1152,7 @@ namespace CNCNetLib
 
                 if (!fi.Exists)
                 {
-                    return (int)ERR_CODE_STATUS.FILE_IS_NOT_EXIST;
+                    return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
                 }
 
                 // The file is opened before the connection check, so finally also closes it when
@@ -1241,13 +1241,13 @@ namespace CNCNetLib
                                     }
                                     else
                                     {
-                                        nRet = (int)ERR_CODE_STATUS.STRING_CHK_ERROR;
+                                        nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    nRet = (int)ERR_CODE_STATUS.NOT_TIME_OUT;
+                                    nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                     break;
                                 }
 
@@ -1255,7 +1255,7 @@ namespace CNCNetLib
                                 // RUNNING_NOT_UPLOAD_FILE.
                                 if (m_bRunning)
                                 {
-                                    nRet = (int)ERR_CODE_STATUS.RUNNING_NOT_UPLOAD_FILE;
+                                    nRet = (int)APIReturnCode.API_RET_WORKING;
                                     break;
                                 }
                             }
@@ -1281,22 +1281,22 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            nRet = (int)ERR_CODE_STATUS.STRING_CHK_ERROR;
+                            nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        nRet = (int)ERR_CODE_STATUS.NOT_TIME_OUT;
+                        nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    nRet = (int)ERR_CODE_STATUS.NOT_CONNECTED;
+                    nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                nRet = (int)ERR_CODE_STATUS.NOT_CONNECTTED;
+                nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {

@@ -145,7 +145,7 @@ namespace CNCNetLib
             }
             else
             {
-                return (int)ERROR_CODE.ERR_INVPARAect;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             }
 
             if (ret == 0)
@@ -183,7 +183,7 @@ namespace CNCNetLib
             }
             else
             {
-                return (int)ERROR_CODE.ERR_INVPARAect;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             }
 
             if (ret == 0)
@@ -213,14 +213,14 @@ namespace CNCNetLib
 
             if ((CINFileString == null || CINFileString == "") || (IMGFileString == null || IMGFileString == "") || (SCIFileString == null || SCIFileString == ""))
             {
-                return (int)ERROR_CODE.ERR_INVPARAect;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             }
 
             ret = Check_current_permission(Permission);
             if (ret < 0)
             {
                 // 권한을 획득하지 못하면 ERROR
-                return (int)ERROR_CODE.ERR_ACCESS;
+                return (int)APIReturnCode.API_RET_USER1_PERM_ERR;
             }
 
             ret = 0;
@@ -262,14 +262,14 @@ namespace CNCNetLib
 
             if ((CINFileString == null || CINFileString == "") || (IMGFileString == null || IMGFileString == "") || (SCIFileString == null || SCIFileString == ""))
             {
-                return (int)ERROR_CODE.ERR_INVPARAect;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             }
 
             ret = Check_current_permission(Permission);
             if (ret < 0)
             {
                 // 권한을 획득하지 못하면 ERROR
-                return (int)ERROR_CODE.ERR_ACCESS;
+                return (int)APIReturnCode.API_RET_USER1_PERM_ERR;
             }
 
             ret = 0;
@@ -320,7 +320,7 @@ namespace CNCNetLib
             UInt16 Permission = 16;
             string strCINFileName, strIMGFileName, strSCIFileName, strAPPFileName;
 
-            if (!Directory.Exists(strFolder)) return (int)ERROR_CODE.ERR_INVPARAect;
+            if (!Directory.Exists(strFolder)) return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             if (!strFolder.Substring(strFolder.Length - 1).Equals("\\")) strFolder += "\\";
 
             strCINFileName = "HMI.cin";
@@ -337,7 +337,7 @@ namespace CNCNetLib
             if (retval < 0)
             {
                 // 권한을 획득하지 못하면 ERROR
-                return (int)ERROR_CODE.ERR_ACCESS;
+                return (int)APIReturnCode.API_RET_USER1_PERM_ERR;
             }
 
             retval = 0;
@@ -376,7 +376,7 @@ namespace CNCNetLib
             UInt16 Permission = 16;
             string strCINFileName, strIMGFileName, strSCIFileName, strAPPFileName, strDLLFileName;
 
-            if (!Directory.Exists(strFolder)) return (int)ERROR_CODE.ERR_INVPARAect;
+            if (!Directory.Exists(strFolder)) return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             if (!strFolder.Substring(strFolder.Length - 1).Equals("\\")) strFolder += "\\";
 
             strCINFileName = "HMI.cin";
@@ -395,7 +395,7 @@ namespace CNCNetLib
             if (retval < 0)
             {
                 // 권한을 획득하지 못하면 ERROR
-                return (int)ERROR_CODE.ERR_ACCESS;
+                return (int)APIReturnCode.API_RET_USER1_PERM_ERR;
             }
 
             retval = 0;
@@ -442,7 +442,7 @@ namespace CNCNetLib
             int retval = 0;
             int nLen = 0;
 
-            if (strMonitorDevice == null || strMonitorDevice.Length == 0) return (int)ERROR_CODE.ERR_INVPARAect;
+            if (strMonitorDevice == null || strMonitorDevice.Length == 0) return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             nLen = strMonitorDevice.Length;
 
@@ -952,8 +952,8 @@ namespace CNCNetLib
         {
             if (!IsConnect()) return -1;
 
-            if (DevNum <= 0) return (int)ERROR_CODE.ERR_INVPARAect;
-            if (DevNum != DevType.Length || DevNum != DevAddr.Length || DevNum != DevValue.Length) return (int)ERROR_CODE.ERR_INVPARAect;
+            if (DevNum <= 0) return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
+            if (DevNum != DevType.Length || DevNum != DevAddr.Length || DevNum != DevValue.Length) return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             for (int i = 0; i < DevNum; i++)
             {
@@ -961,11 +961,11 @@ namespace CNCNetLib
                     (DevType[i] == 3 && DevAddr[i] > 511) ||
                     (DevType[i] == 8 && DevAddr[i] > 1535))
                 {
-                    return (int)ERROR_CODE.ERR_INVPARAect;
+                    return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
                 }
 
                 if (DevType[i] != 2 && DevType[i] != 3 && DevType[i] != 8)
-                    return (int)ERROR_CODE.ERR_INVPARAect;
+                    return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             }
 
             bool Flag = false;
@@ -1166,7 +1166,7 @@ namespace CNCNetLib
             UInt16 Permission = 0;
 
 
-            if (strDirPath == null || strDirPath.Length == 0) return (int)ERROR_CODE.ERR_INVPARAect;
+            if (strDirPath == null || strDirPath.Length == 0) return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             if (strDirPath.Substring(strDirPath.Length - 1) != "\\") strDirPath += "\\";
 
             try
@@ -1176,7 +1176,7 @@ namespace CNCNetLib
             }
             catch
             {
-                return (int)ERROR_CODE.ERR_UNKNOWN;
+                return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
             }
             Directory.CreateDirectory(strDirPath);
 

@@ -24,7 +24,7 @@ namespace CNCNetLib{
             // Both addresses must be set before any traffic is sent. Returning here happens before
             // the semaphore is taken, so no other command is blocked.
             if (LocalIP == null || RemoteIP == null)
-                return (Int32)ErrorCode.NoConnect;
+                return (Int32)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             #endregion
 
             CommonClass LocalCommonObject = new CommonClass();
@@ -83,7 +83,7 @@ namespace CNCNetLib{
                     RecLen = LocalNetStream.Read(RBuf, 0, (int)RBuf.Length);
                     // A read no longer than the packet header cannot hold a command name and
                     // payload, so it is treated as a broken packet.
-                    if (RecLen > (CNCNetLib.CommonClass.ConstPackerHeadSize))
+                    if (RecLen > (CNCNetLib.CommonClass.HEADER_SIZE))
                     {
                         //receive a valid command packet
                         LocalCommonObject.ParsePacket(RBuf, retCmdName, ref Para1Size, retData, ref lPara1, ref lPara2, ref Para3Size, out mAlarm, out mResetAct, out m_bRunning);
@@ -114,7 +114,7 @@ namespace CNCNetLib{
                                 while (!locDownLoadIng && TotalDLLen < lPara1)
                                 {
                                     RecLen = LocalNetStream.Read(RBuf, 0, (int)RBuf.Length);
-                                    if (RecLen > (CNCNetLib.CommonClass.ConstPackerHeadSize))
+                                    if (RecLen > (CNCNetLib.CommonClass.HEADER_SIZE))
                                     {
                                         //receive a valid command packet
                                         LocalCommonObject.ParsePacket(RBuf, retCmdName, ref Para1Size, retData, ref lPara1, ref lPara2, ref Para3Size, out mAlarm, out mResetAct, out m_bRunning);
@@ -149,13 +149,13 @@ namespace CNCNetLib{
                                         }
                                         else
                                         {
-                                            retCode = (int)ErrorCode.ErrCmd;
+                                            retCode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                             break;
                                         }
                                     }
                                     else
                                     {
-                                        retCode = (int)ErrorCode.BrokenPacket;
+                                        retCode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                         break;
                                     }
                                 }
@@ -172,7 +172,7 @@ namespace CNCNetLib{
                             }
                             else
                             {
-                                retCode = (int)ErrorCode.ErrCmd;
+                                retCode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                             }
                         }
                         else if (String.Compare(Encoding.ASCII.GetString(retCmdName, 0, Para1Size), "ERR") == 0)
@@ -181,27 +181,27 @@ namespace CNCNetLib{
                         }
                         else
                         {
-                            retCode = (int)ErrorCode.ErrCmd;
+                            retCode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
                         //receive packet error
-                        retCode = (int)ErrorCode.BrokenPacket;
+                        retCode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                     #endregion
                     #endregion DL_MultiLanguage Step
                 }
                 else
                 {
-                    retCode = (int)ErrorCode.NoConnect;
+                    retCode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
                 // Every exception maps to NoConnect, including file-system errors from the delete
                 // or open above.
-                retCode = (int)ErrorCode.NoConnect;
+                retCode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -233,7 +233,7 @@ namespace CNCNetLib{
             ParaName = null;
             #region check
             if (LocalIP == null || RemoteIP == null)
-                return (Int32)ErrorCode.NoConnect;
+                return (Int32)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             #endregion
 
             CommonClass LocalCommonObject = new CommonClass();
@@ -273,7 +273,7 @@ namespace CNCNetLib{
 
                     // At most 4000 bytes are read, so the whole table must fit in a single read.
                     RecLen = LocalNetStream.Read(SBuf, 0, 4000);
-                    if (RecLen > (CNCNetLib.CommonClass.ConstPackerHeadSize))
+                    if (RecLen > (CNCNetLib.CommonClass.HEADER_SIZE))
                     {
                         //Receive Command Last packet ACK
                         LocalCommonObject.ParsePacket(SBuf, retCmdName, ref Para1Size, retData, ref lPara1, ref lPara2, ref Para3Size, out mAlarm, out mResetAct, out m_bRunning);
@@ -290,7 +290,7 @@ namespace CNCNetLib{
                             {
                                 // A matching reply with no payload carries no result code, so it
                                 // is rejected.
-                                return (Int32)(ErrorCode.WrongData);
+                                return (Int32)(APIReturnCode.API_RET_UNKNOWN_ERR);
                             }
                             // The controller's own result code. A nonzero value is returned as is,
                             // with the outputs left empty.
@@ -313,7 +313,7 @@ namespace CNCNetLib{
                                     // lie within the received length before any of it is read.
                                     if (addr + 2 + 64 + 2 > RecLen)
                                     {
-                                        return (Int32)(ErrorCode.WrongData);
+                                        return (Int32)(APIReturnCode.API_RET_UNKNOWN_ERR);
                                     }
                                     ParaID[i] = BitConverter.ToUInt16(SBuf, addr);
                                     addr += 2;
@@ -329,7 +329,7 @@ namespace CNCNetLib{
                                     // bytes. The data must also lie within the received bytes.
                                     if (DataSize[i] > 64 || addr + DataSize[i] > RecLen)
                                     {
-                                        return (Int32)(ErrorCode.WrongData);
+                                        return (Int32)(APIReturnCode.API_RET_UNKNOWN_ERR);
                                     }
                                     // BlockCopy works in bytes, and a Byte[,] is stored row by
                                     // row, so row i starts at i * 64.
@@ -344,25 +344,25 @@ namespace CNCNetLib{
                         }
                         else
                         {
-                            retCode = (int)ErrorCode.ErrCmd;
+                            retCode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
                         //未收到封包或收到殘缺封包
-                        retCode = (int)ErrorCode.BrokenPacket;
+                        retCode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                     #endregion
                     #endregion READ_FW_VERSION
                 }
                 else
                 {
-                    retCode = (int)ErrorCode.NoConnect;
+                    retCode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                retCode = (int)ErrorCode.NoConnect;
+                retCode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -388,7 +388,7 @@ namespace CNCNetLib{
 
             #region check
             if (LocalIP == null || RemoteIP == null)
-                return (Int32)ErrorCode.NoConnect;
+                return (Int32)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 
             // The update is refused when the working-permission check fails. The check runs before
             // the semaphore is taken.
@@ -456,7 +456,7 @@ namespace CNCNetLib{
                     LocalNetStream.Write(SBuf, 0, SendLen);
 
                     RecLen = LocalNetStream.Read(SBuf, 0, 4000);
-                    if (RecLen > (CNCNetLib.CommonClass.ConstPackerHeadSize))
+                    if (RecLen > (CNCNetLib.CommonClass.HEADER_SIZE))
                     {
                         //receive a valid command packet
                         LocalCommonObject.ParsePacket(SBuf, retCmdName, ref Para1Size, retChkResult, ref lPara1, ref lPara2, ref Para3Size, out mAlarm, out mResetAct, out m_bRunning);
@@ -500,7 +500,7 @@ namespace CNCNetLib{
                                 }
 
                                 RecLen = LocalNetStream.Read(SBuf, 0, 4000);
-                                if (RecLen > (CNCNetLib.CommonClass.ConstPackerHeadSize))
+                                if (RecLen > (CNCNetLib.CommonClass.HEADER_SIZE))
                                 {
                                     //receive a valid command packet
                                     LocalCommonObject.ParsePacket(SBuf, retCmdName, ref Para1Size, retChkResult, ref lPara1, ref lPara2, ref Para3Size, out mAlarm, out mResetAct, out m_bRunning);
@@ -525,13 +525,13 @@ namespace CNCNetLib{
                                     }
                                     else
                                     {
-                                        retCode = (int)ErrorCode.ErrCmd;
+                                        retCode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    retCode = (int)ErrorCode.BrokenPacket;
+                                    retCode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                     break;
                                 }
                             }
@@ -543,7 +543,7 @@ namespace CNCNetLib{
                                 while (true)
                                 {
                                     RecLen = LocalNetStream.Read(SBuf, 0, 4000);
-                                    if (RecLen > (CNCNetLib.CommonClass.ConstPackerHeadSize))
+                                    if (RecLen > (CNCNetLib.CommonClass.HEADER_SIZE))
                                     {
                                         //receive a valid command packet
                                         LocalCommonObject.ParsePacket(SBuf, retCmdName, ref Para1Size, retChkResult, ref lPara1, ref lPara2, ref Para3Size, out mAlarm, out mResetAct, out m_bRunning);
@@ -566,7 +566,7 @@ namespace CNCNetLib{
                                     }
                                     else
                                     {
-                                        retCode = (int)ErrorCode.BrokenPacket;
+                                        retCode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                         break;
                                     }
                                 }
@@ -585,25 +585,25 @@ namespace CNCNetLib{
                         }
                         else
                         {
-                            retCode = (int)ErrorCode.ErrCmd;
+                            retCode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
                         //receive packet error
-                        retCode = (int)ErrorCode.BrokenPacket;
+                        retCode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                     #endregion
                     #endregion UPDATE_CNC_FW Step
                 }
                 else
                 {
-                    retCode = (int)ErrorCode.NoConnect;
+                    retCode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                retCode = (int)ErrorCode.NoConnect;
+                retCode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -629,7 +629,7 @@ namespace CNCNetLib{
 
             #region check
             if (LocalIP == null || RemoteIP == null)
-                return (Int32)ErrorCode.NoConnect;
+                return (Int32)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
 
             retCode = CheckPermOnWorking();
             if (retCode != 0)
@@ -688,7 +688,7 @@ namespace CNCNetLib{
                     LocalNetStream.Write(SBuf, 0, SendLen);
 
                     RecLen = LocalNetStream.Read(SBuf, 0, 4000);
-                    if (RecLen > (CNCNetLib.CommonClass.ConstPackerHeadSize))
+                    if (RecLen > (CNCNetLib.CommonClass.HEADER_SIZE))
                     {
                         //receive a valid command packet
                         LocalCommonObject.ParsePacket(SBuf, retCmdName, ref Para1Size, retChkResult, ref lPara1, ref lPara2, ref Para3Size, out mAlarm, out mResetAct, out m_bRunning);
@@ -722,7 +722,7 @@ namespace CNCNetLib{
                                 }
 
                                 RecLen = LocalNetStream.Read(SBuf, 0, 4000);
-                                if (RecLen > (CNCNetLib.CommonClass.ConstPackerHeadSize))
+                                if (RecLen > (CNCNetLib.CommonClass.HEADER_SIZE))
                                 {
                                     //receive a valid command packet
                                     LocalCommonObject.ParsePacket(SBuf, retCmdName, ref Para1Size, retChkResult, ref lPara1, ref lPara2, ref Para3Size, out mAlarm, out mResetAct, out m_bRunning);
@@ -743,13 +743,13 @@ namespace CNCNetLib{
                                     }
                                     else
                                     {
-                                        retCode = (int)ErrorCode.ErrCmd;
+                                        retCode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    retCode = (int)ErrorCode.BrokenPacket;
+                                    retCode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                     break;
                                 }
                             }
@@ -761,7 +761,7 @@ namespace CNCNetLib{
                                 while (true)
                                 {
                                     RecLen = LocalNetStream.Read(SBuf, 0, 4000);
-                                    if (RecLen > (CNCNetLib.CommonClass.ConstPackerHeadSize))
+                                    if (RecLen > (CNCNetLib.CommonClass.HEADER_SIZE))
                                     {
                                         //receive a valid command packet
                                         LocalCommonObject.ParsePacket(SBuf, retCmdName, ref Para1Size, retChkResult, ref lPara1, ref lPara2, ref Para3Size, out mAlarm, out mResetAct, out m_bRunning);
@@ -782,7 +782,7 @@ namespace CNCNetLib{
                                     }
                                     else
                                     {
-                                        retCode = (int)ErrorCode.BrokenPacket;
+                                        retCode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                         break;
                                     }
                                 }
@@ -799,25 +799,25 @@ namespace CNCNetLib{
                         }
                         else
                         {
-                            retCode = (int)ErrorCode.ErrCmd;
+                            retCode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
                         //receive packet error
-                        retCode = (int)ErrorCode.BrokenPacket;
+                        retCode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                     #endregion
                     #endregion UPDATE_CNC_FW Step
                 }
                 else
                 {
-                    retCode = (int)ErrorCode.NoConnect;
+                    retCode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                retCode = (int)ErrorCode.NoConnect;
+                retCode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -839,7 +839,7 @@ namespace CNCNetLib{
             strMachineID = null;
             #region check
             if (LocalIP == null || RemoteIP == null)
-                return (Int32)ErrorCode.NoConnect;
+                return (Int32)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             #endregion
 
             CommonClass LocalCommonObject = new CommonClass();
@@ -876,7 +876,7 @@ namespace CNCNetLib{
                     LocalNetStream.Write(SBuf, 0, SendLen);
 
                     RecLen = LocalNetStream.Read(SBuf, 0, 4000);
-                    if (RecLen > (CNCNetLib.CommonClass.ConstPackerHeadSize))
+                    if (RecLen > (CNCNetLib.CommonClass.HEADER_SIZE))
                     {
                         //Receive Command Last packet ACK
                         LocalCommonObject.ParsePacket(SBuf, retCmdName, ref Para1Size, retData, ref lPara1, ref lPara2, ref Para3Size, out mAlarm, out mResetAct, out m_bRunning);
@@ -888,7 +888,7 @@ namespace CNCNetLib{
                             int addr = 13 + cmdName.Length;
                             if (Para3Size == 0)
                             {
-                                return (Int32)(ErrorCode.WrongData);
+                                return (Int32)(APIReturnCode.API_RET_UNKNOWN_ERR);
                             }
                             retCode = BitConverter.ToInt32(SBuf, addr);
                             addr += 4;
@@ -902,7 +902,7 @@ namespace CNCNetLib{
                                 if (MachineID_Length < 0 || MachineID_Length > RecLen - addr)
                                 {
                                     MachineID_Length = 0;
-                                    return (Int32)(ErrorCode.WrongData);
+                                    return (Int32)(APIReturnCode.API_RET_UNKNOWN_ERR);
                                 }
                                 strMachineID = Encoding.ASCII.GetString(SBuf, addr, MachineID_Length);
                                 addr += MachineID_Length;
@@ -914,25 +914,25 @@ namespace CNCNetLib{
                         }
                         else
                         {
-                            retCode = (int)ErrorCode.ErrCmd;
+                            retCode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
                         //未收到封包或收到殘缺封包
-                        retCode = (int)ErrorCode.BrokenPacket;
+                        retCode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                     #endregion
                     #endregion READ_EXPIRATION_MACHINEID
                 }
                 else
                 {
-                    retCode = (int)ErrorCode.NoConnect;
+                    retCode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                retCode = (int)ErrorCode.NoConnect;
+                retCode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -950,7 +950,7 @@ namespace CNCNetLib{
             Int32 LockCode_Length = 0;
             #region check
             if (LocalIP == null || RemoteIP == null)
-                return (Int32)ErrorCode.NoConnect;
+                return (Int32)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             #endregion
             // This query takes and releases the semaphore itself, so it has to finish before the
             // semaphore is taken below.
@@ -964,7 +964,7 @@ namespace CNCNetLib{
                 }
                 else
                 {
-                    return (Int32)ErrorCode.WrongArgumentValue;
+                    return (Int32)APIReturnCode.API_RET_INPUT_PARAM_ERR;
                 }
             }
             else
@@ -1012,7 +1012,7 @@ namespace CNCNetLib{
                     LocalNetStream.Write(SBuf, 0, SendLen);
                     //receive
                     RecLen = LocalNetStream.Read(SBuf, 0, 4000);
-                    if (RecLen > (CNCNetLib.CommonClass.ConstPackerHeadSize))
+                    if (RecLen > (CNCNetLib.CommonClass.HEADER_SIZE))
                     {
                         //receive a valid command packet
                         LocalCommonObject.ParsePacket(SBuf, retCmdName, ref Para1Size, retChkResult, ref lPara1, ref lPara2, ref Para3Size, out mAlarm, out mResetAct, out m_bRunning);
@@ -1024,7 +1024,7 @@ namespace CNCNetLib{
                             int addr = 13 + cmdName.Length;
                             if (Para3Size == 0)
                             {
-                                return (Int32)(ErrorCode.WrongData);
+                                return (Int32)(APIReturnCode.API_RET_UNKNOWN_ERR);
                             }
                             retCode = BitConverter.ToInt32(SBuf, addr);
                             addr += 4;
@@ -1035,24 +1035,24 @@ namespace CNCNetLib{
                         }
                         else
                         {
-                            retCode = (int)ErrorCode.ErrCmd;
+                            retCode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {//receive packet error
-                        retCode = (int)ErrorCode.BrokenPacket;
+                        retCode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                     #endregion
                     #endregion WRITE_EXPIRATION_LOCKCODE
                 }
                 else
                 {
-                    retCode = (int)ErrorCode.NoConnect;
+                    retCode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                retCode = (int)ErrorCode.NoConnect;
+                retCode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -1071,7 +1071,7 @@ namespace CNCNetLib{
             LockCode_Length = 0;
             #region check
             if (LocalIP == null || RemoteIP == null)
-                return (Int32)ErrorCode.NoConnect;
+                return (Int32)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             #endregion
 
             CommonClass LocalCommonObject = new CommonClass();
@@ -1106,7 +1106,7 @@ namespace CNCNetLib{
                     SendLen = LocalCommonObject.MakePacket(SBuf, cmdName, (ushort)cmdName.Length, cmdPara, 0, 0, Para3Size);
                     LocalNetStream.Write(SBuf, 0, SendLen);
                     RecLen = LocalNetStream.Read(SBuf, 0, 4000);
-                    if (RecLen > (CNCNetLib.CommonClass.ConstPackerHeadSize))
+                    if (RecLen > (CNCNetLib.CommonClass.HEADER_SIZE))
                     {
                         //receive a valid command packet
                         LocalCommonObject.ParsePacket(SBuf, retCmdName, ref Para1Size, retData, ref lPara1, ref lPara2, ref Para3Size, out mAlarm, out mResetAct, out m_bRunning);
@@ -1119,7 +1119,7 @@ namespace CNCNetLib{
                             int addr = 13 + cmdName.Length;
                             if (Para3Size == 0)
                             {
-                                return (Int32)(ErrorCode.WrongData);
+                                return (Int32)(APIReturnCode.API_RET_UNKNOWN_ERR);
                             }
                             retCode = BitConverter.ToInt32(SBuf, addr);
                             addr += 4;
@@ -1135,25 +1135,25 @@ namespace CNCNetLib{
                         }
                         else
                         {
-                            retCode = (int)ErrorCode.ErrCmd;
+                            retCode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
                         //receive packet error
-                        retCode = (int)ErrorCode.BrokenPacket;
+                        retCode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                     #endregion
                     #endregion READ_EXPIRATION_LOCKCODE_LENGTH
                 }
                 else
                 {
-                    retCode = (int)ErrorCode.NoConnect;
+                    retCode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                retCode = (int)ErrorCode.NoConnect;
+                retCode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -1173,7 +1173,7 @@ namespace CNCNetLib{
             strReleaseCode = null;
             #region check
             if (LocalIP == null || RemoteIP == null)
-                return (Int32)ErrorCode.NoConnect;
+                return (Int32)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             #endregion
 
             CommonClass LocalCommonObject = new CommonClass();
@@ -1210,7 +1210,7 @@ namespace CNCNetLib{
                     LocalNetStream.Write(SBuf, 0, SendLen);
 
                     RecLen = LocalNetStream.Read(SBuf, 0, 4000);
-                    if (RecLen > (CNCNetLib.CommonClass.ConstPackerHeadSize))
+                    if (RecLen > (CNCNetLib.CommonClass.HEADER_SIZE))
                     {
                         //Receive Command Last packet ACK
                         LocalCommonObject.ParsePacket(SBuf, retCmdName, ref Para1Size, retData, ref lPara1, ref lPara2, ref Para3Size, out mAlarm, out mResetAct, out m_bRunning);
@@ -1222,7 +1222,7 @@ namespace CNCNetLib{
                             int addr = 13 + cmdName.Length;
                             if (Para3Size == 0)
                             {
-                                return (Int32)(ErrorCode.WrongData);
+                                return (Int32)(APIReturnCode.API_RET_UNKNOWN_ERR);
                             }
                             retCode = BitConverter.ToInt32(SBuf, addr);
                             addr += 4;
@@ -1235,7 +1235,7 @@ namespace CNCNetLib{
                                 if (ReleaseCode_Length < 0 || ReleaseCode_Length > RecLen - addr)
                                 {
                                     ReleaseCode_Length = 0;
-                                    return (Int32)(ErrorCode.WrongData);
+                                    return (Int32)(APIReturnCode.API_RET_UNKNOWN_ERR);
                                 }
                                 strReleaseCode = Encoding.ASCII.GetString(SBuf, addr, ReleaseCode_Length);
                                 addr += ReleaseCode_Length;
@@ -1247,25 +1247,25 @@ namespace CNCNetLib{
                         }
                         else
                         {
-                            retCode = (int)ErrorCode.ErrCmd;
+                            retCode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
                         //未收到封包或收到殘缺封包
-                        retCode = (int)ErrorCode.BrokenPacket;
+                        retCode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                     #endregion
                     #endregion READ_EXPIRATION_RELEASECODE
                 }
                 else
                 {
-                    retCode = (int)ErrorCode.NoConnect;
+                    retCode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                retCode = (int)ErrorCode.NoConnect;
+                retCode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {

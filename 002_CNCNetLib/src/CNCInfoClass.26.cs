@@ -16,11 +16,11 @@ namespace CNCNetLib
         {
             FileStream fs1 = null;
             UInt32 FileSize = 0, FileSize1 = 0;
-            int CNC_rtncode = (int)RTNCODE.RTNCODE_SUCCESS;
+            int CNC_rtncode = (int)APIReturnCode.API_RET_SUCCESS;
             string SpndlSimulatorStr = "0";
             if (LocalIP == null || RemoteIP == null)
             {
-                return (int)RTNCODE.RTNCODE_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             CommonClass CmdCls = new CommonClass();
             try
@@ -67,7 +67,7 @@ namespace CNCNetLib
                                 {
                                     fs1.Close();
                                 }
-                                return (int)RTNCODE.RTNCODE_CNC_INTERNAL_MEMORY_ERROR;
+                                return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
                             }
 
                             {
@@ -111,13 +111,13 @@ namespace CNCNetLib
                                         }
                                         else
                                         {//Fail
-                                            CNC_rtncode = (int)RTNCODE.RTNCODE_READ_PACKET_FAIL;
+                                            CNC_rtncode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                             break;
                                         }
                                     }
                                     else
                                     {
-                                        CNC_rtncode = (int)RTNCODE.RTNCODE_READ_DATA_FAIL;
+                                        CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                         break;
                                     }
                                 }
@@ -129,22 +129,22 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            CNC_rtncode = (int)RTNCODE.RTNCODE_READ_PACKET_FAIL;
+                            CNC_rtncode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        CNC_rtncode = (int)RTNCODE.RTNCODE_READ_DATA_FAIL;
+                        CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    CNC_rtncode = (int)RTNCODE.RTNCODE_TCP_IP_FAIL;
+                    CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                CNC_rtncode = (int)RTNCODE.RTNCODE_TCP_IP_FAIL;
+                CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -170,21 +170,21 @@ namespace CNCNetLib
                     fs1 = new FileStream(TarFilename, FileMode.Open, FileAccess.Read);
                     FileSize = (UInt32)fi.Length;
                     if (FileSize == 0)
-                        return (int)RTNCODE.RTNCODE_CNC_INTERNAL_MEMORY_ERROR;
+                        return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
                 }
                 catch
                 {
-                    return (int)RTNCODE.RTNCODE_CNC_INTERNAL_MEMORY_ERROR;
+                    return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
                 }
             }
             else
-                return (int)RTNCODE.RTNCODE_CNC_INTERNAL_MEMORY_ERROR;
+                return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
 
 
-            int CNC_rtncode = (int)RTNCODE.RTNCODE_SUCCESS;
+            int CNC_rtncode = (int)APIReturnCode.API_RET_SUCCESS;
             if (LocalIP == null || RemoteIP == null)
             {
-                return (int)RTNCODE.RTNCODE_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             CommonClass CmdCls = new CommonClass();
             try
@@ -248,13 +248,13 @@ namespace CNCNetLib
                                     }
                                     else
                                     {//Fail
-                                        CNC_rtncode = (int)RTNCODE.RTNCODE_READ_PACKET_FAIL;
+                                        CNC_rtncode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    CNC_rtncode = (int)RTNCODE.RTNCODE_READ_DATA_FAIL;
+                                    CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                     break;
                                 }
                             }
@@ -265,22 +265,22 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            CNC_rtncode = (int)RTNCODE.RTNCODE_READ_PACKET_FAIL;
+                            CNC_rtncode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        CNC_rtncode = (int)RTNCODE.RTNCODE_READ_DATA_FAIL;
+                        CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    CNC_rtncode = (int)RTNCODE.RTNCODE_TCP_IP_FAIL;
+                    CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                CNC_rtncode = (int)RTNCODE.RTNCODE_TCP_IP_FAIL;
+                CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -307,21 +307,21 @@ namespace CNCNetLib
                     fs1 = new FileStream(TarFilename, FileMode.Open, FileAccess.Read);
                     FileSize = (UInt32)fi.Length;
                     if (FileSize == 0)
-                        return (int)RTNCODE.RTNCODE_CNC_INTERNAL_MEMORY_ERROR;
+                        return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
                 }
                 catch
                 {
-                    return (int)RTNCODE.RTNCODE_CNC_INTERNAL_MEMORY_ERROR;
+                    return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
                 }
             }
             else
-                return (int)RTNCODE.RTNCODE_CNC_INTERNAL_MEMORY_ERROR;
+                return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
 
 
-            int CNC_rtncode = (int)RTNCODE.RTNCODE_SUCCESS;
+            int CNC_rtncode = (int)APIReturnCode.API_RET_SUCCESS;
             if (LocalIP == null || RemoteIP == null)
             {
-                return (int)RTNCODE.RTNCODE_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             CommonClass CmdCls = new CommonClass();
             try
@@ -388,13 +388,13 @@ namespace CNCNetLib
                                     }
                                     else
                                     {//Fail
-                                        CNC_rtncode = (int)RTNCODE.RTNCODE_READ_PACKET_FAIL;
+                                        CNC_rtncode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    CNC_rtncode = (int)RTNCODE.RTNCODE_READ_DATA_FAIL;
+                                    CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                     break;
                                 }
                             }
@@ -424,7 +424,7 @@ namespace CNCNetLib
                                             {
                                                 fs1.Close();
                                             }
-                                            return (int)RTNCODE.RTNCODE_CNC_INTERNAL_MEMORY_ERROR;
+                                            return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
                                         }
 
                                         UInt32 FileBufferIdx = 0;
@@ -468,13 +468,13 @@ namespace CNCNetLib
                                                 }
                                                 else
                                                 {//Fail
-                                                    CNC_rtncode = (int)RTNCODE.RTNCODE_READ_PACKET_FAIL;
+                                                    CNC_rtncode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                                     break;
                                                 }
                                             }
                                             else
                                             {
-                                                CNC_rtncode = (int)RTNCODE.RTNCODE_READ_DATA_FAIL;
+                                                CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                                 break;
                                             }
                                         }
@@ -485,17 +485,17 @@ namespace CNCNetLib
                                     }
                                     else
                                     {
-                                        CNC_rtncode = (int)RTNCODE.RTNCODE_READ_PACKET_FAIL;
+                                        CNC_rtncode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                     }
                                 }
                                 else
                                 {
-                                    CNC_rtncode = (int)RTNCODE.RTNCODE_READ_DATA_FAIL;
+                                    CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                 }
                             }   //end out (bSendAll)
                             else
                             {
-                                CNC_rtncode = (int)RTNCODE.RTNCODE_READ_DATA_FAIL;
+                                CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                             }
                         }   //end first ACK
                         else if (String.Compare(System.Text.Encoding.ASCII.GetString(FromData, 0, FromLength), "ERR") == 0)
@@ -504,22 +504,22 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            CNC_rtncode = (int)RTNCODE.RTNCODE_READ_PACKET_FAIL;
+                            CNC_rtncode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        CNC_rtncode = (int)RTNCODE.RTNCODE_READ_DATA_FAIL;
+                        CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    CNC_rtncode = (int)RTNCODE.RTNCODE_TCP_IP_FAIL;
+                    CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                CNC_rtncode = (int)RTNCODE.RTNCODE_TCP_IP_FAIL;
+                CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -537,11 +537,11 @@ namespace CNCNetLib
 
             FileStream fs1 = null;
             UInt32 FileSize = 0, FileSize1 = 0;
-            int CNC_rtncode = (int)RTNCODE.RTNCODE_SUCCESS;
+            int CNC_rtncode = (int)APIReturnCode.API_RET_SUCCESS;
             string SpndlSimulatorStr = "0";
             if (LocalIP == null || RemoteIP == null)
             {
-                return (int)RTNCODE.RTNCODE_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             CommonClass CmdCls = new CommonClass();
             try
@@ -588,7 +588,7 @@ namespace CNCNetLib
                                 {
                                     fs1.Close();
                                 }
-                                return (int)RTNCODE.RTNCODE_CNC_INTERNAL_MEMORY_ERROR;
+                                return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
                             }
 
                             {
@@ -632,13 +632,13 @@ namespace CNCNetLib
                                         }
                                         else
                                         {//Fail
-                                            CNC_rtncode = (int)RTNCODE.RTNCODE_READ_PACKET_FAIL;
+                                            CNC_rtncode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                             break;
                                         }
                                     }
                                     else
                                     {
-                                        CNC_rtncode = (int)RTNCODE.RTNCODE_READ_DATA_FAIL;
+                                        CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                         break;
                                     }
                                 }
@@ -650,22 +650,22 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            CNC_rtncode = (int)RTNCODE.RTNCODE_READ_PACKET_FAIL;
+                            CNC_rtncode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        CNC_rtncode = (int)RTNCODE.RTNCODE_READ_DATA_FAIL;
+                        CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    CNC_rtncode = (int)RTNCODE.RTNCODE_TCP_IP_FAIL;
+                    CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                CNC_rtncode = (int)RTNCODE.RTNCODE_TCP_IP_FAIL;
+                CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -692,21 +692,21 @@ namespace CNCNetLib
                     fs1 = new FileStream(TarFilename, FileMode.Open, FileAccess.Read);
                     FileSize = (UInt32)fi.Length;
                     if (FileSize == 0)
-                        return (int)RTNCODE.RTNCODE_CNC_INTERNAL_MEMORY_ERROR;
+                        return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
                 }
                 catch
                 {
-                    return (int)RTNCODE.RTNCODE_CNC_INTERNAL_MEMORY_ERROR;
+                    return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
                 }
             }
             else
-                return (int)RTNCODE.RTNCODE_CNC_INTERNAL_MEMORY_ERROR;
+                return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
 
 
-            int CNC_rtncode = (int)RTNCODE.RTNCODE_SUCCESS;
+            int CNC_rtncode = (int)APIReturnCode.API_RET_SUCCESS;
             if (LocalIP == null || RemoteIP == null)
             {
-                return (int)RTNCODE.RTNCODE_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             CommonClass CmdCls = new CommonClass();
             try
@@ -770,13 +770,13 @@ namespace CNCNetLib
                                     }
                                     else
                                     {//Fail
-                                        CNC_rtncode = (int)RTNCODE.RTNCODE_READ_PACKET_FAIL;
+                                        CNC_rtncode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    CNC_rtncode = (int)RTNCODE.RTNCODE_READ_DATA_FAIL;
+                                    CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                     break;
                                 }
                             }
@@ -787,22 +787,22 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            CNC_rtncode = (int)RTNCODE.RTNCODE_READ_PACKET_FAIL;
+                            CNC_rtncode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        CNC_rtncode = (int)RTNCODE.RTNCODE_READ_DATA_FAIL;
+                        CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    CNC_rtncode = (int)RTNCODE.RTNCODE_TCP_IP_FAIL;
+                    CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                CNC_rtncode = (int)RTNCODE.RTNCODE_TCP_IP_FAIL;
+                CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -817,12 +817,12 @@ namespace CNCNetLib
 
         public int DEBUG_Function()
         {
-            int CNC_rtncode = (int)RTNCODE.RTNCODE_SUCCESS;
+            int CNC_rtncode = (int)APIReturnCode.API_RET_SUCCESS;
             int value = 0x00;
 
             if (LocalIP == null || RemoteIP == null)
             {
-                return (int)RTNCODE.RTNCODE_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
 
             CommonClass CmdCls = new CommonClass();
@@ -875,22 +875,22 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            CNC_rtncode = (int)RTNCODE.RTNCODE_READ_PACKET_FAIL;
+                            CNC_rtncode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        CNC_rtncode = (int)RTNCODE.RTNCODE_READ_DATA_FAIL;
+                        CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    CNC_rtncode = (int)RTNCODE.RTNCODE_TCP_IP_FAIL;
+                    CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                CNC_rtncode = (int)RTNCODE.RTNCODE_TCP_IP_FAIL;
+                CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -901,12 +901,12 @@ namespace CNCNetLib
 
         public int Write_OMacro_To_Internal_Memory()
         {
-            int CNC_rtncode = (int)RTNCODE.RTNCODE_SUCCESS;
+            int CNC_rtncode = (int)APIReturnCode.API_RET_SUCCESS;
             FileStream fs1 = null;
 
             if (LocalIP == null || RemoteIP == null)
             {
-                return (int)RTNCODE.RTNCODE_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
 
             CommonClass CmdCls = new CommonClass();
@@ -956,25 +956,25 @@ namespace CNCNetLib
                             }
                             else
                             {
-                                CNC_rtncode = (int)RTNCODE.RTNCODE_READ_PACKET_FAIL;
+                                CNC_rtncode = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                 break;
                             }
                         }
                         else
                         {
-                            CNC_rtncode = (int)RTNCODE.RTNCODE_READ_DATA_FAIL;
+                            CNC_rtncode = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                             break;
                         }
                     }
                 }
                 else
                 {
-                    return (int)RTNCODE.RTNCODE_TCP_IP_FAIL;
+                    return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                return (int)RTNCODE.RTNCODE_TCP_IP_FAIL;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -1001,7 +1001,7 @@ namespace CNCNetLib
             ushort build;
             string cncName;
             int CNC_rtncode = READ_CNC_information(out macAddr, out type, out version, out cncName, out subver, out build, out serialNo);
-            if (CNC_rtncode >= (int)RTNCODE.RTNCODE_SUCCESS)
+            if (CNC_rtncode >= (int)APIReturnCode.API_RET_SUCCESS)
             {
                 bool isB = false;
                 switch (macAddr)

@@ -74,7 +74,7 @@ namespace CNCNetLib
             // Only units 0 and 1 are accepted. Any other unit returns MAXDATA before the socket is
             // touched.
             if (Unit > 1)
-                return (int)en_ErrorCode.MAXDATA;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             CommonClass SvsLib = new CommonClass();
 
@@ -179,13 +179,13 @@ namespace CNCNetLib
                                     }
                                     else                                                                         /*수신 Response 없음*/
                                     {
-                                        retval = (int)en_ErrorCode.BADCMD;
+                                        retval = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    retval = (int)en_ErrorCode.TIMEOUT;
+                                    retval = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                     break;
                                 }
                             }
@@ -202,18 +202,18 @@ namespace CNCNetLib
                         }
                         else                                                                         /*수신 Response 없음*/
                         {
-                            retval = (int)en_ErrorCode.BADCMD;
+                            retval = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        retval = (int)en_ErrorCode.TIMEOUT;      /*TIMEOUT*/
+                        retval = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;      /*TIMEOUT*/
                     }
 
                     // BADRSP is returned whenever no payload bytes arrived, whatever status was
                     // set above.
                     if (Offset == 0)
-                        return (int)en_ErrorCode.BADRSP;
+                        return (int)APIReturnCode.API_RET_RETURN_NULL;
 
                     if (retval == 0)
                     {
@@ -232,14 +232,14 @@ namespace CNCNetLib
                 }
                 else
                 {
-                    retval = (int)en_ErrorCode.CONNECTERR;
+                    retval = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
                 // Every exception, including socket errors, a reply larger than the 16384-byte
                 // RetPayload, and unparsable ERR text, is reported as CONNECTERR.
-                retval = (int)en_ErrorCode.CONNECTERR;
+                retval = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -280,7 +280,7 @@ namespace CNCNetLib
 
             // A null array is rejected with MAXDATA, the same code used for an out-of-range unit.
             if (Unit > 1 || CoordArray == null)
-                return (int)en_ErrorCode.MAXDATA;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             CommonClass SvsLib = new CommonClass();
 
@@ -399,14 +399,14 @@ namespace CNCNetLib
                                         }
                                         else
                                         {
-                                            retval = (int)en_ErrorCode.BADCMD;
+                                            retval = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                             break;
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    retval = (int)en_ErrorCode.TIMEOUT;
+                                    retval = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                     break;
                                 }
 
@@ -439,23 +439,23 @@ namespace CNCNetLib
                         }
                         else                                                                         /*수신 Response 없음*/
                         {
-                            retval = (int)en_ErrorCode.BADCMD;
+                            retval = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        retval = (int)en_ErrorCode.TIMEOUT;      /*TIMEOUT*/
+                        retval = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;      /*TIMEOUT*/
                     }
                 }
                 else
                 {
-                    retval = (int)en_ErrorCode.CONNECTERR;
+                    retval = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
                 // Any exception, including unparsable result text, is reported as CONNECTERR.
-                retval = (int)en_ErrorCode.CONNECTERR;
+                retval = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -530,7 +530,7 @@ namespace CNCNetLib
                 return -1;
 
             if (Unit > 1)
-                return (int)en_ErrorCode.MAXDATA;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             CommonClass SvsLib = new CommonClass();
 
@@ -583,7 +583,7 @@ namespace CNCNetLib
 
                             // Returning here still releases the semaphore through finally.
                             if (PayloadLength == 0)
-                                return (int)en_ErrorCode.BADRSP;
+                                return (int)APIReturnCode.API_RET_RETURN_NULL;
 
                             // The field layout is fixed and little-endian, 84 bytes in total, and
                             // the field order must match the controller exactly. Inserting or
@@ -639,17 +639,17 @@ namespace CNCNetLib
                         }
                         else                                                                         /*수신 Response 없음*/
                         {
-                            retval = (int)en_ErrorCode.BADCMD;
+                            retval = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        retval = (int)en_ErrorCode.TIMEOUT;      /*TIMEOUT*/
+                        retval = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;      /*TIMEOUT*/
                     }
                 }
                 else
                 {
-                    retval = (int)en_ErrorCode.CONNECTERR;
+                    retval = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
@@ -694,7 +694,7 @@ namespace CNCNetLib
                 return -1;
 
             if (Unit > 1)
-                return (int)en_ErrorCode.MAXDATA;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             CommonClass SvsLib = new CommonClass();
 
@@ -742,7 +742,7 @@ namespace CNCNetLib
                             Start_offset = 13 + tempCMD.Length;
 
                             if (PayloadLength == 0)
-                                return (int)en_ErrorCode.BADRSP;
+                                return (int)APIReturnCode.API_RET_RETURN_NULL;
 
                             // The wire order is spindle override (UInt32), feed override (double),
                             // actual spindle (UInt32), actual feed (double). This is not the order
@@ -762,17 +762,17 @@ namespace CNCNetLib
                         }
                         else                                                                         /*수신 Response 없음*/
                         {
-                            retval = (int)en_ErrorCode.BADCMD;
+                            retval = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        retval = (int)en_ErrorCode.TIMEOUT;      /*TIMEOUT*/
+                        retval = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;      /*TIMEOUT*/
                     }
                 }
                 else
                 {
-                    retval = (int)en_ErrorCode.CONNECTERR;
+                    retval = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
@@ -818,7 +818,7 @@ namespace CNCNetLib
                 return -1;
 
             if (Unit > 1)
-                return (int)en_ErrorCode.MAXDATA;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             CommonClass SvsLib = new CommonClass();
 
@@ -897,13 +897,13 @@ namespace CNCNetLib
                                     }
                                     else                                                                         /*수신 Response 없음*/
                                     {
-                                        retval = (int)en_ErrorCode.BADCMD;
+                                        retval = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    retval = (int)en_ErrorCode.TIMEOUT;
+                                    retval = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                     break;
                                 }
                             }
@@ -920,18 +920,18 @@ namespace CNCNetLib
                         }
                         else                                                                         /*수신 Response 없음*/
                         {
-                            retval = (int)en_ErrorCode.BADCMD;
+                            retval = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        retval = (int)en_ErrorCode.TIMEOUT;      /*TIMEOUT*/
+                        retval = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;      /*TIMEOUT*/
                     }
 
                     // BADRSP is returned whenever no payload bytes arrived. The preallocated
                     // arrays are returned still zeroed.
                     if (Offset == 0)
-                        return (int)en_ErrorCode.BADRSP;
+                        return (int)APIReturnCode.API_RET_RETURN_NULL;
 
                     if (retval == 0)
                     {
@@ -966,13 +966,13 @@ namespace CNCNetLib
                 }
                 else
                 {
-                    retval = (int)en_ErrorCode.CONNECTERR;
+                    retval = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
                 // Every exception is reported as CONNECTERR.
-                retval = (int)en_ErrorCode.CONNECTERR;
+                retval = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -1063,13 +1063,13 @@ namespace CNCNetLib
             // reads 61 to 65. The requested span must stay inside its range.
             switch (VarType)
             {
-                case 0: VarIndex++; if (VarIndex <= 0 || VarIndex > 50 || VarLength < 0 || VarLength > 50 || (VarIndex + VarLength - 1) > 50) { retval = (int)en_ErrorCode.MAXDATA; } break;
+                case 0: VarIndex++; if (VarIndex <= 0 || VarIndex > 50 || VarLength < 0 || VarLength > 50 || (VarIndex + VarLength - 1) > 50) { retval = (int)APIReturnCode.API_RET_INPUT_PARAM_ERR; } break;
                 // Only type 1 rejects a length of 0. The other types let it through, and a
                 // zero-length read then ends in BADRSP when the reply has no data.
-                case 1: VarIndex = VarIndex + 50 + 1; if (VarIndex <= 50 || VarIndex > 250 || VarLength <= 0 || VarLength > 200 || (VarIndex + VarLength - 1) > 250) { retval = (int)en_ErrorCode.MAXDATA; } break;
-                case 2: VarIndex = VarIndex + 1600 + 1; if (VarIndex <= 1600 || VarIndex > 1800 || VarLength < 0 || VarLength > 200 || (VarIndex + VarLength - 1) > 1800) { retval = (int)en_ErrorCode.MAXDATA; } break;
-                case 3: VarIndex = VarIndex + 10000 + 1; if (VarIndex <= 10000 || VarIndex > 11000 || VarLength < 0 || VarLength > 500 || (VarIndex + VarLength - 1) > 11000) { retval = (int)en_ErrorCode.MAXDATA; } break;
-                default: retval = (int)en_ErrorCode.MAXDATA; break;
+                case 1: VarIndex = VarIndex + 50 + 1; if (VarIndex <= 50 || VarIndex > 250 || VarLength <= 0 || VarLength > 200 || (VarIndex + VarLength - 1) > 250) { retval = (int)APIReturnCode.API_RET_INPUT_PARAM_ERR; } break;
+                case 2: VarIndex = VarIndex + 1600 + 1; if (VarIndex <= 1600 || VarIndex > 1800 || VarLength < 0 || VarLength > 200 || (VarIndex + VarLength - 1) > 1800) { retval = (int)APIReturnCode.API_RET_INPUT_PARAM_ERR; } break;
+                case 3: VarIndex = VarIndex + 10000 + 1; if (VarIndex <= 10000 || VarIndex > 11000 || VarLength < 0 || VarLength > 500 || (VarIndex + VarLength - 1) > 11000) { retval = (int)APIReturnCode.API_RET_INPUT_PARAM_ERR; } break;
+                default: retval = (int)APIReturnCode.API_RET_INPUT_PARAM_ERR; break;
             }
 
             // Range checks run before the connection check, so a bad range returns MAXDATA even
@@ -1166,13 +1166,13 @@ namespace CNCNetLib
                                     }
                                     else                                                                         /*수신 Response 없음*/
                                     {
-                                        retval = (int)en_ErrorCode.BADCMD;
+                                        retval = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    retval = (int)en_ErrorCode.TIMEOUT;
+                                    retval = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                     break;
                                 }
                             }
@@ -1187,18 +1187,18 @@ namespace CNCNetLib
                         }
                         else                                                                         /*수신 Response 없음*/
                         {
-                            retval = (int)en_ErrorCode.BADCMD;
+                            retval = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        retval = (int)en_ErrorCode.TIMEOUT;      /*TIMEOUT*/
+                        retval = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;      /*TIMEOUT*/
                     }
 
                     // BADRSP is returned whenever no payload bytes arrived, whatever status was
                     // set above.
                     if (Offset == 0)
-                        return (int)en_ErrorCode.BADRSP;
+                        return (int)APIReturnCode.API_RET_RETURN_NULL;
 
                     if (retval == 0)
                     {
@@ -1213,13 +1213,13 @@ namespace CNCNetLib
                 }
                 else
                 {
-                    retval = (int)en_ErrorCode.CONNECTERR;
+                    retval = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
                 // Every exception is reported as CONNECTERR.
-                retval = (int)en_ErrorCode.CONNECTERR;
+                retval = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Net.Sockets;
-using CncNetCommonLib;
 using System.Net.NetworkInformation;
 
 
@@ -57,19 +56,19 @@ namespace CNCNetLib
                 1 < Unit ||
                 null == CutterData ||
                 0 == CutterData.Length)
-                return (int)EX_RPC_ERROR.EX_RPC_INVALID_PARAM;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             try
             {
                 // Every row of CutterData is one nose, so the row count must equal Length exactly.
                 // The column count is sent as the item count per nose.
                 if (CutterData.GetLength(0) != Length)
-                    return (int)EX_RPC_ERROR.EX_RPC_INVALID_PARAM;
+                    return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
                 cutterItemNo = (ushort)CutterData.GetLength(1);
             }
             catch
             {
-                return (int)EX_RPC_ERROR.EX_RPC_INVALID_PARAM;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             }
 
             // Checked before the permission request, and any non-zero result is returned as it
@@ -84,7 +83,7 @@ namespace CNCNetLib
             // Only a negative result counts as refused here. Zero and positive results both let
             // the write go ahead.
             if (0 > iErr)
-                return (int)EX_RPC_ERROR.EX_RPC_PERMISSION;
+                return (int)APIReturnCode.API_RET_USER1_PERM_ERR;
 
             CommonClass cc = new CommonClass();
 
@@ -149,7 +148,7 @@ namespace CNCNetLib
                                     // is sent.
                                     CutterStream = null;
 
-                                    return (int)EX_RPC_ERROR.EX_RPC_INVALID_PARAM;
+                                    return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
                                 }
                             }
                             else
@@ -167,7 +166,7 @@ namespace CNCNetLib
                                 {
                                     CutterStream = null;
 
-                                    return (int)EX_RPC_ERROR.EX_RPC_INVALID_PARAM;
+                                    return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
                                 }
                             }
                         }
@@ -250,13 +249,13 @@ namespace CNCNetLib
                                     }
                                     else
                                     {
-                                        iErr = (int)EX_RPC_ERROR.EX_RPC_ERROR;
+                                        iErr = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    iErr = (int)EX_RPC_ERROR.EX_RPC_RECV_TIMEOUT;
+                                    iErr = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                     break;
                                 }
                             }
@@ -287,26 +286,26 @@ namespace CNCNetLib
                             iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                         }
                         else
-                            iErr = (int)EX_RPC_ERROR.EX_RPC_RECV_TIMEOUT;
+                            iErr = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                     }
                     else
                     {
-                        iErr = (int)EX_RPC_ERROR.EX_RPC_SEND_TIMEOUT;
+                        iErr = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    iErr = (int)EX_RPC_ERROR.EX_RPC_ERROR;
+                    iErr = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch (IndexOutOfRangeException)
             {
                 // Raised when the rows hold fewer items than the range check reads.
-                iErr = (int)EX_RPC_ERROR.EX_RPC_INVALID_PARAM;
+                iErr = (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             }
             catch
             {
-                iErr = (int)EX_RPC_ERROR.EX_RPC_ERROR;
+                iErr = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -353,17 +352,17 @@ namespace CNCNetLib
                 1 < Unit ||
                 null == CutterData ||
                 0 == CutterData.Length)
-                return (int)EX_RPC_ERROR.EX_RPC_INVALID_PARAM;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             try
             {
                 if (CutterData.GetLength(0) != Length)
-                    return (int)EX_RPC_ERROR.EX_RPC_INVALID_PARAM;
+                    return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
                 cutterItemNo = (ushort)CutterData.GetLength(1);
             }
             catch
             {
-                return (int)EX_RPC_ERROR.EX_RPC_INVALID_PARAM;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             }
 
             // The working-state check still runs even though the permission check is skipped.
@@ -422,7 +421,7 @@ namespace CNCNetLib
                                 {
                                     CutterStream = null;
 
-                                    return (int)EX_RPC_ERROR.EX_RPC_INVALID_PARAM;
+                                    return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
                                 }
                             }
                             else
@@ -440,7 +439,7 @@ namespace CNCNetLib
                                 {
                                     CutterStream = null;
 
-                                    return (int)EX_RPC_ERROR.EX_RPC_INVALID_PARAM;
+                                    return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
                                 }
                             }
                         }
@@ -506,13 +505,13 @@ namespace CNCNetLib
                                     }
                                     else
                                     {
-                                        iErr = (int)EX_RPC_ERROR.EX_RPC_ERROR;
+                                        iErr = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    iErr = (int)EX_RPC_ERROR.EX_RPC_RECV_TIMEOUT;
+                                    iErr = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                     break;
                                 }
                             }
@@ -539,25 +538,25 @@ namespace CNCNetLib
                             iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                         }
                         else
-                            iErr = (int)EX_RPC_ERROR.EX_RPC_RECV_TIMEOUT;
+                            iErr = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                     }
                     else
                     {
-                        iErr = (int)EX_RPC_ERROR.EX_RPC_SEND_TIMEOUT;
+                        iErr = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    iErr = (int)EX_RPC_ERROR.EX_RPC_ERROR;
+                    iErr = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch (IndexOutOfRangeException)
             {
-                iErr = (int)EX_RPC_ERROR.EX_RPC_INVALID_PARAM;
+                iErr = (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             }
             catch
             {
-                iErr = (int)EX_RPC_ERROR.EX_RPC_ERROR;
+                iErr = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -595,7 +594,7 @@ namespace CNCNetLib
             else if ('D' == disktype)
                 dtype = 3;
             else
-                return (int)EX_RPC_ERROR.EX_RPC_INVALID_PARAM;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             CommonClass cc = new CommonClass();
 
@@ -643,7 +642,7 @@ namespace CNCNetLib
 
                             // An empty value section means the reply has no quota field to read.
                             if (0 == valLen)
-                                return (int)EX_RPC_ERROR.EX_RPC_INTERNAL_ERROR;
+                                return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
                             diskquota = System.BitConverter.ToInt32(recv, j);
                             j += 4;
@@ -657,21 +656,21 @@ namespace CNCNetLib
                             iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                         }
                         else
-                            iErr = (int)EX_RPC_ERROR.EX_RPC_RECV_TIMEOUT;
+                            iErr = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                     }
                     else
                     {
-                        iErr = (int)EX_RPC_ERROR.EX_RPC_SEND_TIMEOUT;
+                        iErr = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    iErr = (int)EX_RPC_ERROR.EX_RPC_ERROR;
+                    iErr = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                iErr = (int)EX_RPC_ERROR.EX_RPC_ERROR;
+                iErr = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -737,7 +736,7 @@ namespace CNCNetLib
                             int j = 13 + strCommand.Length;
 
                             if (0 == valLen)
-                                return (int)EX_RPC_ERROR.EX_RPC_INTERNAL_ERROR;
+                                return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
                             // The first 4 bytes after the command name hold the controller's
                             // status, which becomes this call's return value.
@@ -757,21 +756,21 @@ namespace CNCNetLib
                             iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                         }
                         else
-                            iErr = (int)EX_RPC_ERROR.EX_RPC_RECV_TIMEOUT;
+                            iErr = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                     }
                     else
                     {
-                        iErr = (int)EX_RPC_ERROR.EX_RPC_SEND_TIMEOUT;
+                        iErr = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    iErr = (int)EX_RPC_ERROR.EX_RPC_ERROR;
+                    iErr = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                iErr = (int)EX_RPC_ERROR.EX_RPC_ERROR;
+                iErr = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -804,7 +803,7 @@ namespace CNCNetLib
             strCode = null;
 
             // Between 1 and 50 entries may be requested.
-            if (50 < CodeCount || 0 == CodeCount) return (int)EX_RPC_ERROR.EX_RPC_INVALID_PARAM;
+            if (50 < CodeCount || 0 == CodeCount) return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             if (LocalIP == null || RemoteIP == null)
                 return -1;
@@ -853,7 +852,7 @@ namespace CNCNetLib
                         // recvTotal is the full compressed size announced in the first reply
                         // packet.
                         if (lengthCode < recvTotal)
-                            return (int)EX_RPC_ERROR.EX_RPC_INTERNAL_ERROR;
+                            return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
                         data = new byte[recvTotal];
 
@@ -911,7 +910,7 @@ namespace CNCNetLib
                                     {
                                         // An unexpected reply name inside the transfer is reported
                                         // as a receive timeout.
-                                        iErr = (int)EX_RPC_ERROR.EX_RPC_RECV_TIMEOUT;
+                                        iErr = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
@@ -919,7 +918,7 @@ namespace CNCNetLib
                                 {
                                     // A reply of 18 bytes or fewer in mid-transfer is reported as
                                     // a general error, not as a timeout.
-                                    iErr = (int)EX_RPC_ERROR.EX_RPC_ERROR;
+                                    iErr = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                                     break;
                                 }
                             }
@@ -933,18 +932,18 @@ namespace CNCNetLib
                             iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                         }
                         else
-                            iErr = (int)EX_RPC_ERROR.EX_RPC_RECV_TIMEOUT;
+                            iErr = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                     }
                     else
                     {
-                        iErr = (int)EX_RPC_ERROR.EX_RPC_SEND_TIMEOUT;
+                        iErr = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
 
                     if (0 == iErr)
                     {
                         if (0 == recvOffset) //수신 데이터 없는 경우 에러 처리 
                         {
-                            return (int)EX_RPC_ERROR.EX_RPC_NONE_FILE;
+                            return (int)APIReturnCode.API_RET_RETURN_NULL;
                         }
 
                         // The decompressed layout is a 4-byte status, a 2-byte entry count, then
@@ -980,12 +979,12 @@ namespace CNCNetLib
                 }
                 else
                 {
-                    iErr = (int)EX_RPC_ERROR.EX_RPC_ERROR;
+                    iErr = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                iErr = (int)EX_RPC_ERROR.EX_RPC_ERROR;
+                iErr = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -1018,7 +1017,7 @@ namespace CNCNetLib
             strCode = null;
 
             // Between 1 and 50 entries may be requested.
-            if (50 < CodeCount || 0 == CodeCount) return (int)EX_RPC_ERROR.EX_RPC_INVALID_PARAM;
+            if (50 < CodeCount || 0 == CodeCount) return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             if (LocalIP == null || RemoteIP == null)
                 return -1;
@@ -1067,7 +1066,7 @@ namespace CNCNetLib
                         // A compressed reply larger than 50 KB is refused before any buffer is
                         // allocated.
                         if (lengthCode < recvTotal)
-                            return (int)EX_RPC_ERROR.EX_RPC_INTERNAL_ERROR;
+                            return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
                         data = new byte[recvTotal];
 
@@ -1119,13 +1118,13 @@ namespace CNCNetLib
                                     }
                                     else
                                     {
-                                        iErr = (int)EX_RPC_ERROR.EX_RPC_RECV_TIMEOUT;
+                                        iErr = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    iErr = (int)EX_RPC_ERROR.EX_RPC_ERROR;
+                                    iErr = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                                     break;
                                 }
                             }
@@ -1139,18 +1138,18 @@ namespace CNCNetLib
                             iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                         }
                         else
-                            iErr = (int)EX_RPC_ERROR.EX_RPC_RECV_TIMEOUT;
+                            iErr = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                     }
                     else
                     {
-                        iErr = (int)EX_RPC_ERROR.EX_RPC_SEND_TIMEOUT;
+                        iErr = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
 
                     if (0 == iErr)
                     {
                         if (0 == recvOffset) //수신 데이터 없는 경우 에러 처리 
                         {
-                            return (int)EX_RPC_ERROR.EX_RPC_NONE_FILE;
+                            return (int)APIReturnCode.API_RET_RETURN_NULL;
                         }
 
                         cc.DecompressData(data, out decompressed);
@@ -1182,12 +1181,12 @@ namespace CNCNetLib
                 }
                 else
                 {
-                    iErr = (int)EX_RPC_ERROR.EX_RPC_ERROR;
+                    iErr = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                iErr = (int)EX_RPC_ERROR.EX_RPC_ERROR;
+                iErr = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {

@@ -4,12 +4,9 @@ using System.Text;
 using System.Net.Sockets;
 using System.IO;
 using System.IO.Compression;
-using System.Management;
 using System.Text.RegularExpressions;
 using System.Security.Cryptography;
 using Microsoft.Win32;
-using CNCNetLib.Commands;
-using CNCNetLib.Common;
 using CNCNetLib.CommonCommands;
 
 namespace CNCNetLib
@@ -44,13 +41,13 @@ namespace CNCNetLib
 
             // 入力チェック
             if (CodeCount > 50 || CodeCount == 0)
-                return Define_FileSystem_API_Error_Code.CLIENT_COMMAND_OPTION_ERROR;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 
             // These early returns happen before the semaphore is taken, so they must not reach the
             // finally block that releases it.
             if (LocalIP == null || RemoteIP == null)
             {
-                return Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             readData = new byte[dReadSize];
             
@@ -130,7 +127,7 @@ namespace CNCNetLib
                         // allocation bounded.
                         if (TotalDataSizeToAccept > dReadSize)
                         {
-                            return Define_FileSystem_API_Error_Code.CNC_RX_FRAME_ERROR;
+                            return (int)APIReturnCode.API_RET_RETURN_NULL;
                         }
                         bInflateData = new byte[TotalDataSizeToAccept];
                         // A reply under our own command name with a nonzero total carries data. It
@@ -205,14 +202,14 @@ namespace CNCNetLib
                                     }
                                     else
                                     {
-                                        iRet = Define_FileSystem_API_Error_Code.CLIENT_INVALID_REQ_ERROR;
+                                        iRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 // RXパケット受信が不可の場合
                                 else
                                 {
-                                    iRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                                    iRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                                     break;
                                 }
                             }
@@ -232,22 +229,22 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            iRet = Define_FileSystem_API_Error_Code.CLIENT_INVALID_REQ_ERROR;
+                            iRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        iRet = Define_FileSystem_API_Error_Code.CNC_RESPONSE_ERROR;
+                        iRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
 
                     #region 受信パケットの受信処理完了後、受信ERRコードを確認し、エラーがなければ、受信できたパケットを復号化し、必要な情報を分析して返す。
-                    if (iRet == Define_FileSystem_API_Error_Code.NC_OK)
+                    if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                     {
                         // With no bytes received there is nothing to decompress. This return still
                         // passes through finally and releases the semaphore.
                         if (TotalAcceptSize == 0)
                         {
-                            return Define_FileSystem_API_Error_Code.CNC_RX_FRAME_ERROR;
+                            return (int)APIReturnCode.API_RET_RETURN_NULL;
                         }
                         //　受信した圧縮CNCデータを復号化
                         commonClass.DecompressData(bInflateData, out readData);
@@ -276,14 +273,14 @@ namespace CNCNetLib
                 }
                 else
                 {
-                    iRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                    iRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
                 // Any exception is reported as a disconnect, whatever its cause. This includes
                 // timeouts from ReadTimeout, parse failures and short decompressed data.
-                iRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                iRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -312,13 +309,13 @@ namespace CNCNetLib
 			}
 			else
 			{
-				return Define_FileSystem_API_Error_Code.CLIENT_COMMAND_OPTION_ERROR;
+				return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
 			}
 
 
             if (LocalIP == null || RemoteIP == null)
             {
-                return Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
 
             CommonClass commonClass = new CommonClass();
@@ -404,7 +401,7 @@ namespace CNCNetLib
                             // A short or failed read stops the loop. Entries collected so far are
                             // still converted below, so FileList can be partial alongside this
                             // error code.
-                            nRet = Define_FileSystem_API_Error_Code.CNC_RESPONSE_ERROR;
+                            nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                             break;
                         }
                     }
@@ -468,12 +465,12 @@ namespace CNCNetLib
                 }
                 else
                 {
-                    nRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                    nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                nRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -500,7 +497,7 @@ namespace CNCNetLib
 
             if (LocalIP == null || RemoteIP == null)
             {
-                return Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
 
             //AUTO 운전중 CHECK
@@ -514,7 +511,7 @@ namespace CNCNetLib
             nRet = Check_current_permission(dPermType);
             // Only a negative permission result is treated as denial. Zero and positive values
             // proceed.
-            if (nRet < 0) return Define_FileSystem_API_Error_Code.CNC_PERMISSION_DENIED;
+            if (nRet < 0) return (int)APIReturnCode.API_RET_USER1_PERM_ERR;
 
             CommonClass commonClass = new CommonClass();
             try
@@ -556,7 +553,7 @@ namespace CNCNetLib
                         FileSize = (UInt64)fileinfo.Length;
                     }
                     else
-                    return Define_FileSystem_API_Error_Code.CLIENT_INVALID_FILEPATH;
+                    return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
 
                     theStream.ReadTimeout = mTimeout;    //ms単位のタイムアウトを設定
                     // The destination name is uppercased before sending. The first request carries
@@ -675,13 +672,13 @@ namespace CNCNetLib
                                     }
                                     else
                                     {
-                                        nRet = Define_FileSystem_API_Error_Code.CLIENT_INVALID_REQ_ERROR;
+                                        nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    nRet = Define_FileSystem_API_Error_Code.CNC_RESPONSE_ERROR;
+                                    nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                     break;
                                 }
                                 if (totalSize == FileSize)
@@ -700,26 +697,26 @@ namespace CNCNetLib
                             // other values are passed through.
                             string[] result= ASCIIEncoding.ASCII.GetString(OptionData, 0, OptionData_length).Split(',');
                             nRet = Convert.ToInt32(result[0]);
-                            if(nRet == -1) nRet = Define_FileSystem_API_Error_Code.CNC_DEVICE_FULL;
+                            if(nRet == -1) nRet = (int)APIReturnCode.API_RET_DISK_ERR;
                         }
                         else
                         {
-                            nRet = Define_FileSystem_API_Error_Code.CLIENT_INVALID_REQ_ERROR;
+                            nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        nRet = Define_FileSystem_API_Error_Code.CNC_RESPONSE_ERROR;
+                        nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    nRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                    nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                nRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -748,7 +745,7 @@ namespace CNCNetLib
 
             if (LocalIP == null || RemoteIP == null)
             {
-                return Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
 
             //AUTO 운전중 CHECK
@@ -760,7 +757,7 @@ namespace CNCNetLib
 
             //권한체크
             nRet = Check_current_permission(dPermType);
-            if (nRet < 0) return Define_FileSystem_API_Error_Code.CNC_PERMISSION_DENIED;
+            if (nRet < 0) return (int)APIReturnCode.API_RET_USER1_PERM_ERR;
 
             CommonClass commonClass = new CommonClass();
             try
@@ -801,7 +798,7 @@ namespace CNCNetLib
                         FileSize = (UInt64)fileinfo.Length;
                     }
                     else
-                        return Define_FileSystem_API_Error_Code.CLIENT_INVALID_FILEPATH;
+                        return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
 
                     // The destination name is uppercased and sent as "DST,size", as in
                     // UPLOAD_file.
@@ -911,13 +908,13 @@ namespace CNCNetLib
                                     }
                                     else
                                     {
-                                        nRet = Define_FileSystem_API_Error_Code.CLIENT_INVALID_REQ_ERROR;
+                                        nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    nRet = Define_FileSystem_API_Error_Code.CNC_RESPONSE_ERROR;
+                                    nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                     break;
                                 }
                                 if (totalSize == FileSize)
@@ -935,26 +932,26 @@ namespace CNCNetLib
                             // The value -1 means CNC_DEVICE_FULL.
                             string[] result = ASCIIEncoding.ASCII.GetString(OptionData, 0, OptionData_length).Split(',');
                             nRet = Convert.ToInt32(result[0]);
-                            if (nRet == -1) nRet = Define_FileSystem_API_Error_Code.CNC_DEVICE_FULL;
+                            if (nRet == -1) nRet = (int)APIReturnCode.API_RET_DISK_ERR;
                         }
                         else
                         {
-                            nRet = Define_FileSystem_API_Error_Code.CLIENT_INVALID_REQ_ERROR;
+                            nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
                     }
                     else
                     {
-                        nRet = Define_FileSystem_API_Error_Code.CNC_RESPONSE_ERROR;
+                        nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    nRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                    nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                nRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -982,7 +979,7 @@ namespace CNCNetLib
 
             if (LocalIP == null || RemoteIP == null)
             {
-                return Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
 
             //AUTO 운전중 CHECK
@@ -1006,7 +1003,7 @@ namespace CNCNetLib
             {
                 if (fs != null)
                     fs.Close();
-                return Define_FileSystem_API_Error_Code.CLIENT_INVALID_FILEPATH;
+                return (int)APIReturnCode.API_RET_FILE_ACC_ERR_CLIENT;
             }
 
             //権限チェック
@@ -1016,7 +1013,7 @@ namespace CNCNetLib
                 // The local file is closed here because this return comes before the try whose
                 // finally would close it.
                 fs.Close();
-                return Define_FileSystem_API_Error_Code.CNC_PERMISSION_DENIED;
+                return (int)APIReturnCode.API_RET_USER1_PERM_ERR;
             }
 
             CommonClass commonClass = new CommonClass();
@@ -1158,13 +1155,13 @@ namespace CNCNetLib
                                     }
                                     else
                                     {
-                                        nRet = Define_FileSystem_API_Error_Code.CLIENT_INVALID_REQ_ERROR;
+                                        nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    nRet = Define_FileSystem_API_Error_Code.CNC_RESPONSE_ERROR;
+                                    nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                     break;
                                 }
                             }
@@ -1179,27 +1176,27 @@ namespace CNCNetLib
                         else if (ASCIIEncoding.ASCII.GetString(CommandString, 0, CMDNameString_length)
                            == Define_Commands.CLIENT_ACK) // サーバでファイルがない事
                         {
-                            nRet = Define_FileSystem_API_Error_Code.NC_OK;
+                            nRet = (int)APIReturnCode.API_RET_SUCCESS;
                         }
                         else
                         {
-                            nRet = Define_FileSystem_API_Error_Code.CLIENT_INVALID_REQ_ERROR;
+                            nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
 
                     }
                     else
                     {
-                        nRet = Define_FileSystem_API_Error_Code.CNC_RESPONSE_ERROR;
+                        nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    nRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                    nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                nRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {
@@ -1223,7 +1220,7 @@ namespace CNCNetLib
            ushort dPermType = Define_Commands.PERMISSON_TYPE_OP1;
            if (LocalIP == null || RemoteIP == null)
            {
-               return Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+               return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
            }
 
            //AUTO 운전중 CHECK
@@ -1235,7 +1232,7 @@ namespace CNCNetLib
 
            //権限チェック
            nRet = Check_current_permission(dPermType);
-           if (nRet < 0) return Define_FileSystem_API_Error_Code.CNC_PERMISSION_DENIED;
+           if (nRet < 0) return (int)APIReturnCode.API_RET_USER1_PERM_ERR;
 
            CommonClass commonClass = new CommonClass();
            try
@@ -1299,33 +1296,33 @@ namespace CNCNetLib
                        if (ASCIIEncoding.ASCII.GetString(CommandString, 0, CMDNameString_length)
                            == CommonCommands.Define_Commands.CLIENT_ACK) //ファイルOK
                        {
-                           nRet = Define_FileSystem_API_Error_Code.NC_OK;
+                           nRet = (int)APIReturnCode.API_RET_SUCCESS;
                        }
                           
                        else if (ASCIIEncoding.ASCII.GetString(CommandString, 0, CMDNameString_length)
                            == CommonCommands.Define_Commands.CLIENT_REQ_ERROR)
                        {
-                           nRet = Define_FileSystem_API_Error_Code.CNC_PATH_NOT_EXISTS;
+                           nRet = (int)APIReturnCode.API_RET_FILE_PATH_NOT_EXIST;
                        }
                        else
                        {
-                           nRet = Define_FileSystem_API_Error_Code.CLIENT_INVALID_REQ_ERROR;
+                           nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                        }
 
                    }
                    else
                    {
-                       nRet = Define_FileSystem_API_Error_Code.CNC_RESPONSE_ERROR;
+                       nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                    }
                }
                else
                {
-                   nRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                   nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                }
            }
            catch
            {
-               nRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+               nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
            }
            finally
            {
@@ -1345,7 +1342,7 @@ namespace CNCNetLib
            ushort dPermType = Define_Commands.PERMISSON_TYPE_OP1;
            if (LocalIP == null || RemoteIP == null)
            {
-               return Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+               return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
            }
 
            //AUTO 운전중 CHECK
@@ -1357,7 +1354,7 @@ namespace CNCNetLib
            
            //権限チェック
            nRet = Check_current_permission(dPermType);
-           if (nRet < 0) return Define_FileSystem_API_Error_Code.CNC_PERMISSION_DENIED;
+           if (nRet < 0) return (int)APIReturnCode.API_RET_USER1_PERM_ERR;
 
            CommonClass commonClass = new CommonClass();
            try
@@ -1421,34 +1418,34 @@ namespace CNCNetLib
                        if (ASCIIEncoding.ASCII.GetString(CommandString, 0, CMDNameString_length)
                            == CommonCommands.Define_Commands.CLIENT_ACK) //ファイルOK
                        {
-                           nRet = Define_FileSystem_API_Error_Code.NC_OK;
+                           nRet = (int)APIReturnCode.API_RET_SUCCESS;
                        }
                        else if (ASCIIEncoding.ASCII.GetString(CommandString, 0, CMDNameString_length)
                            == Define_Commands.CLIENT_REQ_ERROR)
                        {
                            // Any "ERR" reply is reported as CNC_FILE_UNKNOWN_ERROR, and its
                            // payload is not read.
-                           nRet = Define_FileSystem_API_Error_Code.CNC_FILE_UNKNOWN_ERROR;
+                           nRet = (int)APIReturnCode.API_RET_FILE_ACC_ERR_SERVER;
                        }
                        else
                        {
-                           nRet = Define_FileSystem_API_Error_Code.CLIENT_INVALID_REQ_ERROR;
+                           nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                        }
 
                    }
                    else
                    {
-                       nRet = Define_FileSystem_API_Error_Code.CNC_RESPONSE_ERROR;
+                       nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                    }
                }
                else
                {
-                   nRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                   nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                }
            }
            catch
            {
-               nRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+               nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
            }
            finally
            {
@@ -1469,7 +1466,7 @@ namespace CNCNetLib
             ushort dPermType = Define_Commands.PERMISSON_TYPE_OP1;
             if (LocalIP == null || RemoteIP == null)
             {
-                return Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                return (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
 
             //AUTO 운전중 CHECK
@@ -1482,13 +1479,13 @@ namespace CNCNetLib
             MatchCollection matches = Regex.Matches(strDirectory, @"\\");
             if (matches.Count > 1)    //区切り文字が2つ以上の場合はエラー
             {
-                return Define_FileSystem_API_Error_Code.CLIENT_COMMAND_OPTION_ERROR;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             }
 
 
             //権限チェック
             nRet = Check_current_permission(dPermType);
-            if (nRet < 0) return Define_FileSystem_API_Error_Code.CNC_PERMISSION_DENIED;
+            if (nRet < 0) return (int)APIReturnCode.API_RET_USER1_PERM_ERR;
 
             CommonClass commonClass = new CommonClass();
             try
@@ -1552,32 +1549,32 @@ namespace CNCNetLib
                         if (ASCIIEncoding.ASCII.GetString(CommandString, 0, CMDNameString_length)
                             == CommonCommands.Define_Commands.CLIENT_ACK) //ディレクトリ作成 OK
                         {
-                            nRet = Define_FileSystem_API_Error_Code.NC_OK;
+                            nRet = (int)APIReturnCode.API_RET_SUCCESS;
                         }
                         else if (ASCIIEncoding.ASCII.GetString(CommandString, 0, CMDNameString_length)
                             == CommonCommands.Define_Commands.CLIENT_REQ_ERROR) //ディレクトリ作成 NG
                         {
-                            nRet = Define_FileSystem_API_Error_Code.CNC_FILE_UNKNOWN_ERROR;
+                            nRet = (int)APIReturnCode.API_RET_FILE_ACC_ERR_SERVER;
                         }
                         else
                         {
-                            nRet = Define_FileSystem_API_Error_Code.CLIENT_INVALID_REQ_ERROR;
+                            nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                         }
 
                     }
                     else
                     {
-                        nRet = Define_FileSystem_API_Error_Code.CNC_RESPONSE_ERROR;
+                        nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                     }
                 }
                 else
                 {
-                    nRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                    nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
                 }
             }
             catch
             {
-                nRet = Define_FileSystem_API_Error_Code.CNC_DISCONNECT;
+                nRet = (int)APIReturnCode.API_RET_NETWORK_CONNECT_ERR;
             }
             finally
             {

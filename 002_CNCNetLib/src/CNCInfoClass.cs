@@ -344,7 +344,7 @@ namespace CNCNetLib
                 Array.Clear(btSnd, 0, btSnd.Length);
                 iSnd = 0;
                 iRet = NormalCommand(ref CMDSemaphore, strCmd, btSnd, iSnd, out btRcv, out iRcv);
-                if (iRet == (int)EnumError.ERR_SUCCESS)
+                if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                 {
                     // The current level is the first two bytes of the reply payload, read in
                     // machine byte order.
@@ -393,7 +393,7 @@ namespace CNCNetLib
                 Array.Copy(BitConverter.GetBytes(permission_id), 0, btSnd, (int)iSnd, 2);
                 iSnd += 2;
                 iRet = NormalCommand(ref CMDSemaphore, strCmd, btSnd, iSnd, out btRcv, out iRcv);
-                if (iRet == (int)EnumError.ERR_SUCCESS)
+                if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                 {
                     // On success, the command's own result is the first Int32 of the payload and
                     // replaces the transport status.
@@ -433,7 +433,7 @@ namespace CNCNetLib
                 Array.Clear(btSnd, 0, btSnd.Length);
                 iSnd = 0;
                 iRet = NormalCommand(ref CMDSemaphore, strCmd, btSnd, iSnd, out btRcv, out iRcv);
-                if (iRet == (int)EnumError.ERR_SUCCESS)
+                if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                 {
                     // Without a payload this returns -999 instead of reading stale buffer bytes.
                     if (iRcv > 0)
@@ -491,7 +491,7 @@ namespace CNCNetLib
                 Array.Copy(Encoding.ASCII.GetBytes(strPassword), 0, btSnd, (int)iSnd, strPassword.Length);
                 iSnd += 4;
                 iRet = NormalCommand(ref CMDSemaphore, strCmd, btSnd, iSnd, out btRcv, out iRcv);
-                if (iRet == (int)EnumError.ERR_SUCCESS)
+                if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                 {
                     iRet = BitConverter.ToInt32(btRcv, iUsedLen);
                     iUsedLen += 4;
@@ -557,7 +557,7 @@ namespace CNCNetLib
                 iSnd += Convert.ToUInt16(btEncode_pass.Length);
 
                 iRet = NormalCommand(ref CMDSemaphore, strCmd, btSnd, iSnd, out btRcv, out iRcv);
-                if (iRet == (int)EnumError.ERR_SUCCESS)
+                if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                 {
                     // A success reply with no payload has no status to read, so it is reported as
                     // -999.
@@ -623,7 +623,7 @@ namespace CNCNetLib
                 Array.Copy(Encoding.ASCII.GetBytes(strNewPwd), 0, btSnd, (int)iSnd, strNewPwd.Length);
                 iSnd += (UInt16)strNewPwd.Length;
                 iRet = NormalCommand(ref CMDSemaphore, strCmd, btSnd, iSnd, out btRcv, out iRcv);
-                if (iRet == (int)EnumError.ERR_SUCCESS)
+                if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                 {
                     iRet = BitConverter.ToInt32(btRcv, iUsedLen);
                     iUsedLen += 4;
@@ -701,7 +701,7 @@ namespace CNCNetLib
                 iSnd += (UInt16)btEncode_pass.Length;
 
                 iRet = NormalCommand(ref CMDSemaphore, strCmd, btSnd, iSnd, out btRcv, out iRcv);
-                if (iRet == (int)EnumError.ERR_SUCCESS)
+                if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                 {
                     if (iRcv > 0)
                     {
@@ -769,7 +769,7 @@ namespace CNCNetLib
                 iSnd += (UInt16)btEncode_pass.Length;
 
                 iRet = NormalCommand(ref CMDSemaphore, strCmd, btSnd, iSnd, out btRcv, out iRcv);
-                if (iRet == (int)EnumError.ERR_SUCCESS)
+                if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                 {
                     if (iRcv > 0)
                     {
@@ -834,7 +834,7 @@ namespace CNCNetLib
                 Array.Copy(btEncode_pass, 0, btSnd, (int)iSnd, btEncode_pass.Length);
                 iSnd += Convert.ToUInt16(btEncode_pass.Length);
                 iRet = NormalCommand(ref CMDSemaphore, strCmd, btSnd, iSnd, out btRcv, out iRcv);
-                if (iRet == (int)EnumError.ERR_SUCCESS)
+                if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                 {
                     if (iRcv > 0)
                     {

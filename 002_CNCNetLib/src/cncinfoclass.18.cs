@@ -80,12 +80,12 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            resulttemp = (int)ErrNo.NC_ERR_38;					//受信データ不正        
+                            resulttemp = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;					//受信データ不正        
                         }
                     }
                     else
                     {
-                        resulttemp = (int)ErrNo.NC_ERR_09;					//受信タイムアウト        
+                        resulttemp = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;					//受信タイムアウト        
                     }
                 }
                 else
@@ -108,7 +108,7 @@ namespace CNCNetLib
         #region CNC Information
         public int READ_CodeLine()
         {
-            int resulttemp = (int)ErrNo.NO_ERR;
+            int resulttemp = (int)APIReturnCode.API_RET_SUCCESS;
             string Command = "R_CODELINE";						//	読み込みコマンド名定義。
             ushort msg_length = 0;								//	メッセージサイズ（単位：BYTE, 32ビット境界調整済）
             byte[] cmd_data = new byte[4096];
@@ -143,7 +143,7 @@ namespace CNCNetLib
 
         public int READ_Customed_Type(out ushort customed_Type)
         {
-            int resulttemp = (int)ErrNo.NO_ERR;
+            int resulttemp = (int)APIReturnCode.API_RET_SUCCESS;
             string Command = "R_NC_CUSTOMED_TYPE";						//	読み込みコマンド名定義。
             ushort msg_length = 0;								//	メッセージサイズ（単位：BYTE, 32ビット境界調整済）
             byte[] cmd_data = new byte[4096];
@@ -183,7 +183,7 @@ namespace CNCNetLib
         #region MT_ZAXIS
         public int READ_MT_ZAXIS_INFO(ushort Channel, out bool[] IsEnable, out short[] PortID, out string[] AxisName)
         {
-            int resulttemp = (int)ErrNo.NO_ERR;
+            int resulttemp = (int)APIReturnCode.API_RET_SUCCESS;
             string Command = "R_MT_ZAXIS_INFO";						//	読み込みコマンド名定義。
             ushort msg_length = 0;								//	メッセージサイズ（単位：BYTE, 32ビット境界調整済）
             byte[] cmd_data = new byte[4096];
@@ -239,7 +239,7 @@ namespace CNCNetLib
 
         public int READ_MT_ZAXIS_Status(ushort Channel, out bool[] IsEnable)
         {
-            int resulttemp = (int)ErrNo.NO_ERR;
+            int resulttemp = (int)APIReturnCode.API_RET_SUCCESS;
             string Command = "R_MT_ZAXIS_STATUS";				        //	読み込みコマンド名定義。
             ushort msg_length = 0;								        //	メッセージサイズ（単位：BYTE, 32ビット境界調整済）
             byte[] cmd_data = new byte[4096];
@@ -282,7 +282,7 @@ namespace CNCNetLib
 
         public int WRITE_MT_ZAXIS_Status(ushort Channel, ushort ZAxis, bool IsEnable)
         {
-            int resulttemp = (int)ErrNo.NO_ERR;
+            int resulttemp = (int)APIReturnCode.API_RET_SUCCESS;
             string Command = "W_MT_ZAXIS_STATUS";				        //	書き込みコマンド名定義。
             ushort msg_length = 0;								        //	メッセージサイズ（単位：BYTE, 32ビット境界調整済）
             byte[] cmd_data = new byte[4096];
@@ -325,7 +325,7 @@ namespace CNCNetLib
         #region MT_CUTTERINFO
         public int READ_MT_CUTTERINFO(ushort Channel, ushort Unit, ushort Index, ushort Length, out double[,] CutterData)
         {
-            int resulttemp = (int)ErrNo.NO_ERR;
+            int resulttemp = (int)APIReturnCode.API_RET_SUCCESS;
             byte[] DataBuffer = null;                           //	データ保存用
             bool bReadFinish = false;							//	読み取り終了可否
             uint BufferSize = 16384;					//	バッファサイズ指定（4KBの倍数）
@@ -346,7 +346,7 @@ namespace CNCNetLib
             // to 0 or 1.
             if ((Index >= r_cutterTotal) || (Length == 0) || ((Index + Length) > r_cutterTotal) || (Unit > 1))
             {//引数が不Value
-                return (int)ErrNo.NC_ERR_17;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             }
             DataBuffer = new byte[BufferSize];					//	バッファ確保
             CommonClass _cm = new CommonClass();
@@ -452,7 +452,7 @@ namespace CNCNetLib
                                         }
                                         else
                                         {
-                                            resulttemp = (int)ErrNo.NC_ERR_38;					//受信データ不正        
+                                            resulttemp = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;					//受信データ不正        
                                             break;
                                         }
                                     }
@@ -474,19 +474,19 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            resulttemp = (int)ErrNo.NC_ERR_38;					//受信データ不正        
+                            resulttemp = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;					//受信データ不正        
                         }
                     }
                     else
                     {
-                        resulttemp = (int)ErrNo.NC_ERR_09;					//受信タイムアウト        
+                        resulttemp = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;					//受信タイムアウト        
                     }
 
                     // If no payload bytes arrived, attribute error 23 is returned. That code
                     // replaces whatever error was set above, including an ERR reply or a timeout.
                     if (bufferoffset == 0)
                     {
-                        return (int)ErrNo.NC_ERR_23;			//読み取り属性エラー
+                        return (int)APIReturnCode.API_RET_RETURN_NULL;			//読み取り属性エラー
                     }
                     if (resulttemp == 0)
                     {
@@ -550,19 +550,19 @@ namespace CNCNetLib
             // rather than from the controller, so the caller must match the controller's layout.
             if ((Index >= r_cutterTotal) || (Length == 0) || (Index + Length > r_cutterTotal) || (Unit > 1) || (CutterData == null) || (CutterData.Length == 0))
             {//引数が不Value
-                return (int)ErrNo.NC_ERR_17;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             }
             try
             {
                 if (CutterData.GetLength(0) != Length)
                 {
-                    return (int)ErrNo.NC_ERR_17;//引数が不Value
+                    return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;//引数が不Value
                 }
                 colCounts = (ushort)CutterData.GetLength(1);
             }
             catch
             {
-                return (int)ErrNo.NC_ERR_17;                            //引数が不Value
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;                            //引数が不Value
             }
             // Writes are refused while the machine is running automatically. The permission level
             // is checked afterwards, and a failed level check maps to NC_ERR_32.
@@ -575,7 +575,7 @@ namespace CNCNetLib
             resulttemp = Check_current_permission(PermLevel);
             if (resulttemp < 0)
             {													///権限チェック
-                return (int)ErrNo.NC_ERR_32;								//権限外。
+                return (int)APIReturnCode.API_RET_USER1_PERM_ERR;								//権限外。
             }
 
             CommonClass _cm = new CommonClass();
@@ -662,12 +662,12 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            resulttemp = (int)ErrNo.NC_ERR_38;					//受信データ不正        
+                            resulttemp = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;					//受信データ不正        
                         }
                     }
                     else
                     {
-                        resulttemp = (int)ErrNo.NC_ERR_09;					//受信タイムアウト        
+                        resulttemp = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;					//受信タイムアウト        
                     }
 
                 }
@@ -678,7 +678,7 @@ namespace CNCNetLib
             }
             catch (IndexOutOfRangeException e)
             {
-                resulttemp = (int)ErrNo.NC_ERR_17;							//配列オーバーしてしまう。
+                resulttemp = (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;							//配列オーバーしてしまう。
             }
             catch
             {
@@ -712,7 +712,7 @@ namespace CNCNetLib
             // The same range rule applies as for cutter info, but there is no Unit argument.
             if (((Index >= r_cutterTotal) || (Length == 0)) || ((Index + Length) > r_cutterTotal))
             {//引数が不Value
-                return (int)ErrNo.NC_ERR_17;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             }
             DataBuffer = new byte[BufferSize];					//	バッファ確保
             CommonClass _cm = new CommonClass();
@@ -805,7 +805,7 @@ namespace CNCNetLib
                                         }
                                         else
                                         {
-                                            resulttemp = (int)ErrNo.NC_ERR_38;					//受信データ不正        
+                                            resulttemp = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;					//受信データ不正        
                                             break;
                                         }
                                     }
@@ -827,17 +827,17 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            resulttemp = (int)ErrNo.NC_ERR_38;					//受信データ不正        
+                            resulttemp = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;					//受信データ不正        
                         }
                     }
                     else
                     {
-                        resulttemp = (int)ErrNo.NC_ERR_09;					//受信タイムアウト        
+                        resulttemp = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;					//受信タイムアウト        
                     }
 
                     if (bufferoffset == 0)
                     {
-                        return (int)ErrNo.NC_ERR_23;			//読み取り属性エラー
+                        return (int)APIReturnCode.API_RET_RETURN_NULL;			//読み取り属性エラー
                     }
                     if (resulttemp == 0)
                     {
@@ -892,19 +892,19 @@ namespace CNCNetLib
             // LifeData must hold exactly Length rows, and every column is sent as a 2-byte value.
             if ((Index >= r_cutterTotal) || (Length == 0) || (Index + Length > r_cutterTotal) || (LifeData == null) || (LifeData.Length == 0))
             {//引数が不Value
-                return (int)ErrNo.NC_ERR_17;
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;
             }
             try
             {
                 if (LifeData.GetLength(0) != Length)
                 {
-                    return (int)ErrNo.NC_ERR_17;//引数が不Value
+                    return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;//引数が不Value
                 }
                 colCounts = (ushort)LifeData.GetLength(1);
             }
             catch
             {
-                return (int)ErrNo.NC_ERR_17;                            //引数が不Value
+                return (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;                            //引数が不Value
             }
             resulttemp = CheckPermOnWorking();
             if (resulttemp != 0)
@@ -915,7 +915,7 @@ namespace CNCNetLib
             resulttemp = Check_current_permission(PermLevel);
             if (resulttemp < 0)
             {													///権限チェック
-                return (int)ErrNo.NC_ERR_32;								//権限外。
+                return (int)APIReturnCode.API_RET_USER1_PERM_ERR;								//権限外。
             }
             CommonClass _cm = new CommonClass();
             try
@@ -992,12 +992,12 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            resulttemp = (int)ErrNo.NC_ERR_38;					//受信データ不正        
+                            resulttemp = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;					//受信データ不正        
                         }
                     }
                     else
                     {
-                        resulttemp = (int)ErrNo.NC_ERR_09;					//受信タイムアウト        
+                        resulttemp = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;					//受信タイムアウト        
                     }
 
                 }
@@ -1008,7 +1008,7 @@ namespace CNCNetLib
             }
             catch (IndexOutOfRangeException e)
             {
-                resulttemp = (int)ErrNo.NC_ERR_17;							//配列オーバーしてしまう。
+                resulttemp = (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;							//配列オーバーしてしまう。
             }
             catch
             {
@@ -1072,7 +1072,7 @@ namespace CNCNetLib
                                     // a corrupt header cannot trigger a huge allocation.
                                     if (r_msg_total > (uint)DataBuffer.Length)
                                     {
-                                        resulttemp = (int)ErrNo.NC_ERR_38;					//受信データ不正        
+                                        resulttemp = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;					//受信データ不正        
                                         break;
                                     }
                                     firstFlag = false;
@@ -1085,7 +1085,7 @@ namespace CNCNetLib
                                 bufferoffset = bufferoffset + msg_length;
                                 if (bufferoffset >= r_msg_total)
                                 {
-                                    resulttemp = (int)ErrNo.NO_ERR;
+                                    resulttemp = (int)APIReturnCode.API_RET_SUCCESS;
                                     break;					//	読み取り指定数受け取った場合はトータルサイズ以外のチェックせずここで判断。
                                 }
                                 else
@@ -1101,14 +1101,14 @@ namespace CNCNetLib
                                 }
                                 else
                                 {
-                                    resulttemp = (int)ErrNo.NC_ERR_38;					//受信データ不正        
+                                    resulttemp = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;					//受信データ不正        
                                 }
                                 break;
                             }
                         }
                         else
                         {
-                            resulttemp = (int)ErrNo.NC_ERR_09;					//受信タイムアウト        
+                            resulttemp = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;					//受信タイムアウト        
                             break;
                         }
 
@@ -1121,7 +1121,7 @@ namespace CNCNetLib
             }
             catch (IndexOutOfRangeException e)
             {
-                resulttemp = (int)ErrNo.NC_ERR_17;							//配列オーバーしてしまう。
+                resulttemp = (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;							//配列オーバーしてしまう。
             }
             catch
             {
@@ -1142,7 +1142,7 @@ namespace CNCNetLib
 
             // Each monitor ID takes 4 bytes, so IDInfo must be exactly IDCount * 4 bytes: 3 IDs
             // need 12. A null IDInfo throws here, before the try block.
-            if ((IDCount <= 0) || (IDInfo.Length != IDCount * 4)) return resulttemp = (int)ErrNo.NC_ERR_17;  //引数が不値
+            if ((IDCount <= 0) || (IDInfo.Length != IDCount * 4)) return resulttemp = (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;  //引数が不値
 
             CommonClass _cm = new CommonClass();
             try
@@ -1185,7 +1185,7 @@ namespace CNCNetLib
                         // inspected.
                         if (string.Compare(Encoding.ASCII.GetString(r_cmd_buff, 0, r_cmd_length), commandHeader) == 0)
                         {
-                            resulttemp = (int)ErrNo.NO_ERR;
+                            resulttemp = (int)APIReturnCode.API_RET_SUCCESS;
                         }
                         else if (string.Compare(Encoding.ASCII.GetString(r_cmd_buff, 0, r_cmd_length), "ERR") == 0)
                         {//エラー:総もち確認
@@ -1193,12 +1193,12 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            resulttemp = (int)ErrNo.NC_ERR_38;					//受信データ不正        
+                            resulttemp = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;					//受信データ不正        
                         }
                     }
                     else
                     {
-                        resulttemp = (int)ErrNo.NC_ERR_09;					//受信タイムアウト        
+                        resulttemp = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;					//受信タイムアウト        
                     }
                 }
                 else
@@ -1208,7 +1208,7 @@ namespace CNCNetLib
             }
             catch (IndexOutOfRangeException e)
             {
-                resulttemp = (int)ErrNo.NC_ERR_17;							//配列オーバーしてしまう。
+                resulttemp = (int)APIReturnCode.API_RET_INPUT_PARAM_ERR;							//配列オーバーしてしまう。
             }
             catch
             {
