@@ -1096,6 +1096,8 @@ namespace CNCNetLib
                             if (totalSize == TotalDataSizeToAccept)
                             {
                                 bEnd = true;
+                                // A file that fits in the first chunk is complete here too.
+                                Percent = 100;
                             }
                             
                             // An ACK goes out after the first chunk even when it completes the

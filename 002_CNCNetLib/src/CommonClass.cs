@@ -118,6 +118,11 @@ namespace CNCNetLib
             {
                 ds.Write(src, 0, src.Length);
             }
+            // Mono writes nothing for empty input; deflate needs its empty final block.
+            if (ms.Length == 2)
+            {
+                ms.Write(new byte[] { 3, 0 }, 0, 2);
+            }
             uint a = 1, b = 0;
             foreach (byte x in src)
             {
