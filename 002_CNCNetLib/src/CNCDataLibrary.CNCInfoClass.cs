@@ -242,7 +242,8 @@ namespace CNCNetLib {
 				CMDSemaphore.WaitOne();
 
 				if (m_TcpClient != null && m_TcpClient.Connected) {
-					string mCMD = "W_GRAPHPV_STOP:";
+					// Spelled like the sibling tags (W_GRAPH_STOP, W_GRAPHPV_START), with no trailing colon.
+					string mCMD = "W_GRAPHPV_STOP";
 					byte[] pSendPacket = new byte[4 * 1024];
 					byte[] CMDNameBuffer = new byte[512];
 					byte[] CMDDataBuffer = new byte[2048];
@@ -587,7 +588,8 @@ namespace CNCNetLib {
 						Array.Copy(BitConverter.GetBytes(nGCodeLine), 0, TBuffer, nTStart, sizeof(int));
 						nTStart += sizeof(int);
 						nMaxSize = gcode.Length >= 255 ? 255 : gcode.Length;
-						Array.Copy(System.Text.Encoding.ASCII.GetBytes(gcode), 0, TBuffer, nTStart, gcode.Length);
+						// Copies up to the 255-character cap, so a longer line neither spills into the next record nor loses its zero end.
+						Array.Copy(System.Text.Encoding.ASCII.GetBytes(gcode), 0, TBuffer, nTStart, nMaxSize);
 						// The write position always moves by a whole 256-byte text slot, whatever
 						// the line length.
 						nTStart += 256;
@@ -950,7 +952,8 @@ namespace CNCNetLib {
 						Array.Copy(BitConverter.GetBytes(nGCodeLine), 0, TBuffer, nTStart, sizeof(int));
 						nTStart += sizeof(int);
 						nMaxSize = gcode.Length >= 255 ? 255 : gcode.Length;
-						Array.Copy(System.Text.Encoding.ASCII.GetBytes(gcode), 0, TBuffer, nTStart, gcode.Length);
+						// Copies up to the 255-character cap, so a longer line neither spills into the next record nor loses its zero end.
+						Array.Copy(System.Text.Encoding.ASCII.GetBytes(gcode), 0, TBuffer, nTStart, nMaxSize);
 						nTStart += 256;
 						nIndex++;
 					}

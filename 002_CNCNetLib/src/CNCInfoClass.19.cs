@@ -879,7 +879,7 @@ namespace CNCNetLib
 
                                     if (string.Compare(Encoding.ASCII.GetString(recCmd, 0, lengthRecData), "ACK") == 0)
                                     {
-                                        continue;
+                                        // An ACK goes on to the running check below, which stops the upload.
                                     }
                                     else if (string.Compare(Encoding.ASCII.GetString(recCmd, 0, lengthRecData), "ERR") == 0)
                                     {
@@ -1232,7 +1232,7 @@ namespace CNCNetLib
 
                                     if (string.Compare(Encoding.ASCII.GetString(recCmd, 0, lengthRecData), "ACK") == 0)
                                     {
-                                        continue;
+                                        // An ACK goes on to the running check below, which stops the upload.
                                     }
                                     else if (string.Compare(Encoding.ASCII.GetString(recCmd, 0, lengthRecData), "ERR") == 0)
                                     {
