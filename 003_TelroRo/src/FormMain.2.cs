@@ -12,7 +12,6 @@ using System.Management;
 using Microsoft.Win32;
 
 using TelroRo;
-using NCGMacroTable;
 using CompressGCode;
 
 namespace TelroRo {
