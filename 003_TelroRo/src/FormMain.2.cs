@@ -188,7 +188,7 @@ namespace TelroRo {
 
         /// <summary>
         /// Returns 1 once a full packet parses, and -1 on a short read, a bad header, a stop
-        /// request or a full buffer. The buffer is cleared on entry.
+        /// request or a packet larger than the buffer. The buffer is cleared on entry.
         /// </summary>
         private int ReceivePacket(Socket socket, byte[] PacketBuf) {
             int Recived = 0;
@@ -220,7 +220,7 @@ namespace TelroRo {
                    
 
                     if (ParseHeader(PacketBuf, cmdHeaderBuf, ref HeaderSize, cmdDataBuf, ref filesize, ref ndoffset, ref DataSize, out chNumSeq, out chIsCompressed)) {
-
+                        if (ReciveCount + HeaderSize + DataSize + 5 > PacketBuf.Length) break;
 
                         // The remaining length comes from the parsed header: header bytes, data
                         // bytes and a 5-byte tail.
@@ -424,8 +424,9 @@ namespace TelroRo {
             string strLineDNC = "";
             int nLines = 0;
             long nlineoffset = 0;
-            // Rewinds the base stream so the offsets count from the file start. Buffered reader
-            // data is not discarded here.
+            // Rewinds the base stream so the offsets count from the file start, and puts the
+            // position back at the end. Buffered reader data is not discarded here.
+            long lPos = s.Position;
             s.Seek(0, SeekOrigin.Begin);
             // listDNC holds the start offset of each line plus one final end offset, so it always
             // has nLines + 1 entries and line k spans listDNC[k] to listDNC[k+1].
@@ -442,6 +443,7 @@ namespace TelroRo {
 
             SetLabelText(Convert.ToString(nLines), labelTotalLines);
             nTotalLines = nLines;
+            s.Position = lPos;
 
         }
 
@@ -454,6 +456,7 @@ namespace TelroRo {
             byte[] buf = new byte[260];
             Stream s = fsDNC.BaseStream;
             int len = 0;
+            long lPos = s.Position;
             try {
                 SetLabelText(strName, labelFileName);
                 SetLabelText(Convert.ToString(nLines + 1), labelLineNum);
@@ -486,6 +489,7 @@ namespace TelroRo {
             catch (Exception exp) {
                 LogToFile(exp.Message);
             }
+            s.Position = lPos;
 
 
         }

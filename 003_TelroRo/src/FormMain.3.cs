@@ -93,6 +93,7 @@ namespace TelroRo
                             else
                             {
                                 Array.Copy(ascii.GetBytes("ACK"), ReadBuffer, ascii.GetByteCount("ACK"));
+                                usCmdSize = (ushort)ascii.GetByteCount("ACK");
                                 Array.Copy(ascii.GetBytes(""), WriteBuffer, ascii.GetByteCount(""));
                                 usDataSize = (ushort)ascii.GetByteCount("");
                             }
@@ -121,6 +122,7 @@ namespace TelroRo
                             else
                             {
                                 Array.Copy(ascii.GetBytes("ERR"), ReadBuffer, ascii.GetByteCount("ERR"));
+                                usCmdSize = (ushort)ascii.GetByteCount("ERR");
                                 usDataSize = 0;
                             }
                             nRc = MakePacket(recvBuffer, ReadBuffer, usCmdSize, WriteBuffer, usDataSize, 0, usDataSize);
@@ -244,6 +246,8 @@ namespace TelroRo
                                    socket.Send(recvBuffer, nRc, SocketFlags.None);
                                 }
                             }
+                            else
+                                CmdERROR(socket);
                         }
                         catch (Exception ex)
                         {
@@ -259,7 +263,7 @@ namespace TelroRo
                             if (strData.Length == 3)
                             {
                                 uint nHandle = Convert.ToUInt32(strData[0]) - 1000;
-                                if (PlainFilePath[nHandle] != null)
+                                if (nHandle < MAX_OPENED_FILE && PlainFilePath[nHandle] != null)
                                 {
                                     if (GetShareFileFullName(PlainFilePath[nHandle], m_listShare) == ""){ }
                                 }
@@ -341,7 +345,17 @@ namespace TelroRo
                             if (nHandle >= 0 && nHandle < MAX_OPENED_FILE && PlainFileStream[nHandle] != null)
                             {
                                 Stream plainFileStream = PlainFileStream[nHandle].BaseStream;
-                                plainFileStream.Write(WriteBuffer, 0, usDataSize);
+                                if (!plainFileStream.CanWrite)
+                                {
+                                    // Opened for reading: the first write reopens the file for writing at the same position.
+                                    string strPath = ((FileStream)plainFileStream).Name;
+                                    long lPos = plainFileStream.Position;
+                                    PlainFileStream[nHandle].Close();
+                                    PlainFileStream[nHandle] = new StreamReader(new FileStream(strPath, FileMode.Open, FileAccess.ReadWrite));
+                                    plainFileStream = PlainFileStream[nHandle].BaseStream;
+                                    plainFileStream.Position = lPos;
+                                }
+                                plainFileStream.Write(DataBuffer, strData[0].Length + 1, usDataSize - strData[0].Length - 1);
                                 Array.Copy(ascii.GetBytes("ACK"), ReadBuffer, ascii.GetByteCount("ACK"));
                                 usCmdSize = (ushort)ascii.GetByteCount("ACK");
                                 usDataSize = 0;
@@ -390,6 +404,8 @@ namespace TelroRo
                     }
                     else if (szCmd == "NetDNCStatus")
                     {
+                        try
+                        {
                         int nHandle, nCurPos;
                         string[] strData = szData.Split(new char[] { ',' });
                         nHandle = Convert.ToInt32(strData[2]) - 1000;
@@ -427,6 +443,12 @@ namespace TelroRo
                                 lineNoList.Clear();
                                 GC.Collect();
                             }
+                        }
+                        }
+                        catch (Exception ex)
+                        {
+                            LogToFile("NetDNCStatus" + ex.Message);
+                            break;
                         }
                     }
                     else if (szCmd == "NetInitialDNC")
@@ -600,7 +622,7 @@ namespace TelroRo
                                     for (i = 0; i < plainFileInfo.Length / PacketSize; i++)
                                     {
                                         plainFileStream.Read(ReadFile, 0, PacketSize);
-                                        nRc = MakePacket(recvBuffer, ReadBuffer, 5, ReadFile, (uint)plainFileInfo.Length, (uint)i, (ushort)PacketSize);
+                                        nRc = MakePacket(recvBuffer, ReadBuffer, 4, ReadFile, (uint)plainFileInfo.Length, (uint)i, (ushort)PacketSize);
                                         clientStream.Write(recvBuffer, 0, nRc);
                                         while (!clientStream.DataAvailable){Thread.Sleep(5);}
                                         if (clientStream.Read(recvBuffer, 0, 4000) > 13)
@@ -619,7 +641,7 @@ namespace TelroRo
                                     {
                                         Array.Copy(ascii.GetBytes("STOR"), ReadBuffer, ascii.GetByteCount("STOR"));
                                         plainFileStream.Read(ReadFile, 0, (int)(plainFileInfo.Length % PacketSize));
-                                        nRc = MakePacket(recvBuffer, ReadBuffer, 5, ReadFile, (uint)plainFileInfo.Length, (uint)i, (ushort)(plainFileInfo.Length % PacketSize));
+                                        nRc = MakePacket(recvBuffer, ReadBuffer, 4, ReadFile, (uint)plainFileInfo.Length, (uint)i, (ushort)(plainFileInfo.Length % PacketSize));
                                        socket.Send(recvBuffer, nRc, SocketFlags.None);
                                         if (socket.Receive(recvBuffer, 4000, SocketFlags.None) > 13)
                                         {
@@ -697,7 +719,7 @@ namespace TelroRo
                             if (plainFileStream != null) plainFileStream.Close();
                             plainFile = null;
                             string[] strData = szData.Split(new char[] { ',' });
-                            if (strData.Length == 2)
+                            if (strData.Length == 2 && plainFileStream != null)
                             {
                                 string[] strFileName = strData[1].Split(new char[] { '\\' });
                                 if (strFileName.Length > 1)
@@ -728,7 +750,8 @@ namespace TelroRo
             }
             if (socket != null)
             {
-                RemoveDNCHost(socket);
+                // A reset socket has no remote end point any more; the address was taken at the start.
+                m_listDNCHosts.Remove(HostIP.ToString());
                 socket.Close();
                 socket = null;
             }
@@ -749,7 +772,7 @@ namespace TelroRo
                     tcpListener.Start();
                     while (!m_bShareFileThreadStop)
                     {
-                        if (m_nCurrSocketConnections <= MAX_SOCKET_CONNECTIONS)
+                        if (m_nCurrDNCConnections <= MAX_SOCKET_CONNECTIONS)
                         {
                             while (!tcpListener.Pending() && !m_bShareFileThreadStop)
                             {
@@ -767,6 +790,8 @@ namespace TelroRo
                             m_Socket = tcpListener.AcceptSocket();
                             m_bAccepted = false;
                             Thread t = new Thread(new ParameterizedThreadStart(ShareFileThread));
+                            // A connected controller must not keep the program running after its window closes.
+                            t.IsBackground = true;
                             t.Start(m_Socket);
                             m_Socket = null;
                             int nWaitCounter = 5;

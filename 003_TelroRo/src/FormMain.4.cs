@@ -43,7 +43,6 @@ namespace TelroRo
         private volatile bool m_bThreadRunning = false;
         private volatile bool m_bAccepted = false;
         private volatile int m_nCurrDNCConnections = 0;
-        private int m_nCurrSocketConnections = 0;
         private Socket m_Socket = null;
         private FormEditor frmEditor = null;
         // Connection to the controller's file service (ConnectTo/CloseConnect).
@@ -86,6 +85,11 @@ namespace TelroRo
                 cmb_LocalIP.SelectedIndex = 0;
             m_thisPort = Settings.Default.SharePort;
             m_strSharedRoot = textBoxSharedRoot.Text = Settings.Default.SharedRoot;
+            // The shares (N:\) are the visible folders and files of the shared root.
+            foreach (string strPath in Directory.GetFileSystemEntries(m_strSharedRoot))
+                if ((File.GetAttributes(strPath) & FileAttributes.Hidden) == 0)
+                    AddLocalFileToShareList(Path.GetFileName(strPath), strPath);
+            UpdateRemoteShareListView();
 
             GetLang();
             GetAdaptors(comboBoxAdaptors);
@@ -218,6 +222,28 @@ namespace TelroRo
         }
         #endregion
 
+        #region Network adapter
+        /// <summary>
+        /// Applies the typed IP, mask and gateway (the adapter's DNS kept), or DHCP, to the chosen
+        /// adapter, then shows what the adapter holds.
+        /// </summary>
+        private void buttonBackupIP_Click(object sender, EventArgs e)
+        {
+            int nSel = comboBoxAdaptors.SelectedIndex;
+            string strIndex = m_listNetAdaptorsIndex[nSel].ToString();
+            if (checkBoxDHCP.Checked)
+                StartDHCP(strIndex);
+            else
+                SetNetConfig(cmb_LocalIP.Text, textBoxMask.Text, textBoxGateway.Text, m_listNetAdaptors[nSel].strDN1, m_listNetAdaptors[nSel].strDN2, strIndex);
+            NET_ADAPTORS adaptor = GetNetConfig(strIndex);
+            // The IP first: choosing a listed one shows that interface's settings, which the rest replaces.
+            cmb_LocalIP.Text = adaptor.strIP;
+            textBoxMask.Text = adaptor.strMask;
+            textBoxGateway.Text = adaptor.strGateway;
+            checkBoxDHCP.Checked = adaptor.bDHCPEnabled;
+        }
+        #endregion
+
         #region Messages and thread-safe control updates
         private void RunOnUI(MethodInvoker method)
         {
@@ -334,20 +360,42 @@ namespace TelroRo
         }
 
         /// <summary>
-        /// Lists the shared entries (N:\) with this PC's IP and system.
+        /// Lists the shared entries (N:\): with their type and path, and with this PC's IP and system.
         /// </summary>
         private void UpdateRemoteShareListView()
         {
             RunOnUI(delegate
             {
+                listViewLocalShare.Items.Clear();
                 listViewRemoteShare.Items.Clear();
                 foreach (string strItem in m_listShare.ToArray())
                 {
                     string[] words = strItem.Split(',');
                     if (words.Length == 6)
+                    {
+                        listViewLocalShare.Items.Add(new ListViewItem(new string[] { words[0], words[2] == "16" ? "<DIR>" : Path.GetExtension(words[0]), words[5] }));
                         listViewRemoteShare.Items.Add(new ListViewItem(new string[] { words[0], words[5], m_thisIP, Environment.OSVersion.ToString() }));
+                    }
                 }
             });
+        }
+
+        /// <summary>
+        /// The hosts running DNC with this PC, as " \ip" like the host list; the selected one is shown.
+        /// </summary>
+        private void comboBoxDNCHosts_DropDown(object sender, EventArgs e)
+        {
+            string strSel = comboBoxDNCHosts.Text;
+            comboBoxDNCHosts.Items.Clear();
+            comboBoxDNCHosts.Items.Add("");
+            foreach (string strIP in m_listDNCHosts.ToArray())
+                comboBoxDNCHosts.Items.Add(" \\" + strIP);
+            comboBoxDNCHosts.Text = strSel;
+        }
+
+        private void comboBoxDNCHosts_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            m_SelectedHost = comboBoxDNCHosts.Text;
         }
         #endregion
 
@@ -521,6 +569,8 @@ namespace TelroRo
             {
                 textBoxCNC.Text = GetIPFromInfo(item.Text);
                 m_strRemoteIPPort = textBoxCNC.Text + ":" + Settings.Default.CNCPort;
+                if (CheckPerm() < 0)
+                    return;
                 m_strCurRemoteDir = item.Text;
             }
             else if (item.Text == "..")

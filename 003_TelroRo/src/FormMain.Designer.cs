@@ -151,6 +151,7 @@ namespace TelroRo
             this.textBoxGateway.SetBounds(180, 126, 200, 22);
             this.checkBoxDHCP.SetBounds(8, 156, 372, 24);
             this.buttonBackupIP.SetBounds(8, 186, 160, 32);
+            this.buttonBackupIP.Click += new System.EventHandler(this.buttonBackupIP_Click);
             this.buttonSwitchConfig.SetBounds(174, 186, 120, 32);
             this.buttonDeleteLocalIP.SetBounds(300, 186, 80, 32);
             this.buttonDeleteLocalIP.Click += new System.EventHandler(this.buttonDeleteLocalIP_Click);
@@ -196,6 +197,8 @@ namespace TelroRo
             this.listBoxCNC.SetBounds(8, 214, 370, 310);
             this.comboBoxDNCHosts.SetBounds(392, 8, 250, 24);
             this.comboBoxDNCHosts.KeyDown += new System.Windows.Forms.KeyEventHandler(this.comboBoxDNCHosts_KeyDown);
+            this.comboBoxDNCHosts.DropDown += new System.EventHandler(this.comboBoxDNCHosts_DropDown);
+            this.comboBoxDNCHosts.SelectedIndexChanged += new System.EventHandler(this.comboBoxDNCHosts_SelectedIndexChanged);
             this.label2.SetBounds(392, 40, 160, 24);
             this.labelLabelFileName.SetBounds(392, 64, 160, 24);
             this.labelFileName.SetBounds(556, 64, 410, 24);

@@ -862,7 +862,7 @@ namespace TelroRo
                 finally
                 {
                     // The A-B path uses its own CNCInfoClass connection, which is always closed
-                    // here; the Oi path uses ConnectTo and CloseConnect instead.
+                    // here; the Oi path closes it and its ConnectTo in its own finally.
                     cnc.Disconnect();
                 }
 
@@ -911,6 +911,8 @@ namespace TelroRo
                             #endregion
                         }
                     }
+                    else
+                        iRtn = -1;
                 }
                 catch
                 {
@@ -919,6 +921,7 @@ namespace TelroRo
                 finally
                 {
                     CloseConnect();
+                    cnc.Disconnect();
                 }
 
                 #endregion

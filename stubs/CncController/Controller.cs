@@ -220,8 +220,8 @@ namespace CncController
         }
 
         /// <summary>
-        /// Client mode: each stdin line "CMD [data [total [packetid]]]" is sent framed; every packet received
-        /// until the link is idle for a second is printed.
+        /// Client mode: each stdin line "CMD [data [total [packetid]]]" is sent framed (data "@FILE" sends that file's
+        /// bytes); every packet received until the link is idle for a second is printed.
         /// </summary>
         private static int Dnc(string hostPort)
         {
@@ -237,7 +237,7 @@ namespace CncController
                 {
                     continue;
                 }
-                s.Send(new Packet(f[0], s.m_c.m_enc.GetBytes(f.Length > 1 ? f[1] : ""), f.Length > 2 ? uint.Parse(f[2]) : 0, f.Length > 3 ? uint.Parse(f[3]) : 0));
+                s.Send(new Packet(f[0], f.Length > 1 && f[1].StartsWith("@") ? File.ReadAllBytes(f[1].Substring(1)) : s.m_c.m_enc.GetBytes(f.Length > 1 ? f[1] : ""), f.Length > 2 ? uint.Parse(f[2]) : 0, f.Length > 3 ? uint.Parse(f[3]) : 0));
                 try
                 {
                     while (s.Next() != null)
