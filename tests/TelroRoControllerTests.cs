@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using TelroRo;
 using Xunit;
 
-[Collection("TelroRo")]
 public class TelroRoControllerTests : IDisposable
 {
     private const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Instance;

@@ -15,7 +15,6 @@ using CNCNetwork.Properties;
 using TelroRo;
 using Xunit;
 
-[Collection("TelroRo")]
 public class TelroRoShareServerTests : IDisposable
 {
     private readonly string m_lang = Path.Combine(Application.StartupPath, "Language");
