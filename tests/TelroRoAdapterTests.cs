@@ -2,41 +2,23 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using CNCNetLib;
 using CNCNetwork.Properties;
 using TelroRo;
 using Xunit;
 
-public class TelroRoAdapterTests
+public class TelroRoAdapterTests : TelroRoFormTest
 {
-    private static T Get<T>(object o, string name)
-    {
-        return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-    }
-
-    private static FormMain Start()
-    {
-        FormMain form = new FormMain();
-        form.Show();
-        Application.DoEvents();
-        return form;
-    }
-
     [Fact]
     public void StaticIPIsKeptForALaterStartThenDHCPShowsTheHostsSettings()
     {
-        string lang = Path.Combine(Application.StartupPath, "Language");
         string xdg = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
         string data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "wmi" + Guid.NewGuid().ToString("N"))).FullName;
         // The stand-in's record lives under LocalApplicationData, $XDG_DATA_HOME on Mono; the
         // settings, loaded first, keep their place.
         _ = Settings.Default.FontSize;
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
-        Directory.CreateDirectory(lang);
-        foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Language")))
-            File.Copy(file, Path.Combine(lang, Path.GetFileName(file)), true);
         FormMain form = Start();
         try
         {
@@ -44,7 +26,7 @@ public class TelroRoAdapterTests
             Get<TextBox>(form, "textBoxMask").Text = "255.255.0.0";
             Get<TextBox>(form, "textBoxGateway").Text = "192.0.2.254";
             Get<CheckBox>(form, "checkBoxDHCP").Checked = false;
-            form.GetType().GetMethod("buttonBackupIP_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            Call(form, "buttonBackupIP_Click", null, EventArgs.Empty);
             form.Close();
 
             form = Start();
@@ -56,7 +38,7 @@ public class TelroRoAdapterTests
             Get<ComboBox>(form, "cmb_LocalIP").Text = "192.0.2.77";
             Get<TextBox>(form, "textBoxMask").Text = "255.255.0.0";
             Get<CheckBox>(form, "checkBoxDHCP").Checked = true;
-            form.GetType().GetMethod("buttonBackupIP_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            Call(form, "buttonBackupIP_Click", null, EventArgs.Empty);
             Assert.Contains(Get<ComboBox>(form, "cmb_LocalIP").Text, new CNCNetClass().GetCurrentIPAddress());
             Assert.NotEqual("255.255.0.0", Get<TextBox>(form, "textBoxMask").Text);
             Assert.True(Get<CheckBox>(form, "checkBoxDHCP").Checked);
@@ -66,7 +48,6 @@ public class TelroRoAdapterTests
             form.Close();
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", xdg);
             Directory.Delete(data, true);
-            Directory.Delete(lang, true);
         }
     }
 }

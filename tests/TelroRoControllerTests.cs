@@ -2,47 +2,16 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using TelroRo;
 using Xunit;
 
-public class TelroRoControllerTests : IDisposable
+public class TelroRoControllerTests : TelroRoFormTest
 {
-    private const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Instance;
-    // The program reads Language beside its exe (Application.StartupPath), here the test host's folder.
-    private readonly string m_lang = Path.Combine(Application.StartupPath, "Language");
     // An IsBseries model number (0x100100B2) and the rest of the R_CNCINFO reply.
     private const string BSERIES = "R_CNCINFO B2000110" + "00000000000000000000000000000000";
-
-    public TelroRoControllerTests()
-    {
-        Directory.CreateDirectory(m_lang);
-        foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Language")))
-            File.Copy(file, Path.Combine(m_lang, Path.GetFileName(file)), true);
-    }
-
-    public void Dispose()
-    {
-        Directory.Delete(m_lang, true);
-    }
-
-    private static T Get<T>(object o, string name)
-    {
-        return (T)o.GetType().GetField(name, Any).GetValue(o);
-    }
-
-    private static void Call(object o, string name, params object[] args)
-    {
-        o.GetType().GetMethod(name, Any).Invoke(o, args);
-    }
-
-    private static string[] Names(ListView list)
-    {
-        return list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
-    }
 
     private static bool WaitFor(Func<bool> done)
     {
@@ -88,14 +57,6 @@ public class TelroRoControllerTests : IDisposable
     private static Action<Form> Message(string[] shown)
     {
         return f => shown[0] = Get<string>(f, "msgbox_text");
-    }
-
-    private static FormMain Start()
-    {
-        FormMain form = new FormMain();
-        form.Show();
-        Application.DoEvents();
-        return form;
     }
 
     // Enter on an item of listView2.

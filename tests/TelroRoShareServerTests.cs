@@ -15,9 +15,8 @@ using CNCNetwork.Properties;
 using TelroRo;
 using Xunit;
 
-public class TelroRoShareServerTests : IDisposable
+public class TelroRoShareServerTests : TelroRoFormTest
 {
-    private readonly string m_lang = Path.Combine(Application.StartupPath, "Language");
     private readonly string m_root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "share" + Guid.NewGuid().ToString("N"))).FullName;
     private readonly int m_oldPort = Settings.Default.SharePort;
     private readonly object m_oldRoot = Settings.Default["SharedRoot"];
@@ -35,9 +34,6 @@ public class TelroRoShareServerTests : IDisposable
     /// </summary>
     public TelroRoShareServerTests()
     {
-        Directory.CreateDirectory(m_lang);
-        foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Language")))
-            File.Copy(file, Path.Combine(m_lang, Path.GetFileName(file)), true);
         Directory.CreateDirectory(Path.Combine(m_root, "share1", "sub"));
         Directory.CreateDirectory(Path.Combine(m_root, "share2"));
         m_part = Encoding.ASCII.GetBytes("O1000\r\n" + string.Concat(Enumerable.Range(1, 399).Select(i => "N" + i + " G01 X" + i + ".5 Y0.25 F500\r\n")) + "M30\r\n");
@@ -49,14 +45,12 @@ public class TelroRoShareServerTests : IDisposable
         Settings.Default.SharePort = ((IPEndPoint)free.LocalEndpoint).Port;
         free.Stop();
         Settings.Default["SharedRoot"] = m_root;
-        m_form = new FormMain();
-        m_form.Show();
-        Application.DoEvents();
+        m_form = Start();
         m_ip = Get<string>("m_thisIP");
         m_client = Connect();
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         m_client.Close();
         if (m_form != null)
@@ -64,12 +58,12 @@ public class TelroRoShareServerTests : IDisposable
         Settings.Default.SharePort = m_oldPort;
         Settings.Default["SharedRoot"] = m_oldRoot;
         Directory.Delete(m_root, true);
-        Directory.Delete(m_lang, true);
+        base.Dispose();
     }
 
     private T Get<T>(string name)
     {
-        return (T)typeof(FormMain).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_form);
+        return Get<T>(m_form, name);
     }
 
     /// <summary>
@@ -173,7 +167,7 @@ public class TelroRoShareServerTests : IDisposable
 
     private string[] LocalShareNames()
     {
-        return Get<ListView>("listViewLocalShare").Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+        return Names(Get<ListView>("listViewLocalShare"));
     }
 
     [Fact]
@@ -234,7 +228,7 @@ public class TelroRoShareServerTests : IDisposable
         string h = Text();
         Assert.Equal("ACK", Ask("NetInitialDNC", "N:\\share1\\part.nc,0," + h));
         ComboBox hosts = Get<ComboBox>("comboBoxDNCHosts");
-        typeof(FormMain).GetMethod("comboBoxDNCHosts_DropDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_form, new object[] { hosts, EventArgs.Empty });
+        Call(m_form, "comboBoxDNCHosts_DropDown", hosts, EventArgs.Empty);
         hosts.SelectedIndex = 1;
         Ask("NetFileRead", h + ",6");
         Assert.Equal("ACK", Ask("NetDNCStatus", "N:\\share1\\part.nc,5," + h));
@@ -292,7 +286,7 @@ public class TelroRoShareServerTests : IDisposable
     public void ConnectionsOverTheLimitWaitAndBadRequestsEndOnlyTheirOwn()
     {
         // Over the limit of open connections a new one is not served until one ends.
-        FieldInfo count = typeof(FormMain).GetField("m_nCurrDNCConnections", BindingFlags.NonPublic | BindingFlags.Instance);
+        FieldInfo count = typeof(FormMain).GetField("m_nCurrDNCConnections", Any);
         count.SetValue(m_form, 17);
         TcpClient first = m_client;
         m_client = Connect();

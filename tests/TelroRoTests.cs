@@ -3,49 +3,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using CNCNetwork.Properties;
 using TelroRo;
 using Xunit;
 
-public class TelroRoTests : IDisposable
+public class TelroRoTests : TelroRoFormTest
 {
-    private const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Instance;
     private static readonly char Sep = Path.DirectorySeparatorChar;
-    // The program reads Language beside its exe (Application.StartupPath), here the test host's folder.
-    private readonly string m_lang = Path.Combine(Application.StartupPath, "Language");
-
-    public TelroRoTests()
-    {
-        Directory.CreateDirectory(m_lang);
-        foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Language")))
-            File.Copy(file, Path.Combine(m_lang, Path.GetFileName(file)), true);
-    }
-
-    public void Dispose()
-    {
-        Directory.Delete(m_lang, true);
-    }
-
-    private static T Get<T>(object o, string name)
-    {
-        return (T)o.GetType().GetField(name, Any).GetValue(o);
-    }
-
-    private static void Call(object o, string name, params object[] args)
-    {
-        o.GetType().GetMethod(name, Any).Invoke(o, args);
-    }
-
-    private static FormMain Start()
-    {
-        FormMain form = new FormMain();
-        form.Show();
-        Application.DoEvents();
-        return form;
-    }
 
     /// <summary>
     /// Answers the next modal dialogs in turn (a test can't click them).
@@ -81,11 +47,6 @@ public class TelroRoTests : IDisposable
             ((FormRename)f).SetFileName(name);
             f.DialogResult = DialogResult.OK;
         };
-    }
-
-    private static string[] Names(ListView list)
-    {
-        return list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
     }
 
     private static void Select(ListView list, string name)
