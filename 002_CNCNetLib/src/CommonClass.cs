@@ -61,7 +61,7 @@ namespace CNCNetLib
         }
 
         /// <summary>
-        /// Inverse of MakePacket. Only as much data as the data buffer holds is copied.
+        /// Inverse of MakePacket. Only as much of the tag and data as their buffers hold is copied.
         /// </summary>
         public void ParsePacket(byte[] packet, byte[] tag, ref ushort tagLen, byte[] data, ref uint totalLen, ref uint packetId, ref ushort dataLen, out byte alarm, out byte resetAct, out bool running)
         {
@@ -69,7 +69,7 @@ namespace CNCNetLib
             totalLen = GetLE(packet, 3, 4);
             packetId = GetLE(packet, 7, 4);
             dataLen = (ushort)GetLE(packet, 11, 2);
-            Array.Copy(packet, HEADER_SIZE, tag, 0, tagLen);
+            Array.Copy(packet, HEADER_SIZE, tag, 0, Math.Min(tagLen, tag.Length));
             Array.Copy(packet, HEADER_SIZE + tagLen, data, 0, Math.Min(dataLen, data.Length));
             int tail = HEADER_SIZE + tagLen + dataLen;
             alarm = packet[tail];

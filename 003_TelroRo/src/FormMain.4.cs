@@ -418,19 +418,18 @@ namespace TelroRo
         }
 
         /// <summary>
-        /// Inverse of MakePacket: header, command and data (cut to the buffer), and the first
-        /// two tail bytes; false unless the frame starts with 0xFF and ends with 0xAA.
+        /// Inverse of MakePacket (CommonClass.ParsePacket, the library's framing): header, command
+        /// and data (cut to the buffers), and the first two tail bytes; false unless the frame starts
+        /// with 0xFF and ends with 0xAA.
         /// </summary>
         private bool ParsePacket(byte[] PacketBuf, byte[] byteCmd, ref ushort nCmdSize, byte[] byteData, ref uint nTotalDataLen, ref uint nPacketID, ref ushort nDataSize, out byte chNumSeq, out byte chIsCompressed)
         {
-            if (!ParseHeader(PacketBuf, byteCmd, ref nCmdSize, byteData, ref nTotalDataLen, ref nPacketID, ref nDataSize, out chNumSeq, out chIsCompressed))
+            bool bRunning;
+            chNumSeq = chIsCompressed = 0;
+            if (PacketBuf[0] != 0xFF)
                 return false;
-            Array.Copy(PacketBuf, 13, byteCmd, 0, Math.Min(nCmdSize, byteCmd.Length));
-            Array.Copy(PacketBuf, 13 + nCmdSize, byteData, 0, Math.Min(nDataSize, byteData.Length));
-            int nTail = 13 + nCmdSize + nDataSize;
-            chNumSeq = PacketBuf[nTail];
-            chIsCompressed = PacketBuf[nTail + 1];
-            return PacketBuf[nTail + 4] == 0xAA;
+            new CommonClass().ParsePacket(PacketBuf, byteCmd, ref nCmdSize, byteData, ref nTotalDataLen, ref nPacketID, ref nDataSize, out chNumSeq, out chIsCompressed, out bRunning);
+            return PacketBuf[CommonClass.HEADER_SIZE + nCmdSize + nDataSize + 4] == 0xAA;
         }
         #endregion
 
