@@ -1,4 +1,4 @@
-// File-transfer calls of CNCInfoClass against the controller stand-in's disk: list, download/upload, rename, delete, folders, quotas, code preview.
+// File-transfer calls of CNCInfoClass against the controller stand-in's disk: list, download/upload, rename, delete, folders, quotas, code preview; the local program split.
 using System;
 using System.IO;
 using System.Linq;
@@ -80,6 +80,26 @@ public class CncFileTransferTests
             Assert.Equal(0, cnc.READ_inter_disk_quota(out inter));
             Assert.InRange(inter, free - 100000, free + 100000);
             Assert.Equal(-17, cnc.READ_disk_quota('A', out quota));
+        }
+    }
+
+    [Fact]
+    public void SplitFileWritesEachProgramIntoTheFileFolder()
+    {
+        string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        try
+        {
+            string src = Path.Combine(dir, "prog.nc");
+            File.WriteAllText(src, "O10\nG00 X1\nM99\nO20\nG01 X2\nM30\n");
+            ushort count;
+            Assert.Equal(0, new CNCInfoClass().SplitFile(src, dir, out count));
+            Assert.Equal(2, count);
+            Assert.Equal("O10\nG00 X1\nM99\n", File.ReadAllText(Path.Combine(dir, "_prog.nc", "O10")));
+            Assert.Equal("O20\nG01 X2\nM30\n", File.ReadAllText(Path.Combine(dir, "_prog.nc", "O20")));
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
         }
     }
 

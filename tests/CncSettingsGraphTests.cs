@@ -136,11 +136,11 @@ public class CncSettingsGraphTests
             File.WriteAllBytes(Path.Combine(pc, "FW12.bin"), Enumerable.Range(0, 3500).Select(i => (byte)(i % 3)).ToArray());
             CNCInfoClass cnc = host.Connect();
             ushort percent = 0;
-            Assert.Equal(0, cnc.Update_CNC_Firmware(pc + "\\FW12.bin", ref percent));
+            Assert.Equal(0, cnc.Update_CNC_Firmware(Path.Combine(pc, "FW12.bin"), ref percent));
             Assert.Equal(100, percent);
             Assert.Contains("S_CNCFW_UPDATE total=3500 id=0 data=46573132 ", host.Log);
             Assert.Contains("S_CNCFW_UPDATE total=3500 id=1 data=000102", host.Log);
-            Assert.Equal(-1, cnc.Update_CNC_Firmware(pc + "\\NONE.bin"));
+            Assert.Equal(-1, cnc.Update_CNC_Firmware(Path.Combine(pc, "NONE.bin")));
 
             int flash = 0;
             Assert.Equal(2, cnc.UL_FLASH(3, Enumerable.Repeat((byte)0x5A, 3100).ToArray(), ref flash));

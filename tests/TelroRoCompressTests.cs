@@ -1,21 +1,46 @@
 // TelroRo program compression (btnEncryption's job): a G-code file becomes a zlib <name>.DCF beside it.
+using System;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
+using System.Windows.Forms;
 using CompressGCode;
+using TelroRo;
 using Xunit;
 
-public class TelroRoCompressTests
+public class TelroRoCompressTests : TelroRoFormTest
 {
     [Fact]
     public void GCodeFileBecomesDcfThatInflatesBack()
     {
         string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        FormMain form = Start();
         try
         {
-            // FormMain names the result by the file name up to its first dot.
+            // The file is chosen in the open dialog; the message names the result by the file name
+            // up to its first dot (the folder has a dot too).
             string src = Path.Combine(dir, "part.A.NC");
             File.WriteAllText(src, "O1000\r\nG00 X0 Y0\r\nG01 X10. F100\r\nM30\r\n");
-            Assert.Equal(0, new CompressGCodeClass().CompressFileToCPRS(src));
+            string shown = null;
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += delegate
+            {
+                Form dlg = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
+                if (dlg != null && dlg.Controls.OfType<ComboBox>().Any())
+                {
+                    dlg.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = src;
+                    ((Button)dlg.AcceptButton).PerformClick();
+                }
+                else if (dlg != null)
+                {
+                    timer.Stop();
+                    shown = Get<string>(dlg, "msgbox_text");
+                    dlg.Close();
+                }
+            };
+            timer.Start();
+            Call(form, "btnEncryption_Click", null, EventArgs.Empty);
+            Assert.Equal("part.DCF " + CLangGlobal.m_dictLanguage["101"], shown);
             byte[] dcf = File.ReadAllBytes(Path.Combine(dir, "part.DCF"));
             Assert.Equal(new byte[] { 0x78, 0x9C }, new byte[] { dcf[0], dcf[1] });
             MemoryStream plain = new MemoryStream();
@@ -33,6 +58,7 @@ public class TelroRoCompressTests
         }
         finally
         {
+            form.Close();
             Directory.Delete(dir, true);
         }
     }

@@ -109,10 +109,14 @@ public class TelroRoControllerTests : TelroRoFormTest
                 Assert.Equal(new[] { "..", "O1.NC", "SUB" }, Names(list));
                 Assert.Equal("2", list.Items[1].SubItems[1].Text);
 
-                // Refresh relists; New Folder (depth 2-3) makes it, a second time it is refused.
+                // Refresh (the menu's, then the button) relists; New Folder (depth 2-3) makes it, a
+                // second time it is refused.
                 File.WriteAllText(Path.Combine(host.Root, "NC", "O2.NC"), "");
                 RightClick(form)[0].PerformClick();
                 Assert.Contains("O2.NC", Names(list));
+                File.WriteAllText(Path.Combine(host.Root, "NC", "O3.NC"), "");
+                Get<Button>(form, "buttonRemoteRefresh").PerformClick();
+                Assert.Contains("O3.NC", Names(list));
                 string[] shown = { null };
                 OnDialogs(Type("textBoxName", "JOBS"));
                 RightClick(form)[1].PerformClick();

@@ -228,7 +228,10 @@ public class TelroRoShareServerTests : TelroRoFormTest
         string h = Text();
         Assert.Equal("ACK", Ask("NetInitialDNC", "N:\\share1\\part.nc,0," + h));
         ComboBox hosts = Get<ComboBox>("comboBoxDNCHosts");
-        Call(m_form, "comboBoxDNCHosts_DropDown", hosts, EventArgs.Empty);
+        // One click on the drop-down button opens the host list.
+        Call(hosts, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, hosts.Width - 5, hosts.Height / 2, 0));
+        Assert.True(hosts.DroppedDown);
+        hosts.DroppedDown = false;
         hosts.SelectedIndex = 1;
         Ask("NetFileRead", h + ",6");
         Assert.Equal("ACK", Ask("NetDNCStatus", "N:\\share1\\part.nc,5," + h));

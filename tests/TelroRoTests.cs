@@ -168,7 +168,14 @@ public class TelroRoTests : TelroRoFormTest
     {
         int port = Settings.Default.SharePort;
         object root = Settings.Default["SharedRoot"];
+        // A new user: the stored settings are removed, so the font is still at its default.
+        Settings.Default.Save();
+        foreach (string config in Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "user.config", SearchOption.AllDirectories))
+            if (File.ReadAllText(config).Contains(typeof(Settings).FullName))
+                File.Delete(config);
+        Settings.Default.Reload();
         FormMain form = Start();
+        string font = Get<ComboBox>(form, "comboBoxFontName").Text;
         try
         {
             Type shown = null;
@@ -186,9 +193,12 @@ public class TelroRoTests : TelroRoFormTest
             Call(form, "buttonAdvance_Click", null, EventArgs.Empty);
             form.Close();
 
+            // A restart reads the stored settings; the font setting is kept as it was.
+            Settings.Default.Reload();
             form = Start();
             Assert.Equal(16001, Get<int>(form, "m_thisPort"));
             Assert.Equal(Path.GetTempPath(), Get<TextBox>(form, "textBoxSharedRoot").Text);
+            Assert.Equal(font, Get<ComboBox>(form, "comboBoxFontName").Text);
         }
         finally
         {

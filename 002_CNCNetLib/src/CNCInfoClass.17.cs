@@ -1086,12 +1086,12 @@ namespace CNCNetLib
             string sSplitFile = SpliteFile;
             string sCreateDirPath = CreateDirPath;
             // The output folder is CheckChar followed by the source file name with its directory
-            // part removed. For "D:\\NC\\PART1" with '_' this gives "_PART1".
-            string addDir = CheckChar.ToString() + sSplitFile.Substring(sSplitFile.LastIndexOf('\\') + 1);
+            // part removed. For "D:\\NC\\PART1" (or "/nc/PART1" under Mono) with '_' this gives "_PART1".
+            string addDir = CheckChar.ToString() + Path.GetFileName(sSplitFile);
             SpliteFileCount = 0;
 
-            if (sCreateDirPath.Substring(sCreateDirPath.Length) != "\\")
-                sCreateDirPath += "\\";
+            if (sCreateDirPath.Substring(sCreateDirPath.Length) != Path.DirectorySeparatorChar.ToString())
+                sCreateDirPath += Path.DirectorySeparatorChar;
 
             // Any earlier split of the same file is removed recursively first, so the folder holds
             // only this run's output.
@@ -1140,7 +1140,7 @@ namespace CNCNetLib
                                     // produces a file named "O10". Two headers with the same
                                     // number overwrite the same file.
                                     sSubName = "O" + nSubNo.ToString();
-                                    fs = File.Create(sCreateDirPath + addDir + "\\" + sSubName);
+                                    fs = File.Create(Path.Combine(sCreateDirPath + addDir, sSubName));
                                     sContext = sContext + "\n";
                                     // Lines are written as ASCII with byte count equal to the
                                     // string length. Non-ASCII characters become '?' but the

@@ -382,9 +382,9 @@ namespace CNCNetLib{
             Boolean locUpDateing = false;
             FileStream fileStream = null;
             Int32 locPacketSize = 3000;
-            // Keeps the text after the last backslash, up to the first dot. For example,
-            // C:\fw\ABC.v2.bin becomes ABC.
-            string locFileName = strFileName.Substring(strFileName.LastIndexOf('\\') + 1).Split('.')[0];
+            // Keeps the file name without its folder, up to the first dot. For example,
+            // C:\fw\ABC.v2.bin (fw/ABC.v2.bin under Mono) becomes ABC.
+            string locFileName = Path.GetFileName(strFileName).Split('.')[0];
 
             #region check
             if (LocalIP == null || RemoteIP == null)
@@ -623,9 +623,9 @@ namespace CNCNetLib{
             Boolean locUpDateing = false;
             FileStream fileStream = null;
             Int32 locPacketSize = 3000;
-            // Keeps the text after the last backslash, up to the first dot. For example,
-            // C:\fw\ABC.v2.bin becomes ABC.
-            string locFileName = strFileName.Substring(strFileName.LastIndexOf('\\') + 1).Split('.')[0];
+            // Keeps the file name without its folder, up to the first dot. For example,
+            // C:\fw\ABC.v2.bin (fw/ABC.v2.bin under Mono) becomes ABC.
+            string locFileName = Path.GetFileName(strFileName).Split('.')[0];
 
             #region check
             if (LocalIP == null || RemoteIP == null)

@@ -90,6 +90,8 @@ namespace TelroRo
                 if ((File.GetAttributes(strPath) & FileAttributes.Hidden) == 0)
                     AddLocalFileToShareList(Path.GetFileName(strPath), strPath);
             UpdateRemoteShareListView();
+            // An empty combo box never drops down under Mono; the "" item lets the host list open.
+            comboBoxDNCHosts.Items.Add("");
 
             GetLang();
             GetAdaptors(comboBoxAdaptors);

@@ -133,6 +133,7 @@ namespace TelroRo
             this.buttonDelete.SetBounds(192, 487, 88, 32);
             this.buttonBrowse.SetBounds(284, 487, 88, 32);
             this.buttonRemoteRefresh.SetBounds(376, 487, 88, 32);
+            this.buttonRemoteRefresh.Click += new System.EventHandler(this.RefreshRemote);
             // 
             // tabPage2: network adapter and shares
             // 

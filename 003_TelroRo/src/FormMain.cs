@@ -1006,11 +1006,11 @@ namespace TelroRo
             if (fileDlg.ShowDialog() == DialogResult.OK)
             {
                 CompressGCodeClass cmsC = new CompressGCodeClass();
-                // A return of 0 means success. The reported name keeps only the text before the
-                // first dot; for example "C:\jobs\part.A.NC" is shown as "part.DCF".
+                // A return of 0 means success. The reported name keeps only the file name's text
+                // before the first dot; for example "C:\jobs\part.A.NC" is shown as "part.DCF".
                 if (cmsC.CompressFileToCPRS(fileDlg.FileName) == 0)
                 {
-                    string strName = fileDlg.FileName.Substring(fileDlg.FileName.LastIndexOf('\\') + 1).Split('.')[0] + ".DCF";
+                    string strName = Path.GetFileName(fileDlg.FileName).Split('.')[0] + ".DCF";
                     MessageBox.Show(strName + " " + CLangGlobal.m_dictLanguage["101"]);                    
                 }
             }

@@ -13,6 +13,15 @@ namespace CNCNetwork.Properties
             get { return defaultInstance; }
         }
 
+        // Mono writes a setting still at its default as an empty value; each loaded value is
+        // assigned again first, so a save keeps the settings a dialog did not change.
+        public override void Save()
+        {
+            foreach (SettingsPropertyValue value in PropertyValues)
+                value.PropertyValue = value.PropertyValue;
+            base.Save();
+        }
+
         [UserScopedSetting, DefaultSettingValue("0")]
         public int m_nCurLanSel
         {
