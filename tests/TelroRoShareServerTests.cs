@@ -265,6 +265,9 @@ public class TelroRoShareServerTests : TelroRoFormTest
             stored.Write(m_data, 0, m_data.Length);
         }
         Send("ACK", new byte[0]);
+        // The server reads that last ACK with one plain Receive, which would also take a request
+        // sent right behind it; it is given time to read it alone.
+        Thread.Sleep(300);
         Assert.Equal(m_part, stored.ToArray());
 
         // RETR takes the controller's chunks, each answered by an ACK.
