@@ -21,26 +21,10 @@ public class TelroRoCompressTests : TelroRoFormTest
             // up to its first dot (the folder has a dot too).
             string src = Path.Combine(dir, "part.A.NC");
             File.WriteAllText(src, "O1000\r\nG00 X0 Y0\r\nG01 X10. F100\r\nM30\r\n");
-            string shown = null;
-            Timer timer = new Timer { Interval = 50 };
-            timer.Tick += delegate
-            {
-                Form dlg = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
-                if (dlg != null && dlg.Controls.OfType<ComboBox>().Any())
-                {
-                    dlg.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = src;
-                    ((Button)dlg.AcceptButton).PerformClick();
-                }
-                else if (dlg != null)
-                {
-                    timer.Stop();
-                    shown = Get<string>(dlg, "msgbox_text");
-                    dlg.Close();
-                }
-            };
-            timer.Start();
+            string[] shown = { null };
+            OnDialogs(f => f.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = src, Message(shown));
             Call(form, "btnEncryption_Click", null, EventArgs.Empty);
-            Assert.Equal("part.DCF " + CLangGlobal.m_dictLanguage["101"], shown);
+            Assert.Equal("part.DCF " + CLangGlobal.m_dictLanguage["101"], shown[0]);
             byte[] dcf = File.ReadAllBytes(Path.Combine(dir, "part.DCF"));
             Assert.Equal(new byte[] { 0x78, 0x9C }, new byte[] { dcf[0], dcf[1] });
             MemoryStream plain = new MemoryStream();

@@ -23,40 +23,9 @@ public class TelroRoControllerTests : TelroRoFormTest
         return done();
     }
 
-    /// <summary>
-    /// Answers the next modal dialogs in turn: each step fills its dialog; then OK is pressed.
-    /// </summary>
-    private static void OnDialogs(params Action<Form>[] steps)
-    {
-        int done = 0;
-        System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-        timer.Interval = 50;
-        Form last = null;
-        timer.Tick += delegate
-        {
-            Form dlg = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
-            if (dlg == null || dlg == last)
-                return;
-            last = dlg;
-            steps[done++](dlg);
-            if (dlg.AcceptButton != null)
-                ((Button)dlg.AcceptButton).PerformClick();
-            else
-                dlg.DialogResult = DialogResult.OK;
-            if (done == steps.Length)
-                timer.Stop();
-        };
-        timer.Start();
-    }
-
     private static Action<Form> Type(string field, string text)
     {
         return f => Get<TextBox>(f, field).Text = text;
-    }
-
-    private static Action<Form> Message(string[] shown)
-    {
-        return f => shown[0] = Get<string>(f, "msgbox_text");
     }
 
     // Enter on an item of listView2.

@@ -16,7 +16,7 @@ public class TelroRoTests : TelroRoFormTest
     /// <summary>
     /// Answers the next modal dialogs in turn (a test can't click them).
     /// </summary>
-    private static void OnDialogs(params Action<Form>[] steps)
+    private static new void OnDialogs(params Action<Form>[] steps)
     {
         HashSet<Form> done = new HashSet<Form>();
         System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
