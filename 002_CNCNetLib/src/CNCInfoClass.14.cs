@@ -516,6 +516,7 @@ namespace CNCNetLib
                 if (m_TcpClient != null && m_TcpClient.Connected == true)
                 {
                     string CMD = "S_SRVOMONITOR";
+                    int recvLen = 0;
                     Byte[] sendBytes = new Byte[4096];
                     Byte[] CMDBytes = new Byte[512];
                     Byte[] sendPayload = new Byte[2048];
@@ -547,7 +548,7 @@ namespace CNCNetLib
                     sockStream.Write(sendBytes, 0, packetSize);
 
                     // Receive Packet
-                    if (sockStream.Read(sendBytes, 0, 4000) > 18)
+                    if ((recvLen = sockStream.Read(sendBytes, 0, 4000)) > 18)
                     {
                         fn.ParsePacket(sendBytes, recvCommand, ref commandLength, recvPayload, ref requestID, ref bodyFormat, ref payloadOffset, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(Encoding.ASCII.GetString(recvCommand, 0, commandLength), CMD) == 0)
@@ -566,6 +567,18 @@ namespace CNCNetLib
                             {
                                 Num = System.BitConverter.ToUInt16(sendBytes, sendOffset);
                                 sendOffset += 2;
+
+                                int needLen = sendOffset + Num * 22;
+                                while (recvLen < needLen)
+                                {
+                                    int n = sockStream.Read(sendBytes, recvLen, 4000 - recvLen);
+                                    if (n <= 0)
+                                    {
+                                        Num = 0;
+                                        return -9;
+                                    }
+                                    recvLen += n;
+                                }
 
                                 Channel = new short[Num];
                                 AxisID = new short[Num];
