@@ -1120,12 +1120,16 @@ namespace CNCNetLib
                         // spaces before matching, so "  M30\0" is recognised as "M30".
                         string sContext = sr.ReadLine().TrimStart().TrimEnd('\0').Replace("\t", " ");
 
-                        // A line is a program header only if it is 'O' followed by text that
-                        // parses as an int. Lines such as "O" or "O100 (X)" are neither written
-                        // nor treated as headers.
+                        // A line is a program header only if it is 'O' followed by a number that
+                        // parses as an int, optionally followed by other text such as "(X)". A
+                        // line such as "O" is neither written nor treated as a header.
                         if ((sContext.IndexOf('O') == 0))
                         {
-                            string numPart = sContext.Substring(1);
+                            string numPart = sContext.Substring(1).TrimStart();
+                            int nLen = (numPart.Length > 0 && (numPart[0] == '+' || numPart[0] == '-')) ? 1 : 0;
+                            while (nLen < numPart.Length && char.IsDigit(numPart[nLen]))
+                                nLen++;
+                            numPart = numPart.Substring(0, nLen);
                             int nSubNo = 0;
                             if (int.TryParse(numPart, out nSubNo))
                             {
