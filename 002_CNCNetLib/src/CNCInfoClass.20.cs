@@ -281,10 +281,9 @@ namespace CNCNetLib
                         }
                         else
                         {
-                            // A short read sets -9 but does not leave the loop. The next read
-                            // either times out, which throws and ends as -1, or gets a valid reply
-                            // that overwrites this code.
+                            // A short read, or a closed connection, sets -9 and leaves the loop.
                             nReturn = -9;
+                            break;
                         }
                     }
                 } 
@@ -468,8 +467,8 @@ namespace CNCNetLib
                                 }
 
                                 // The final result is the ASCII number in the controller's
-                                // "UL_SP_CIN" reply payload. Any other header, or a short read,
-                                // leaves nReturn at 0.
+                                // "UL_SP_CIN" or "ERR" reply payload. A short read gives -9, and
+                                // any other header leaves nReturn at 0.
                                 if (bFinishFlag)
                                 {
                                     if (NetStream.Read(sPacket, 0, 4000) > 18)
@@ -480,6 +479,14 @@ namespace CNCNetLib
                                         {
                                             nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
                                         }
+                                        else if (string.Compare(strMsgHeader, "ERR") == 0)
+                                        {
+                                            nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
+                                        }
+                                    }
+                                    else
+                                    {
+                                        nReturn = -9;
                                     }
                                 }
                             }
@@ -671,12 +678,20 @@ namespace CNCNetLib
                                     {
                                         CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                                         strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
-                                        // Only a "UL_SP_IMG" reply sets the result. Any other
+                                        // A "UL_SP_IMG" or "ERR" reply sets the result. Any other
                                         // header leaves 0, which reads as success.
                                         if (string.Compare(strMsgHeader, "UL_SP_IMG") == 0)
                                         {
                                             nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
                                         }
+                                        else if (string.Compare(strMsgHeader, "ERR") == 0)
+                                        {
+                                            nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
+                                        }
+                                    }
+                                    else
+                                    {
+                                        nReturn = -9;
                                     }
                                 }
                             }
@@ -872,6 +887,14 @@ namespace CNCNetLib
                                         {
                                             nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
                                         }
+                                        else if (string.Compare(strMsgHeader, "ERR") == 0)
+                                        {
+                                            nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
+                                        }
+                                    }
+                                    else
+                                    {
+                                        nReturn = -9;
                                     }
                                 }
                             }
@@ -1067,6 +1090,14 @@ namespace CNCNetLib
                                         {
                                             nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
                                         }
+                                        else if (string.Compare(strMsgHeader, "ERR") == 0)
+                                        {
+                                            nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
+                                        }
+                                    }
+                                    else
+                                    {
+                                        nReturn = -9;
                                     }
                                 }
                             }
@@ -1256,12 +1287,20 @@ namespace CNCNetLib
                                     {
                                         CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                                         strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
-                                        // Only a "UL_SP_ETH" reply sets the result. Any other
+                                        // A "UL_SP_ETH" or "ERR" reply sets the result. Any other
                                         // reply leaves 0.
                                         if (string.Compare(strMsgHeader, "UL_SP_ETH") == 0)
                                         {
                                             nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
                                         }
+                                        else if (string.Compare(strMsgHeader, "ERR") == 0)
+                                        {
+                                            nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
+                                        }
+                                    }
+                                    else
+                                    {
+                                        nReturn = -9;
                                     }
                                 }
                             }
