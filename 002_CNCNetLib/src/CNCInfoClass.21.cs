@@ -1006,16 +1006,27 @@ namespace CNCNetLib
                     if (flag)
                     {
                         // After the last chunk, ACK frames are skipped until a UL_CNCPARAM reply
-                        // arrives and its ASCII payload becomes the result. Any other tag ends the
-                        // wait and keeps the current code. Reads of 18 bytes or fewer are ignored,
-                        // so the wait only ends through a reply or a read timeout, which the catch
-                        // turns into -1.
+                        // arrives and its ASCII payload becomes the result, as an ERR reply's does.
+                        // Any other tag ends the wait and keeps the current code. Nonempty reads
+                        // of 18 bytes or fewer are ignored, a closed connection ends the wait with
+                        // -9, and a read timeout is turned into -1 by the catch.
                         while (true)
                         {
-                            if (stream2.Read(packet, 0, 0xfa0) > 0x12)
+                            int num15 = stream2.Read(packet, 0, 0xfa0);
+                            if (num15 == 0)
+                            {
+                                num = -9;
+                                break;
+                            }
+                            if (num15 > 0x12)
                             {
                                 class2.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref num4, ref num5, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
                                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), swunit) == 0)
+                                {
+                                    num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num5));
+                                    break;
+                                }
+                                if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                                 {
                                     num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num5));
                                     break;
