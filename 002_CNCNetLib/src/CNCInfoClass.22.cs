@@ -300,7 +300,7 @@ namespace CNCNetLib
                 {
                     ret = UPLOAD_Softpanel_ETH(ETHFileString_0, 0);
 
-                    if ((ETHFileString_1 != null && ETHFileString_1 != ""))
+                    if (ret == 0 && (ETHFileString_1 != null && ETHFileString_1 != ""))
                     {
                         ret = UPLOAD_Softpanel_ETH(ETHFileString_1, 1);
                     }
@@ -426,6 +426,7 @@ namespace CNCNetLib
                 {
                     string strAPPFile = strDLLFileName + i.ToString() + ".o";
                     retval = DOWNLOAD_Softpanel_ETH(strAPPFile, i);
+                    if (retval != 0) break;
                 }
             }
 
@@ -1163,6 +1164,7 @@ namespace CNCNetLib
         public int Export_NCData(int iType, int iSubType, string strDirPath)
         {
             int retval = 0;
+            int exportRet = 0;
             UInt16 Permission = 0;
 
 
@@ -1195,13 +1197,15 @@ namespace CNCNetLib
             if ((iType & 1) == 1)
             {
                 retval = DOWNLOAD_cnc_full_param(strDirPath + "PAR.ncp");
+                if (retval != 0) exportRet = retval;
             }
 
             if (Permission == 16)
             {
                 if ((iType & 8) == 8)
                 {
-                    DOWNLOAD_MLC(strDirPath + "MLC.gmc", strDirPath + "MLC.lad", strDirPath + "MLC.lcm");
+                    int mlcRet = DOWNLOAD_MLC(strDirPath + "MLC.gmc", strDirPath + "MLC.lad", strDirPath + "MLC.lcm");
+                    if (mlcRet != 0 && exportRet == 0) exportRet = mlcRet;
                 }
 
                 if ((iType & 32) == 32)
@@ -1256,7 +1260,7 @@ namespace CNCNetLib
                     }
                 }
             }
-            return retval;
+            return exportRet != 0 ? exportRet : retval;
         }
 
         private static bool IsInsideFolder(string strFolder, string strName)
