@@ -557,6 +557,11 @@ namespace CNCNetLib{
                                         {
                                             continue;
                                         }
+                                        else if (String.Compare(Encoding.ASCII.GetString(retCmdName, 0, Para1Size), "ERR") == 0)
+                                        {
+                                            retCode = Convert.ToInt32(Encoding.ASCII.GetString(retChkResult, 0, (int)Para3Size));
+                                            break;
+                                        }
                                         else
                                         {
                                             // Any other reply ends the wait and keeps the current
@@ -756,8 +761,8 @@ namespace CNCNetLib{
 
                             if (locUpDateing) //wait result
                             {
-                                // Waits for the final result and skips any ACKs. Any other reply
-                                // ends the wait with a return code of 0.
+                                // Waits for the final result and skips any ACKs. An ERR reply
+                                // returns its code, and any other reply ends the wait with 0.
                                 while (true)
                                 {
                                     RecLen = LocalNetStream.Read(SBuf, 0, 4000);
@@ -774,6 +779,11 @@ namespace CNCNetLib{
                                         else if (String.Compare(Encoding.ASCII.GetString(retCmdName, 0, Para1Size), "ACK") == 0)
                                         {
                                             continue;
+                                        }
+                                        else if (String.Compare(Encoding.ASCII.GetString(retCmdName, 0, Para1Size), "ERR") == 0)
+                                        {
+                                            retCode = Convert.ToInt32(Encoding.ASCII.GetString(retChkResult, 0, (int)Para3Size));
+                                            break;
                                         }
                                         else
                                         {
