@@ -563,7 +563,6 @@ namespace CNCNetLib
             CurSeq = 0; Mode = 0; Status = 0; MDICur = 0;
             IsAlarm = false; IsWorking = false;
             RestartAct = 0;
-            Channel = 0;
             if (LocalIP == null || RemoteIP == null)
             {
                 return -1;
@@ -574,6 +573,7 @@ namespace CNCNetLib
             ret = READ_API_Version(out ApiVersion);
             if (ret < 0)
                 mApiVersion = 0;
+            ret = 0;
 
             CommonClass CCMD = new CommonClass();
 
@@ -723,7 +723,6 @@ namespace CNCNetLib
         {
             int ret = 0;
             Gdata = null;
-            Channel = 0;
             if (LocalIP == null || RemoteIP == null)
             {
                 return -1;
@@ -842,7 +841,6 @@ namespace CNCNetLib
             int otherCode;
 
             HCode = DCode = TCode = MCode = FCode = SCode = 0;
-            Channel = 0;
             if (LocalIP == null || RemoteIP == null)
             {
                 return -1;
