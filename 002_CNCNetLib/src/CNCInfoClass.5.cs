@@ -545,6 +545,19 @@ namespace CNCNetLib
             return retVal;
         }
         //==============================================================================
+        // Keeps reading from the stream until at least 'need' bytes of the reply are in buf.
+        private static int ReadReplyAtLeast(NetworkStream nt, byte[] buf, int have, int need)
+        {
+            while (have < need)
+            {
+                int n = nt.Read(buf, have, need - have);
+                if (n <= 0)
+                    throw new System.IO.IOException();
+                have += n;
+            }
+            return have;
+        }
+        //==============================================================================
         public int READ_alm_current(out ushort AlarmCount, out ushort[] AlarmCode,
             out ushort[] AlarmType, out ushort[] AlarmDataLen, out ushort[,] AlarmData, out byte[,] AlarmMsgBytes, out string[] AlarmDateTime)
         {
@@ -595,7 +608,8 @@ namespace CNCNetLib
                                                        txData, 0, 0, 0);
                     myStream.Write(txBuff, 0, BuffLen);
                     //+ Receive
-                    if (myStream.Read(txBuff, 0, 4000) > 18)
+                    int rRecvLen = myStream.Read(txBuff, 0, 4000);
+                    if (rRecvLen > 18)
                     {
                         MyTcpudpClass.ParsePacket(txBuff, rxCMD, ref rCMDLen, rxData, ref rPacketDataLen, ref rTotalRemaining, ref rPartDataLen,
                             out mAlarm, out mResetAct, out m_bRunning);
@@ -607,10 +621,12 @@ namespace CNCNetLib
                             int rBuffLength = 13 + txCMD.Length;
                             //
                             if (rPartDataLen == 0) return -9;
+                            rRecvLen = ReadReplyAtLeast(myStream, txBuff, rRecvLen, rBuffLength + 4);
                             // The 32-bit count is truncated to 16 bits, so only its low 16 bits
                             // set the array sizes.
                             AlarmCount = (ushort)BitConverter.ToInt32(txBuff, rBuffLength);
                             rBuffLength += 4;
+                            rRecvLen = ReadReplyAtLeast(myStream, txBuff, rRecvLen, rBuffLength + AlarmCount * 104);
                             //
                             AlarmType = new ushort[AlarmCount];
                             AlarmCode = new ushort[AlarmCount];
@@ -717,7 +733,8 @@ namespace CNCNetLib
                                                        rxData, 0, 0, 0);
                     myStream.Write(txBuff, 0, BuffLen);
                     //+ Receive
-                    if (myStream.Read(txBuff, 0, 4000) > 18)
+                    int rRecvLen = myStream.Read(txBuff, 0, 4000);
+                    if (rRecvLen > 18)
                     {
                         // In this overload the payload part goes into txData, so the ERR code
                         // below is read from txData.
@@ -729,10 +746,12 @@ namespace CNCNetLib
                             int rBuffLength = 13 + txCMD.Length;
                             //
                             if (rPartDataLen == 0) return -9;
+                            rRecvLen = ReadReplyAtLeast(myStream, txBuff, rRecvLen, rBuffLength + 4);
                             // The count's low 16 bits size all output arrays. A count of 3 means 3
                             // * 104 = 312 record bytes after the count field.
                             AlarmCount = (ushort)BitConverter.ToInt32(txBuff, rBuffLength);
                             rBuffLength += 4;
+                            rRecvLen = ReadReplyAtLeast(myStream, txBuff, rRecvLen, rBuffLength + AlarmCount * 104);
                             //
                             AlarmType = new ushort[AlarmCount];
                             AlarmCode = new ushort[AlarmCount];
@@ -854,7 +873,11 @@ namespace CNCNetLib
                         {
                             // An empty history (total length 0) skips the frame loop. retVal stays
                             // 0, so the parse below yields zero alarms and empty arrays.
-                            if (String.Compare(Encoding.ASCII.GetString(rxCMD, 0, rCMDLen), cmdString) == 0 && rPacketDataLen != 0)
+                            if (rPacketDataLen == 0)
+                            {
+                                _LastFrameRead = true;
+                            }
+                            else if (String.Compare(Encoding.ASCII.GetString(rxCMD, 0, rCMDLen), cmdString) == 0 && rPacketDataLen != 0)
                             {
                                 Array.Copy(rxData, 0, rxData2, rRecvDataOffset, (int)rPartDataLen);
                                 rRecvDataOffset += rPartDataLen;
