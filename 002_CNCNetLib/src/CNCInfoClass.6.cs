@@ -83,7 +83,11 @@ namespace CNCNetLib
                         if (String.Compare(System.Text.Encoding.ASCII.GetString(bRxCmd, 0, cmdLen), sCmd ) == 0 )
                         {
                             // 명령어 확인
-                            if (String.Compare(System.Text.Encoding.ASCII.GetString(bRxCmd, 0, cmdLen), sCmd) == 0 && reqSize != 0)
+                            if (reqSize == 0)
+                            {
+                                loop = true;
+                            }
+                            else if (String.Compare(System.Text.Encoding.ASCII.GetString(bRxCmd, 0, cmdLen), sCmd) == 0 && reqSize != 0)
                             {
                                 Array.Copy(bRxData, 0, bData, totalSize, rxSize);
                                 totalSize += rxSize;
@@ -916,7 +920,7 @@ namespace CNCNetLib
             // max .. 128 register x 2 + 4096
             byte[] cutter_dump = null;
             bool loop = false;
-            uint max_data_size = (uint)(128 * 128); // max 128 tool  x 128 register (충분)
+            uint max_data_size = (uint)(128 * 128 * sizeof(double) + sizeof(ushort)); // max 128 tool  x 128 register (충분)
             ushort cutter_cnt = 0;
 
             CutterData = null;
