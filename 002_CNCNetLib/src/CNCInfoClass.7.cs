@@ -266,10 +266,14 @@ namespace CNCNetLib
                                 {
                                     cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
-                                    // The final reply names the command and carries the result
-                                    // code as ASCII text. A reply with any other name leaves iErr
-                                    // at 0.
+                                    // The final reply names the command, or is ERR, and carries the
+                                    // result code as ASCII text. A reply with any other name leaves
+                                    // iErr at 0.
                                     if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)cmd))
+                                    {
+                                        iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
+                                    }
+                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ERR"))
                                     {
                                         iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                                     }
@@ -278,6 +282,10 @@ namespace CNCNetLib
                                     // reported as 1 rather than 0.
                                     if (0 == iErr && this.m_bRunning)
                                         iErr = 1;
+                                }
+                                else
+                                {
+                                    iErr = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                 }
                             }
                         }
@@ -526,10 +534,18 @@ namespace CNCNetLib
                                     {
                                         iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                                     }
+                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ERR"))
+                                    {
+                                        iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
+                                    }
 
                                     // A successful write while the machine is running returns 1.
                                     if (0 == iErr && this.m_bRunning)
                                         iErr = 1;
+                                }
+                                else
+                                {
+                                    iErr = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                 }
                             }
                         }
