@@ -400,7 +400,8 @@ namespace CNCNetLib
                     PacketLen = p.MakePacket(FinalBuffer, CMD_Name, (ushort)CMD_Name.Length, Params, 0, 0, ParamLen);
                     nt.Write(FinalBuffer, 0, PacketLen);
 
-                    if (nt.Read(FinalBuffer, 0, 4000) > 18)
+                    int nRead = nt.Read(FinalBuffer, 0, 4000);
+                    if (nRead > 18)
                     {
                         p.ParsePacket(FinalBuffer, PollCMDName, ref PollParamLen, PollParams, ref Status, ref ReturnCode, ref ParamLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -410,11 +411,13 @@ namespace CNCNetLib
                             // count at 32..33, and records start at 34.
                             int idx = 13 + CMD_Name.Length;
                             if (ParamLen == 0) return -999;
+                            nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 6);
                             st = BitConverter.ToInt32(FinalBuffer, idx);
                             idx += 4;
 
                             AxisCount = BitConverter.ToUInt16(FinalBuffer, idx);
                             idx += 2;
+                            nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 7 * AxisCount);
 
                             // The arrays are sized from the received count before any record is
                             // read. A count of 0 therefore gives empty arrays rather than null.
@@ -528,7 +531,8 @@ namespace CNCNetLib
                     PacketLen = p.MakePacket(FinalBuffer, CMD_Name, (ushort)CMD_Name.Length, Params, 0, 0, ParamLen);
                     nt.Write(FinalBuffer, 0, PacketLen);
 
-                    if (nt.Read(FinalBuffer, 0, 4000) > 18)
+                    int nRead = nt.Read(FinalBuffer, 0, 4000);
+                    if (nRead > 18)
                     {
                         p.ParsePacket(FinalBuffer, PollCMDName, ref PollParamLen, PollParams, ref Status, ref ReturnCode, ref ParamLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -538,11 +542,13 @@ namespace CNCNetLib
                             // count at 34..35, and 7-byte records start at 36.
                             int idx = 13 + CMD_Name.Length;
                             if (ParamLen == 0) return -999;
+                            nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 6);
                             st = BitConverter.ToInt32(FinalBuffer, idx);
                             idx += 4;
 
                             AxisCount = BitConverter.ToUInt16(FinalBuffer, idx);
                             idx += 2;
+                            nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 7 * AxisCount);
 
                             AxisNr = new ushort[AxisCount];
                             AxisValue = new int[AxisCount];
@@ -649,7 +655,8 @@ namespace CNCNetLib
                     PacketLen = p.MakePacket(FinalBuffer, CMD_Name, (ushort)CMD_Name.Length, Params, 0, 0, ParamLen);
                     nt.Write(FinalBuffer, 0, PacketLen);
 
-                    if (nt.Read(FinalBuffer, 0, 4000) > 18)
+                    int nRead = nt.Read(FinalBuffer, 0, 4000);
+                    if (nRead > 18)
                     {
                         p.ParsePacket(FinalBuffer, PollCMDName, ref PollParamLen, PollParams, ref Status, ref ReturnCode, ref ParamLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -659,11 +666,13 @@ namespace CNCNetLib
                             // at 29..30, and records start at 31. Two axes end at 31 + 14 = 45.
                             int idx = 13 + CMD_Name.Length;
                             if (ParamLen == 0) return -999;
+                            nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 6);
                             st = BitConverter.ToInt32(FinalBuffer, idx);
                             idx += 4;
 
                             AxisCount = BitConverter.ToUInt16(FinalBuffer, idx);
                             idx += 2;
+                            nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 7 * AxisCount);
 
                             AxisNr = new ushort[AxisCount];
                             AxisValue = new int[AxisCount];
@@ -770,7 +779,8 @@ namespace CNCNetLib
                     PacketLen = p.MakePacket(FinalBuffer, CMD_Name, (ushort)CMD_Name.Length, Params, 0, 0, ParamLen);
                     nt.Write(FinalBuffer, 0, PacketLen);
 
-                    if (nt.Read(FinalBuffer, 0, 4000) > 18)
+                    int nRead = nt.Read(FinalBuffer, 0, 4000);
+                    if (nRead > 18)
                     {
                         p.ParsePacket(FinalBuffer, PollCMDName, ref PollParamLen, PollParams, ref Status, ref ReturnCode, ref ParamLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -780,11 +790,13 @@ namespace CNCNetLib
                             // count at 31..32, and records start at 33.
                             int idx = 13 + CMD_Name.Length;
                             if (ParamLen == 0) return -999;
+                            nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 6);
                             st = BitConverter.ToInt32(FinalBuffer, idx);
                             idx += 4;
 
                             AxisCount = BitConverter.ToUInt16(FinalBuffer, idx);
                             idx += 2;
+                            nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 7 * AxisCount);
 
                             AxisNr = new ushort[AxisCount];
                             AxisValue = new int[AxisCount];
@@ -890,7 +902,8 @@ namespace CNCNetLib
                     PacketLen = p.MakePacket(FinalBuffer, CMD_Name, (ushort)CMD_Name.Length, Params, 0, 0, ParamLen);
                     nt.Write(FinalBuffer, 0, PacketLen);
 
-                    if (nt.Read(FinalBuffer, 0, 4000) > 18)
+                    int nRead = nt.Read(FinalBuffer, 0, 4000);
+                    if (nRead > 18)
                     {
                         p.ParsePacket(FinalBuffer, PollCMDName, ref PollParamLen, PollParams, ref Status, ref ReturnCode, ref ParamLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -900,11 +913,13 @@ namespace CNCNetLib
                             // at 30..31, and records start at 32.
                             int idx = 13 + CMD_Name.Length;
                             if (ParamLen == 0) return -999;
+                            nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 6);
                             st = BitConverter.ToInt32(FinalBuffer, idx);
                             idx += 4;
 
                             AxisCount = BitConverter.ToUInt16(FinalBuffer, idx);
                             idx += 2;
+                            nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 7 * AxisCount);
 
                             AxisNr = new ushort[AxisCount];
                             AxisValue = new int[AxisCount];
@@ -1011,7 +1026,8 @@ namespace CNCNetLib
                     PacketLen = p.MakePacket(FinalBuffer, CMD_Name, (ushort)CMD_Name.Length, Params, 0, 0, ParamLen);
                     nt.Write(FinalBuffer, 0, PacketLen);
 
-                    if (nt.Read(FinalBuffer, 0, 4000) > 18)
+                    int nRead = nt.Read(FinalBuffer, 0, 4000);
+                    if (nRead > 18)
                     {
                         p.ParsePacket(FinalBuffer, PollCMDName, ref PollParamLen, PollParams, ref Status, ref ReturnCode, ref ParamLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1021,11 +1037,13 @@ namespace CNCNetLib
                             // count at 32..33, and records start at 34.
                             int idx = 13 + CMD_Name.Length;
                             if (ParamLen == 0) return -999;
+                            nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 6);
                             st = BitConverter.ToInt32(FinalBuffer, idx);
                             idx += 4;
 
                             AxisCount = BitConverter.ToUInt16(FinalBuffer, idx);
                             idx += 2;
+                            nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 7 * AxisCount);
 
                             AxisNr = new ushort[AxisCount];
                             AxisValue = new int[AxisCount];
@@ -1131,7 +1149,8 @@ namespace CNCNetLib
                     PacketLen = p.MakePacket(FinalBuffer, CMD_Name, (ushort)CMD_Name.Length, Params, 0, 0, ParamLen);
                     nt.Write(FinalBuffer, 0, PacketLen);
 
-                    if (nt.Read(FinalBuffer, 0, 4000) > 18)
+                    int nRead = nt.Read(FinalBuffer, 0, 4000);
+                    if (nRead > 18)
                     {
                         p.ParsePacket(FinalBuffer, PollCMDName, ref PollParamLen, PollParams, ref Status, ref ReturnCode, ref ParamLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1141,11 +1160,13 @@ namespace CNCNetLib
                             // at 29..30, and records start at 31.
                             int idx = 13 + CMD_Name.Length;
                             if (ParamLen == 0) return -999;
+                            nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 6);
                             st = BitConverter.ToInt32(FinalBuffer, idx);
                             idx += 4;
 
                             AxisCount = BitConverter.ToUInt16(FinalBuffer, idx);
                             idx += 2;
+                            nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 7 * AxisCount);
 
                             AxisNr = new ushort[AxisCount];
                             AxisValue = new int[AxisCount];
