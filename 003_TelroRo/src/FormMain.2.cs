@@ -210,9 +210,9 @@ namespace TelroRo {
             Array.Clear(PacketBuf, 0, PacketBuf.Length);
             while (ReciveCount < PacketBuf.Length && !m_bShareFileThreadStop) {
 
-                // Reads the 13-byte fixed header first. Fewer than 13 bytes from one Receive,
-                // including 0 on a closed connection, ends the loop with -1.
-                Recived = socket.Receive(PacketBuf, ReciveCount, 13, SocketFlags.None);
+                // Reads the 13-byte fixed header first. Fewer than 13 bytes before the connection
+                // closes ends the loop with -1.
+                Recived = ReceiveFully(socket, PacketBuf, ReciveCount, 13);
 
                 ReciveCount += Recived;
                 if (Recived == 13) {
@@ -224,7 +224,7 @@ namespace TelroRo {
 
                         // The remaining length comes from the parsed header: header bytes, data
                         // bytes and a 5-byte tail.
-                        Recived = socket.Receive(PacketBuf, ReciveCount, HeaderSize + DataSize + 5, SocketFlags.None);
+                        Recived = ReceiveFully(socket, PacketBuf, ReciveCount, HeaderSize + DataSize + 5);
                         ReciveCount += Recived;
 
                         if (ParsePacket(PacketBuf, cmdHeaderBuf, ref HeaderSize, cmdDataBuf, ref filesize, ref ndoffset, ref DataSize, out chNumSeq, out chIsCompressed)){
@@ -244,24 +244,33 @@ namespace TelroRo {
             return -1;
         }
 
+        private int ReceiveFully(Socket socket, byte[] buf, int offset, int size) {
+            int total = 0;
+            while (total < size && !m_bShareFileThreadStop) {
+                int n = socket.Receive(buf, offset + total, size - total, SocketFlags.None);
+                if (n <= 0) break;
+                total += n;
+            }
+            return total;
+        }
+
         private string GetShareFileFullName(string str, List<string> list) {
-            while (m_bShareListLock) ;
-            m_bShareListLock = true;
-            string strFullName = "";
-            String[] words = str.Split('\\');
-            if (words.Length != 0) {
-                for (int i = 0; i < list.Count; i++) {
-                    string[] words2 = list[i].Split(',');
-                    if (words2.Length == 6) {
-                        if (words2[0].ToUpper() == words[words.Length - 1].ToUpper()) {
-                            strFullName = words2[5];
-                            break;
+            lock (m_objShareListSync) {
+                string strFullName = "";
+                String[] words = str.Split('\\');
+                if (words.Length != 0) {
+                    for (int i = 0; i < list.Count; i++) {
+                        string[] words2 = list[i].Split(',');
+                        if (words2.Length == 6) {
+                            if (words2[0].ToUpper() == words[words.Length - 1].ToUpper()) {
+                                strFullName = words2[5];
+                                break;
+                            }
                         }
                     }
                 }
+                return strFullName;
             }
-            m_bShareListLock = false;
-            return strFullName;
         }
 
         private string GetNetToNetDstFileFullName(string str, List<string> list) {
@@ -383,29 +392,28 @@ namespace TelroRo {
         }
 
         private void AddLocalFileToShareList(string strFile, string strFullName) {
-            while (m_bShareListLock) ;
-            m_bShareListLock = true;
-            FileInfo fi = new FileInfo(strFullName);
-            if ((fi.Attributes & FileAttributes.Directory) == FileAttributes.Directory) {
-                if (!IsAlreadyInShareList(strFile, "16")) {
-                    int dwDate = ((fi.LastWriteTime.Year - 1980) << 9) | (fi.LastWriteTime.Month << 5) | (fi.LastWriteTime.Day);
-                    int dwTime = (fi.LastWriteTime.Hour << 11) | (fi.LastWriteTime.Minute << 5) | ((fi.LastWriteTime.Second / 2));
-                    m_listShare.Add(strFile + "," + "0" + "," + "16" + "," + Convert.ToString(dwDate) + "," + Convert.ToString(dwTime) + "," + strFullName);
+            lock (m_objShareListSync) {
+                FileInfo fi = new FileInfo(strFullName);
+                if ((fi.Attributes & FileAttributes.Directory) == FileAttributes.Directory) {
+                    if (!IsAlreadyInShareList(strFile, "16")) {
+                        int dwDate = ((fi.LastWriteTime.Year - 1980) << 9) | (fi.LastWriteTime.Month << 5) | (fi.LastWriteTime.Day);
+                        int dwTime = (fi.LastWriteTime.Hour << 11) | (fi.LastWriteTime.Minute << 5) | ((fi.LastWriteTime.Second / 2));
+                        m_listShare.Add(strFile + "," + "0" + "," + "16" + "," + Convert.ToString(dwDate) + "," + Convert.ToString(dwTime) + "," + strFullName);
+                    }
+                }
+                else {
+                    if (!IsAlreadyInShareList(strFile, "32")) {
+                        int dwDate = ((fi.LastWriteTime.Year - 1980) << 9) | (fi.LastWriteTime.Month << 5) | (fi.LastWriteTime.Day);
+                        int dwTime = (fi.LastWriteTime.Hour << 11) | (fi.LastWriteTime.Minute << 5) | ((fi.LastWriteTime.Second / 2));
+                        m_listShare.Add(strFile + "," + Convert.ToString(fi.Length) + "," + "32" + "," + Convert.ToString(dwDate) + "," + Convert.ToString(dwTime) + "," + strFullName);
+                    }
+                }
+                // After a change, connected peers are told to refresh the root listing.
+                if (ConnectTo(m_strRemoteIPPort, false)) {
+                    CmdUpdateList("N:\\");
+                    CloseConnect();
                 }
             }
-            else {
-                if (!IsAlreadyInShareList(strFile, "32")) {
-                    int dwDate = ((fi.LastWriteTime.Year - 1980) << 9) | (fi.LastWriteTime.Month << 5) | (fi.LastWriteTime.Day);
-                    int dwTime = (fi.LastWriteTime.Hour << 11) | (fi.LastWriteTime.Minute << 5) | ((fi.LastWriteTime.Second / 2));
-                    m_listShare.Add(strFile + "," + Convert.ToString(fi.Length) + "," + "32" + "," + Convert.ToString(dwDate) + "," + Convert.ToString(dwTime) + "," + strFullName);
-                }
-            }
-            // After a change, connected peers are told to refresh the root listing.
-            if (ConnectTo(m_strRemoteIPPort, false)) {
-                CmdUpdateList("N:\\");
-                CloseConnect();
-            }
-            m_bShareListLock = false;
         }
 
 

@@ -38,8 +38,8 @@ namespace TelroRo
         private List<uint> m_listNetAdaptorsIndex = new List<uint>();
         private volatile bool m_bbackgroundWorkerStatusThread = false;
         private volatile bool m_bbackgroundWorkerStatusStop = true;
-        private volatile bool m_bShareListLock = false;
         private volatile bool m_bShareFileThreadStop = false;
+        private readonly object m_objShareListSync = new object();
         private volatile bool m_bThreadRunning = false;
         private volatile bool m_bAccepted = false;
         private volatile int m_nCurrDNCConnections = 0;
@@ -344,7 +344,7 @@ namespace TelroRo
         #endregion
 
         #region Share list
-        // The caller holds m_bShareListLock.
+        // The caller holds m_objShareListSync.
         private bool IsAlreadyInShareList(string strName, string strAttr)
         {
             foreach (string strItem in m_listShare)
