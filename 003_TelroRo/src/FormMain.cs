@@ -670,6 +670,7 @@ namespace TelroRo
                 }
                 else
                 {
+                    cnc.Disconnect();
                     iRtn = iRes;
                     return iRtn;
                 }
