@@ -70,7 +70,8 @@ namespace CNCNetLib
 
                     clientStream.Write(SendData, 0, SendLen);
 
-                    if (clientStream.Read(SendData, 0, 4000) > 18)
+                    int nRead = clientStream.Read(SendData, 0, 4000);
+                    if (nRead > 18)
                     {
                         // ParsePacket also refreshes the alarm, reset and running state from every
                         // reply.
@@ -84,11 +85,13 @@ namespace CNCNetLib
                             // This return runs inside the try block, so the finally block still
                             // releases the semaphore.
                             if(ContentSize == 0) return -999;
+                            nRead = ReadReplyAtLeast(clientStream, SendData, nRead, index + 6);
 
                             // The arrays are filled even when the status word is non-zero. Callers
                             // get whatever count the controller sent alongside the status.
                             ret = BitConverter.ToInt32(SendData, index); index += 4;
                             AxisCount = BitConverter.ToUInt16(SendData, index); index += 2;
+                            nRead = ReadReplyAtLeast(clientStream, SendData, nRead, index + 7 * AxisCount);
                             AxisNr = new ushort[AxisCount];
                             AxisValue = new int[AxisCount];
                             Result = new bool[AxisCount];
