@@ -533,8 +533,9 @@ namespace CNCNetLib
                             if (bEOF)
                             {
                                 // After the final chunk, ACK packets are skipped until the
-                                // UL_MLCGMC result arrives. Any other reply, or a short read,
-                                // leaves nRet as it was, normally 0.
+                                // UL_MLCGMC or ERR result arrives. A short read gives
+                                // NETWORK_TRANSFER, and any other reply leaves nRet as it was,
+                                // normally 0.
                                 while (true)
                                 {
                                   
@@ -551,6 +552,11 @@ namespace CNCNetLib
                                         {
                                             continue;
                                         }
+                                        else if (string.Compare(Encoding.ASCII.GetString(recCmd, 0, lengthRecData), "ERR") == 0)
+                                        {
+                                            nRet = Convert.ToInt32(Encoding.ASCII.GetString(recData, 0, m_sequenceNumber));
+                                            break;
+                                        }
                                         else
                                         {
                                             break;
@@ -558,6 +564,7 @@ namespace CNCNetLib
                                     }
                                     else
                                     {
+                                        nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                         break;
                                     }
 

@@ -1164,10 +1164,14 @@ namespace CNCNetLib
                                 if (NetStream.Read(SendBuf, 0, 4000) > 18)
                                 {
                                     cmclass.ParsePacket(SendBuf, RcvBuf, ref RcvCMDSize, RcvBytes, ref dwSeq, ref dwFrag, ref SndBytesSize, out mAlarm, out mResetAct, out m_bRunning);
-                                    // A final reply with an unexpected tag leaves iResult at 0,
-                                    // and a short read here changes nothing. In both cases the
-                                    // write is reported as successful.
+                                    // A final reply tagged SendTag or ERR gives the result, one
+                                    // with an unexpected tag leaves iResult at 0, and a short read
+                                    // gives -9.
                                     if (string.Compare(Encoding.ASCII.GetString(RcvBuf, 0, RcvCMDSize), SendTag) == 0)
+                                    {
+                                        iResult = Convert.ToInt32(Encoding.ASCII.GetString(RcvBytes, 0, SndBytesSize));
+                                    }
+                                    else if (string.Compare(Encoding.ASCII.GetString(RcvBuf, 0, RcvCMDSize), "ERR") == 0)
                                     {
                                         iResult = Convert.ToInt32(Encoding.ASCII.GetString(RcvBytes, 0, SndBytesSize));
                                     }
@@ -1178,6 +1182,10 @@ namespace CNCNetLib
                                     {
                                         iResult = 1;
                                     }
+                                }
+                                else
+                                {
+                                    iResult = -9;
                                 }
                             }
                         }

@@ -459,15 +459,15 @@ namespace CNCNetLib
                                     break;
                                 }
                             }
-                            // Read once only after all blocks were sent; a short or ACK reply
-                            // leaves iRet at 0.
+                            // Read once only after all blocks were sent; an ACK reply leaves iRet
+                            // at 0, an ERR reply gives its number and a short read -9.
                             if (ULCompleted == true)
                             {
                                 //接收最後一個Buffer完成確認，ACK不做處理
                                 if (NetStream.Read(CMDBuff, 0, 4000) > 18)
                                 {
-                                    // A reply that is neither ACK nor W_HMIFLASH, ERR included, is
-                                    // parsed here but leaves iRet unchanged.
+                                    // A reply that is neither ACK, ERR nor W_HMIFLASH is parsed here
+                                    // but leaves iRet unchanged.
                                     cComClass.ParsePacket(CMDBuff, RecvMarker, ref RecvMarkerLen, RecvData,
                                                             ref MAXTotalLen, ref RecvOffset,
                                                             ref RecvDataLen, out mAlarm, out mResetAct, out m_bRunning);
@@ -477,6 +477,14 @@ namespace CNCNetLib
                                         // result of the whole upload.
                                         iRet = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RecvData, 0, RecvDataLen));
                                     }
+                                    else if (String.Compare(System.Text.Encoding.ASCII.GetString(RecvMarker, 0, RecvMarkerLen), "ERR") == 0)
+                                    {
+                                        iRet = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RecvData, 0, RecvDataLen));
+                                    }
+                                }
+                                else
+                                {
+                                    iRet = -9;
                                 }
                             }
                         }
@@ -720,15 +728,15 @@ namespace CNCNetLib
                                 }
                             }
 
-                            // Read once only after all blocks were sent; a short or ACK reply
-                            // leaves iRet at 0.
+                            // Read once only after all blocks were sent; an ACK reply leaves iRet
+                            // at 0, an ERR reply gives its number and a short read -9.
                             if (ULCompleted == true)
                             {
                                 //接收最後一個Buffer完成確認，ACK不做處理
                                 if (NetStream.Read(CMDBuff, 0, 4000) > 18)
                                 {
-                                    // A reply that is neither ACK nor W_HMIFLASH, ERR included, is
-                                    // parsed here but leaves iRet unchanged.
+                                    // A reply that is neither ACK, ERR nor W_HMIFLASH is parsed here
+                                    // but leaves iRet unchanged.
                                     cComClass.ParsePacket(CMDBuff, RecvMarker, ref RecvMarkerLen, RecvData,
                                                             ref MAXTotalLen, ref RecvOffset,
                                                             ref RecvDataLen, out mAlarm, out mResetAct, out m_bRunning);
@@ -738,6 +746,14 @@ namespace CNCNetLib
                                         // result of the whole upload.
                                         iRet = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RecvData, 0, RecvDataLen));
                                     }
+                                    else if (String.Compare(System.Text.Encoding.ASCII.GetString(RecvMarker, 0, RecvMarkerLen), "ERR") == 0)
+                                    {
+                                        iRet = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RecvData, 0, RecvDataLen));
+                                    }
+                                }
+                                else
+                                {
+                                    iRet = -9;
                                 }
                             }
                         }
