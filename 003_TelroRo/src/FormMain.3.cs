@@ -613,7 +613,7 @@ namespace TelroRo
                             Array.Copy(ascii.GetBytes(System.Convert.ToString(plainFileInfo.Length)), ReadFile, ascii.GetByteCount(System.Convert.ToString(plainFileInfo.Length)));
                             nRc = MakePacket(recvBuffer, ReadBuffer, (ushort)ascii.GetByteCount("ACK"), ReadFile, (uint)plainFileInfo.Length, 0, (ushort)ascii.GetByteCount(System.Convert.ToString(plainFileInfo.Length)));
                             clientStream.Write(recvBuffer, 0, nRc);
-                            if (clientStream.Read(recvBuffer, 0, 4000) > 13)
+                            if (ReceivePacket(socket, recvBuffer) > 0)
                             {
                                 ParsePacket(recvBuffer, CmdBuffer, ref usCmdSize, DataBuffer, ref ulTotalDataLen, ref ulPacketID, ref usDataSize, out ucExtra1, out ucExtra2);
                                 if (CmdBuffer[0] == 'A' && CmdBuffer[1] == 'C' && CmdBuffer[2] == 'K' && ulTotalDataLen == 0)
@@ -625,7 +625,7 @@ namespace TelroRo
                                         nRc = MakePacket(recvBuffer, ReadBuffer, 4, ReadFile, (uint)plainFileInfo.Length, (uint)i, (ushort)PacketSize);
                                         clientStream.Write(recvBuffer, 0, nRc);
                                         while (!clientStream.DataAvailable){Thread.Sleep(5);}
-                                        if (clientStream.Read(recvBuffer, 0, 4000) > 13)
+                                        if (ReceivePacket(socket, recvBuffer) > 0)
                                         {
                                             ParsePacket(recvBuffer, CmdBuffer, ref usCmdSize, DataBuffer, ref ulTotalDataLen, ref ulPacketID, ref usDataSize, out ucExtra1, out ucExtra2);
                                             if (!(CmdBuffer[0] == 'A' && CmdBuffer[1] == 'C' && CmdBuffer[2] == 'K' && ulTotalDataLen == 0))
@@ -643,7 +643,7 @@ namespace TelroRo
                                         plainFileStream.Read(ReadFile, 0, (int)(plainFileInfo.Length % PacketSize));
                                         nRc = MakePacket(recvBuffer, ReadBuffer, 4, ReadFile, (uint)plainFileInfo.Length, (uint)i, (ushort)(plainFileInfo.Length % PacketSize));
                                        socket.Send(recvBuffer, nRc, SocketFlags.None);
-                                        if (socket.Receive(recvBuffer, 4000, SocketFlags.None) > 13)
+                                        if (ReceivePacket(socket, recvBuffer) > 0)
                                         {
                                             ParsePacket(recvBuffer, CmdBuffer, ref usCmdSize, DataBuffer, ref ulTotalDataLen, ref ulPacketID, ref usDataSize, out ucExtra1, out ucExtra2);
                                             if (CmdBuffer[0] == 'A' && CmdBuffer[1] == 'C' && CmdBuffer[2] == 'K' && ulTotalDataLen == 0)
