@@ -96,6 +96,12 @@ public class CncFileTransferTests
             Assert.Equal(2, count);
             Assert.Equal("O10\nG00 X1\nM99\n", File.ReadAllText(Path.Combine(dir, "_prog.nc", "O10")));
             Assert.Equal("O20\nG01 X2\nM30\n", File.ReadAllText(Path.Combine(dir, "_prog.nc", "O20")));
+
+            // A header line may carry a comment after the program number.
+            File.WriteAllText(src, "O100 (PART)\nG00 X1\nM30\n");
+            Assert.Equal(0, new CNCInfoClass().SplitFile(src, dir, out count));
+            Assert.Equal(1, count);
+            Assert.Equal("O100 (PART)\nG00 X1\nM30\n", File.ReadAllText(Path.Combine(dir, "_prog.nc", "O100")));
         }
         finally
         {

@@ -81,7 +81,7 @@ public class CncMonitoringTests
             + "R_CNCSTATUS " + prog + "010001\n"
             + "R_PCNCINFO_T1 " + Hex(0) + prog + Hex((ushort)1, 100, 7, (ushort)50, (ushort)12, new byte[74], 12.5, 0, (ushort)2, (ushort)1, "X\0\0\0", 1.5, 3.5, (ushort)2, "Y\0\0\0", -1.0, -3.0) + "\n"
             + "R_ALARMCURRENT " + Hex(2) + alarm(101, "SPINDLE") + alarm(102, "OVERHEAT") + "\n"
-            + "R_ALARMHIS_COUNT " + Hex(0, 3) + "\nR_ALARMHISTORY_RANGE " + history.Substring(0, 150) + "\nR_ALARMHISTORY_RANGE " + history.Substring(150) + "\n"
+            + "R_ALARMHIS_COUNT " + Hex(0, 3) + "\nR_ALARMHISTORY_RANGE " + history.Substring(0, 150) + "\nR_ALARMHISTORY_RANGE " + history.Substring(150) + "\nR_ALARMHISTORY_ALL\n"
             + string.Concat(tags.Select((t, i) => t + " " + Hex(0, (ushort)2, (ushort)1, i + 1, new byte[] { 1 }, (ushort)2, -i, new byte[] { 0 }) + "\n"));
         using (CncTestHost host = new CncTestHost(replies, "--alarm", "1"))
         {
@@ -100,6 +100,10 @@ public class CncMonitoringTests
             byte restart;
             Assert.Equal(0, cnc.READ_status(0, out main, out cur, out path, out seq, out _, out mode, out status, out isAlarm, out working, out restart));
             Assert.Equal(new object[] { "O1", "O2", "D:\\NC\\", 10, 1, 2, true, false, (byte)1 }, new object[] { main, cur, path, seq, mode, status, isAlarm, working, restart });
+            // The channel asked for goes out with the request.
+            cnc.READ_status(1, out main, out cur, out path, out seq, out _, out mode, out status, out isAlarm, out working, out restart);
+            cnc.READ_gcode(1, out _);
+            cnc.READ_othercode(1, out _, out _, out _, out _, out _, out _);
 
             ushort home, finish, axes;
             uint total;
@@ -126,6 +130,11 @@ public class CncMonitoringTests
             Assert.Equal(new ushort[] { 201, 202 }, codes);
             Assert.Equal(new[] { "LUBE", "DOOR" }, msgs);
             Assert.Equal(-17, cnc.READ_alm_history(2, 2, out count, out codes, out lens, out data, out msgs, out dates));
+            // An empty history is no error.
+            Assert.Equal(0, cnc.READ_alm_history_all(out count, out codes, out lens, out data, out msgs, out dates));
+            Assert.Equal(0, count);
+            Assert.Equal(0, cnc.READ_alm_history_all(out count, out codes, out _, out lens, out data, out byte[,] _, out dates));
+            Assert.Equal(0, count);
 
             AxisRead[] reads = { cnc.READ_servo_load_peak, cnc.READ_spindle_load_peak, cnc.READ_servo_load, cnc.READ_spindle_load,
                 cnc.READ_servo_speed, cnc.READ_spindle_speed, cnc.READ_servo_temperature, cnc.READ_spindle_temperature };
@@ -143,6 +152,9 @@ public class CncMonitoringTests
             Assert.Contains("R_PCNCINFO_T1 total=0 id=0 data=000000000500 ", log);
             Assert.Contains("R_ALARMHISTORY_RANGE total=0 id=0 data=01000200 ", log);
             Assert.Contains("R_SPINDLE_TEMP total=0 id=0 data=0300 ", log);
+            Assert.Contains("R_CNCSTATUS total=0 id=0 data=0100 ", log);
+            Assert.Contains("R_GCODEGROUP total=0 id=0 data=0100 ", log);
+            Assert.Contains("R_OTHERCODE total=0 id=0 data=0100 ", log);
         }
     }
 
@@ -196,6 +208,14 @@ public class CncMonitoringTests
             Assert.Contains("W_CUTTERMAGA total=0 id=0 data=01000200FFFF ", log);
             Assert.Contains("W_LOCKCUTTERMAGA total=0 id=0 data=00000500 ", log);
             Assert.Contains("C_CUTTERMAGA total=0 id=0 data=0100 ", log);
+        }
+        // A full table of 128 tools with 20 registers each is read whole.
+        byte[] table = BitConverter.GetBytes((ushort)20).Concat(Enumerable.Range(0, 128 * 20).SelectMany(i => BitConverter.GetBytes((double)i))).ToArray();
+        using (CncTestHost host = new CncTestHost("R_CUTTERCOUNT 8000\n" + string.Concat(Enumerable.Range(0, 11).Select(i => "R_CNCCUTTER " + Hex(table.Skip(i * 2000).Take(2000).ToArray()) + "\n"))))
+        {
+            double[,] read;
+            Assert.Equal(0, host.Connect().READ_cutter(0, 0, 128, out read));
+            Assert.Equal(128 * 20 - 1, read[127, 19]);
         }
     }
 }

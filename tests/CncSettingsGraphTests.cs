@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
 using CNCNetLib;
 using Xunit;
 
@@ -125,6 +127,20 @@ public class CncSettingsGraphTests
             Assert.Equal(new[] { "DL_SP_CIN", "DL_SP_SCI", "DL_SP_COM" }, new[] { "HMI.cin", "HMI.sci", "PLCComm1.o" }.Select(s => File.ReadAllText(file(s))));
             Assert.Equal(-17, cnc.UPLOAD_Softpanel(null, file("a.lcm"), file("a.gmc"), ""));
         }
+        // The controller's error after the last chunk fails the upload; a controller that goes
+        // away while the MLC is reflashed ends the wait.
+        CncTestHost failing = new CncTestHost("UL_SP_CIN ACK\nUL_SP_CIN ERR -21\nUL_MLCGMC ACK\nUL_MLCGMC 30\nREFLASH_MLC ACK");
+        string gmc = Path.Combine(failing.Root, "a.gmc");
+        File.WriteAllText(gmc, "GMC");
+        CNCInfoClass failed = failing.Connect();
+        Assert.Equal(-21, failed.UPLOAD_Softpanel(gmc, gmc, gmc, ""));
+        Assert.DoesNotContain("UL_SP_IMG", failing.Log);
+        Task<int> reflash = Task.Run(() => failed.UPLOAD_MLC(gmc, "", ""));
+        while (!failing.Log.Contains("REFLASH_MLC"))
+            Thread.Sleep(50);
+        failing.Dispose();
+        Assert.True(reflash.Wait(2000));
+        Assert.Equal(-9, reflash.Result);
     }
 
     [Fact]
@@ -149,6 +165,15 @@ public class CncSettingsGraphTests
             Assert.Equal(0, cnc.DL_FLASH(3, Path.Combine(pc, "flash.bin"), ref flash));
             Assert.Equal("ABCD", File.ReadAllText(Path.Combine(pc, "flash.bin")));
             Assert.Contains("R_HMIFLASH total=0 id=0 data=0300 ", host.Log);
+        }
+        // The controller's error after the last chunk fails the update.
+        using (CncTestHost host = new CncTestHost("S_CNCFW_UPDATE ACK\nS_CNCFW_UPDATE ERR -20"))
+        {
+            string fw = Path.Combine(host.Root, "FW12.bin");
+            File.WriteAllBytes(fw, new byte[3500]);
+            ushort percent = 0;
+            Assert.Equal(-20, host.Connect().Update_CNC_Firmware(fw, ref percent));
+            Assert.Equal(-20, host.Connect().Update_CNC_Firmware(fw));
         }
     }
 

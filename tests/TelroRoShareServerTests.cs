@@ -265,9 +265,6 @@ public class TelroRoShareServerTests : TelroRoFormTest
             stored.Write(m_data, 0, m_data.Length);
         }
         Send("ACK", new byte[0]);
-        // The server reads that last ACK with one plain Receive, which would also take a request
-        // sent right behind it; it is given time to read it alone.
-        Thread.Sleep(300);
         Assert.Equal(m_part, stored.ToArray());
 
         // RETR takes the controller's chunks, each answered by an ACK.
@@ -316,5 +313,13 @@ public class TelroRoShareServerTests : TelroRoFormTest
         m_client.Close();
         m_client = Connect();
         Assert.Equal("ACK", Ask("NOOP"));
+
+        // A request that arrives in pieces is read whole.
+        byte[] noop = new byte[CommonClass.HEADER_SIZE + 4 + 5];
+        m_common.MakePacket(noop, Encoding.ASCII.GetBytes("NOOP"), 4, new byte[0], 0, 0, 0);
+        m_client.GetStream().Write(noop, 0, 5);
+        Thread.Sleep(200);
+        m_client.GetStream().Write(noop, 5, noop.Length - 5);
+        Assert.Equal("ACK", Receive());
     }
 }
