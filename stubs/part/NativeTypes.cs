@@ -1,4 +1,4 @@
-// Stand-ins for 001_part's native types (Qt, the C++ standard library, the C++/CLI runtime): opaque, as the module only holds pointers to them.
+// Stand-ins for Part's native types (Qt, the C++ standard library, the C++/CLI runtime): opaque, as the module only holds pointers to them.
 using System;
 
 // Qt
