@@ -13,19 +13,19 @@ namespace CNCNetLib
             // This routine downloads a soft-panel file for the tag DL_SP_CIN into strFileName. It
             // returns 0 on success and a negative code or the controller's error number otherwise.
             // The permission and running-state check runs before the semaphore is taken.
-            int num = 0;
-            bool flag = false;
+            int nRet = 0;
+            bool bDone = false;
             System.IO.FileStream stream = null;
             if ((this.LocalIP == null) || (this.RemoteIP == null))
             {
                 return -1;
             }
-            num = this.CheckPermOnWorking();
-            if (num != 0)
+            nRet = this.CheckPermOnWorking();
+            if (nRet != 0)
             {
-                return num;
+                return nRet;
             }
-            CommonClass class2 = new CommonClass();
+            CommonClass commClass = new CommonClass();
             try
             {
                 // The semaphore is taken inside the try block, and the finally always releases it,
@@ -45,117 +45,117 @@ namespace CNCNetLib
                 // frame's payload must fit in 2048 bytes.
                 byte[] packet = new byte[0xfa0];
                 byte[] tag = new byte[0x200];
-                byte[] cmd = new byte[0x800];
+                byte[] reqData = new byte[0x800];
                 byte[] rxBuf = new byte[0x200];
                 byte[] dat = new byte[0x800];
                 ushort taglen = 0;
-                ushort num10 = 0;
+                ushort dataLen = 0;
                 uint size = 0;
                 // In this method the uint id is filled by ParsePacket and otherwise unused, while
-                // num10 holds each frame's payload length.
+                // dataLen holds each frame's payload length.
                 uint id = 0;
                 int length = 0;
-                // num14 is the running count of bytes written to the file and is compared against
+                // received is the running count of bytes written to the file and is compared against
                 // the controller-reported total size.
-                uint num14 = 0;
-                string swunit = "DL_SP_CIN";
+                uint received = 0;
+                string cmdTag = "DL_SP_CIN";
                 // Data goes through BaseStream, which means the bytes reach the file directly and
                 // never pass through the writer's text encoding.
                 System.IO.StreamWriter writer = new System.IO.StreamWriter(stream);
                 System.IO.Stream baseStream = writer.BaseStream;
-                NetworkStream stream2 = this.m_TcpClient.GetStream();
+                NetworkStream netStream = this.m_TcpClient.GetStream();
                 // A read that exceeds mTimeout throws. The catch then maps that exception to -1.
-                stream2.ReadTimeout = this.mTimeout;
+                netStream.ReadTimeout = this.mTimeout;
                 Array.Clear(tag, 0, tag.Length);
-                tag = Encoding.ASCII.GetBytes(swunit);
-                Array.Clear(cmd, 0, cmd.Length);
+                tag = Encoding.ASCII.GetBytes(cmdTag);
+                Array.Clear(reqData, 0, reqData.Length);
                 // The request has a tag only and an empty body, a size of 0 and a chunk index of
                 // 0.
-                length = class2.MakePacket(packet, tag, (ushort) tag.Length, cmd, 0, 0, 0);
-                stream2.Write(packet, 0, length);
+                length = commClass.MakePacket(packet, tag, (ushort) tag.Length, reqData, 0, 0, 0);
+                netStream.Write(packet, 0, length);
                 // Any read of 18 bytes (0x12) or fewer is treated as having no usable reply.
-                if (stream2.Read(packet, 0, 0xfa0) <= 0x12)
+                if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
                 {
                     return -9;
                 }
-                class2.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref num10, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
+                commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
                 // A first reply with this command's own tag and a nonzero total size starts the
                 // data stream. The data in this first frame is written before any ACK is sent.
-                if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), swunit) == 0) && (size != 0))
+                if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) == 0) && (size != 0))
                 {
-                    baseStream.Write(dat, 0, num10);
-                    num14 += num10;
-                    if (num14 == size)
+                    baseStream.Write(dat, 0, dataLen);
+                    received += dataLen;
+                    if (received == size)
                     {
-                        flag = true;
+                        bDone = true;
                     }
                     else
                     {
-                        class2.CmdACK(stream2);
+                        commClass.CmdACK(netStream);
                     }
                     // Each frame adds its payload length to the running total, and an ACK goes
                     // back after every frame except the last one. For example, with size 5000 and
                     // 2048-byte frames: 2048 gets an ACK, 4096 gets an ACK, and 5000 completes the
                     // download.
-                    while (!flag && (num14 < size))
+                    while (!bDone && (received < size))
                     {
-                        if (stream2.Read(packet, 0, 0xfa0) <= 0x12)
+                        if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
                         {
-                            num = -99;
+                            nRet = -99;
                             break;
                         }
-                        class2.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref num10, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
+                        commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
                         // An ACK with size 0 ends the transfer early and returns the current code,
                         // which is 0 unless something set it before.
                         if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ACK") == 0) && (size == 0))
                         {
                             break;
                         }
-                        if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), swunit) != 0)
+                        if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) != 0)
                         {
                             // An ERR reply carries the error number as ASCII digits. If that text
                             // is not a valid integer, Convert.ToInt32 throws and the catch returns
                             // -1.
                             if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                             {
-                                num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num10));
+                                nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
                             }
                             else
                             {
-                                num = -38;
+                                nRet = -38;
                             }
                             break;
                         }
-                        num14 += num10;
-                        baseStream.Write(dat, 0, num10);
-                        if (num14 >= size)
+                        received += dataLen;
+                        baseStream.Write(dat, 0, dataLen);
+                        if (received >= size)
                         {
-                            flag = true;
+                            bDone = true;
                             break;
                         }
-                        class2.CmdACK(stream2);
+                        commClass.CmdACK(netStream);
                         // ParsePacket refreshes m_bRunning from every frame. Once the controller
                         // reports that it is running, the download stops with -9 after the ACK for
                         // the current frame has already been sent.
                         if (this.m_bRunning)
                         {
-                            num = -9;
+                            nRet = -9;
                             break;
                         }
                     }
-                    return num;
+                    return nRet;
                 }
                 // A plain ACK with no data means there is nothing to transfer, so the method
                 // returns 0 and leaves an empty file behind.
                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ACK") == 0)
                 {
-                    flag = true;
-                    return num;
+                    bDone = true;
+                    return nRet;
                 }
                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                 {
-                    num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num10));
-                    return num;
+                    nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
+                    return nRet;
                 }
                 return -38;
             }
@@ -163,7 +163,7 @@ namespace CNCNetLib
             {
                 // Any exception, whether from file I/O, a socket timeout or a bad ERR payload,
                 // collapses into -1.
-                num = -1;
+                nRet = -1;
             }
             finally
             {
@@ -175,7 +175,7 @@ namespace CNCNetLib
                 }
                 this.CMDSemaphore.Release();
             }
-            return num;
+            return nRet;
         }
 
         /// <summary>
@@ -183,19 +183,19 @@ namespace CNCNetLib
         /// </summary>
         private int DOWNLOAD_Softpanel_IMG(string strFileName)
         {
-            int num = 0;
-            bool flag = false;
+            int nRet = 0;
+            bool bDone = false;
             System.IO.FileStream stream = null;
             if ((this.LocalIP == null) || (this.RemoteIP == null))
             {
                 return -1;
             }
-            num = this.CheckPermOnWorking();
-            if (num != 0)
+            nRet = this.CheckPermOnWorking();
+            if (nRet != 0)
             {
-                return num;
+                return nRet;
             }
-            CommonClass class2 = new CommonClass();
+            CommonClass commClass = new CommonClass();
             try
             {
                 this.CMDSemaphore.WaitOne();
@@ -207,97 +207,97 @@ namespace CNCNetLib
                 }
                 byte[] packet = new byte[0xfa0];
                 byte[] tag = new byte[0x200];
-                byte[] cmd = new byte[0x800];
+                byte[] reqData = new byte[0x800];
                 byte[] rxBuf = new byte[0x200];
                 byte[] dat = new byte[0x800];
                 ushort taglen = 0;
-                ushort num10 = 0;
+                ushort dataLen = 0;
                 uint size = 0;
                 uint id = 0;
                 int length = 0;
-                uint num14 = 0;
-                string swunit = "DL_SP_IMG";
+                uint received = 0;
+                string cmdTag = "DL_SP_IMG";
                 System.IO.StreamWriter writer = new System.IO.StreamWriter(stream);
                 System.IO.Stream baseStream = writer.BaseStream;
-                NetworkStream stream2 = this.m_TcpClient.GetStream();
-                stream2.ReadTimeout = this.mTimeout;
+                NetworkStream netStream = this.m_TcpClient.GetStream();
+                netStream.ReadTimeout = this.mTimeout;
                 Array.Clear(tag, 0, tag.Length);
-                tag = Encoding.ASCII.GetBytes(swunit);
-                Array.Clear(cmd, 0, cmd.Length);
-                length = class2.MakePacket(packet, tag, (ushort) tag.Length, cmd, 0, 0, 0);
-                stream2.Write(packet, 0, length);
-                if (stream2.Read(packet, 0, 0xfa0) <= 0x12)
+                tag = Encoding.ASCII.GetBytes(cmdTag);
+                Array.Clear(reqData, 0, reqData.Length);
+                length = commClass.MakePacket(packet, tag, (ushort) tag.Length, reqData, 0, 0, 0);
+                netStream.Write(packet, 0, length);
+                if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
                 {
                     return -9;
                 }
-                class2.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref num10, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
-                if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), swunit) == 0) && (size != 0))
+                commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
+                if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) == 0) && (size != 0))
                 {
-                    baseStream.Write(dat, 0, num10);
-                    num14 += num10;
-                    if (num14 == size)
+                    baseStream.Write(dat, 0, dataLen);
+                    received += dataLen;
+                    if (received == size)
                     {
-                        flag = true;
+                        bDone = true;
                     }
                     else
                     {
-                        class2.CmdACK(stream2);
+                        commClass.CmdACK(netStream);
                     }
-                    while (!flag && (num14 < size))
+                    while (!bDone && (received < size))
                     {
-                        if (stream2.Read(packet, 0, 0xfa0) <= 0x12)
+                        if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
                         {
-                            num = -99;
+                            nRet = -99;
                             break;
                         }
-                        class2.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref num10, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
+                        commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
                         if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ACK") == 0) && (size == 0))
                         {
                             break;
                         }
-                        if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), swunit) != 0)
+                        if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) != 0)
                         {
                             if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                             {
-                                num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num10));
+                                nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
                             }
                             else
                             {
-                                num = -38;
+                                nRet = -38;
                             }
                             break;
                         }
-                        num14 += num10;
-                        baseStream.Write(dat, 0, num10);
-                        if (num14 >= size)
+                        received += dataLen;
+                        baseStream.Write(dat, 0, dataLen);
+                        if (received >= size)
                         {
-                            flag = true;
+                            bDone = true;
                             break;
                         }
-                        class2.CmdACK(stream2);
+                        commClass.CmdACK(netStream);
                         if (this.m_bRunning)
                         {
-                            num = -9;
+                            nRet = -9;
                             break;
                         }
                     }
-                    return num;
+                    return nRet;
                 }
                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ACK") == 0)
                 {
-                    flag = true;
-                    return num;
+                    bDone = true;
+                    return nRet;
                 }
                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                 {
-                    num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num10));
-                    return num;
+                    nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
+                    return nRet;
                 }
                 return -38;
             }
             catch
             {
-                num = -1;
+                nRet = -1;
             }
             finally
             {
@@ -307,7 +307,7 @@ namespace CNCNetLib
                 }
                 this.CMDSemaphore.Release();
             }
-            return num;
+            return nRet;
         }
 
         /// <summary>
@@ -315,19 +315,19 @@ namespace CNCNetLib
         /// </summary>
         private int DOWNLOAD_Softpanel_SCI(string strFileName)
         {
-            int num = 0;
-            bool flag = false;
+            int nRet = 0;
+            bool bDone = false;
             System.IO.FileStream stream = null;
             if ((this.LocalIP == null) || (this.RemoteIP == null))
             {
                 return -1;
             }
-            num = this.CheckPermOnWorking();
-            if (num != 0)
+            nRet = this.CheckPermOnWorking();
+            if (nRet != 0)
             {
-                return num;
+                return nRet;
             }
-            CommonClass class2 = new CommonClass();
+            CommonClass commClass = new CommonClass();
             try
             {
                 this.CMDSemaphore.WaitOne();
@@ -339,97 +339,97 @@ namespace CNCNetLib
                 }
                 byte[] packet = new byte[0xfa0];
                 byte[] tag = new byte[0x200];
-                byte[] cmd = new byte[0x800];
+                byte[] reqData = new byte[0x800];
                 byte[] rxBuf = new byte[0x200];
                 byte[] dat = new byte[0x800];
                 ushort taglen = 0;
-                ushort num10 = 0;
+                ushort dataLen = 0;
                 uint size = 0;
                 uint id = 0;
                 int length = 0;
-                uint num14 = 0;
-                string swunit = "DL_SP_SCI";
+                uint received = 0;
+                string cmdTag = "DL_SP_SCI";
                 System.IO.StreamWriter writer = new System.IO.StreamWriter(stream);
                 System.IO.Stream baseStream = writer.BaseStream;
-                NetworkStream stream2 = this.m_TcpClient.GetStream();
-                stream2.ReadTimeout = this.mTimeout;
+                NetworkStream netStream = this.m_TcpClient.GetStream();
+                netStream.ReadTimeout = this.mTimeout;
                 Array.Clear(tag, 0, tag.Length);
-                tag = Encoding.ASCII.GetBytes(swunit);
-                Array.Clear(cmd, 0, cmd.Length);
-                length = class2.MakePacket(packet, tag, (ushort) tag.Length, cmd, 0, 0, 0);
-                stream2.Write(packet, 0, length);
-                if (stream2.Read(packet, 0, 0xfa0) <= 0x12)
+                tag = Encoding.ASCII.GetBytes(cmdTag);
+                Array.Clear(reqData, 0, reqData.Length);
+                length = commClass.MakePacket(packet, tag, (ushort) tag.Length, reqData, 0, 0, 0);
+                netStream.Write(packet, 0, length);
+                if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
                 {
                     return -9;
                 }
-                class2.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref num10, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
-                if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), swunit) == 0) && (size != 0))
+                commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
+                if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) == 0) && (size != 0))
                 {
-                    baseStream.Write(dat, 0, num10);
-                    num14 += num10;
-                    if (num14 == size)
+                    baseStream.Write(dat, 0, dataLen);
+                    received += dataLen;
+                    if (received == size)
                     {
-                        flag = true;
+                        bDone = true;
                     }
                     else
                     {
-                        class2.CmdACK(stream2);
+                        commClass.CmdACK(netStream);
                     }
-                    while (!flag && (num14 < size))
+                    while (!bDone && (received < size))
                     {
-                        if (stream2.Read(packet, 0, 0xfa0) <= 0x12)
+                        if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
                         {
-                            num = -99;
+                            nRet = -99;
                             break;
                         }
-                        class2.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref num10, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
+                        commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
                         if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ACK") == 0) && (size == 0))
                         {
                             break;
                         }
-                        if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), swunit) != 0)
+                        if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) != 0)
                         {
                             if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                             {
-                                num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num10));
+                                nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
                             }
                             else
                             {
-                                num = -38;
+                                nRet = -38;
                             }
                             break;
                         }
-                        num14 += num10;
-                        baseStream.Write(dat, 0, num10);
-                        if (num14 >= size)
+                        received += dataLen;
+                        baseStream.Write(dat, 0, dataLen);
+                        if (received >= size)
                         {
-                            flag = true;
+                            bDone = true;
                             break;
                         }
-                        class2.CmdACK(stream2);
+                        commClass.CmdACK(netStream);
                         if (this.m_bRunning)
                         {
-                            num = -9;
+                            nRet = -9;
                             break;
                         }
                     }
-                    return num;
+                    return nRet;
                 }
                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ACK") == 0)
                 {
-                    flag = true;
-                    return num;
+                    bDone = true;
+                    return nRet;
                 }
                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                 {
-                    num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num10));
-                    return num;
+                    nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
+                    return nRet;
                 }
                 return -38;
             }
             catch
             {
-                num = -1;
+                nRet = -1;
             }
             finally
             {
@@ -439,7 +439,7 @@ namespace CNCNetLib
                 }
                 this.CMDSemaphore.Release();
             }
-            return num;
+            return nRet;
         }
 
         /// <summary>
@@ -447,19 +447,19 @@ namespace CNCNetLib
         /// </summary>
         private int DOWNLOAD_Softpanel_COM(string strFileName)
         {
-            int num = 0;
-            bool flag = false;
+            int nRet = 0;
+            bool bDone = false;
             System.IO.FileStream stream = null;
             if ((this.LocalIP == null) || (this.RemoteIP == null))
             {
                 return -1;
             }
-            num = this.CheckPermOnWorking();
-            if (num != 0)
+            nRet = this.CheckPermOnWorking();
+            if (nRet != 0)
             {
-                return num;
+                return nRet;
             }
-            CommonClass class2 = new CommonClass();
+            CommonClass commClass = new CommonClass();
             try
             {
                 this.CMDSemaphore.WaitOne();
@@ -471,97 +471,97 @@ namespace CNCNetLib
                 }
                 byte[] packet = new byte[0xfa0];
                 byte[] tag = new byte[0x200];
-                byte[] cmd = new byte[0x800];
+                byte[] reqData = new byte[0x800];
                 byte[] rxBuf = new byte[0x200];
                 byte[] dat = new byte[0x800];
                 ushort taglen = 0;
-                ushort num10 = 0;
+                ushort dataLen = 0;
                 uint size = 0;
                 uint id = 0;
                 int length = 0;
-                uint num14 = 0;
-                string swunit = "DL_SP_COM";
+                uint received = 0;
+                string cmdTag = "DL_SP_COM";
                 System.IO.StreamWriter writer = new System.IO.StreamWriter(stream);
                 System.IO.Stream baseStream = writer.BaseStream;
-                NetworkStream stream2 = this.m_TcpClient.GetStream();
-                stream2.ReadTimeout = this.mTimeout;
+                NetworkStream netStream = this.m_TcpClient.GetStream();
+                netStream.ReadTimeout = this.mTimeout;
                 Array.Clear(tag, 0, tag.Length);
-                tag = Encoding.ASCII.GetBytes(swunit);
-                Array.Clear(cmd, 0, cmd.Length);
-                length = class2.MakePacket(packet, tag, (ushort) tag.Length, cmd, 0, 0, 0);
-                stream2.Write(packet, 0, length);
-                if (stream2.Read(packet, 0, 0xfa0) <= 0x12)
+                tag = Encoding.ASCII.GetBytes(cmdTag);
+                Array.Clear(reqData, 0, reqData.Length);
+                length = commClass.MakePacket(packet, tag, (ushort) tag.Length, reqData, 0, 0, 0);
+                netStream.Write(packet, 0, length);
+                if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
                 {
                     return -9;
                 }
-                class2.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref num10, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
-                if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), swunit) == 0) && (size != 0))
+                commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
+                if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) == 0) && (size != 0))
                 {
-                    baseStream.Write(dat, 0, num10);
-                    num14 += num10;
-                    if (num14 == size)
+                    baseStream.Write(dat, 0, dataLen);
+                    received += dataLen;
+                    if (received == size)
                     {
-                        flag = true;
+                        bDone = true;
                     }
                     else
                     {
-                        class2.CmdACK(stream2);
+                        commClass.CmdACK(netStream);
                     }
-                    while (!flag && (num14 < size))
+                    while (!bDone && (received < size))
                     {
-                        if (stream2.Read(packet, 0, 0xfa0) <= 0x12)
+                        if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
                         {
-                            num = -99;
+                            nRet = -99;
                             break;
                         }
-                        class2.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref num10, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
+                        commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
                         if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ACK") == 0) && (size == 0))
                         {
                             break;
                         }
-                        if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), swunit) != 0)
+                        if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) != 0)
                         {
                             if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                             {
-                                num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num10));
+                                nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
                             }
                             else
                             {
-                                num = -38;
+                                nRet = -38;
                             }
                             break;
                         }
-                        num14 += num10;
-                        baseStream.Write(dat, 0, num10);
-                        if (num14 >= size)
+                        received += dataLen;
+                        baseStream.Write(dat, 0, dataLen);
+                        if (received >= size)
                         {
-                            flag = true;
+                            bDone = true;
                             break;
                         }
-                        class2.CmdACK(stream2);
+                        commClass.CmdACK(netStream);
                         if (this.m_bRunning)
                         {
-                            num = -9;
+                            nRet = -9;
                             break;
                         }
                     }
-                    return num;
+                    return nRet;
                 }
                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ACK") == 0)
                 {
-                    flag = true;
-                    return num;
+                    bDone = true;
+                    return nRet;
                 }
                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                 {
-                    num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num10));
-                    return num;
+                    nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
+                    return nRet;
                 }
                 return -38;
             }
             catch
             {
-                num = -1;
+                nRet = -1;
             }
             finally
             {
@@ -571,7 +571,7 @@ namespace CNCNetLib
                 }
                 this.CMDSemaphore.Release();
             }
-            return num;
+            return nRet;
         }
 
         /// <summary>
@@ -581,19 +581,19 @@ namespace CNCNetLib
         /// </summary>
         public int DOWNLOAD_Softpanel_ETH(string strFileName, ushort FileNo)
         {
-            int num = 0;
-            bool flag = false;
+            int nRet = 0;
+            bool bDone = false;
             System.IO.FileStream stream = null;
             if ((this.LocalIP == null) || (this.RemoteIP == null))
             {
                 return -1;
             }
-            num = this.CheckPermOnWorking();
-            if (num != 0)
+            nRet = this.CheckPermOnWorking();
+            if (nRet != 0)
             {
-                return num;
+                return nRet;
             }
-            CommonClass class2 = new CommonClass();
+            CommonClass commClass = new CommonClass();
             try
             {
                 this.CMDSemaphore.WaitOne();
@@ -605,102 +605,102 @@ namespace CNCNetLib
                 }
                 byte[] packet = new byte[0xfa0];
                 byte[] tag = new byte[0x200];
-                byte[] cmd = new byte[0x800];
+                byte[] reqData = new byte[0x800];
                 byte[] rxBuf = new byte[0x200];
                 byte[] dat = new byte[0x800];
                 ushort taglen = 0;
-                ushort num10 = 0;
+                ushort dataLen = 0;
                 uint size = 0;
                 uint id = 0;
                 int length = 0;
-                uint num14 = 0;
-                string swunit = "DL_SP_ETH";
+                uint received = 0;
+                string cmdTag = "DL_SP_ETH";
                 System.IO.StreamWriter writer = new System.IO.StreamWriter(stream);
                 System.IO.Stream baseStream = writer.BaseStream;
-                NetworkStream stream2 = this.m_TcpClient.GetStream();
-                stream2.ReadTimeout = this.mTimeout;
+                NetworkStream netStream = this.m_TcpClient.GetStream();
+                netStream.ReadTimeout = this.mTimeout;
                 Array.Clear(tag, 0, tag.Length);
-                tag = Encoding.ASCII.GetBytes(swunit);
-                Array.Clear(cmd, 0, cmd.Length);
-                // FileNo is copied as 2 bytes in host byte order. num10 serves as the body length
+                tag = Encoding.ASCII.GetBytes(cmdTag);
+                Array.Clear(reqData, 0, reqData.Length);
+                // FileNo is copied as 2 bytes in host byte order. dataLen serves as the body length
                 // at this point and is overwritten by ParsePacket once it holds a frame's payload
                 // length.
-                Array.Copy(BitConverter.GetBytes(FileNo), 0, cmd, num10, 2);
-                num10 = (ushort) (num10 + 2);
-                length = class2.MakePacket(packet, tag, (ushort) tag.Length, cmd, num10, id, num10);
-                stream2.Write(packet, 0, length);
-                if (stream2.Read(packet, 0, 0xfa0) <= 0x12)
+                Array.Copy(BitConverter.GetBytes(FileNo), 0, reqData, dataLen, 2);
+                dataLen = (ushort) (dataLen + 2);
+                length = commClass.MakePacket(packet, tag, (ushort) tag.Length, reqData, dataLen, id, dataLen);
+                netStream.Write(packet, 0, length);
+                if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
                 {
                     return -9;
                 }
-                class2.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref num10, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
-                if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), swunit) == 0) && (size != 0))
+                commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
+                if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) == 0) && (size != 0))
                 {
-                    baseStream.Write(dat, 0, num10);
-                    num14 += num10;
-                    if (num14 == size)
+                    baseStream.Write(dat, 0, dataLen);
+                    received += dataLen;
+                    if (received == size)
                     {
-                        flag = true;
+                        bDone = true;
                     }
                     else
                     {
-                        class2.CmdACK(stream2);
+                        commClass.CmdACK(netStream);
                     }
-                    while (!flag && (num14 < size))
+                    while (!bDone && (received < size))
                     {
-                        if (stream2.Read(packet, 0, 0xfa0) <= 0x12)
+                        if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
                         {
-                            num = -99;
+                            nRet = -99;
                             break;
                         }
-                        class2.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref num10, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
+                        commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref id, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
                         if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ACK") == 0) && (size == 0))
                         {
                             break;
                         }
-                        if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), swunit) != 0)
+                        if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) != 0)
                         {
                             if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                             {
-                                num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num10));
+                                nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
                             }
                             else
                             {
-                                num = -38;
+                                nRet = -38;
                             }
                             break;
                         }
-                        num14 += num10;
-                        baseStream.Write(dat, 0, num10);
-                        if (num14 >= size)
+                        received += dataLen;
+                        baseStream.Write(dat, 0, dataLen);
+                        if (received >= size)
                         {
-                            flag = true;
+                            bDone = true;
                             break;
                         }
-                        class2.CmdACK(stream2);
+                        commClass.CmdACK(netStream);
                         if (this.m_bRunning)
                         {
-                            num = -9;
+                            nRet = -9;
                             break;
                         }
                     }
-                    return num;
+                    return nRet;
                 }
                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ACK") == 0)
                 {
-                    flag = true;
-                    return num;
+                    bDone = true;
+                    return nRet;
                 }
                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                 {
-                    num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num10));
-                    return num;
+                    nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
+                    return nRet;
                 }
                 return -38;
             }
             catch
             {
-                num = -1;
+                nRet = -1;
             }
             finally
             {
@@ -710,7 +710,7 @@ namespace CNCNetLib
                 }
                 this.CMDSemaphore.Release();
             }
-            return num;
+            return nRet;
         }
 
         /// <summary>
@@ -720,14 +720,14 @@ namespace CNCNetLib
         /// </summary>
         private int DL_PARAM(string strFileName, ushort ParamType, ushort ParamTag)
         {
-            int num = 0;
-            bool flag = false;
+            int nRet = 0;
+            bool bDone = false;
             System.IO.FileStream stream = null;
             if ((this.LocalIP == null) || (this.RemoteIP == null))
             {
                 return -1;
             }
-            CommonClass class2 = new CommonClass();
+            CommonClass commClass = new CommonClass();
             try
             {
                 this.CMDSemaphore.WaitOne();
@@ -737,47 +737,47 @@ namespace CNCNetLib
                 {
                     return -1;
                 }
-                string swunit = "DL_CNCPARAM";
+                string cmdTag = "DL_CNCPARAM";
                 byte[] packet = new byte[0xfa0];
                 byte[] tag = new byte[0x200];
-                byte[] cmd = new byte[0x800];
+                byte[] reqData = new byte[0x800];
                 byte[] rxBuf = new byte[0x200];
                 byte[] dat = new byte[0x800];
                 ushort taglen = 0;
-                // Despite its name, id receives each frame's payload length, and the code uses it
-                // as the byte count to write and to parse.
-                ushort id = 0;
+                // dataLen receives each frame's payload length, the byte count to write and to
+                // parse.
+                ushort dataLen = 0;
                 uint size = 0;
-                uint num2 = 0;
+                uint packetId = 0;
                 int length = 0;
-                int num4 = 0;
-                uint num5 = 0;
+                int bodyLen = 0;
+                uint received = 0;
                 System.IO.StreamWriter writer = new System.IO.StreamWriter(stream);
                 System.IO.Stream baseStream = writer.BaseStream;
-                NetworkStream stream2 = this.m_TcpClient.GetStream();
-                stream2.ReadTimeout = this.mTimeout;
-                stream2.Flush();
+                NetworkStream netStream = this.m_TcpClient.GetStream();
+                netStream.ReadTimeout = this.mTimeout;
+                netStream.Flush();
                 Array.Clear(tag, 0, tag.Length);
-                tag = Encoding.ASCII.GetBytes(swunit);
-                Array.Clear(cmd, 0, cmd.Length);
+                tag = Encoding.ASCII.GetBytes(cmdTag);
+                Array.Clear(reqData, 0, reqData.Length);
                 // The command body is 4 bytes: ParamType followed by ParamTag.
-                Array.Copy(BitConverter.GetBytes(ParamType), 0, cmd, num4, 2);
-                num4 += 2;
-                Array.Copy(BitConverter.GetBytes(ParamTag), 0, cmd, num4, 2);
-                num4 += 2;
-                length = class2.MakePacket(packet, tag, (ushort) tag.Length, cmd, 0, num2, (ushort) num4);
-                stream2.Write(packet, 0, length);
+                Array.Copy(BitConverter.GetBytes(ParamType), 0, reqData, bodyLen, 2);
+                bodyLen += 2;
+                Array.Copy(BitConverter.GetBytes(ParamTag), 0, reqData, bodyLen, 2);
+                bodyLen += 2;
+                length = commClass.MakePacket(packet, tag, (ushort) tag.Length, reqData, 0, packetId, (ushort) bodyLen);
+                netStream.Write(packet, 0, length);
                 // Leading ACK frames are skipped until the first frame with another tag arrives. A
                 // short read sets -9, and the tag checks below then fall through to -38 or to the
                 // values left from the previous frame.
                 while (true)
                 {
-                    if (stream2.Read(packet, 0, 0xfa0) <= 0x12)
+                    if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
                     {
-                        num = -9;
+                        nRet = -9;
                         break;
                     }
-                    class2.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref num2, ref id, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
+                    commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref packetId, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
                     if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ACK") != 0)
                     {
                         break;
@@ -785,81 +785,81 @@ namespace CNCNetLib
                 }
                 // Only a reply tagged DL_CNCPARAM leads to the data stream. An ERR reply returns
                 // its number, and anything else returns -38.
-                if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), swunit) == 0)
+                if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) == 0)
                 {
-                    if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), swunit) == 0) && (size != 0))
+                    if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) == 0) && (size != 0))
                     {
-                        baseStream.Write(dat, 0, id);
-                        num5 += id;
-                        if (num5 == size)
+                        baseStream.Write(dat, 0, dataLen);
+                        received += dataLen;
+                        if (received == size)
                         {
-                            flag = true;
+                            bDone = true;
                         }
                         else
                         {
-                            class2.CmdACK(stream2);
+                            commClass.CmdACK(netStream);
                         }
                         // The chunk and ACK exchange matches the soft-panel downloads, except that
                         // a failed read here returns -9 instead of -99.
-                        while (!flag && (num5 < size))
+                        while (!bDone && (received < size))
                         {
-                            if (stream2.Read(packet, 0, 0xfa0) <= 0x12)
+                            if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
                             {
-                                num = -9;
+                                nRet = -9;
                                 break;
                             }
-                            class2.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref num2, ref id, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
+                            commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref packetId, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
                             if ((string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ACK") == 0) && (size == 0))
                             {
                                 break;
                             }
-                            if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), swunit) != 0)
+                            if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) != 0)
                             {
                                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                                 {
-                                    num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, id));
+                                    nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
                                 }
                                 else
                                 {
-                                    num = -38;
+                                    nRet = -38;
                                 }
                                 break;
                             }
-                            num5 += id;
-                            baseStream.Write(dat, 0, id);
-                            if (num5 >= size)
+                            received += dataLen;
+                            baseStream.Write(dat, 0, dataLen);
+                            if (received >= size)
                             {
-                                flag = true;
+                                bDone = true;
                                 break;
                             }
-                            class2.CmdACK(stream2);
+                            commClass.CmdACK(netStream);
                         }
                     }
                     else if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ACK") == 0)
                     {
-                        flag = true;
+                        bDone = true;
                     }
                     else if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                     {
-                        num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, id));
+                        nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
                     }
                     else
                     {
-                        num = -38;
+                        nRet = -38;
                     }
                 }
                 else if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                 {
-                    num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, id));
+                    nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
                 }
                 else
                 {
-                    num = -38;
+                    nRet = -38;
                 }
             }
             catch
             {
-                num = -1;
+                nRet = -1;
             }
             finally
             {
@@ -869,7 +869,7 @@ namespace CNCNetLib
                 }
                 this.CMDSemaphore.Release();
             }
-            return num;
+            return nRet;
         }
 
         /// <summary>
@@ -879,20 +879,20 @@ namespace CNCNetLib
         /// </summary>
         private int UL_PARAM(string strFileName, ushort ParamType, bool bForceImport)
         {
-            int num = 0;
-            bool flag = false;
+            int nRet = 0;
+            bool bDone = false;
             System.IO.FileStream stream = null;
             int bufferSizei = 0xbb8;
             if ((this.LocalIP == null) || (this.RemoteIP == null))
             {
                 return -1;
             }
-            num = this.CheckPermOnWorking();
-            if (num != 0)
+            nRet = this.CheckPermOnWorking();
+            if (nRet != 0)
             {
-                return num;
+                return nRet;
             }
-            CommonClass class2 = new CommonClass();
+            CommonClass commClass = new CommonClass();
             try
             {
                 this.CMDSemaphore.WaitOne();
@@ -903,84 +903,84 @@ namespace CNCNetLib
                 {
                     return -1;
                 }
-                string swunit = "UL_CNCPARAM";
+                string cmdTag = "UL_CNCPARAM";
                 byte[] packet = new byte[0xfa0];
                 byte[] tag = new byte[0x200];
-                byte[] cmd = new byte[0x800];
+                byte[] reqData = new byte[0x800];
                 byte[] rxBuf = new byte[0x200];
                 byte[] dat = new byte[0x800];
-                byte[] dat2 = new byte[bufferSizei];
+                byte[] chunk = new byte[bufferSizei];
                 ushort taglen = 0;
-                ushort num5 = 0;
+                ushort dataLen = 0;
                 int length = 0;
                 // The file length is narrowed to 32 bits because the protocol size field is a
                 // uint.
                 uint size = (uint) stream.Length;
-                uint num8 = (uint) stream.Length;
-                uint num9 = 0;
-                uint num4 = 0;
-                int num12 = 0;
-                ushort num13 = 0;
+                uint fileLen = (uint) stream.Length;
+                uint sent = 0;
+                uint replyId = 0;
+                int bodyLen = 0;
+                ushort reserved = 0;
                 System.IO.StreamWriter writer = new System.IO.StreamWriter(stream);
                 System.IO.Stream baseStream = writer.BaseStream;
-                NetworkStream stream2 = this.m_TcpClient.GetStream();
-                stream2.ReadTimeout = this.mTimeout;
+                NetworkStream netStream = this.m_TcpClient.GetStream();
+                netStream.ReadTimeout = this.mTimeout;
                 Array.Clear(tag, 0, tag.Length);
-                tag = Encoding.ASCII.GetBytes(swunit);
-                Array.Clear(cmd, 0, cmd.Length);
-                Array.Copy(BitConverter.GetBytes(ParamType), 0, cmd, num12, 2);
-                num12 += 2;
+                tag = Encoding.ASCII.GetBytes(cmdTag);
+                Array.Clear(reqData, 0, reqData.Length);
+                Array.Copy(BitConverter.GetBytes(ParamType), 0, reqData, bodyLen, 2);
+                bodyLen += 2;
                 // The command body is 5 bytes: ParamType, then a zero word, then one byte set to 1
                 // when bForceImport is true and 0 otherwise.
-                Array.Copy(BitConverter.GetBytes(num13), 0, cmd, num12, 2);
-                num12 += 2;
-                cmd[num12] = bForceImport ? ((byte) 1) : ((byte) 0);
-                num12++;
+                Array.Copy(BitConverter.GetBytes(reserved), 0, reqData, bodyLen, 2);
+                bodyLen += 2;
+                reqData[bodyLen] = bForceImport ? ((byte) 1) : ((byte) 0);
+                bodyLen++;
                 // The file length is passed in the size field so the controller knows the total
                 // before any data arrives.
-                length = class2.MakePacket(packet, tag, (ushort) tag.Length, cmd, size, 0, (ushort) num12);
-                stream2.Write(packet, 0, length);
-                if (stream2.Read(packet, 0, 0xfa0) <= 0x12)
+                length = commClass.MakePacket(packet, tag, (ushort) tag.Length, reqData, size, 0, (ushort) bodyLen);
+                netStream.Write(packet, 0, length);
+                if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
                 {
                     return -9;
                 }
-                class2.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref num4, ref num5, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
+                commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref replyId, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
                 // The controller must ACK the upload command before any file data is sent. An ERR
                 // reply returns its numeric payload, and any other tag returns -38.
                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ACK") == 0)
                 {
-                    int num3 = 0;
+                    int chunkIndex = 0;
                     // With an empty file this packet is built but never sent. The loop below then
                     // sends a single zero-length chunk, and because 0 equals the file length, the
                     // transfer counts as complete.
-                    if (num8 == 0)
+                    if (fileLen == 0)
                     {
-                        length = class2.MakePacket(packet, tag, (ushort) tag.Length, dat2, 0, (uint) num3, 0);
+                        length = commClass.MakePacket(packet, tag, (ushort) tag.Length, chunk, 0, (uint) chunkIndex, 0);
                     }
-                    while (!flag)
+                    while (!bDone)
                     {
                         // Each chunk is at most 3000 bytes (0xbb8), which fits inside the
                         // 4000-byte packet buffer. For example, a 7000-byte file goes out as
                         // chunks of 3000, 3000 and 1000 bytes with indexes 0, 1 and 2, and every
                         // packet header carries the full file length.
-                        int count = ((num8 - num9) < bufferSizei) ? ((int) (num8 - num9)) : bufferSizei;
-                        baseStream.Read(dat2, 0, count);
-                        length = class2.MakePacket(packet, tag, (ushort) tag.Length, dat2, num8, (uint) num3++, (ushort) count);
-                        stream2.Write(packet, 0, length);
-                        num9 += (uint) count;
+                        int count = ((fileLen - sent) < bufferSizei) ? ((int) (fileLen - sent)) : bufferSizei;
+                        baseStream.Read(chunk, 0, count);
+                        length = commClass.MakePacket(packet, tag, (ushort) tag.Length, chunk, fileLen, (uint) chunkIndex++, (ushort) count);
+                        netStream.Write(packet, 0, length);
+                        sent += (uint) count;
                         // No reply is read after the last chunk inside this loop. The final result
                         // is collected by the reply loop further down.
-                        if (num9 == num8)
+                        if (sent == fileLen)
                         {
-                            flag = true;
+                            bDone = true;
                             break;
                         }
-                        if (stream2.Read(packet, 0, 0xfa0) <= 0x12)
+                        if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
                         {
-                            num = -9;
+                            nRet = -9;
                             break;
                         }
-                        class2.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref num4, ref num5, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
+                        commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref replyId, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
                         // An ACK between chunks lets the next chunk go out. A reply tagged
                         // UL_CNCPARAM in the middle of the transfer ends it early, and its ASCII
                         // payload becomes the return code.
@@ -988,22 +988,22 @@ namespace CNCNetLib
                         {
                             continue;
                         }
-                        if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), swunit) == 0)
+                        if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) == 0)
                         {
-                            num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num5));
+                            nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
                             break;
                         }
                         if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                         {
-                            num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num5));
+                            nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
                         }
                         else
                         {
-                            num = -38;
+                            nRet = -38;
                         }
                         break;
                     }
-                    if (flag)
+                    if (bDone)
                     {
                         // After the last chunk, ACK frames are skipped until a UL_CNCPARAM reply
                         // arrives and its ASCII payload becomes the result, as an ERR reply's does.
@@ -1012,23 +1012,23 @@ namespace CNCNetLib
                         // -9, and a read timeout is turned into -1 by the catch.
                         while (true)
                         {
-                            int num15 = stream2.Read(packet, 0, 0xfa0);
-                            if (num15 == 0)
+                            int nRead = netStream.Read(packet, 0, 0xfa0);
+                            if (nRead == 0)
                             {
-                                num = -9;
+                                nRet = -9;
                                 break;
                             }
-                            if (num15 > 0x12)
+                            if (nRead > 0x12)
                             {
-                                class2.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref num4, ref num5, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
-                                if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), swunit) == 0)
+                                commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref replyId, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
+                                if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) == 0)
                                 {
-                                    num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num5));
+                                    nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
                                     break;
                                 }
                                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                                 {
-                                    num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num5));
+                                    nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
                                     break;
                                 }
                                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ACK") != 0)
@@ -1038,18 +1038,18 @@ namespace CNCNetLib
                             }
                         }
                     }
-                    return num;
+                    return nRet;
                 }
                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                 {
-                    num = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, num5));
-                    return num;
+                    nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
+                    return nRet;
                 }
                 return -38;
             }
             catch
             {
-                num = -1;
+                nRet = -1;
             }
             finally
             {
@@ -1059,7 +1059,7 @@ namespace CNCNetLib
                 }
                 this.CMDSemaphore.Release();
             }
-            return num;
+            return nRet;
         }
 
         /// <summary>
@@ -1068,7 +1068,7 @@ namespace CNCNetLib
         /// </summary>
         private int CheckPermOnWorking()
         {
-            int num = 0;
+            int nRet = 0;
             if ((this.Check_current_permission(0x10) != 0) && (this.Check_current_permission(0x4000) != 0))
             {
                 // m_bRunning holds the state from the most recently parsed frame, so this check
@@ -1078,7 +1078,7 @@ namespace CNCNetLib
                     return -10;
                 }
             }
-            return num;
+            return nRet;
         }
     }
 }
