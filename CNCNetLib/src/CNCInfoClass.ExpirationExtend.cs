@@ -993,18 +993,18 @@ namespace CNCNetLib
         /// <returns></returns>
         public int IsBseries()
         {
-            uint macAddr;
-            uint serialNo;
-            ushort type;
-            ushort version;
-            ushort subver;
-            ushort build;
-            string cncName;
-            int CNC_rtncode = READ_CNC_information(out macAddr, out type, out version, out cncName, out subver, out build, out serialNo);
+            uint cncType;
+            uint apiVersion;
+            ushort maxChannels;
+            ushort series;
+            ushort screwUnit;
+            ushort displayUnit;
+            string ncVer;
+            int CNC_rtncode = READ_CNC_information(out cncType, out maxChannels, out series, out ncVer, out screwUnit, out displayUnit, out apiVersion);
             if (CNC_rtncode >= (int)APIReturnCode.API_RET_SUCCESS)
             {
                 bool isB = false;
-                switch (macAddr)
+                switch (cncType)
                 {
                     case 268501170:
                     case 268504752:
@@ -1053,7 +1053,7 @@ namespace CNCNetLib
                 };
                 if (isB)
                 {
-                    CNC_rtncode = 3;
+                    CNC_rtncode = (int)APIReturnCode.API_RET_BSERIES_CNC;
                 }
             }
             return CNC_rtncode;

@@ -660,7 +660,7 @@ namespace TelroRo
                 int iRes = cnc.IsBseries();
                 // Only an IsBseries result of 3 takes the A-B path; any other non-negative result
                 // uses the Oi path.
-                if (iRes == 3)
+                if (iRes == (int)APIReturnCode.API_RET_BSERIES_CNC)
                 {
                     bnewP = true;
                 }
