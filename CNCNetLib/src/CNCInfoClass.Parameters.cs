@@ -343,18 +343,18 @@ namespace CNCNetLib
                 return -17;
             if ((ret = CheckPermOnWorking()) != 0) return ret;
 
-            string strMode, strStyle, strExecute;
-            int iFeedOver, iRapidOver, iCSpindleOver, iActualLevel;
-            bool bBypassON, bHandonON;
-            byte cFeedpath;
+            string strMainProg, strCurProg, strProgPath;
+            int iCurSeq, iMDICur, iMode, iStatus;
+            bool bIsAlarm, bIsWorking;
+            byte cRestartAct;
 
-            // The result of the status read is not checked. Only the third override value decides
+            // The result of the status read is not checked. Only the mode decides
             // whether the write may proceed, and values 0 or 2 are refused with -53.
-            ret = READ_status(Channel, out strMode, out strStyle, out strExecute, out iFeedOver, out iRapidOver,out iCSpindleOver, out iActualLevel, out bBypassON, out bHandonON,out cFeedpath);
+            ret = READ_status(Channel, out strMainProg, out strCurProg, out strProgPath, out iCurSeq, out iMDICur,out iMode, out iStatus, out bIsAlarm, out bIsWorking,out cRestartAct);
 
             // The status read runs before the command semaphore is taken here, so it holds the
             // lock on its own.
-            if (iCSpindleOver == 0 || iCSpindleOver == 2)
+            if (iMode == 0 || iMode == 2)
                 return -53;
 
             //將含CMD Header、CMD Content 及 End ID的指令字串放進SendBuf et
@@ -452,16 +452,16 @@ namespace CNCNetLib
             if (strFilePath == null || strFilePath.Length == 0)
                 return -17;
 
-            string strMode, strStyle, strExecute;
-            int iFeedOver, iRapidOver, iCSpindleOver, iActualLevel;
-            bool bBypassON, bHandonON;
-            byte cFeedpath;
+            string strMainProg, strCurProg, strProgPath;
+            int iCurSeq, iMDICur, iMode, iStatus;
+            bool bIsAlarm, bIsWorking;
+            byte cRestartAct;
 
             // The status is always queried for channel 0, whatever Channel is passed. The open
-            // request proceeds only when the third override value equals 1.
-            ret = READ_status(0, out strMode, out strStyle, out strExecute, out iFeedOver, out iRapidOver, out iCSpindleOver, out iActualLevel, out bBypassON, out bHandonON,out cFeedpath);
+            // request proceeds only when the mode equals 1.
+            ret = READ_status(0, out strMainProg, out strCurProg, out strProgPath, out iCurSeq, out iMDICur, out iMode, out iStatus, out bIsAlarm, out bIsWorking,out cRestartAct);
 
-            if (iCSpindleOver != 1)
+            if (iMode != 1)
                 return -53;
 
             //將含CMD Header、CMD Content 及 End ID的指令字串放進SendBuf et
@@ -549,16 +549,16 @@ namespace CNCNetLib
 
             if (LocalIP == null || RemoteIP == null) return -1;
 
-            string strMode, strStyle, strExecute;
-            int iFeedOver, iRapidOver, iCSpindleOver, iActualLevel;
-            bool bBypassON, bHandonON;
-            byte cFeedpath;
+            string strMainProg, strCurProg, strProgPath;
+            int iCurSeq, iMDICur, iMode, iStatus;
+            bool bIsAlarm, bIsWorking;
+            byte cRestartAct;
 
-            // As with opening, the status is read for channel 0 and must report 1 in the third
-            // override value, otherwise -53 is returned.
-            ret = READ_status(0, out strMode, out strStyle, out strExecute, out iFeedOver, out iRapidOver, out iCSpindleOver, out iActualLevel, out bBypassON, out bHandonON,out cFeedpath);
+            // As with opening, the status is read for channel 0 and must report mode 1,
+            // otherwise -53 is returned.
+            ret = READ_status(0, out strMainProg, out strCurProg, out strProgPath, out iCurSeq, out iMDICur, out iMode, out iStatus, out bIsAlarm, out bIsWorking,out cRestartAct);
 
-            if (iCSpindleOver != 1)
+            if (iMode != 1)
                 return -53;
             
             //將含CMD Header、CMD Content 及 End ID的指令字串放進SendBuf et
