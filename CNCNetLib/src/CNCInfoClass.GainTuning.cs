@@ -575,10 +575,10 @@ namespace CNCNetLib
         {
             int iRet = 0;
             string strCmd = "R_HOME_STATUS";
-            UInt16 uiRspLen = 0;
-            byte[] bRspPoint = new byte[4096];
             UInt16 uiReqLen = 0;
             byte[] bReqPoint = new byte[4096];
+            UInt16 uiRspLen = 0;
+            byte[] bRspPoint = new byte[4096];
             int PktIdx = 0;
 
             homeStatus = 0;
@@ -589,23 +589,23 @@ namespace CNCNetLib
             {
                 try
                 {
-                    Array.Clear(bRspPoint, 0, bRspPoint.Length);
-                    uiRspLen = 0;
+                    Array.Clear(bReqPoint, 0, bReqPoint.Length);
+                    uiReqLen = 0;
                     // NormalCommand hands back only the payload, so the return code is at offset 0
                     // here, unlike the hand-built packets above where it sits after the header.
                     iRet = NormalCommand(ref CMDSemaphore, strCmd,
-                                       bRspPoint, (UInt16)uiRspLen,
-                                       out bReqPoint, out uiReqLen);
+                                       bReqPoint, (UInt16)uiReqLen,
+                                       out bRspPoint, out uiRspLen);
                     if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                     {
                         // On a non-zero controller code the status value is still read from the
                         // bytes that follow it, so homeStatus may hold data even when the call
                         // fails.
-                        iRet = (int)BitConverter.ToInt32(bReqPoint, PktIdx);
+                        iRet = (int)BitConverter.ToInt32(bRspPoint, PktIdx);
                         PktIdx += sizeof(Int32);
 
                         //取得当前归零状态
-                        homeStatus = (UInt16)BitConverter.ToUInt16(bReqPoint, PktIdx);
+                        homeStatus = (UInt16)BitConverter.ToUInt16(bRspPoint, PktIdx);
                         PktIdx += sizeof(UInt16);
                     }
                 }
@@ -628,10 +628,10 @@ namespace CNCNetLib
         {
             int iRet = 0;
             string strCmd = "R_SYS_ENCODING";
-            UInt16 uiRspLen = 0;
-            byte[] bRspPoint = new byte[4096];
             UInt16 uiReqLen = 0;
             byte[] bReqPoint = new byte[4096];
+            UInt16 uiRspLen = 0;
+            byte[] bRspPoint = new byte[4096];
             int PktIdx = 0;
 
             encodingType = 0;
@@ -642,20 +642,20 @@ namespace CNCNetLib
             {
                 try
                 {
-                    Array.Clear(bRspPoint, 0, bRspPoint.Length);
-                    uiRspLen = 0;
+                    Array.Clear(bReqPoint, 0, bReqPoint.Length);
+                    uiReqLen = 0;
                     iRet = NormalCommand(ref CMDSemaphore, strCmd,
-                                       bRspPoint, (UInt16)uiRspLen,
-                                       out bReqPoint, out uiReqLen);
+                                       bReqPoint, (UInt16)uiReqLen,
+                                       out bRspPoint, out uiRspLen);
                     if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                     {
                         // As above, the controller code replaces iRet and encodingType is read
                         // whether or not that code is 0.
-                        iRet = (int)BitConverter.ToInt32(bReqPoint, PktIdx);
+                        iRet = (int)BitConverter.ToInt32(bRspPoint, PktIdx);
                         PktIdx += sizeof(Int32);
 
                         //取得encodingType
-                        encodingType = (UInt16)BitConverter.ToUInt16(bReqPoint, PktIdx);
+                        encodingType = (UInt16)BitConverter.ToUInt16(bRspPoint, PktIdx);
                         PktIdx += sizeof(UInt16);
                     }
                 }
@@ -722,10 +722,10 @@ namespace CNCNetLib
         {
             int iRet = 0;
             string strCmd = "R_API_VERSION";
-            UInt16 uiRspLen = 0;
-            byte[] bRspPoint = new byte[4096];
             UInt16 uiReqLen = 0;
             byte[] bReqPoint = new byte[4096];
+            UInt16 uiRspLen = 0;
+            byte[] bRspPoint = new byte[4096];
             int PktIdx = 0;
 
             apiVersion = 0;
@@ -736,18 +736,18 @@ namespace CNCNetLib
             {
                 try
                 {
-                    Array.Clear(bRspPoint, 0, bRspPoint.Length);
-                    uiRspLen = 0;
+                    Array.Clear(bReqPoint, 0, bReqPoint.Length);
+                    uiReqLen = 0;
                     iRet = NormalCommand(ref CMDSemaphore, strCmd,
-                                       bRspPoint, (UInt16)uiRspLen,
-                                       out bReqPoint, out uiReqLen);
+                                       bReqPoint, (UInt16)uiReqLen,
+                                       out bRspPoint, out uiRspLen);
                     if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                     {
-                        iRet = (int)BitConverter.ToInt32(bReqPoint, PktIdx);
+                        iRet = (int)BitConverter.ToInt32(bRspPoint, PktIdx);
                         PktIdx += sizeof(Int32);
 
                         //取得api库版本
-                        mApiVersion = apiVersion = BitConverter.ToUInt16(bReqPoint, PktIdx);
+                        mApiVersion = apiVersion = BitConverter.ToUInt16(bRspPoint, PktIdx);
                         PktIdx += sizeof(UInt16);
                     }
                 }
@@ -773,10 +773,10 @@ namespace CNCNetLib
         {
             int iRet = 0;
             string strCmd = "R_SP_INTERMEM";
-            UInt16 uiRspLen = 0;
-            byte[] bRspPoint = new byte[4096];
             UInt16 uiReqLen = 0;
             byte[] bReqPoint = new byte[4096];
+            UInt16 uiRspLen = 0;
+            byte[] bRspPoint = new byte[4096];
             int PktIdx = 0;
 
             memValue = null;
@@ -799,36 +799,36 @@ namespace CNCNetLib
             {
                 try
                 {
-                    Array.Clear(bRspPoint, 0, bRspPoint.Length);
-                    uiRspLen = 0;
+                    Array.Clear(bReqPoint, 0, bReqPoint.Length);
+                    uiReqLen = 0;
 
                     // The memory type is sent as a single byte, so only its low 8 bits reach the
                     // controller. The request payload is 5 bytes: type, then offset and length as
                     // UInt16.
                     Array.Copy(BitConverter.GetBytes((Int16)(byte)memType), 0,
-                       bRspPoint, uiRspLen, sizeof(byte));
-                    uiRspLen += sizeof(byte);
+                       bReqPoint, uiReqLen, sizeof(byte));
+                    uiReqLen += sizeof(byte);
 
                     Array.Copy(BitConverter.GetBytes(offset), 0,
-                       bRspPoint, uiRspLen, sizeof(UInt16));
-                    uiRspLen += sizeof(UInt16);
+                       bReqPoint, uiReqLen, sizeof(UInt16));
+                    uiReqLen += sizeof(UInt16);
 
                     Array.Copy(BitConverter.GetBytes(length), 0,
-                       bRspPoint, uiRspLen, sizeof(UInt16));
-                    uiRspLen += sizeof(UInt16);
+                       bReqPoint, uiReqLen, sizeof(UInt16));
+                    uiReqLen += sizeof(UInt16);
 
                     iRet = NormalCommand(ref CMDSemaphore, strCmd,
-                                       bRspPoint, (UInt16)uiRspLen,
-                                       out bReqPoint, out uiReqLen);
+                                       bReqPoint, (UInt16)uiReqLen,
+                                       out bRspPoint, out uiRspLen);
                     if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                     {
                         PktIdx = 0;
-                        iRet = (int)BitConverter.ToInt32(bReqPoint, PktIdx);
+                        iRet = (int)BitConverter.ToInt32(bRspPoint, PktIdx);
                         PktIdx += sizeof(Int32);
 
                         // Each word takes 2 bytes, so length 100 copies 200 bytes that follow the
                         // 4-byte return code. This runs even when that code is non-zero.
-                        Buffer.BlockCopy(bReqPoint, PktIdx, memValue, 0, length * 2);
+                        Buffer.BlockCopy(bRspPoint, PktIdx, memValue, 0, length * 2);
                         PktIdx += length * 2;
 
                     }
@@ -855,10 +855,10 @@ namespace CNCNetLib
         {
             int iRet = 0;
             string strCmd = "W_SP_INTERMEM";
-            UInt16 uiRspLen = 0;
-            byte[] bRspPoint = new byte[4096];
             UInt16 uiReqLen = 0;
             byte[] bReqPoint = new byte[4096];
+            UInt16 uiRspLen = 0;
+            byte[] bRspPoint = new byte[4096];
             int PktIdx = 0;
 
             // Writes are allowed only for the increase memory type. The range rules match the
@@ -877,33 +877,33 @@ namespace CNCNetLib
             {
                 try
                 {
-                    Array.Clear(bRspPoint, 0, bRspPoint.Length);
-                    uiRspLen = 0;
+                    Array.Clear(bReqPoint, 0, bReqPoint.Length);
+                    uiReqLen = 0;
 
                     Array.Copy(BitConverter.GetBytes((Int16)(byte)memType), 0,
-                       bRspPoint, uiRspLen, sizeof(byte));
-                    uiRspLen += sizeof(byte);
+                       bReqPoint, uiReqLen, sizeof(byte));
+                    uiReqLen += sizeof(byte);
 
                     Array.Copy(BitConverter.GetBytes(offset), 0,
-                       bRspPoint, uiRspLen, sizeof(UInt16));
-                    uiRspLen += sizeof(UInt16);
+                       bReqPoint, uiReqLen, sizeof(UInt16));
+                    uiReqLen += sizeof(UInt16);
 
                     Array.Copy(BitConverter.GetBytes(length), 0,
-                       bRspPoint, uiRspLen, sizeof(UInt16));
-                    uiRspLen += sizeof(UInt16);
+                       bReqPoint, uiReqLen, sizeof(UInt16));
+                    uiReqLen += sizeof(UInt16);
 
                     // The payload is 5 header bytes plus length * 2 data bytes; at length 1024
                     // that is 2053 bytes, which still fits the 4096-byte buffer.
-                    Buffer.BlockCopy(memValue, 0, bRspPoint, uiRspLen, (int)(length * 2));
-                    uiRspLen += (UInt16)(length * 2);
+                    Buffer.BlockCopy(memValue, 0, bReqPoint, uiReqLen, (int)(length * 2));
+                    uiReqLen += (UInt16)(length * 2);
 
                     iRet = NormalCommand(ref CMDSemaphore, strCmd,
-                                       bRspPoint, (UInt16)uiRspLen,
-                                       out bReqPoint, out uiReqLen);
+                                       bReqPoint, (UInt16)uiReqLen,
+                                       out bRspPoint, out uiRspLen);
                     if (iRet == (int)APIReturnCode.API_RET_SUCCESS)
                     {
                         PktIdx = 0;
-                        iRet = (int)BitConverter.ToInt32(bReqPoint, PktIdx);
+                        iRet = (int)BitConverter.ToInt32(bRspPoint, PktIdx);
                         PktIdx += sizeof(Int32);
 
                     }
@@ -933,10 +933,10 @@ namespace CNCNetLib
             // Type 2 selects the barcode area through the same R_SP_INTERMEM command used for PLC
             // memory.
             UInt16 MemType = 2;       //固定對2(InterMem)進行回送
-            UInt16 uiRspLen = 0;
-            byte[] bRspPoint = new byte[4096];
             UInt16 uiReqLen = 0;
             byte[] bReqPoint = new byte[4096];
+            UInt16 uiRspLen = 0;
+            byte[] bRspPoint = new byte[4096];
             int PktIdx = 0;
 
             BarcodeValue = null;
@@ -956,33 +956,33 @@ namespace CNCNetLib
             {
                 try
                 {
-                    Array.Clear(bRspPoint, 0, bRspPoint.Length);
-                    uiRspLen = 0;
+                    Array.Clear(bReqPoint, 0, bReqPoint.Length);
+                    uiReqLen = 0;
 
                     Array.Copy(BitConverter.GetBytes((Int16)MemType), 0,
-                       bRspPoint, uiRspLen, sizeof(byte));
-                    uiRspLen += sizeof(byte);
+                       bReqPoint, uiReqLen, sizeof(byte));
+                    uiReqLen += sizeof(byte);
 
                     Array.Copy(BitConverter.GetBytes(offset), 0,
-                       bRspPoint, uiRspLen, sizeof(UInt16));
-                    uiRspLen += sizeof(UInt16);
+                       bReqPoint, uiReqLen, sizeof(UInt16));
+                    uiReqLen += sizeof(UInt16);
 
                     Array.Copy(BitConverter.GetBytes(length), 0,
-                       bRspPoint, uiRspLen, sizeof(UInt16));
-                    uiRspLen += sizeof(UInt16);
+                       bReqPoint, uiReqLen, sizeof(UInt16));
+                    uiReqLen += sizeof(UInt16);
 
                     Ret = NormalCommand(ref CMDSemaphore, strCmd,
-                                       bRspPoint, (UInt16)uiRspLen,
-                                       out bReqPoint, out uiReqLen);
+                                       bReqPoint, (UInt16)uiReqLen,
+                                       out bRspPoint, out uiRspLen);
 
                     if (Ret == (int)APIReturnCode.API_RET_SUCCESS)
                     {
                         PktIdx = 0;
-                        Ret = (int)BitConverter.ToInt32(bReqPoint, PktIdx);
+                        Ret = (int)BitConverter.ToInt32(bRspPoint, PktIdx);
                         PktIdx += sizeof(Int32);
 
                         // Barcode data is byte-sized, so length bytes are copied, not length * 2.
-                        Buffer.BlockCopy(bReqPoint, PktIdx, BarcodeValue, 0, length);
+                        Buffer.BlockCopy(bRspPoint, PktIdx, BarcodeValue, 0, length);
                         PktIdx += (int)length;
                     }
                 }
@@ -1009,10 +1009,10 @@ namespace CNCNetLib
             int Ret = (int)APIReturnCode.API_RET_SUCCESS;
             string strCmd = "W_SP_INTERMEM";
             UInt16 memType = 2;     //固定對2(InterMem)進行回送
-            UInt16 uiRspLen = 0;
-            byte[] bRspPoint = new byte[4096];
             UInt16 uiReqLen = 0;
             byte[] bReqPoint = new byte[4096];
+            UInt16 uiRspLen = 0;
+            byte[] bRspPoint = new byte[4096];
             int PktIdx = 0;
 
 
@@ -1032,32 +1032,32 @@ namespace CNCNetLib
             {
                 try
                 {
-                    Array.Clear(bRspPoint, 0, bRspPoint.Length);
-                    uiRspLen = 0;
+                    Array.Clear(bReqPoint, 0, bReqPoint.Length);
+                    uiReqLen = 0;
 
                     Array.Copy(BitConverter.GetBytes((Int16)(byte)memType), 0,
-                       bRspPoint, uiRspLen, sizeof(byte));
-                    uiRspLen += sizeof(byte);
+                       bReqPoint, uiReqLen, sizeof(byte));
+                    uiReqLen += sizeof(byte);
 
                     Array.Copy(BitConverter.GetBytes(offset), 0,
-                       bRspPoint, uiRspLen, sizeof(UInt16));
-                    uiRspLen += sizeof(UInt16);
+                       bReqPoint, uiReqLen, sizeof(UInt16));
+                    uiReqLen += sizeof(UInt16);
 
                     Array.Copy(BitConverter.GetBytes(length), 0,
-                       bRspPoint, uiRspLen, sizeof(UInt16));
-                    uiRspLen += sizeof(UInt16);
+                       bReqPoint, uiReqLen, sizeof(UInt16));
+                    uiReqLen += sizeof(UInt16);
 
                     // The payload is 5 header bytes plus the raw barcode bytes, at most 69 bytes.
-                    Buffer.BlockCopy(memValue, 0, bRspPoint, uiRspLen, (int)length);
-                    uiRspLen += (UInt16)(length);
+                    Buffer.BlockCopy(memValue, 0, bReqPoint, uiReqLen, (int)length);
+                    uiReqLen += (UInt16)(length);
 
                     Ret = NormalCommand(ref CMDSemaphore, strCmd,
-                                       bRspPoint, (UInt16)uiRspLen,
-                                       out bReqPoint, out uiReqLen);
+                                       bReqPoint, (UInt16)uiReqLen,
+                                       out bRspPoint, out uiRspLen);
                     if (Ret == (int)APIReturnCode.API_RET_SUCCESS)
                     {
                         PktIdx = 0;
-                        Ret = (int)BitConverter.ToInt32(bReqPoint, PktIdx);
+                        Ret = (int)BitConverter.ToInt32(bRspPoint, PktIdx);
                         PktIdx += sizeof(Int32);
 
                     }
