@@ -347,8 +347,8 @@ namespace TelroRo
         {
             m_bbackgroundWorkerStatusStop = false;
             CNCInfoClass cnc = null;
-            bool bReset;
-            bool bICS;
+            bool bWorking;
+            bool bAlarm;
             string strLastConnectIP = string.Empty;
             string strIP = string.Empty;
             while (m_bbackgroundWorkerStatusThread) //一直執行
@@ -392,9 +392,9 @@ namespace TelroRo
                     }
                     if (cnc.IsConnect() == true)
                     {
-                        if (cnc.READ_CNCFlag(out bReset, out bICS) >= 0)
+                        if (cnc.READ_CNCFlag(out bWorking, out bAlarm) >= 0)
                         {
-                            if (bReset)
+                            if (bWorking)
                             {
                                 // The flag is checked again before each UI update, so no message
                                 // is shown or hidden once a stop has been requested.
