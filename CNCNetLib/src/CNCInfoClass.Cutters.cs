@@ -207,7 +207,7 @@ namespace CNCNetLib
 
                         // The controller must answer the header with ACK before any cutter data is
                         // sent.
-                        if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ACK"))
+                        if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ACK"))
                         {
                             int j = 0;
 
@@ -240,9 +240,9 @@ namespace CNCNetLib
                                     // Each chunk except the last must be acknowledged with ACK. An
                                     // ERR reply carries a numeric error code as ASCII text in its
                                     // message.
-                                    if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ACK"))
+                                    if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ACK"))
                                         continue;
-                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ERR"))
+                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ERR"))
                                     {
                                         iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                                         break;
@@ -269,11 +269,11 @@ namespace CNCNetLib
                                     // The final reply names the command, or is ERR, and carries the
                                     // result code as ASCII text. A reply with any other name leaves
                                     // iErr at 0.
-                                    if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)cmd))
+                                    if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), cmd))
                                     {
                                         iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                                     }
-                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ERR"))
+                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ERR"))
                                     {
                                         iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                                     }
@@ -289,7 +289,7 @@ namespace CNCNetLib
                                 }
                             }
                         }
-                        else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ERR"))
+                        else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ERR"))
                         {
                             iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                         }
@@ -479,7 +479,7 @@ namespace CNCNetLib
                     {
                         cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
-                        if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ACK"))
+                        if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ACK"))
                         {
                             int j = 0;
 
@@ -504,9 +504,9 @@ namespace CNCNetLib
                                 {
                                     cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
-                                    if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ACK"))
+                                    if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ACK"))
                                         continue;
-                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ERR"))
+                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ERR"))
                                     {
                                         iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                                         break;
@@ -530,11 +530,11 @@ namespace CNCNetLib
                                 {
                                     cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
-                                    if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)cmd))
+                                    if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), cmd))
                                     {
                                         iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                                     }
-                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ERR"))
+                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ERR"))
                                     {
                                         iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                                     }
@@ -549,7 +549,7 @@ namespace CNCNetLib
                                 }
                             }
                         }
-                        else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ERR"))
+                        else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ERR"))
                         {
                             iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                         }
@@ -649,7 +649,7 @@ namespace CNCNetLib
                     {
                         cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
-                        if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)cmd))
+                        if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), cmd))
                         {
                             // The quota is read from the raw reply buffer. It starts 13 bytes plus
                             // the command name's length into the buffer, not from the parsed
@@ -667,7 +667,7 @@ namespace CNCNetLib
                             if (0 > diskquota)
                                 iErr = -14;
                         }
-                        else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ERR"))
+                        else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ERR"))
                         {
                             iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                         }
@@ -747,7 +747,7 @@ namespace CNCNetLib
                     {
                         cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
-                        if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)cmd))
+                        if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), cmd))
                         {
                             int j = 13 + strCommand.Length;
 
@@ -767,7 +767,7 @@ namespace CNCNetLib
                                 j += 4;
                             }
                         }
-                        else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ERR"))
+                        else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ERR"))
                         {
                             iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                         }
@@ -875,7 +875,7 @@ namespace CNCNetLib
                         // A reply naming the command with a non-zero total starts a chunked
                         // transfer. After every chunk except the last, this side sends ACK to ask
                         // for the next one.
-                        if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)cmd) && 0 != recvTotal)
+                        if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), cmd) && 0 != recvTotal)
                         {
                             System.Array.Copy(msg, 0, data, recvOffset, valLen);
 
@@ -897,11 +897,11 @@ namespace CNCNetLib
                                     // ACK with a total of 0 ends the transfer early. The data is
                                     // then left incomplete and recvOffset keeps the count received
                                     // so far.
-                                    if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ACK") && 0 == recvTotal)
+                                    if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ACK") && 0 == recvTotal)
                                     {
                                         break;
                                     }
-                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)cmd))
+                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), cmd))
                                     {
                                         System.Array.Copy(msg, 0, data, recvOffset, valLen);
 
@@ -917,7 +917,7 @@ namespace CNCNetLib
 
                                         continue;
                                     }
-                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ERR"))
+                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ERR"))
                                     {
                                         iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                                         break;
@@ -939,11 +939,11 @@ namespace CNCNetLib
                                 }
                             }
                         }
-                        else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ACK"))
+                        else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ACK"))
                         {
                             bComplete = true;
                         }
-                        else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ERR"))
+                        else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ERR"))
                         {
                             iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                         }
@@ -1086,7 +1086,7 @@ namespace CNCNetLib
 
                         data = new byte[recvTotal];
 
-                        if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)cmd) && 0 != recvTotal)
+                        if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), cmd) && 0 != recvTotal)
                         {
                             System.Array.Copy(msg, 0, data, recvOffset, valLen);
 
@@ -1107,11 +1107,11 @@ namespace CNCNetLib
 
                                     // ACK with a total of 0 stops receiving. Whatever arrived
                                     // before it is still decompressed.
-                                    if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ACK") && 0 == recvTotal)
+                                    if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ACK") && 0 == recvTotal)
                                     {
                                         break;
                                     }
-                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)cmd))
+                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), cmd))
                                     {
                                         System.Array.Copy(msg, 0, data, recvOffset, valLen);
 
@@ -1127,7 +1127,7 @@ namespace CNCNetLib
 
                                         continue;
                                     }
-                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ERR"))
+                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ERR"))
                                     {
                                         iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                                         break;
@@ -1145,11 +1145,11 @@ namespace CNCNetLib
                                 }
                             }
                         }
-                        else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ACK"))
+                        else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ACK"))
                         {
                             bComplete = true;
                         }
-                        else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), (string)"ERR"))
+                        else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ERR"))
                         {
                             iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                         }

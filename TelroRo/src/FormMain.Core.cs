@@ -645,7 +645,7 @@ namespace TelroRo
         // 0: the controller needs no login.
         private int CMD_CHKCNCPERM()
         {
-            return CmdPerm("CHKCNCPERM", BitConverter.GetBytes((ushort)Define_Commands.PERMISSON_TYPE_OP1));
+            return CmdPerm("CHKCNCPERM", BitConverter.GetBytes(Define_Commands.PERMISSON_TYPE_OP1));
         }
 
         // 1: the password is accepted at the user (OP) level.
