@@ -47,7 +47,7 @@ namespace CNCNetLib {
 
 					// The reply is read back into the send buffer. Replies of 18 bytes or fewer
 					// are treated as a send failure.
-					if (nwStream.Read(pSendPacket, 0, 4000) > 18) {
+					if (nwStream.Read(pSendPacket, 0, 4000) > MinPacketSize) {
 						Data.ParsePacket(pSendPacket, RevCMDNameBuffer, ref NameSize, RevCMDDataBuffer, ref CompressSize, ref RawSize, ref DataSize, out mAlarm, out mResetAct, out m_bRunning);
 
 						if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), mCMD) == 0) {
@@ -126,7 +126,7 @@ namespace CNCNetLib {
 					PacketLen = Data.MakePacket(pSendPacket, CMDNameBuffer, (ushort)CMDNameBuffer.Length, CMDDataBuffer, 0, 0, DataSize);
 					nwStream.Write(pSendPacket, 0, PacketLen);
 
-					if (nwStream.Read(pSendPacket, 0, 4000) > 18) {
+					if (nwStream.Read(pSendPacket, 0, 4000) > MinPacketSize) {
 						Data.ParsePacket(pSendPacket, RevCMDNameBuffer, ref NameSize, RevCMDDataBuffer, ref CompressSize, ref RawSize, ref DataSize, out mAlarm, out mResetAct, out m_bRunning);
 
 						if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), mCMD) == 0) {
@@ -197,7 +197,7 @@ namespace CNCNetLib {
 					PacketLen = Data.MakePacket(pSendPacket, CMDNameBuffer, (ushort)CMDNameBuffer.Length, CMDDataBuffer, 0, 0, DataSize);
 					nwStream.Write(pSendPacket, 0, PacketLen);
 
-					if (nwStream.Read(pSendPacket, 0, 4000) > 18)
+					if (nwStream.Read(pSendPacket, 0, 4000) > MinPacketSize)
 					{
 						Data.ParsePacket(pSendPacket, RevCMDNameBuffer, ref NameSize, RevCMDDataBuffer, ref CompressSize, ref RawSize, ref DataSize, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -269,7 +269,7 @@ namespace CNCNetLib {
 					PacketLen = Data.MakePacket(pSendPacket, CMDNameBuffer, (ushort)CMDNameBuffer.Length, CMDDataBuffer, 0, 0, DataSize);
 					nwStream.Write(pSendPacket, 0, PacketLen);
 
-					if (nwStream.Read(pSendPacket, 0, 4000) > 18) {
+					if (nwStream.Read(pSendPacket, 0, 4000) > MinPacketSize) {
 						Data.ParsePacket(pSendPacket, RevCMDNameBuffer, ref NameSize, RevCMDDataBuffer, ref CompressSize, ref RawSize, ref DataSize, out mAlarm, out mResetAct, out m_bRunning);
 
 						if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), mCMD) == 0) {
@@ -359,7 +359,7 @@ namespace CNCNetLib {
 
 					nwStream.Write(pSendPacket, 0, PacketLen);
 
-					if (nwStream.Read(pSendPacket, 0, 4000) > 18) {
+					if (nwStream.Read(pSendPacket, 0, 4000) > MinPacketSize) {
 						Data.ParsePacket(pSendPacket, RecvCMDNameBuffer, ref NameSize, RecvCMDDataBuffer, ref CompressSize, ref RawSize, ref DataSize, out mAlarm, out mResetAct, out m_bRunning);
 
 						// nBufferSize keeps the first announced compressed size; later ParsePacket
@@ -379,7 +379,7 @@ namespace CNCNetLib {
 							else Data.CmdACK(nwStream);
 
 							while (!nAckFlag && nDataTotal < CompressSize) {
-								if (nwStream.Read(pSendPacket, 0, 4000) > 18) {
+								if (nwStream.Read(pSendPacket, 0, 4000) > MinPacketSize) {
 									Data.ParsePacket(pSendPacket, RecvCMDNameBuffer, ref NameSize, RecvCMDDataBuffer, ref CompressSize, ref RawSize, ref DataSize, out mAlarm, out mResetAct, out m_bRunning);
 
 									// A bare ACK with no size ends the receive loop early.
@@ -659,7 +659,7 @@ namespace CNCNetLib {
 					PacketLen = Data.MakePacket(pSendPacket, CMDNameBuffer, (ushort)CMDNameBuffer.Length, CMDDataBuffer, RawSize, 0, (ushort)nPacketIndex);
 					nwStream.Write(pSendPacket, 0, PacketLen);
 
-					if (nwStream.Read(pSendPacket, 0, 4000) > 18) {
+					if (nwStream.Read(pSendPacket, 0, 4000) > MinPacketSize) {
 						Data.ParsePacket(pSendPacket, RevCMDNameBuffer, ref NameSize, RevCMDDataBuffer, ref RawSize, ref CompressSize, ref DataSize, out mAlarm, out mResetAct, out m_bRunning);
 
 						// Data blocks are sent only after the controller answers the header with
@@ -685,7 +685,7 @@ namespace CNCNetLib {
 								}
 								// The controller replies to every block; the next block is sent
 								// only after that reply is read.
-								if (nwStream.Read(pSendPacket, 0, 4000) > 18) {
+								if (nwStream.Read(pSendPacket, 0, 4000) > MinPacketSize) {
 									Data.ParsePacket(pSendPacket, RevCMDNameBuffer, ref NameSize, RevCMDDataBuffer, ref RawSize, ref CompressSize, ref DataSize, out mAlarm, out mResetAct, out m_bRunning);
 
 									if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), "ACK") == 0) {
@@ -774,7 +774,7 @@ namespace CNCNetLib {
 					PacketLen = Data.MakePacket(pSendPacket, CMDNameBuffer, (ushort)CMDNameBuffer.Length, CMDDataBuffer, 0, 0, DataSize);
 					nwStream.Write(pSendPacket, 0, PacketLen);
 
-					if (nwStream.Read(pSendPacket, 0, 4000) > 18) {
+					if (nwStream.Read(pSendPacket, 0, 4000) > MinPacketSize) {
 						Data.ParsePacket(pSendPacket, RevCMDNameBuffer, ref NameSize, RevCMDDataBuffer, ref CompressSize, ref RawSize, ref DataSize, out mAlarm, out mResetAct, out m_bRunning);
 
 						if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), mCMD) == 0) {
@@ -847,7 +847,7 @@ namespace CNCNetLib {
 					PacketLen = Data.MakePacket(pSendPacket, CMDNameBuffer, (ushort)CMDNameBuffer.Length, CMDDataBuffer, 0, 0, DataSize);
 					nwStream.Write(pSendPacket, 0, PacketLen);
 
-					if (nwStream.Read(pSendPacket, 0, 4000) > 18) {
+					if (nwStream.Read(pSendPacket, 0, 4000) > MinPacketSize) {
 						Data.ParsePacket(pSendPacket, RevCMDNameBuffer, ref NameSize, RevCMDDataBuffer, ref CompressSize, ref RawSize, ref DataSize, out mAlarm, out mResetAct, out m_bRunning);
 
 						if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), mCMD) == 0) {
@@ -1014,7 +1014,7 @@ namespace CNCNetLib {
 					PacketLen = Data.MakePacket(pSendPacket, CMDNameBuffer, (ushort)CMDNameBuffer.Length, CMDDataBuffer, RawSize, 0, (ushort)nPacketIndex);
 					nwStream.Write(pSendPacket, 0, PacketLen);
 
-					if (nwStream.Read(pSendPacket, 0, 4000) > 18) {
+					if (nwStream.Read(pSendPacket, 0, 4000) > MinPacketSize) {
 						Data.ParsePacket(pSendPacket, RevCMDNameBuffer, ref NameSize, RevCMDDataBuffer, ref RawSize, ref CompressSize, ref DataSize, out mAlarm, out mResetAct, out m_bRunning);
 
 						if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), "ACK") == 0) {
@@ -1033,7 +1033,7 @@ namespace CNCNetLib {
 								if (DataSentSize == DataSendSize) {
 									nAckFlag = true;
 								}
-								if (nwStream.Read(pSendPacket, 0, 4000) > 18) {
+								if (nwStream.Read(pSendPacket, 0, 4000) > MinPacketSize) {
 									Data.ParsePacket(pSendPacket, RevCMDNameBuffer, ref NameSize, RevCMDDataBuffer, ref RawSize, ref CompressSize, ref DataSize, out mAlarm, out mResetAct, out m_bRunning);
 
 									if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), "ACK") == 0) {

@@ -60,7 +60,7 @@ namespace CNCNetLib
                     nTxSize = cc.MakePacket(bTxBuffer, bCmdBuffer, (ushort)bCmdBuffer.Length, bTxData, 0, 0, 0);
                     ns.Write(bTxBuffer, 0, nTxSize);
 
-                    if ( ns.Read(bTxBuffer, 0, (4*1000)) > 18)
+                    if ( ns.Read(bTxBuffer, 0, (4*1000)) > MinPacketSize)
                     {
                         cc.ParsePacket(
                             bTxBuffer,
@@ -99,7 +99,7 @@ namespace CNCNetLib
 
                                 while (!loop && totalSize < reqSize)     // 루핑 진입점
                                 {
-                                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > 18)
+                                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > MinPacketSize)
                                     {
                                         cc.ParsePacket(
                                             bTxBuffer,
@@ -253,7 +253,7 @@ namespace CNCNetLib
                     ns.Write(bTxBuffer, 0, nTxSize);
 
                     // 2. Process
-                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > 18)
+                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > MinPacketSize)
                     {
                         cc.ParsePacket(
                             bTxBuffer,
@@ -368,7 +368,7 @@ namespace CNCNetLib
                     ns.Write(bTxBuffer, 0, nTxSize);
 
                     // 2. Process
-                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > 18)
+                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > MinPacketSize)
                     {
                         cc.ParsePacket(
                             bTxBuffer,
@@ -403,7 +403,7 @@ namespace CNCNetLib
 
                                 while (!loop && totalSize < reqSize)     // 루핑 진입점
                                 {
-                                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > 18)
+                                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > MinPacketSize)
                                     {
                                         cc.ParsePacket(
                                             bTxBuffer,
@@ -575,7 +575,7 @@ namespace CNCNetLib
                     ns.Write(bTxBuffer, 0, nTxSize);
 
                     // 2. Process
-                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > 18)
+                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > MinPacketSize)
                     {
                         cc.ParsePacket(
                             bTxBuffer,
@@ -610,7 +610,7 @@ namespace CNCNetLib
 
                                 while (!loop && totalSize < reqSize)     // 루핑 진입점
                                 {
-                                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > 18)
+                                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > MinPacketSize)
                                     {
                                         cc.ParsePacket(
                                             bTxBuffer,
@@ -767,7 +767,7 @@ namespace CNCNetLib
                     ns.Write(bTxBuffer, 0, nTxSize);
 
                     // 2. Process
-                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > 18)
+                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > MinPacketSize)
                     {
                         cc.ParsePacket(
                             bTxBuffer,
@@ -865,7 +865,7 @@ namespace CNCNetLib
                     ns.Write(bTxBuffer, 0, nTxSize);
 
                     // 2. Process
-                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > 18)
+                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > MinPacketSize)
                     {
                         cc.ParsePacket(
                             bTxBuffer,
@@ -973,7 +973,7 @@ namespace CNCNetLib
                     ns.Write(bTxBuffer, 0, nTxSize);
 
                     // 2. Process
-                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > 18)
+                    if (ns.Read(bTxBuffer, 0, (4 * 1000)) > MinPacketSize)
                     {
                         cc.ParsePacket(
                             bTxBuffer,
@@ -999,7 +999,7 @@ namespace CNCNetLib
 
                             while (!loop && totalSize < reqSize)     // 루핑 진입점
                             {
-                                if (ns.Read(bTxBuffer, 0, (4 * 1000)) > 18)
+                                if (ns.Read(bTxBuffer, 0, (4 * 1000)) > MinPacketSize)
                                 {
                                     cc.ParsePacket(
                                         bTxBuffer,

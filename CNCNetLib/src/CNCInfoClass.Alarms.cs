@@ -74,7 +74,7 @@ namespace CNCNetLib
                     // same txBuff.
                     myStream.Write(txBuff, 0, BuffLen);
                     //+ Receive
-                    if (myStream.Read(txBuff, 0, 4000) > 18)
+                    if (myStream.Read(txBuff, 0, 4000) > MinPacketSize)
                     {
                         // ParsePacket fills the reply command name, the payload part and its
                         // length, and refreshes the shared alarm, reset and running flags from the
@@ -154,7 +154,7 @@ namespace CNCNetLib
                                                        rxData, 0, 0, rPartDataLen);
                     myStream.Write(txBuff, 0, BuffLen);
                     //+ Receive
-                    if (myStream.Read(txBuff, 0, 4000) > 18)
+                    if (myStream.Read(txBuff, 0, 4000) > MinPacketSize)
                     {
                         MyTcpudpClass.ParsePacket(txBuff, rxCMD, ref rCMDLen, txData, ref rPacketDataLen, ref rTotalRemaining, ref rPartDataLen,
                             out mAlarm, out mResetAct, out m_bRunning);
@@ -228,7 +228,7 @@ namespace CNCNetLib
                                                        rxData, 0, 0, 0);
                     myStream.Write(txBuff, 0, BuffLen);
                     //+ Receive
-                    if (myStream.Read(txBuff, 0, 4000) > 18)
+                    if (myStream.Read(txBuff, 0, 4000) > MinPacketSize)
                     {
                         MyTcpudpClass.ParsePacket(txBuff, rxCMD, ref rCMDLen, txData, ref rPacketDataLen, ref rTotalRemaining, ref rPartDataLen,
                             out mAlarm, out mResetAct, out m_bRunning);
@@ -308,7 +308,7 @@ namespace CNCNetLib
                                                        rxData, 0, 0, 0);
                     myStream.Write(txBuff, 0, BuffLen);
                     //+ Receive
-                    if (myStream.Read(txBuff, 0, 4000) > 18)
+                    if (myStream.Read(txBuff, 0, 4000) > MinPacketSize)
                     {
                         MyTcpudpClass.ParsePacket(txBuff, rxCMD, ref rCMDLen, txData, ref rPacketDataLen, ref rTotalRemaining, ref rPartDataLen,
                             out mAlarm, out mResetAct, out m_bRunning);
@@ -404,7 +404,7 @@ namespace CNCNetLib
                     // This pauses 100 ms after sending, before the first reply is read.
                     Thread.Sleep(100);
                     //+ Receive
-                    if (myStream.Read(txBuff, 0, 4000) > 18)
+                    if (myStream.Read(txBuff, 0, 4000) > MinPacketSize)
                     {
                         // rPacketDataLen is the total payload size across all frames. rPartDataLen
                         // is only the size in this frame.
@@ -435,7 +435,7 @@ namespace CNCNetLib
                                 //
                                 while (!_LastFrameRead && rRecvDataOffset < rPacketDataLen)
                                 {
-                                    if (myStream.Read(txBuff, 0, 4000) > 18)
+                                    if (myStream.Read(txBuff, 0, 4000) > MinPacketSize)
                                     {
                                         MyTcpudpClass.ParsePacket(txBuff, rxCMD, ref rCMDLen, rxData, ref rPacketDataLen, ref rTotalRemaining, ref rPartDataLen,
                                             out mAlarm, out mResetAct, out m_bRunning);
@@ -609,7 +609,7 @@ namespace CNCNetLib
                     myStream.Write(txBuff, 0, BuffLen);
                     //+ Receive
                     int rRecvLen = myStream.Read(txBuff, 0, 4000);
-                    if (rRecvLen > 18)
+                    if (rRecvLen > MinPacketSize)
                     {
                         MyTcpudpClass.ParsePacket(txBuff, rxCMD, ref rCMDLen, rxData, ref rPacketDataLen, ref rTotalRemaining, ref rPartDataLen,
                             out mAlarm, out mResetAct, out m_bRunning);
@@ -734,7 +734,7 @@ namespace CNCNetLib
                     myStream.Write(txBuff, 0, BuffLen);
                     //+ Receive
                     int rRecvLen = myStream.Read(txBuff, 0, 4000);
-                    if (rRecvLen > 18)
+                    if (rRecvLen > MinPacketSize)
                     {
                         // In this overload the payload part goes into txData, so the ERR code
                         // below is read from txData.
@@ -860,7 +860,7 @@ namespace CNCNetLib
                                                        txData, 0, 0, 0);
                     myStream.Write(txBuff, 0, BuffLen);
                     //+ Receive
-                    if (myStream.Read(txBuff, 0, 4000) > 18)
+                    if (myStream.Read(txBuff, 0, 4000) > MinPacketSize)
                     {
                         MyTcpudpClass.ParsePacket(txBuff, rxCMD, ref rCMDLen, rxData, ref rPacketDataLen, ref rTotalRemaining, ref rPartDataLen,
                             out mAlarm, out mResetAct, out m_bRunning);
@@ -890,7 +890,7 @@ namespace CNCNetLib
                                 //
                                 while (!_LastFrameRead && rRecvDataOffset < rPacketDataLen)
                                 {
-                                    if (myStream.Read(txBuff, 0, 4000) > 18)
+                                    if (myStream.Read(txBuff, 0, 4000) > MinPacketSize)
                                     {
                                         MyTcpudpClass.ParsePacket(txBuff, rxCMD, ref rCMDLen, rxData, ref rPacketDataLen, ref rTotalRemaining, ref rPartDataLen,
                                             out mAlarm, out mResetAct, out m_bRunning);

@@ -103,7 +103,7 @@ namespace CNCNetLib
                     
                     // A reply of 18 bytes or fewer cannot hold a parsed command and is treated as
                     // -9.
-                    if (stream.Read(sendbuf, 0, 4000) > 18)
+                    if (stream.Read(sendbuf, 0, 4000) > MinPacketSize)
                     {
 
                         // ParsePacket overwrites sProcessedLength with this packet's payload
@@ -131,7 +131,7 @@ namespace CNCNetLib
                             while ((!bEnd) && (copiedLength < totalLength))
                             {
                             
-                                if (stream.Read(sendbuf, 0, 4000) > 18)
+                                if (stream.Read(sendbuf, 0, 4000) > MinPacketSize)
                                 {
                              
 
@@ -330,7 +330,7 @@ namespace CNCNetLib
                     stream.Write(sendbuf, 0, len);
 
                   
-                    if (stream.Read(sendbuf, 0, 4000) > 18)
+                    if (stream.Read(sendbuf, 0, 4000) > MinPacketSize)
                     {
  
 
@@ -349,7 +349,7 @@ namespace CNCNetLib
                             while ((!bEnd) && (copiedLength < totalLength))
                             {
                      
-                                if (stream.Read(sendbuf, 0, 4000) > 18)
+                                if (stream.Read(sendbuf, 0, 4000) > MinPacketSize)
                                 {
                                     commCls.ParsePacket(sendbuf, rcmdbuf, ref strchk_ref, recvbuf, ref totalLength, ref recvBits, ref sProcessedLength, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -529,7 +529,7 @@ namespace CNCNetLib
          
 
 
-                    if (stream.Read(sendbuf, 0, 4000) > 18)
+                    if (stream.Read(sendbuf, 0, 4000) > MinPacketSize)
                     {
                       
 
@@ -660,7 +660,7 @@ namespace CNCNetLib
                     stream.Write(sendbuf, 0, len);
 
 
-                    if (stream.Read(sendbuf, 0, 4000) > 18)
+                    if (stream.Read(sendbuf, 0, 4000) > MinPacketSize)
                     {
                         commCls.ParsePacket(sendbuf, rcmdbuf, ref strchk_ref, recvbuf, ref totalLength, ref recvBits, ref sProcessedLength, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -780,7 +780,7 @@ namespace CNCNetLib
      
 
 
-                    if (stream.Read(sendbuf, 0, 4000) > 18)
+                    if (stream.Read(sendbuf, 0, 4000) > MinPacketSize)
                     {
 
                 
@@ -928,7 +928,7 @@ namespace CNCNetLib
                     stream.Write(sendbuf, 0, len);
 
 
-                    if (stream.Read(sendbuf, 0, 4000) > 18)
+                    if (stream.Read(sendbuf, 0, 4000) > MinPacketSize)
                     {
                       
                         commCls.ParsePacket(sendbuf, rcmdbuf, ref strchk_ref, recvbuf, ref totalLength, ref recvBits, ref sProcessedLength, out mAlarm, out mResetAct, out m_bRunning);
@@ -1029,7 +1029,7 @@ namespace CNCNetLib
 
               
 
-                    if (stream.Read(sendbuf, 0, 4000) > 18)
+                    if (stream.Read(sendbuf, 0, 4000) > MinPacketSize)
                     {
                         
 
@@ -1121,7 +1121,7 @@ namespace CNCNetLib
      
 
 
-                    if (stream.Read(sendbuf, 0, 4000) > 18)
+                    if (stream.Read(sendbuf, 0, 4000) > MinPacketSize)
                     {
 
 
@@ -1240,7 +1240,7 @@ namespace CNCNetLib
     
 
 
-                    if (stream.Read(sendbuf, 0, 4000) > 18)
+                    if (stream.Read(sendbuf, 0, 4000) > MinPacketSize)
                     {
 
             

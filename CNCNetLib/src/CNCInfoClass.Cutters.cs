@@ -199,7 +199,7 @@ namespace CNCNetLib
 
                     // A reply must be longer than 18 bytes to be parsed. Anything shorter is
                     // reported as a send timeout.
-                    if (18 < ns.Read(recv, 0, 4000))
+                    if (MinPacketSize < ns.Read(recv, 0, 4000))
                     {
                         // Parsing also refreshes the alarm, reset and running fields of this
                         // object from every reply.
@@ -233,7 +233,7 @@ namespace CNCNetLib
                                     break;
                                 }
 
-                                if (18 < ns.Read(recv, 0, 4000))
+                                if (MinPacketSize < ns.Read(recv, 0, 4000))
                                 {
                                     cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -262,7 +262,7 @@ namespace CNCNetLib
 
                             if (bComplete)
                             {
-                                if (18 < ns.Read(recv, 0, 4000))
+                                if (MinPacketSize < ns.Read(recv, 0, 4000))
                                 {
                                     cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -475,7 +475,7 @@ namespace CNCNetLib
 
                     // After the 8-byte header is sent, the controller must reply ACK before any
                     // chunks follow.
-                    if (18 < ns.Read(recv, 0, 4000))
+                    if (MinPacketSize < ns.Read(recv, 0, 4000))
                     {
                         cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -500,7 +500,7 @@ namespace CNCNetLib
                                     break;
                                 }
 
-                                if (18 < ns.Read(recv, 0, 4000))
+                                if (MinPacketSize < ns.Read(recv, 0, 4000))
                                 {
                                     cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -526,7 +526,7 @@ namespace CNCNetLib
 
                             if (bComplete)
                             {
-                                if (18 < ns.Read(recv, 0, 4000))
+                                if (MinPacketSize < ns.Read(recv, 0, 4000))
                                 {
                                     cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -645,7 +645,7 @@ namespace CNCNetLib
                     sendLen = cc.MakePacket(recv, strCommand, (ushort)strCommand.Length, val, 0, 0, valLen);
                     ns.Write(recv, 0, sendLen);
 
-                    if (18 < ns.Read(recv, 0, 4000))
+                    if (MinPacketSize < ns.Read(recv, 0, 4000))
                     {
                         cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -743,7 +743,7 @@ namespace CNCNetLib
                     sendLen = cc.MakePacket(recv, strCommand, (ushort)strCommand.Length, val, 0, 0, valLen);
                     ns.Write(recv, 0, sendLen);
 
-                    if (18 < ns.Read(recv, 0, 4000))
+                    if (MinPacketSize < ns.Read(recv, 0, 4000))
                     {
                         cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -861,7 +861,7 @@ namespace CNCNetLib
                     sendLen = cc.MakePacket(recv, strCommand, (ushort)strCommand.Length, val, 0, 0, valLen);
                     ns.Write(recv, 0, sendLen);
 
-                    if (18 < ns.Read(recv, 0, 4000))
+                    if (MinPacketSize < ns.Read(recv, 0, 4000))
                     {
                         cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -890,7 +890,7 @@ namespace CNCNetLib
 
                             while (!bComplete && recvOffset < recvTotal)                            
                             {
-                                if (18 < ns.Read(recv, 0, 4000))
+                                if (MinPacketSize < ns.Read(recv, 0, 4000))
                                 {
                                     cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1075,7 +1075,7 @@ namespace CNCNetLib
                     sendLen = cc.MakePacket(recv, strCommand, (ushort)strCommand.Length, val, 0, 0, valLen);
                     ns.Write(recv, 0, sendLen);
 
-                    if (18 < ns.Read(recv, 0, 4000))
+                    if (MinPacketSize < ns.Read(recv, 0, 4000))
                     {
                         cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1101,7 +1101,7 @@ namespace CNCNetLib
 
                             while (!bComplete && recvOffset < recvTotal)
                             {
-                                if (18 < ns.Read(recv, 0, 4000))
+                                if (MinPacketSize < ns.Read(recv, 0, 4000))
                                 {
                                     cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 

@@ -85,7 +85,7 @@ namespace CNCNetLib
 
                         // The read leaves the last 96 bytes of tmpbuf unused. A reply of 18 bytes
                         // or fewer is treated as a timeout.
-                        if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > 18)
+                        if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > MinPacketSize)
                         {
                             // ParsePacket also refreshes mAlarm, mResetAct and m_bRunning from
                             // every reply, so those fields change even when the command fails.
@@ -201,7 +201,7 @@ namespace CNCNetLib
 
                         nwStream.Write(tmpbuf, 0, length);
 
-                        if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > 18)
+                        if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > MinPacketSize)
                         {
                             comncl.ParsePacket(tmpbuf, rescmdbuf, ref rescbyte, resdatabuf,
                              ref strno, ref cmdno, ref resdbyte, out mAlarm, out mResetAct, out m_bRunning);
@@ -316,7 +316,7 @@ namespace CNCNetLib
 
                         nwStream.Write(tmpbuf, 0, length);
 
-                        if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > 18)
+                        if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > MinPacketSize)
                         {
                             comncl.ParsePacket(tmpbuf, rescmdbuf, ref rescbyte, resdatabuf,
                              ref strno, ref cmdno, ref resdbyte, out mAlarm, out mResetAct, out m_bRunning);
@@ -468,7 +468,7 @@ namespace CNCNetLib
 
                         nwStream.Write(tmpbuf, 0, length);
 
-                        if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > 18)
+                        if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > MinPacketSize)
                         {
                             comncl.ParsePacket(tmpbuf, rescmdbuf, ref rescbyte, resdatabuf,
                              ref totallength, ref contlength, ref resdbyte, out mAlarm, out mResetAct, out m_bRunning);
@@ -503,7 +503,7 @@ namespace CNCNetLib
 
                                     // Each chunk except the last must be ACKed before the next one
                                     // is read from the file and sent.
-                                    if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > 18)
+                                    if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > MinPacketSize)
                                     {
                                         comncl.ParsePacket(tmpbuf, rescmdbuf, ref rescbyte, resdatabuf, ref totallength,
                                             ref contlength, ref resdbyte, out mAlarm, out mResetAct, out m_bRunning);
@@ -544,7 +544,7 @@ namespace CNCNetLib
                                     bExitFlag = false;
                                     // This first reply both starts the returned file and carries
                                     // its total length in totallength.
-                                    if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > 18)
+                                    if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > MinPacketSize)
                                     {
                                         comncl.ParsePacket(tmpbuf, rescmdbuf, ref rescbyte, resdatabuf,
                                             ref totallength, ref contlength, ref resdbyte, out mAlarm, out mResetAct, out m_bRunning);
@@ -597,7 +597,7 @@ namespace CNCNetLib
 
                                             while ((!bExitFlag) && (sendpos < totallength))
                                             {
-                                                if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > 18)
+                                                if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > MinPacketSize)
                                                 {
                                                     comncl.ParsePacket(tmpbuf, rescmdbuf, ref rescbyte, resdatabuf,
                                                             ref totallength, ref contlength, ref resdbyte, out mAlarm, out mResetAct, out m_bRunning);
@@ -778,7 +778,7 @@ namespace CNCNetLib
 
                         nwStream.Write(tmpbuf, 0, length);
 
-                        if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > 18)
+                        if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > MinPacketSize)
                         {
                             comncl.ParsePacket(tmpbuf, rescmdbuf, ref rescbyte, resdatabuf,
                              ref totallength, ref contlength, ref resdbyte, out mAlarm, out mResetAct, out m_bRunning);
@@ -825,7 +825,7 @@ namespace CNCNetLib
                                 //ファイルの受信と書き込みを堂々巡り
                                 while ((!bExitFlag) && (sendpos < totallength))
                                 {
-                                    if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > 18)
+                                    if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > MinPacketSize)
                                     {
                                         comncl.ParsePacket(tmpbuf, rescmdbuf, ref rescbyte, resdatabuf,
                                                 ref totallength, ref contlength, ref resdbyte, out mAlarm, out mResetAct, out m_bRunning);
@@ -1000,7 +1000,7 @@ namespace CNCNetLib
 
                         nwStream.Write(tmpbuf, 0, length);
 
-                        if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > 18)
+                        if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > MinPacketSize)
                         {
                             comncl.ParsePacket(tmpbuf, rescmdbuf, ref rescbyte, resdatabuf,
                              ref totallength, ref contlength, ref resdbyte, out mAlarm, out mResetAct, out m_bRunning);
@@ -1029,7 +1029,7 @@ namespace CNCNetLib
                                         bExitFlag = true;
                                     }
 
-                                    if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > 18)
+                                    if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > MinPacketSize)
                                     {
                                         comncl.ParsePacket(tmpbuf, rescmdbuf, ref rescbyte, resdatabuf, ref totallength,
                                             ref contlength, ref resdbyte, out mAlarm, out mResetAct, out m_bRunning);
@@ -1193,7 +1193,7 @@ namespace CNCNetLib
 
                         nwStream.Write(tmpbuf, 0, length);
 
-                        if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > 18)
+                        if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > MinPacketSize)
                         {
                             comncl.ParsePacket(tmpbuf, rescmdbuf, ref rescbyte, resdatabuf,
                              ref totallength, ref contlength, ref resdbyte, out mAlarm, out mResetAct, out m_bRunning);
@@ -1221,7 +1221,7 @@ namespace CNCNetLib
                                         break;
                                     }
 
-                                    if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > 18)
+                                    if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > MinPacketSize)
                                     {
                                         comncl.ParsePacket(tmpbuf, rescmdbuf, ref rescbyte, resdatabuf, ref totallength,
                                             ref contlength, ref resdbyte, out mAlarm, out mResetAct, out m_bRunning);
@@ -1259,7 +1259,7 @@ namespace CNCNetLib
                                     bExitFlag = false;
                                     // The first reply carries the start of the release file and,
                                     // in totallength, its full size.
-                                    if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > 18)
+                                    if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > MinPacketSize)
                                     {
                                         comncl.ParsePacket(tmpbuf, rescmdbuf, ref rescbyte, resdatabuf,
                                             ref totallength, ref contlength, ref resdbyte, out mAlarm, out mResetAct, out m_bRunning);
@@ -1308,7 +1308,7 @@ namespace CNCNetLib
 
                                             while ((!bExitFlag) && (sendpos < totallength))
                                             {
-                                                if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > 18)
+                                                if (nwStream.Read(tmpbuf, 0, tmpbuf.Length - 96) > MinPacketSize)
                                                 {
                                                     comncl.ParsePacket(tmpbuf, rescmdbuf, ref rescbyte, resdatabuf,
                                                             ref totallength, ref contlength, ref resdbyte, out mAlarm, out mResetAct, out m_bRunning);

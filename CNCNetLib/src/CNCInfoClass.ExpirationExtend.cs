@@ -46,7 +46,7 @@ namespace CNCNetLib
                     Packetlen = CmdCls.MakePacket(Packet, From, (UInt16)From.Length, To, FileSize, offset, (UInt16)To.Length);
                     stream.Write(Packet, 0, Packetlen);
 
-                    if (stream.Read(Packet, 0, 4000) > 18)
+                    if (stream.Read(Packet, 0, 4000) > MinPacketSize)
                     {
                         CmdCls.ParsePacket(Packet, FromData, ref FromLength, ToData, ref FileSize1, ref offset, ref ToLength, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(System.Text.Encoding.ASCII.GetString(FromData, 0, FromLength), cu1_CMD_UL) == 0)
@@ -84,7 +84,7 @@ namespace CNCNetLib
 
                                 while (bGetAll == false && FileBufferIdx < FileSize1)
                                 {
-                                    if (stream.Read(Packet, 0, 4000) > 18)
+                                    if (stream.Read(Packet, 0, 4000) > MinPacketSize)
                                     {
                                         CmdCls.ParsePacket(Packet, FromData, ref FromLength, ToData, ref FileSize1, ref offset, ref ToLength, out mAlarm, out mResetAct, out m_bRunning);
                                         if (String.Compare(System.Text.Encoding.ASCII.GetString(FromData, 0, FromLength), "ACK") == 0 && FileSize1 == 0)
@@ -213,7 +213,7 @@ namespace CNCNetLib
                     To = System.Text.Encoding.ASCII.GetBytes(FileSize.ToString());
                     Packetlen = CmdCls.MakePacket(Packet, From, (UInt16)From.Length, To, FileSize, offset, (UInt16)To.Length);
                     stream.Write(Packet, 0, Packetlen);
-                    if (stream.Read(Packet, 0, 4000) > 18)
+                    if (stream.Read(Packet, 0, 4000) > MinPacketSize)
                     {
                         CmdCls.ParsePacket(Packet, FromData, ref FromLength, ToData, ref reserved, ref offset, ref ToLength, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(System.Text.Encoding.ASCII.GetString(FromData, 0, FromLength), "ACK") == 0)
@@ -229,7 +229,7 @@ namespace CNCNetLib
                                 TotalSizeLoad += (UInt32)LoadingSize;
                                 if (TotalSizeLoad == FileSize)
                                     bSendAll = true;
-                                if (stream.Read(Packet, 0, 4000) > 18)
+                                if (stream.Read(Packet, 0, 4000) > MinPacketSize)
                                 {
                                     CmdCls.ParsePacket(Packet, FromData, ref FromLength, ToData, ref reserved, ref offset, ref ToLength, out mAlarm, out mResetAct, out m_bRunning);
                                     if (String.Compare(System.Text.Encoding.ASCII.GetString(FromData, 0, FromLength), "ACK") == 0)
@@ -351,7 +351,7 @@ namespace CNCNetLib
                     Packetlen = CmdCls.MakePacket(Packet, From, (UInt16)From.Length, To, FileSize, offset, (UInt16)To.Length);
                     stream.Write(Packet, 0, Packetlen);
 
-                    if (stream.Read(Packet, 0, 4000) > 18)
+                    if (stream.Read(Packet, 0, 4000) > MinPacketSize)
                     {
                         CmdCls.ParsePacket(Packet, FromData, ref FromLength, ToData, ref reserved, ref offset, ref ToLength, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(System.Text.Encoding.ASCII.GetString(FromData, 0, FromLength), "ACK") == 0)
@@ -370,7 +370,7 @@ namespace CNCNetLib
                                     bSendAll = true;
                                     break;
                                 }
-                                if (stream.Read(Packet, 0, 4000) > 18)
+                                if (stream.Read(Packet, 0, 4000) > MinPacketSize)
                                 {
                                     CmdCls.ParsePacket(Packet, FromData, ref FromLength, ToData, ref reserved, ref offset, ref ToLength, out mAlarm, out mResetAct, out m_bRunning);
                                     if (String.Compare(System.Text.Encoding.ASCII.GetString(FromData, 0, FromLength), "ACK") == 0)
@@ -403,7 +403,7 @@ namespace CNCNetLib
                             {//傳送完成了....
                                 bSendAll = false;
                                 //檢查是否有銑否資料送回來
-                                if (stream.Read(Packet, 0, 4000) > 18)
+                                if (stream.Read(Packet, 0, 4000) > MinPacketSize)
                                 {
                                     CmdCls.ParsePacket(Packet, FromData, ref FromLength, ToData, ref reserved, ref offset, ref ToLength, out mAlarm, out mResetAct, out m_bRunning);
                                     if (String.Compare(System.Text.Encoding.ASCII.GetString(FromData, 0, FromLength), cu1_CMD_UL) == 0)
@@ -441,7 +441,7 @@ namespace CNCNetLib
 
                                         while (bSendAll == false && FileBufferIdx < reserved)
                                         {
-                                            if (stream.Read(Packet, 0, 4000) > 18)
+                                            if (stream.Read(Packet, 0, 4000) > MinPacketSize)
                                             {
                                                 CmdCls.ParsePacket(Packet, FromData, ref FromLength, ToData, ref reserved, ref offset, ref ToLength, out mAlarm, out mResetAct, out m_bRunning);
                                                 if (String.Compare(System.Text.Encoding.ASCII.GetString(FromData, 0, FromLength), "ACK") == 0 && reserved == 0)
@@ -567,7 +567,7 @@ namespace CNCNetLib
                     Packetlen = CmdCls.MakePacket(Packet, From, (UInt16)From.Length, To, FileSize, offset, (UInt16)To.Length);
                     stream.Write(Packet, 0, Packetlen);
 
-                    if (stream.Read(Packet, 0, 4000) > 18)
+                    if (stream.Read(Packet, 0, 4000) > MinPacketSize)
                     {
                         CmdCls.ParsePacket(Packet, FromData, ref FromLength, ToData, ref FileSize1, ref offset, ref ToLength, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(System.Text.Encoding.ASCII.GetString(FromData, 0, FromLength), cu1_CMD_UL) == 0)
@@ -605,7 +605,7 @@ namespace CNCNetLib
 
                                 while (bGetAll == false && FileBufferIdx < FileSize1)
                                 {
-                                    if (stream.Read(Packet, 0, 4000) > 18)
+                                    if (stream.Read(Packet, 0, 4000) > MinPacketSize)
                                     {
                                         CmdCls.ParsePacket(Packet, FromData, ref FromLength, ToData, ref FileSize1, ref offset, ref ToLength, out mAlarm, out mResetAct, out m_bRunning);
                                         if (String.Compare(System.Text.Encoding.ASCII.GetString(FromData, 0, FromLength), "ACK") == 0 && FileSize1 == 0)
@@ -735,7 +735,7 @@ namespace CNCNetLib
                     To = System.Text.Encoding.ASCII.GetBytes(FileSize.ToString());
                     Packetlen = CmdCls.MakePacket(Packet, From, (UInt16)From.Length, To, FileSize, offset, (UInt16)To.Length);
                     stream.Write(Packet, 0, Packetlen);
-                    if (stream.Read(Packet, 0, 4000) > 18)
+                    if (stream.Read(Packet, 0, 4000) > MinPacketSize)
                     {
                         CmdCls.ParsePacket(Packet, FromData, ref FromLength, ToData, ref reserved, ref offset, ref ToLength, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(System.Text.Encoding.ASCII.GetString(FromData, 0, FromLength), "ACK") == 0)
@@ -751,7 +751,7 @@ namespace CNCNetLib
                                 TotalSizeLoad += (UInt32)LoadingSize;
                                 if (TotalSizeLoad == FileSize)
                                     bSendAll = true;
-                                if (stream.Read(Packet, 0, 4000) > 18)
+                                if (stream.Read(Packet, 0, 4000) > MinPacketSize)
                                 {
                                     CmdCls.ParsePacket(Packet, FromData, ref FromLength, ToData, ref reserved, ref offset, ref ToLength, out mAlarm, out mResetAct, out m_bRunning);
                                     if (String.Compare(System.Text.Encoding.ASCII.GetString(FromData, 0, FromLength), "ACK") == 0)
@@ -853,7 +853,7 @@ namespace CNCNetLib
                     PacketIndex += 4;
                     Packetlen = CmdCls.MakePacket(Packet, From, (UInt16)From.Length, To, 0, 0, (UInt16)PacketIndex);
                     stream.Write(Packet, 0, Packetlen);
-                    if (stream.Read(Packet, 0, 4000) > 18)
+                    if (stream.Read(Packet, 0, 4000) > MinPacketSize)
                     {
                         CmdCls.ParsePacket(Packet, FromData, ref FromLength, ToData, ref reserved, ref offset, ref ToLength, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(System.Text.Encoding.ASCII.GetString(FromData, 0, FromLength), cu1_CMD_UL) == 0)
@@ -935,7 +935,7 @@ namespace CNCNetLib
                     while (true)
                     {
                         Console.WriteLine("Count ack" + loop.ToString());
-                        if (stream.Read(Packet, 0, 4000) > 18
+                        if (stream.Read(Packet, 0, 4000) > MinPacketSize
                             && m_TcpClient.Connected)
                         {
                             CmdCls.ParsePacket(Packet, FromData, ref FromLength, ToData, ref reserved, ref offset, ref ToLength, out mAlarm, out mResetAct, out m_bRunning);

@@ -115,7 +115,7 @@ namespace CNCNetLib
 
                     // A reply of 18 bytes or fewer is taken as carrying no usable packet and
                     // reported as -9.
-                    if (NetStream.Read(CMDBuff, 0, 4000) <= 18)
+                    if (NetStream.Read(CMDBuff, 0, 4000) <= MinPacketSize)
                     {
                         iRet = -9;
                     }
@@ -169,7 +169,7 @@ namespace CNCNetLib
                                 // last.
                                 while (DLCompleted == false && RecvTotalLen < MAXTotalLen)
                                 {
-                                    if (NetStream.Read(CMDBuff, 0, 4000) <= 18)
+                                    if (NetStream.Read(CMDBuff, 0, 4000) <= MinPacketSize)
                                     {
                                         iRet = -9;
                                         break;
@@ -355,7 +355,7 @@ namespace CNCNetLib
                     NetStream.Write(CMDBuff, 0, CMDBuffLen);
 
                     //接收ACK
-                    if (NetStream.Read(CMDBuff, 0, 4000) <= 18)
+                    if (NetStream.Read(CMDBuff, 0, 4000) <= MinPacketSize)
                     {
                         // A reply of 18 bytes or fewer counts as no answer and is reported as -9.
                         iRet = -9;
@@ -423,7 +423,7 @@ namespace CNCNetLib
                                 }
 
                                 //解析封包，上下位資料交換
-                                if (NetStream.Read(CMDBuff, 0, 4000) <= 18)
+                                if (NetStream.Read(CMDBuff, 0, 4000) <= MinPacketSize)
                                 {
                                     iRet = -9;
                                     break;
@@ -464,7 +464,7 @@ namespace CNCNetLib
                             if (ULCompleted == true)
                             {
                                 //接收最後一個Buffer完成確認，ACK不做處理
-                                if (NetStream.Read(CMDBuff, 0, 4000) > 18)
+                                if (NetStream.Read(CMDBuff, 0, 4000) > MinPacketSize)
                                 {
                                     // A reply that is neither ACK, ERR nor W_HMIFLASH is parsed here
                                     // but leaves iRet unchanged.
@@ -624,7 +624,7 @@ namespace CNCNetLib
                     // sent.
                     NetStream.Write(CMDBuff, 0, CMDBuffLen);
 
-                    if (NetStream.Read(CMDBuff, 0, 4000) <= 18)
+                    if (NetStream.Read(CMDBuff, 0, 4000) <= MinPacketSize)
                     {
                         // A reply of 18 bytes or fewer counts as no answer and is reported as -9.
                         iRet = -9;
@@ -692,7 +692,7 @@ namespace CNCNetLib
                                 }
 
                                 //解析封包，上下位資料交換
-                                if (NetStream.Read(CMDBuff, 0, 4000) <= 18)
+                                if (NetStream.Read(CMDBuff, 0, 4000) <= MinPacketSize)
                                 {
                                     iRet = -9;
                                     break;
@@ -733,7 +733,7 @@ namespace CNCNetLib
                             if (ULCompleted == true)
                             {
                                 //接收最後一個Buffer完成確認，ACK不做處理
-                                if (NetStream.Read(CMDBuff, 0, 4000) > 18)
+                                if (NetStream.Read(CMDBuff, 0, 4000) > MinPacketSize)
                                 {
                                     // A reply that is neither ACK, ERR nor W_HMIFLASH is parsed here
                                     // but leaves iRet unchanged.
@@ -855,7 +855,7 @@ namespace CNCNetLib
 
                     NetStream.Write(CMDBuff, 0, CMDBuffLen);
                     // A reply of 18 bytes or fewer counts as no answer and is reported as -9.
-                    if (NetStream.Read(CMDBuff, 0, 4000) <= 18)
+                    if (NetStream.Read(CMDBuff, 0, 4000) <= MinPacketSize)
                     {
                         iRet = -9;
                     }
@@ -1008,7 +1008,7 @@ namespace CNCNetLib
                     NetStream.Write(CMDBuff, 0, CMDBuffLen);
 
                     // A reply of 18 bytes or fewer counts as no answer and is reported as -9.
-                    if (NetStream.Read(CMDBuff, 0, 4000) <= 18)
+                    if (NetStream.Read(CMDBuff, 0, 4000) <= MinPacketSize)
                     {
                         iRet = -9;
                     }
@@ -1057,7 +1057,7 @@ namespace CNCNetLib
                                 // one.
                                 while (DLCompleted == false && RecvTotalLen < MAXTotalLen)
                                 {
-                                    if (NetStream.Read(CMDBuff, 0, 4000) <= 18)
+                                    if (NetStream.Read(CMDBuff, 0, 4000) <= MinPacketSize)
                                     {
                                         iRet = -9;
                                         break;
@@ -1227,7 +1227,7 @@ namespace CNCNetLib
                     NetStream.Write(CMDBuff, 0, CMDBuffLen);
 
                     // A reply of 18 bytes or fewer counts as no answer and is reported as -9.
-                    if (NetStream.Read(CMDBuff, 0, 4000) <= 18)
+                    if (NetStream.Read(CMDBuff, 0, 4000) <= MinPacketSize)
                     {
                         iRet = -9;
                     }
@@ -1268,7 +1268,7 @@ namespace CNCNetLib
 
                                 while (DLCompleted == false && RecvTotalLen < MAXTotalLen)
                                 {
-                                    if (NetStream.Read(CMDBuff, 0, 4000) <= 18)
+                                    if (NetStream.Read(CMDBuff, 0, 4000) <= MinPacketSize)
                                     {
                                         iRet = -9;
                                         break;
@@ -1432,7 +1432,7 @@ namespace CNCNetLib
                     NetStream.Write(CMDBuff, 0, CMDBuffLen);
 
                     // A reply of 18 bytes or fewer counts as no answer and is reported as -9.
-                    if (NetStream.Read(CMDBuff, 0, 4000) <= 18)
+                    if (NetStream.Read(CMDBuff, 0, 4000) <= MinPacketSize)
                     {
                         iRet = -9;
                     }
@@ -1473,7 +1473,7 @@ namespace CNCNetLib
 
                                 while (DLCompleted == false && RecvTotalLen < MAXTotalLen)
                                 {
-                                    if (NetStream.Read(CMDBuff, 0, 4000) <= 18)
+                                    if (NetStream.Read(CMDBuff, 0, 4000) <= MinPacketSize)
                                     {
                                         iRet = -9;
                                         break;

@@ -67,7 +67,7 @@ namespace CNCNetLib
                     // Anything of 18 bytes or fewer, including a read that returns 0 when the peer
                     // closes, is reported as a timeout. A real ReadTimeout expiry instead throws
                     // and ends up as -1.
-                    if (stm.Read(iReqPacket, 0, 4000) > 18)
+                    if (stm.Read(iReqPacket, 0, 4000) > MinPacketSize)
                     {
                         //正常解析命令
                         mCC.ParsePacket(iReqPacket, bCmd, ref uiReqLen, bRspPoint,
@@ -180,7 +180,7 @@ namespace CNCNetLib
                         (UInt16)bTmpCMD.Length, bTmpRspPoint, 0, 0, uiRspLen);
 
                     stm.Write(iReqPacket, 0, iPacketLength);
-                    if (stm.Read(iReqPacket, 0, 4000) > 18)
+                    if (stm.Read(iReqPacket, 0, 4000) > MinPacketSize)
                     {
                         //正常解析命令
                         mCC.ParsePacket(iReqPacket, bCmd, ref uiReqLen, bRspPoint,
@@ -264,7 +264,7 @@ namespace CNCNetLib
                         (UInt16)bTmpCMD.Length, bTmpRspPoint, 0, 0, uiRspLen);
 
                     stm.Write(iReqPacket, 0, iPacketLength);
-                    if (stm.Read(iReqPacket, 0, 4000) > 18)
+                    if (stm.Read(iReqPacket, 0, 4000) > MinPacketSize)
                     {
                         //正常解析命令
                         mCC.ParsePacket(iReqPacket, bCmd, ref uiReqLen, bRspPoint,
@@ -347,7 +347,7 @@ namespace CNCNetLib
                         (UInt16)bTmpCMD.Length, bTmpRspPoint, 0, 0, uiRspLen);
 
                     stm.Write(iReqPacket, 0, iPacketLength);
-                    if (stm.Read(iReqPacket, 0, 4000) > 18)
+                    if (stm.Read(iReqPacket, 0, 4000) > MinPacketSize)
                     {
                         //正常解析命令
                         mCC.ParsePacket(iReqPacket, bCmd, ref uiReqLen, bRspPoint,
@@ -429,7 +429,7 @@ namespace CNCNetLib
                         (UInt16)bTmpCMD.Length, bTmpRspPoint, 0, 0, uiRspLen);
 
                     stm.Write(iReqPacket, 0, iPacketLength);
-                    if (stm.Read(iReqPacket, 0, 4000) > 18)
+                    if (stm.Read(iReqPacket, 0, 4000) > MinPacketSize)
                     {
                         //正常解析命令
                         mCC.ParsePacket(iReqPacket, bCmd, ref uiReqLen, bRspPoint,
@@ -513,7 +513,7 @@ namespace CNCNetLib
                         (UInt16)bTmpCMD.Length, bTmpRspPoint, 0, 0, uiRspLen);
 
                     stm.Write(iReqPacket, 0, iPacketLength);
-                    if (stm.Read(iReqPacket, 0, 4000) > 18)
+                    if (stm.Read(iReqPacket, 0, 4000) > MinPacketSize)
                     {
                         //正常解析命令
                         mCC.ParsePacket(iReqPacket, bCmd, ref uiReqLen, bRspPoint,
@@ -1287,7 +1287,7 @@ namespace CNCNetLib
                         (UInt16)bTmpCMD.Length, bTmpRspPoint, 0, 0, uiRspLen);
 
                     stm.Write(iReqPacket, 0, iPacketLength);
-                    if (stm.Read(iReqPacket, 0, 4000) > 18)
+                    if (stm.Read(iReqPacket, 0, 4000) > MinPacketSize)
                     {
                         //正常解析命令
                         mCC.ParsePacket(iReqPacket, bCmd, ref uiReqLen, bRspPoint,

@@ -55,7 +55,7 @@ namespace CNCNetLib
 
                     // One Read is assumed to hold the whole reply. A reply split across TCP
                     // segments is parsed from only its first part.
-                    if (stream.Read(tDataSendBuf, 0, 4000) > 18)
+                    if (stream.Read(tDataSendBuf, 0, 4000) > MinPacketSize)
                     {
                         _cm.ParsePacket(tDataSendBuf, r_cmd_buff, ref r_cmd_length, r_cmd_data, ref r_msg_total, ref r_msg_number, ref sendDataLength, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(Encoding.ASCII.GetString(r_cmd_buff, 0, r_cmd_length), commandHeader) == 0)
@@ -388,7 +388,7 @@ namespace CNCNetLib
 
                     // Any read of 18 bytes or fewer is treated as a timeout. Anything longer must
                     // hold at least a full packet header.
-                    if (stream.Read(cmdstr, 0, 4000) > 18)
+                    if (stream.Read(cmdstr, 0, 4000) > MinPacketSize)
                     {
                         _cm.ParsePacket(cmdstr, r_cmd_buff, ref r_cmd_length, r_cmd_data, ref r_msg_total, ref r_msg_number, ref msg_length, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -414,7 +414,7 @@ namespace CNCNetLib
                             while ((!bReadFinish) && (bufferoffset < r_msg_total))
                             {
                                 //データを貰う
-                                if (stream.Read(cmdstr, 0, 4000) > 18)
+                                if (stream.Read(cmdstr, 0, 4000) > MinPacketSize)
                                 {
                                     _cm.ParsePacket(cmdstr, r_cmd_buff, ref r_cmd_length, r_cmd_data, ref r_msg_total, ref r_msg_number, ref msg_length, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -634,7 +634,7 @@ namespace CNCNetLib
                     stream.Write(cmdstr, 0, len);
 
 
-                    if (stream.Read(cmdstr, 0, 4000) > 18)
+                    if (stream.Read(cmdstr, 0, 4000) > MinPacketSize)
                     {
                         _cm.ParsePacket(cmdstr, r_cmd_buff, ref r_cmd_length, r_cmd_data, ref r_msg_total, ref r_msg_number, ref msg_length, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -751,7 +751,7 @@ namespace CNCNetLib
                     len = _cm.MakePacket(cmdstr, cmd_buff, (ushort)cmd_buff.Length, cmd_data, 0, 0, msg_length);
                     stream.Write(cmdstr, 0, len);
 
-                    if (stream.Read(cmdstr, 0, 4000) > 18)
+                    if (stream.Read(cmdstr, 0, 4000) > MinPacketSize)
                     {
                         _cm.ParsePacket(cmdstr, r_cmd_buff, ref r_cmd_length, r_cmd_data, ref r_msg_total, ref r_msg_number, ref msg_length, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -771,7 +771,7 @@ namespace CNCNetLib
                             while ((!bReadFinish) && (bufferoffset < r_msg_total))
                             {
                                 //データを貰う
-                                if (stream.Read(cmdstr, 0, 4000) > 18)
+                                if (stream.Read(cmdstr, 0, 4000) > MinPacketSize)
                                 {
                                     _cm.ParsePacket(cmdstr, r_cmd_buff, ref r_cmd_length, r_cmd_data, ref r_msg_total, ref r_msg_number, ref msg_length, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -967,7 +967,7 @@ namespace CNCNetLib
                     stream.Write(cmdstr, 0, len);
 
 
-                    if (stream.Read(cmdstr, 0, 4000) > 18)
+                    if (stream.Read(cmdstr, 0, 4000) > MinPacketSize)
                     {
                         _cm.ParsePacket(cmdstr, r_cmd_buff, ref r_cmd_length, r_cmd_data, ref r_msg_total, ref r_msg_number, ref msg_length, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1060,7 +1060,7 @@ namespace CNCNetLib
                     // loop runs until all announced bytes are copied.
                     while (r_msg_total > bufferoffset || firstFlag)
                     {
-                        if (stream.Read(cmdstr, 0, 4000) > 18)
+                        if (stream.Read(cmdstr, 0, 4000) > MinPacketSize)
                         {
                             _cm.ParsePacket(cmdstr, r_cmd_buff, ref r_cmd_length, r_cmd_data, ref r_msg_total, ref r_msg_number, ref msg_length, out mAlarm, out mResetAct, out m_bRunning);
                             if ((string.Compare(Encoding.ASCII.GetString(r_cmd_buff, 0, r_cmd_length), commandHeader) == 0) && (r_msg_total != 0))
@@ -1178,7 +1178,7 @@ namespace CNCNetLib
                     len = _cm.MakePacket(cmdstr, cmd_buff, (ushort)cmd_buff.Length, cmd_data, msg_length, 0, msg_length);
                     stream.Write(cmdstr, 0, len);
 
-                    if (stream.Read(cmdstr, 0, 4000) > 18)
+                    if (stream.Read(cmdstr, 0, 4000) > MinPacketSize)
                     {
                         _cm.ParsePacket(cmdstr, r_cmd_buff, ref r_cmd_length, r_cmd_data, ref r_msg_total, ref r_msg_number, ref msg_length, out mAlarm, out mResetAct, out m_bRunning);
                         // A reply with a matching header is enough for success; its payload is not

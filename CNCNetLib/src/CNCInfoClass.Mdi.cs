@@ -131,7 +131,7 @@ namespace CNCNetLib
                     TCP_NetStream.Write(SendBuf, 0, SendLen);
                     // A reply of 18 bytes or fewer counts as no valid packet and is reported as a
                     // timeout. Real read timeouts throw instead and land in the catch.
-                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > 18)
+                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                     {
                         clsCmd.ParsePacket(SendBuf, RevCMD, ref RcvCMDLen, RevData
                             , ref SendPacketLen, ref RcvPackLen1, ref RcvDataSecLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
@@ -172,7 +172,7 @@ namespace CNCNetLib
                                 if (SentPackLen1 == RetPackLen)
                                     sendFinish = true; //封包傳送完畢
 
-                                if (TCP_NetStream.Read(SendBuf, 0, 4000) > 18)
+                                if (TCP_NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                                 {
                                     clsCmd.ParsePacket(SendBuf, RevCMD, ref RcvCMDLen, RevData
                                         , ref SendPacketLen, ref RcvPackLen1, ref RcvDataSecLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
@@ -310,7 +310,7 @@ namespace CNCNetLib
                         , bytData, (uint)0, (uint)0, DataSecLen);
 
                     TCP_NetStream.Write(SendBuf, 0, SendLen);
-                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > 18)
+                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                     {
                         //5.4接收資料
                         clsCmd.ParsePacket(SendBuf, RevData, ref CMDLen, RevBuf
@@ -340,7 +340,7 @@ namespace CNCNetLib
                                 if (LastCnt >= RcvPackLen)
                                     break;
 
-                                if (TCP_NetStream.Read(SendBuf, 0, 4000) > 18)
+                                if (TCP_NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                                 {
                                     //收取碼
                                     clsCmd.ParsePacket(SendBuf, RevData, ref CMDLen, RevBuf
@@ -523,7 +523,7 @@ namespace CNCNetLib
                         , DataSection, 0, 0, RcvDataSecLen);
 
                     TCP_NetStream.Write(SendBuf, 0, SendLen);
-                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > 18)
+                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                     {
                         clsCmd.ParsePacket(SendBuf, RevCMD, ref RcvCMDLen, RevBuf
                             , ref RetPackLen, ref SentPackLen, ref RcvDataSecLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
@@ -625,7 +625,7 @@ namespace CNCNetLib
                         , DataSection, 0, 0, RcvDataSecLen);
 
                     TCP_NetStream.Write(SendBuf, 0, SendLen);
-                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > 18)
+                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                     {
                         clsCmd.ParsePacket(SendBuf, RevCMD, ref RcvCMDLen, RevBuf
                             , ref RetPackLen, ref SentPackLen, ref RcvDataSecLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
@@ -724,7 +724,7 @@ namespace CNCNetLib
                         , DataSection, 0, 0, RcvDataSecLen);
 
                     TCP_NetStream.Write(SendBuf, 0, SendLen);
-                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > 18)
+                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                     {
                         clsCmd.ParsePacket(SendBuf, RevCMD, ref RcvCMDLen, RevBuf
                             , ref RetPackLen, ref SentPackLen, ref RcvDataSecLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
@@ -826,7 +826,7 @@ namespace CNCNetLib
                         , DataSection, 0, 0, RcvDataSecLen);
 
                     TCP_NetStream.Write(SendBuf, 0, SendLen);
-                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > 18)
+                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                     {
                         clsCmd.ParsePacket(SendBuf, RevCMD, ref RcvCMDLen, RevBuf
                             , ref RetPackLen, ref SentPackLen, ref RcvDataSecLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
@@ -939,7 +939,7 @@ namespace CNCNetLib
                         , DataSection, 0, 0, RcvDataSecLen);
 
                     TCP_NetStream.Write(SendBuf, 0, SendLen);
-                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > 18)
+                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                     {
                         clsCmd.ParsePacket(SendBuf, RevCMD, ref RcvCMDLen, RevBuf
                             , ref RetPackLen, ref SentPackLen, ref RcvDataSecLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
@@ -1039,7 +1039,7 @@ namespace CNCNetLib
                         , DataSection, 0, 0, RcvDataSecLen);
 
                     TCP_NetStream.Write(SendBuf, 0, SendLen);
-                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > 18)
+                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                     {
                         clsCmd.ParsePacket(SendBuf, RevCMD, ref RcvCMDLen, RevBuf
                             , ref RetPackLen, ref SentPackLen, ref RcvDataSecLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
@@ -1146,7 +1146,7 @@ namespace CNCNetLib
                         , DataSection, 0, 0, RcvDataSecLen);
 
                     TCP_NetStream.Write(SendBuf, 0, SendLen);
-                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > 18)
+                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                     {
                         clsCmd.ParsePacket(SendBuf, RevCMD, ref RcvCMDLen, RevBuf
                             , ref RetPackLen, ref SentPackLen, ref RcvDataSecLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
@@ -1248,7 +1248,7 @@ namespace CNCNetLib
                         , DataSection, 0, 0, RcvDataSecLen);
 
                     TCP_NetStream.Write(SendBuf, 0, SendLen);
-                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > 18)
+                    if (TCP_NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                     {
                         clsCmd.ParsePacket(SendBuf, RevCMD, ref RcvCMDLen, RevBuf
                             , ref RetPackLen, ref SentPackLen, ref RcvDataSecLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);

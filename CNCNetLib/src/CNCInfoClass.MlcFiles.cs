@@ -55,7 +55,7 @@ namespace CNCNetLib
 
                     // Replies of 18 bytes or fewer count as no answer. The send buffer is reused
                     // to hold the reply.
-                    if (netStream.Read(sndPacket, 0, 4000) > 18)
+                    if (netStream.Read(sndPacket, 0, 4000) > MinPacketSize)
                     {
                         // ParsePacket also updates the shared alarm, reset and running fields from
                         // every reply.
@@ -193,7 +193,7 @@ namespace CNCNetLib
 
                     netStream.Write(sndPacket, 0, nLength);
 
-                    if (netStream.Read(sndPacket, 0, 4000) > 18)
+                    if (netStream.Read(sndPacket, 0, 4000) > MinPacketSize)
                     {
                         m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalLengthReceiveData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
                         #region STRING_CHECK
@@ -292,7 +292,7 @@ namespace CNCNetLib
                    
                     netStream.Write(sndPacket, 0, nLength);
 
-                    if (netStream.Read(sndPacket, 0, 4000) > 18)
+                    if (netStream.Read(sndPacket, 0, 4000) > MinPacketSize)
                     {
                         m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalLengthReceiveData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -454,7 +454,7 @@ namespace CNCNetLib
 
                     netStream.Write(sndPacket, 0, nSendLength);
 
-                    if (netStream.Read(sndPacket, 0, 4000) > 18)
+                    if (netStream.Read(sndPacket, 0, 4000) > MinPacketSize)
                     {
                         m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalSeqRecData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -497,7 +497,7 @@ namespace CNCNetLib
                                 // Every chunk except the last must be answered before the next is
                                 // sent. ACK continues the loop; any other reply ends the transfer
                                 // with a code.
-                                if (netStream.Read(sndPacket, 0, 4000) > 18)
+                                if (netStream.Read(sndPacket, 0, 4000) > MinPacketSize)
                                 {
                                     m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalSeqRecData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -539,7 +539,7 @@ namespace CNCNetLib
                                 while (true)
                                 {
                                   
-                                    if (netStream.Read(sndPacket, 0, 4000) > 18)
+                                    if (netStream.Read(sndPacket, 0, 4000) > MinPacketSize)
                                     {
                                         m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalSeqRecData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -665,7 +665,7 @@ namespace CNCNetLib
 
                     netStream.Write(sndPacket, 0, nLength);
 
-                    if (netStream.Read(sndPacket, 0, 4000) > 18)
+                    if (netStream.Read(sndPacket, 0, 4000) > MinPacketSize)
                     {
                         m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalLengthReceiveData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -691,7 +691,7 @@ namespace CNCNetLib
                                 // bytes than it announced.
                                 if (tmpReceiveDataLength >= totalLengthReceiveData) break;
 
-                                if (netStream.Read(sndPacket, 0, 4000) > 18)
+                                if (netStream.Read(sndPacket, 0, 4000) > MinPacketSize)
                                 {
                                     m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalLengthReceiveData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -849,7 +849,7 @@ namespace CNCNetLib
                     nLength = m_common.MakePacket(sndPacket, sndCmd, (ushort)sndCmd.Length, sndData, (uint)fileLength, totalLengthReceiveData, (ushort)sndData.Length);
                     netStream.Write(sndPacket, 0, nLength);
 
-                    if (netStream.Read(sndPacket, 0, 4000) > 18)
+                    if (netStream.Read(sndPacket, 0, 4000) > MinPacketSize)
                     {
                         m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalLengthReceiveData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -880,7 +880,7 @@ namespace CNCNetLib
                                     break;
                                 }
 
-                                if (netStream.Read(sndPacket, 0, 4000) > 18)
+                                if (netStream.Read(sndPacket, 0, 4000) > MinPacketSize)
                                 {
                                     m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalLengthReceiveData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -921,7 +921,7 @@ namespace CNCNetLib
                             if (bChange)
                             {
                                
-                                if (netStream.Read(sndPacket, 0, 4000) > 18)
+                                if (netStream.Read(sndPacket, 0, 4000) > MinPacketSize)
                                 {
                                     m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalLengthReceiveData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1021,7 +1021,7 @@ namespace CNCNetLib
 
                     netStream.Write(sndPacket, 0, nLength);
 
-                    if (netStream.Read(sndPacket, 0, 4000) > 18)
+                    if (netStream.Read(sndPacket, 0, 4000) > MinPacketSize)
                     {
                         m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalLengthReceiveData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1040,7 +1040,7 @@ namespace CNCNetLib
                             {
                                 if (tmpReceiveDataLength >= totalLengthReceiveData) break;
 
-                                if (netStream.Read(sndPacket, 0, 4000) > 18)
+                                if (netStream.Read(sndPacket, 0, 4000) > MinPacketSize)
                                 {
                                     m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalLengthReceiveData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1201,7 +1201,7 @@ namespace CNCNetLib
                     nLength = m_common.MakePacket(sndPacket, sndCmd, (ushort)sndCmd.Length, sndData, (uint)fileLength, totalLengthReceiveData, (ushort)sndData.Length);
                     netStream.Write(sndPacket, 0, nLength);
 
-                    if (netStream.Read(sndPacket, 0, 4000) > 18)
+                    if (netStream.Read(sndPacket, 0, 4000) > MinPacketSize)
                     {
                         m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalLengthReceiveData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1233,7 +1233,7 @@ namespace CNCNetLib
                                     break;
                                 }
 
-                                if (netStream.Read(sndPacket, 0, 4000) > 18)
+                                if (netStream.Read(sndPacket, 0, 4000) > MinPacketSize)
                                 {
                                     m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalLengthReceiveData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1269,7 +1269,7 @@ namespace CNCNetLib
 
                             if (bChange)
                             {
-                                if (netStream.Read(sndPacket, 0, 4000) > 18)
+                                if (netStream.Read(sndPacket, 0, 4000) > MinPacketSize)
                                 {
                                     m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalLengthReceiveData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 

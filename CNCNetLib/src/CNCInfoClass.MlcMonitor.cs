@@ -42,7 +42,7 @@ namespace CNCNetLib
 
 
 
-                if (mStream.Read(RecvCmdBuff, 0, RecvCmdBuff.Length) > 18)
+                if (mStream.Read(RecvCmdBuff, 0, RecvCmdBuff.Length) > MinPacketSize)
                 {
                     // Response시간 2sec.
                     pLib.ParsePacket(RecvCmdBuff, RecvCMD, ref CMDLen, RecvPacket, ref PKTLen, ref TotalLen, ref DataLen, out mAlarm, out mResetAct, out m_bRunning);
@@ -63,7 +63,7 @@ namespace CNCNetLib
 
                         while (!TransFinish && (FinishNum < PKTLen))
                         {
-                            if (mStream.Read(RecvCmdBuff, 0, RecvCmdBuff.Length) > 18)
+                            if (mStream.Read(RecvCmdBuff, 0, RecvCmdBuff.Length) > MinPacketSize)
                             {
                                 pLib.ParsePacket(RecvCmdBuff, RecvCMD, ref CMDLen, RecvPacket, ref PKTLen, ref TotalLen, ref DataLen, out mAlarm, out mResetAct, out m_bRunning);
                                 if (string.Compare(Encoding.ASCII.GetString(RecvCMD, 0, CMDLen), "ACK") == 0 && PKTLen == 0)
@@ -491,7 +491,7 @@ namespace CNCNetLib
 
                     mStream.Write(SendBuff, 0, nSendLen);
 
-                    if (mStream.Read(SendBuff, 0, 4000) > 18)
+                    if (mStream.Read(SendBuff, 0, 4000) > MinPacketSize)
                     {
                         // Response시간 2sec.
                         pLib.ParsePacket(SendBuff, RecvCMD, ref CMDLen, RecvData, ref PKTLen, ref TotalLen, ref DataLen, out mAlarm, out mResetAct, out m_bRunning);
@@ -602,7 +602,7 @@ namespace CNCNetLib
 
                     mStream.Write(SendBuff, 0, nSendLen);
 
-                    if (mStream.Read(SendBuff, 0, 4000) > 18)
+                    if (mStream.Read(SendBuff, 0, 4000) > MinPacketSize)
                     {
                         // Response시간 2sec.
                         pLib.ParsePacket(SendBuff, RecvCMD, ref CMDLen, RecvData, ref PKTLen, ref TotalLen, ref DataLen, out mAlarm, out mResetAct, out m_bRunning);
@@ -698,7 +698,7 @@ namespace CNCNetLib
 
                     mStream.Write(SendBuff, 0, nSendLen);
 
-                    if (mStream.Read(SendBuff, 0, SendBuff.Length) > 18)    // Response시간 2sec.
+                    if (mStream.Read(SendBuff, 0, SendBuff.Length) > MinPacketSize)    // Response시간 2sec.
                     {
                         pLib.ParsePacket(SendBuff, RecvCMD, ref CMDLen, RecvData, ref PKTLen, ref TotalLen, ref DataLen, out mAlarm, out mResetAct, out m_bRunning);
                         MLCBuffer = new byte[PKTLen];
@@ -718,7 +718,7 @@ namespace CNCNetLib
 
                             while (!TransFinish && (FinishNum < PKTLen))
                             {
-                                if (mStream.Read(SendBuff, 0, SendBuff.Length) > 18)
+                                if (mStream.Read(SendBuff, 0, SendBuff.Length) > MinPacketSize)
                                 {
                                     pLib.ParsePacket(SendBuff, RecvCMD, ref CMDLen, RecvData, ref PKTLen, ref TotalLen, ref DataLen, out mAlarm, out mResetAct, out m_bRunning);
                                     if (string.Compare(Encoding.ASCII.GetString(RecvCMD, 0, CMDLen), "ACK") == 0 && PKTLen == 0)
@@ -845,7 +845,7 @@ namespace CNCNetLib
 
                     mStream.Write(SendBuff, 0, nSendLen);
 
-                    if (mStream.Read(SendBuff, 0, SendBuff.Length) > 18)    // Response시간 2sec.
+                    if (mStream.Read(SendBuff, 0, SendBuff.Length) > MinPacketSize)    // Response시간 2sec.
                     {
                         pLib.ParsePacket(SendBuff, RecvCMD, ref CMDLen, RecvData, ref PKTLen, ref TotalLen, ref DataLen, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(Encoding.ASCII.GetString(RecvCMD, 0, CMDLen), StrCmd) == 0)

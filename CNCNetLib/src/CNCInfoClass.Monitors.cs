@@ -79,7 +79,7 @@ namespace CNCNetLib
                     sockStream.Write(sendBytes, 0, packetSize);
 
                     // Receive Packet
-                    if (sockStream.Read(sendBytes, 0, 4000) > 18)
+                    if (sockStream.Read(sendBytes, 0, 4000) > MinPacketSize)
                     {
                         // ParsePacket refreshes mAlarm, mResetAct and m_bRunning from every reply
                         // that passes the length check, including ERR replies. Status properties
@@ -189,7 +189,7 @@ namespace CNCNetLib
                     sockStream.Write(sendBytes, 0, packetSize);
 
                     // Receive Packet
-                    if (sockStream.Read(sendBytes, 0, 4000) > 18)
+                    if (sockStream.Read(sendBytes, 0, 4000) > MinPacketSize)
                     {
                         fn.ParsePacket(sendBytes, recvCommand, ref commandLength, recvPayload, ref requestID, ref bodyFormat, ref payloadOffset, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(Encoding.ASCII.GetString(recvCommand, 0, commandLength), CMD) == 0)
@@ -301,7 +301,7 @@ namespace CNCNetLib
                     sockStream.Write(sendBytes, 0, packetSize);
 
                     // Receive Packet
-                    if (sockStream.Read(sendBytes, 0, 4000) > 18)
+                    if (sockStream.Read(sendBytes, 0, 4000) > MinPacketSize)
                     {
                         fn.ParsePacket(sendBytes, recvCommand, ref commandLength, recvPayload, ref requestID, ref bodyFormat, ref payloadOffset, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(Encoding.ASCII.GetString(recvCommand, 0, commandLength), CMD) == 0)
@@ -400,7 +400,7 @@ namespace CNCNetLib
                     sockStream.Write(sendBytes, 0, packetSize);
 
                     // Receive Packet
-                    if (sockStream.Read(sendBytes, 0, 4000) > 18)
+                    if (sockStream.Read(sendBytes, 0, 4000) > MinPacketSize)
                     {
                         fn.ParsePacket(sendBytes, recvCommand, ref commandLength, recvPayload, ref requestID, ref bodyFormat, ref payloadOffset, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(Encoding.ASCII.GetString(recvCommand, 0, commandLength), CMD) == 0)
@@ -548,7 +548,7 @@ namespace CNCNetLib
                     sockStream.Write(sendBytes, 0, packetSize);
 
                     // Receive Packet
-                    if ((recvLen = sockStream.Read(sendBytes, 0, 4000)) > 18)
+                    if ((recvLen = sockStream.Read(sendBytes, 0, 4000)) > MinPacketSize)
                     {
                         fn.ParsePacket(sendBytes, recvCommand, ref commandLength, recvPayload, ref requestID, ref bodyFormat, ref payloadOffset, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(Encoding.ASCII.GetString(recvCommand, 0, commandLength), CMD) == 0)
@@ -734,7 +734,7 @@ namespace CNCNetLib
                     sockStream.Write(sendBytes, 0, packetSize);
 
                     // Receive Packet
-                    if (sockStream.Read(sendBytes, 0, 4000) > 18)
+                    if (sockStream.Read(sendBytes, 0, 4000) > MinPacketSize)
                     {
                         fn.ParsePacket(sendBytes, recvCommand, ref commandLength, recvPayload, ref requestID, ref bodyFormat, ref payloadOffset, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(Encoding.ASCII.GetString(recvCommand, 0, commandLength), CMD) == 0)
@@ -831,7 +831,7 @@ namespace CNCNetLib
                     sockStream.Write(sendBytes, 0, packetSize);
 
                     // Receive Packet
-                    if (sockStream.Read(sendBytes, 0, 4000) > 18)
+                    if (sockStream.Read(sendBytes, 0, 4000) > MinPacketSize)
                     {
                         fn.ParsePacket(sendBytes, recvCommand, ref commandLength, recvPayload, ref requestID, ref bodyFormat, ref payloadOffset, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(Encoding.ASCII.GetString(recvCommand, 0, commandLength), CMD) == 0)
@@ -940,7 +940,7 @@ namespace CNCNetLib
                     sockStream.Write(sendBytes, 0, packetSize);
 
                     // Receive Packet
-                    if (sockStream.Read(sendBytes, 0, 4000) > 18)
+                    if (sockStream.Read(sendBytes, 0, 4000) > MinPacketSize)
                     {
                         fn.ParsePacket(sendBytes, recvCommand, ref commandLength, recvPayload, ref requestID, ref bodyFormat, ref payloadOffset, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(Encoding.ASCII.GetString(recvCommand, 0, commandLength), CMD) == 0)
@@ -1081,7 +1081,7 @@ namespace CNCNetLib
                     sockStream.Write(sendBytes, 0, packetSize);
 
                     // Receive Packet
-                    if (sockStream.Read(sendBytes, 0, 4000) > 18)
+                    if (sockStream.Read(sendBytes, 0, 4000) > MinPacketSize)
                     {
                         fn.ParsePacket(sendBytes, recvCommand, ref commandLength, recvPayload, ref requestID, ref bodyFormat, ref payloadOffset, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(Encoding.ASCII.GetString(recvCommand, 0, commandLength), CMD) == 0)

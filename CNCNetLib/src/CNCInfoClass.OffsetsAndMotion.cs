@@ -125,7 +125,7 @@ namespace CNCNetLib
                     ns.Write(TxBuffer, 0, length);
                     // A read of 18 bytes or fewer is treated as no reply and mapped to TIMEOUT. A
                     // single Read is assumed to deliver one whole packet.
-                    if (ns.Read(TxBuffer, 0, 4000) > 18)
+                    if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
                     {
                         SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -149,7 +149,7 @@ namespace CNCNetLib
                             // and stops after the third packet.
                             while (!bAckFlag && Offset < TotalLength)
                             {
-                                if (ns.Read(TxBuffer, 0, 4000) > 18)
+                                if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
                                 {
                                     SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -343,7 +343,7 @@ namespace CNCNetLib
                     length = SvsLib.MakePacket(TxBuffer, tempCMD, (ushort)tempCMD.Length, tempPayload, 0, 0, PayloadLength);
                     ns.Write(TxBuffer, 0, length);
 
-                    if (ns.Read(TxBuffer, 0, 4000) > 18)
+                    if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
                     {
                         SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -383,7 +383,7 @@ namespace CNCNetLib
                                 // Before the next chunk is sent, the controller must ACK the
                                 // current one. "ERR" or any other reply stops the transfer, so the
                                 // remaining chunks are never sent.
-                                if (ns.Read(TxBuffer, 0, 4000) > 18)
+                                if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
                                 {
                                     SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -417,7 +417,7 @@ namespace CNCNetLib
                             // too short, retval stays 0.
                             if (bAckFlag)
                             {
-                                if (ns.Read(TxBuffer, 0, 4000) > 18)
+                                if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
                                 {
                                     SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
                                     if (String.Compare(Encoding.ASCII.GetString(tempAckNack, 0, tempLength), strCMD) == 0)
@@ -567,7 +567,7 @@ namespace CNCNetLib
                     Start_offset = SvsLib.MakePacket(TxBuffer, tempCMD, (ushort)tempCMD.Length, tempPayload, 0, 0, PayloadLength);
                     ns.Write(TxBuffer, 0, Start_offset);
 
-                    if (ns.Read(TxBuffer, 0, 4000) > 18)
+                    if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
                     {
                         SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -731,7 +731,7 @@ namespace CNCNetLib
                     Start_offset = SvsLib.MakePacket(TxBuffer, tempCMD, (ushort)tempCMD.Length, tempPayload, 0, 0, PayloadLength);
                     ns.Write(TxBuffer, 0, Start_offset);
 
-                    if (ns.Read(TxBuffer, 0, 4000) > 18)
+                    if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
                     {
                         SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -857,7 +857,7 @@ namespace CNCNetLib
                     length = SvsLib.MakePacket(TxBuffer, tempCMD, (ushort)tempCMD.Length, tempPayload, 0, 0, PayloadLength);
                     ns.Write(TxBuffer, 0, length);
 
-                    if (ns.Read(TxBuffer, 0, 4000) > 18)
+                    if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
                     {
                         SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -872,7 +872,7 @@ namespace CNCNetLib
 
                             while (!bAckFlag && Offset < TotalLength)
                             {
-                                if (ns.Read(TxBuffer, 0, 4000) > 18)
+                                if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
                                 {
                                     SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1126,7 +1126,7 @@ namespace CNCNetLib
                     length = SvsLib.MakePacket(TxBuffer, tempCMD, (ushort)tempCMD.Length, tempPayload, 0, 0, PayloadLength);
                     ns.Write(TxBuffer, 0, length);
 
-                    if (ns.Read(TxBuffer, 0, 4000) > 18)
+                    if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
                     {
                         SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1141,7 +1141,7 @@ namespace CNCNetLib
 
                             while (!bAckFlag && Offset < TotalLength)
                             {
-                                if (ns.Read(TxBuffer, 0, 4000) > 18)
+                                if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
                                 {
                                     SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
 

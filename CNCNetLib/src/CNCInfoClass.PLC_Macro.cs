@@ -84,7 +84,7 @@ namespace CNCNetLib
 
                     do
                     {
-                        if (stream.Read(tot_buff, 0, 4000) <= 18)
+                        if (stream.Read(tot_buff, 0, 4000) <= MinPacketSize)
                         {
                             ret = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                             break;
@@ -495,7 +495,7 @@ namespace CNCNetLib
 
                     while (true)
                     {
-                        if (stream.Read(tot_buff, 0, 4000) <= 18)
+                        if (stream.Read(tot_buff, 0, 4000) <= MinPacketSize)
                         {
                             ret = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                             break;

@@ -71,7 +71,7 @@ namespace CNCNetLib
                     clientStream.Write(SendData, 0, SendLen);
 
                     int nRead = clientStream.Read(SendData, 0, 4000);
-                    if (nRead > 18)
+                    if (nRead > MinPacketSize)
                     {
                         // ParsePacket also refreshes the alarm, reset and running state from every
                         // reply.
@@ -184,7 +184,7 @@ namespace CNCNetLib
 
                     clientStream.Write(SendData, 0, SendLen);
 
-                    if (clientStream.Read(SendData, 0, 4000) > 18)
+                    if (clientStream.Read(SendData, 0, 4000) > MinPacketSize)
                     {
                         obj.ParsePacket(SendData, rECV, ref rECVSize, recvBuf, ref reqLID, ref ackLID, ref ContentSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(rECV, 0, rECVSize), cmd) == 0)
@@ -270,7 +270,7 @@ namespace CNCNetLib
 
                     clientStream.Write(SendData, 0, SendLen);
 
-                    if (clientStream.Read(SendData, 0, 4000) > 18)
+                    if (clientStream.Read(SendData, 0, 4000) > MinPacketSize)
                     {
                         obj.ParsePacket(SendData, rECV, ref rECVSize, recvBuf, ref reqLID, ref ackLID, ref ContentSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(rECV, 0, rECVSize), cmd) == 0)
@@ -399,7 +399,7 @@ namespace CNCNetLib
 
                     clientStream.Write(SendData, 0, SendLen);
 
-                    if (clientStream.Read(SendData, 0, 4000) > 18)
+                    if (clientStream.Read(SendData, 0, 4000) > MinPacketSize)
                     {
                         // The reply is read back into SendData, which overwrites the request
                         // bytes. The fields after the command name are then decoded from that
@@ -507,7 +507,7 @@ namespace CNCNetLib
 
                     clientStream.Write(SendData, 0, SendLen);
 
-                    if (clientStream.Read(SendData, 0, 4000) > 18)
+                    if (clientStream.Read(SendData, 0, 4000) > MinPacketSize)
                     {
                         obj.ParsePacket(SendData, rECV, ref rECVSize, recvBuf, ref reqLID, ref ackLID, ref ContentSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(rECV, 0, rECVSize), cmd) == 0)
@@ -596,7 +596,7 @@ namespace CNCNetLib
 
                     clientStream.Write(SendData, 0, SendLen);
 
-                    if (clientStream.Read(SendData, 0, 4000) > 18)
+                    if (clientStream.Read(SendData, 0, 4000) > MinPacketSize)
                     {
                         obj.ParsePacket(SendData, rECV, ref rECVSize, recvBuf, ref reqLID, ref ackLID, ref ContentSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(rECV, 0, rECVSize), cmd) == 0)
@@ -683,7 +683,7 @@ namespace CNCNetLib
                     // fit in the 4096-byte buffer, and 18 bytes or fewer counts as no reply (-9).
                     clientStream.Write(SendData, 0, SendLen);
 
-                    if (clientStream.Read(SendData, 0, 4000) > 18)
+                    if (clientStream.Read(SendData, 0, 4000) > MinPacketSize)
                     {
                         obj.ParsePacket(SendData, rECV, ref rECVSize, recvBuf, ref reqLID, ref ackLID, ref ContentSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(rECV, 0, rECVSize), cmd) == 0)
@@ -808,7 +808,7 @@ namespace CNCNetLib
 
                     clientStream.Write(SendData, 0, SendLen);
 
-                    if (clientStream.Read(SendData, 0, 4000) > 18)
+                    if (clientStream.Read(SendData, 0, 4000) > MinPacketSize)
                     {
                         obj.ParsePacket(SendData, rECV, ref rECVSize, recvBuf, ref reqLID, ref ackLID, ref ContentSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(rECV, 0, rECVSize), cmd) == 0)
@@ -938,7 +938,7 @@ namespace CNCNetLib
 
                     clientStream.Write(SendData, 0, SendLen);
 
-                    if (clientStream.Read(SendData, 0, 4000) > 18)
+                    if (clientStream.Read(SendData, 0, 4000) > MinPacketSize)
                     {
                         obj.ParsePacket(SendData, rECV, ref rECVSize, recvBuf, ref reqLID, ref ackLID, ref ContentSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(rECV, 0, rECVSize), cmd) == 0)

@@ -88,7 +88,7 @@ namespace CNCNetLib
                     // including a closed connection that returns 0, is reported as -9. A single
                     // Read is taken as the whole reply, so a reply split across TCP segments is
                     // parsed from its first part only.
-                    if (NetStream.Read(SendBuf, 0, 4000) > 18)
+                    if (NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                     {                          
                         // ParsePacket also refreshes the alarm, reset-action and running flags
                         // held by the instance, so each reply updates them, including replies to
@@ -445,7 +445,7 @@ namespace CNCNetLib
                     NetStream.Write(SendBuf, 0, iTotalSndCMDSize);
 
 
-                    if (NetStream.Read(SendBuf, 0, 4000) > 18)
+                    if (NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                     {
                         cmclass.ParsePacket(SendBuf, RcvBuf, ref RcvCMDSize, RcvBytes, ref dwSeq, ref dwFrag, ref SndBytesSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(Encoding.ASCII.GetString(RcvBuf, 0, RcvCMDSize), SendTag) == 0)
@@ -678,7 +678,7 @@ namespace CNCNetLib
                     iTotalSndCMDSize = cmclass.MakePacket(SendBuf, SendTag_bytes, (UInt16)SendTag_bytes.Length, SndBytes, 0, 0, SndBytesSize);
                     NetStream.Write(SendBuf, 0, iTotalSndCMDSize);
                     
-                    if (NetStream.Read(SendBuf, 0, 4000) > 18)
+                    if (NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                     {
                        
                         cmclass.ParsePacket(SendBuf, RcvBuf, ref RcvCMDSize, RcvBytes, ref dwSeq, ref dwFrag, ref SndBytesSize, out mAlarm, out mResetAct, out m_bRunning);
@@ -776,7 +776,7 @@ namespace CNCNetLib
                     iTotalSndCMDSize = cmclass.MakePacket(SendBuf, SendTag_bytes, (UInt16)SendTag_bytes.Length, SndBytes, 0, 0, SndBytesSize);
                     NetStream.Write(SendBuf, 0, iTotalSndCMDSize);
                     
-                    if (NetStream.Read(SendBuf, 0, 4000) > 18)
+                    if (NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                     {                      
                         cmclass.ParsePacket(SendBuf, RcvBuf, ref RcvCMDSize, RcvBytes, ref dwSeq, ref dwFrag, ref SndBytesSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(Encoding.ASCII.GetString(RcvBuf, 0, RcvCMDSize), SendTag) == 0)
@@ -895,7 +895,7 @@ namespace CNCNetLib
                     NetStream.Write(SendBuf, 0, iTotalSndCMDSize);
 
 
-                    if (NetStream.Read(SendBuf, 0, 4000) > 18)
+                    if (NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                     {                     
                         cmclass.ParsePacket(SendBuf, RcvBuf, ref RcvCMDSize, RcvBytes, ref dwSeq, ref dwFrag, ref SndBytesSize, out mAlarm, out mResetAct, out m_bRunning);
                         // A reply with this tag and a nonzero dwSeq starts a multi-packet
@@ -913,7 +913,7 @@ namespace CNCNetLib
                                 cmclass.CmdACK(NetStream);
                             while (!bReceiveOK && SndTotalBytesSize < dwSeq)
                             {
-                                if (NetStream.Read(SendBuf, 0, 4000) > 18)
+                                if (NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                                 {
                                     cmclass.ParsePacket(SendBuf, RcvBuf, ref RcvCMDSize, RcvBytes, ref dwSeq, ref dwFrag, ref SndBytesSize, out mAlarm, out mResetAct, out m_bRunning);
                                     // A bare "ACK" with zero sequence ends the transfer early.
@@ -1102,7 +1102,7 @@ namespace CNCNetLib
                     iTotalSndCMDSize = cmclass.MakePacket(SendBuf, SendTag_bytes, (UInt16)SendTag_bytes.Length, SndBytes, 0, 0, SndBytesSize); 
                     NetStream.Write(SendBuf, 0, iTotalSndCMDSize);
 
-                    if (NetStream.Read(SendBuf, 0, 4000) > 18)
+                    if (NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                     {
                         cmclass.ParsePacket(SendBuf, RcvBuf, ref RcvCMDSize, RcvBytes, ref dwSeq, ref dwFrag, ref SndBytesSize, out mAlarm, out mResetAct, out m_bRunning);
                         // The controller must acknowledge the header before any data fragments are
@@ -1133,7 +1133,7 @@ namespace CNCNetLib
                                     bReceiveOK = true;
                                     break;
                                 }
-                                if (NetStream.Read(SendBuf, 0, 4000) > 18)
+                                if (NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                                 {
                                     cmclass.ParsePacket(SendBuf, RcvBuf, ref RcvCMDSize, RcvBytes, ref dwSeq, ref dwFrag, ref SndBytesSize, out mAlarm, out mResetAct, out m_bRunning);
                                     // An ACK between fragments only allows the next fragment to be
@@ -1161,7 +1161,7 @@ namespace CNCNetLib
                             //取得回傳值
                             if (bReceiveOK)
                             {
-                                if (NetStream.Read(SendBuf, 0, 4000) > 18)
+                                if (NetStream.Read(SendBuf, 0, 4000) > MinPacketSize)
                                 {
                                     cmclass.ParsePacket(SendBuf, RcvBuf, ref RcvCMDSize, RcvBytes, ref dwSeq, ref dwFrag, ref SndBytesSize, out mAlarm, out mResetAct, out m_bRunning);
                                     // A final reply tagged SendTag or ERR gives the result, one

@@ -124,7 +124,7 @@ namespace CNCNetLib
                     // The reply must fit in one Read call and be longer than 18 bytes, otherwise
                     // the call returns -9. Reads are capped at 4000 bytes of the 4096-byte buffer,
                     // so any longer reply is cut off.
-                    if (ns.Read(ByteCNetPacks, 0, 4000) > 18)
+                    if (ns.Read(ByteCNetPacks, 0, 4000) > MinPacketSize)
                     {
                         //Receive Command and data
                         lcComClass.ParsePacket(ByteCNetPacks, ByteCNetCMDRes, ref rusCMDLen,
@@ -302,7 +302,7 @@ namespace CNCNetLib
 
                     ns.Write(ByteCNetPacks, 0, iNetTestPacket);
 
-                    if (ns.Read(ByteCNetPacks, 0, 4000) > 18)
+                    if (ns.Read(ByteCNetPacks, 0, 4000) > MinPacketSize)
                     {
                         //Receive Command and data
                         lcComClass.ParsePacket(ByteCNetPacks, ByteCNetCMDRes, ref rusCMDLen,
@@ -495,7 +495,7 @@ namespace CNCNetLib
 
                     ns.Write(ByteCNetPacks, 0, iNetTestPacket);
 
-                    if (ns.Read(ByteCNetPacks, 0, 4000) > 18)
+                    if (ns.Read(ByteCNetPacks, 0, 4000) > MinPacketSize)
                     {
                         //Receive Command and data
                         lcComClass.ParsePacket(ByteCNetPacks, ByteCNetCMDRes, ref rusCMDLen,
@@ -651,7 +651,7 @@ namespace CNCNetLib
 
                     ns.Write(ByteCNetPacks, 0, iNetTestPacket);
 
-                    if (ns.Read(ByteCNetPacks, 0, 4000) > 18)
+                    if (ns.Read(ByteCNetPacks, 0, 4000) > MinPacketSize)
                     {
                         //Receive Command and data
                         lcComClass.ParsePacket(ByteCNetPacks, ByteCNetCMDRes, ref rusCMDLen,
@@ -852,7 +852,7 @@ namespace CNCNetLib
 
                     ns.Write(ByteCNetPacks, 0, iNetTestPacket);
 
-                    if (ns.Read(ByteCNetPacks, 0, 4000) > 18)
+                    if (ns.Read(ByteCNetPacks, 0, 4000) > MinPacketSize)
                     {
                         //Receive Command and data
                         lcComClass.ParsePacket(ByteCNetPacks, ByteCNetCMDRes, ref rusCMDLen,
@@ -1033,7 +1033,7 @@ namespace CNCNetLib
 
                     ns.Write(ByteCNetPacks, 0, iNetTestPacket);
 
-                    if (ns.Read(ByteCNetPacks, 0, 4000) > 18)
+                    if (ns.Read(ByteCNetPacks, 0, 4000) > MinPacketSize)
                     {
                         //Receive Command and data
                         lcComClass.ParsePacket(ByteCNetPacks, ByteCNetCMDRes, ref rusCMDLen,
@@ -1166,7 +1166,7 @@ namespace CNCNetLib
 
                     ns.Write(ByteCNetPacks, 0, iNetTestPacket);
 
-                    if (ns.Read(ByteCNetPacks, 0, 4000) > 18)
+                    if (ns.Read(ByteCNetPacks, 0, 4000) > MinPacketSize)
                     {
                         //Receive Command and data
                         lcComClass.ParsePacket(ByteCNetPacks, ByteCNetCMDRes, ref rusCMDLen,
@@ -1337,7 +1337,7 @@ namespace CNCNetLib
 
                     ns.Write(ByteCNetPacks, 0, iNetTestPacket);
 
-                    if (ns.Read(ByteCNetPacks, 0, 4000) > 18)
+                    if (ns.Read(ByteCNetPacks, 0, 4000) > MinPacketSize)
                     {
                         //Receive Command and data
                         lcComClass.ParsePacket(ByteCNetPacks, ByteCNetCMDRes, ref rusCMDLen,
@@ -1461,7 +1461,7 @@ namespace CNCNetLib
 
                     ns.Write(ByteCNetPacks, 0, iNetTestPacket);
 
-                    if (ns.Read(ByteCNetPacks, 0, 4000) > 18)
+                    if (ns.Read(ByteCNetPacks, 0, 4000) > MinPacketSize)
                     {
                         //Receive Command and data
                         lcComClass.ParsePacket(ByteCNetPacks, ByteCNetCMDRes, ref rusCMDLen,
@@ -1599,7 +1599,7 @@ namespace CNCNetLib
 
                     ns.Write(ByteCNetPacks, 0, iNetTestPacket);
 
-                    if (ns.Read(ByteCNetPacks, 0, 4000) > 18)
+                    if (ns.Read(ByteCNetPacks, 0, 4000) > MinPacketSize)
                     {
                         //Receive Command and data
                         lcComClass.ParsePacket(ByteCNetPacks, ByteCNetCMDRes, ref rusCMDLen,
@@ -1738,7 +1738,7 @@ namespace CNCNetLib
 
                     ns.Write(ByteCNetPacks, 0, iNetTestPacket);
 
-                    if (ns.Read(ByteCNetPacks, 0, 4000) > 18)
+                    if (ns.Read(ByteCNetPacks, 0, 4000) > MinPacketSize)
                     {
                         //Receive Command and data
                         lcComClass.ParsePacket(ByteCNetPacks, ByteCNetCMDRes, ref rusCMDLen,

@@ -92,7 +92,7 @@ namespace CNCNetLib
                     // The reply is read into FinalBuffer over the request just sent, in a single
                     // Read of at most 4000 bytes. A reply of 18 bytes or fewer is treated as no
                     // reply and gives -9.
-                    if (nt.Read(FinalBuffer, 0, 4000) > 18)
+                    if (nt.Read(FinalBuffer, 0, 4000) > MinPacketSize)
                     {
                         // ParsePacket also refreshes mAlarm, mResetAct and m_bRunning from every
                         // reply. It overwrites ParamLen, which from here on describes the reply
@@ -192,7 +192,7 @@ namespace CNCNetLib
                     PacketLen = p.MakePacket(FinalBuffer, CMD_Name, (ushort)CMD_Name.Length, Params, 0, 0, ParamLen);
                     nt.Write(FinalBuffer, 0, PacketLen);
 
-                    if (nt.Read(FinalBuffer, 0, 4000) > 18)
+                    if (nt.Read(FinalBuffer, 0, 4000) > MinPacketSize)
                     {
                         p.ParsePacket(FinalBuffer, PollCMDName, ref PollParamLen, PollParams, ref Status, ref ReturnCode, ref ParamLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -298,7 +298,7 @@ namespace CNCNetLib
                     PacketLen = p.MakePacket(FinalBuffer, CMD_Name, (ushort)CMD_Name.Length, Params, 0, 0, ParamLen);
                     nt.Write(FinalBuffer, 0, PacketLen);
 
-                    if (nt.Read(FinalBuffer, 0, 4000) > 18)
+                    if (nt.Read(FinalBuffer, 0, 4000) > MinPacketSize)
                     {
                         p.ParsePacket(FinalBuffer, PollCMDName, ref PollParamLen, PollParams, ref Status, ref ReturnCode, ref ParamLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -401,7 +401,7 @@ namespace CNCNetLib
                     nt.Write(FinalBuffer, 0, PacketLen);
 
                     int nRead = nt.Read(FinalBuffer, 0, 4000);
-                    if (nRead > 18)
+                    if (nRead > MinPacketSize)
                     {
                         p.ParsePacket(FinalBuffer, PollCMDName, ref PollParamLen, PollParams, ref Status, ref ReturnCode, ref ParamLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -532,7 +532,7 @@ namespace CNCNetLib
                     nt.Write(FinalBuffer, 0, PacketLen);
 
                     int nRead = nt.Read(FinalBuffer, 0, 4000);
-                    if (nRead > 18)
+                    if (nRead > MinPacketSize)
                     {
                         p.ParsePacket(FinalBuffer, PollCMDName, ref PollParamLen, PollParams, ref Status, ref ReturnCode, ref ParamLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -656,7 +656,7 @@ namespace CNCNetLib
                     nt.Write(FinalBuffer, 0, PacketLen);
 
                     int nRead = nt.Read(FinalBuffer, 0, 4000);
-                    if (nRead > 18)
+                    if (nRead > MinPacketSize)
                     {
                         p.ParsePacket(FinalBuffer, PollCMDName, ref PollParamLen, PollParams, ref Status, ref ReturnCode, ref ParamLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -780,7 +780,7 @@ namespace CNCNetLib
                     nt.Write(FinalBuffer, 0, PacketLen);
 
                     int nRead = nt.Read(FinalBuffer, 0, 4000);
-                    if (nRead > 18)
+                    if (nRead > MinPacketSize)
                     {
                         p.ParsePacket(FinalBuffer, PollCMDName, ref PollParamLen, PollParams, ref Status, ref ReturnCode, ref ParamLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -903,7 +903,7 @@ namespace CNCNetLib
                     nt.Write(FinalBuffer, 0, PacketLen);
 
                     int nRead = nt.Read(FinalBuffer, 0, 4000);
-                    if (nRead > 18)
+                    if (nRead > MinPacketSize)
                     {
                         p.ParsePacket(FinalBuffer, PollCMDName, ref PollParamLen, PollParams, ref Status, ref ReturnCode, ref ParamLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1027,7 +1027,7 @@ namespace CNCNetLib
                     nt.Write(FinalBuffer, 0, PacketLen);
 
                     int nRead = nt.Read(FinalBuffer, 0, 4000);
-                    if (nRead > 18)
+                    if (nRead > MinPacketSize)
                     {
                         p.ParsePacket(FinalBuffer, PollCMDName, ref PollParamLen, PollParams, ref Status, ref ReturnCode, ref ParamLen, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1150,7 +1150,7 @@ namespace CNCNetLib
                     nt.Write(FinalBuffer, 0, PacketLen);
 
                     int nRead = nt.Read(FinalBuffer, 0, 4000);
-                    if (nRead > 18)
+                    if (nRead > MinPacketSize)
                     {
                         p.ParsePacket(FinalBuffer, PollCMDName, ref PollParamLen, PollParams, ref Status, ref ReturnCode, ref ParamLen, out mAlarm, out mResetAct, out m_bRunning);
 

@@ -74,7 +74,7 @@ namespace CNCNetLib
                 length = commClass.MakePacket(packet, tag, (ushort) tag.Length, reqData, 0, 0, 0);
                 netStream.Write(packet, 0, length);
                 // Any read of 18 bytes (0x12) or fewer is treated as having no usable reply.
-                if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
+                if (netStream.Read(packet, 0, 0xfa0) <= MinPacketSize)
                 {
                     return -9;
                 }
@@ -99,7 +99,7 @@ namespace CNCNetLib
                     // download.
                     while (!bDone && (received < size))
                     {
-                        if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
+                        if (netStream.Read(packet, 0, 0xfa0) <= MinPacketSize)
                         {
                             nRet = -99;
                             break;
@@ -226,7 +226,7 @@ namespace CNCNetLib
                 Array.Clear(reqData, 0, reqData.Length);
                 length = commClass.MakePacket(packet, tag, (ushort) tag.Length, reqData, 0, 0, 0);
                 netStream.Write(packet, 0, length);
-                if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
+                if (netStream.Read(packet, 0, 0xfa0) <= MinPacketSize)
                 {
                     return -9;
                 }
@@ -245,7 +245,7 @@ namespace CNCNetLib
                     }
                     while (!bDone && (received < size))
                     {
-                        if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
+                        if (netStream.Read(packet, 0, 0xfa0) <= MinPacketSize)
                         {
                             nRet = -99;
                             break;
@@ -358,7 +358,7 @@ namespace CNCNetLib
                 Array.Clear(reqData, 0, reqData.Length);
                 length = commClass.MakePacket(packet, tag, (ushort) tag.Length, reqData, 0, 0, 0);
                 netStream.Write(packet, 0, length);
-                if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
+                if (netStream.Read(packet, 0, 0xfa0) <= MinPacketSize)
                 {
                     return -9;
                 }
@@ -377,7 +377,7 @@ namespace CNCNetLib
                     }
                     while (!bDone && (received < size))
                     {
-                        if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
+                        if (netStream.Read(packet, 0, 0xfa0) <= MinPacketSize)
                         {
                             nRet = -99;
                             break;
@@ -490,7 +490,7 @@ namespace CNCNetLib
                 Array.Clear(reqData, 0, reqData.Length);
                 length = commClass.MakePacket(packet, tag, (ushort) tag.Length, reqData, 0, 0, 0);
                 netStream.Write(packet, 0, length);
-                if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
+                if (netStream.Read(packet, 0, 0xfa0) <= MinPacketSize)
                 {
                     return -9;
                 }
@@ -509,7 +509,7 @@ namespace CNCNetLib
                     }
                     while (!bDone && (received < size))
                     {
-                        if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
+                        if (netStream.Read(packet, 0, 0xfa0) <= MinPacketSize)
                         {
                             nRet = -99;
                             break;
@@ -629,7 +629,7 @@ namespace CNCNetLib
                 dataLen = (ushort) (dataLen + 2);
                 length = commClass.MakePacket(packet, tag, (ushort) tag.Length, reqData, dataLen, id, dataLen);
                 netStream.Write(packet, 0, length);
-                if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
+                if (netStream.Read(packet, 0, 0xfa0) <= MinPacketSize)
                 {
                     return -9;
                 }
@@ -648,7 +648,7 @@ namespace CNCNetLib
                     }
                     while (!bDone && (received < size))
                     {
-                        if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
+                        if (netStream.Read(packet, 0, 0xfa0) <= MinPacketSize)
                         {
                             nRet = -99;
                             break;
@@ -772,7 +772,7 @@ namespace CNCNetLib
                 // values left from the previous frame.
                 while (true)
                 {
-                    if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
+                    if (netStream.Read(packet, 0, 0xfa0) <= MinPacketSize)
                     {
                         nRet = -9;
                         break;
@@ -803,7 +803,7 @@ namespace CNCNetLib
                         // a failed read here returns -9 instead of -99.
                         while (!bDone && (received < size))
                         {
-                            if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
+                            if (netStream.Read(packet, 0, 0xfa0) <= MinPacketSize)
                             {
                                 nRet = -9;
                                 break;
@@ -940,7 +940,7 @@ namespace CNCNetLib
                 // before any data arrives.
                 length = commClass.MakePacket(packet, tag, (ushort) tag.Length, reqData, size, 0, (ushort) bodyLen);
                 netStream.Write(packet, 0, length);
-                if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
+                if (netStream.Read(packet, 0, 0xfa0) <= MinPacketSize)
                 {
                     return -9;
                 }
@@ -975,7 +975,7 @@ namespace CNCNetLib
                             bDone = true;
                             break;
                         }
-                        if (netStream.Read(packet, 0, 0xfa0) <= 0x12)
+                        if (netStream.Read(packet, 0, 0xfa0) <= MinPacketSize)
                         {
                             nRet = -9;
                             break;
@@ -1018,7 +1018,7 @@ namespace CNCNetLib
                                 nRet = -9;
                                 break;
                             }
-                            if (nRead > 0x12)
+                            if (nRead > MinPacketSize)
                             {
                                 commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref replyId, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
                                 if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) == 0)

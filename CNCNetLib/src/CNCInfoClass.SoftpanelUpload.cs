@@ -74,7 +74,7 @@ namespace CNCNetLib
                     // A reply of 18 bytes or fewer is treated as too short to hold a header, and
                     // the method reports it as -9. A reply larger than 4000 bytes would be split
                     // across reads, because the buffer holds at most 4000.
-                    if (NetStream.Read(sPacket, 0, 4000) > 18)
+                    if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                     {
                         CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                         strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
@@ -101,7 +101,7 @@ namespace CNCNetLib
                                 while (!bFinShFlag && l_writelen < lTotLength)
                                 {
                                     // 여러 Payload에 담아 보내므로 Pparsing 필요
-                                    if (NetStream.Read(sPacket, 0, 4000) > 18)
+                                    if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                                     {
                                         CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                                         strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
@@ -243,7 +243,7 @@ namespace CNCNetLib
                     // an unknown header.
                     while (true)
                     {
-                        if (NetStream.Read(sPacket, 0, 4000) > 18)
+                        if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                         {
                             (new CommonClass()).ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                             strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
@@ -387,7 +387,7 @@ namespace CNCNetLib
                         l_length = CommClass.MakePacket(sPacket, sHWPacket, (ushort)sHWPacket.Length, sPayLoad, (uint)lLen, lPlaneNO, (ushort)sPayLoad.Length);
                         NetStream.Write(sPacket, 0, l_length);
 
-                        if (NetStream.Read(sPacket, 0, 4000) > 18)
+                        if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                         {
                             CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                             strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
@@ -431,7 +431,7 @@ namespace CNCNetLib
                                     else
                                     {
 
-                                        if (NetStream.Read(sPacket, 0, 4000) > 18)
+                                        if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                                         {
                                             CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                                             strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
@@ -471,7 +471,7 @@ namespace CNCNetLib
                                 // any other header leaves nReturn at 0.
                                 if (bFinishFlag)
                                 {
-                                    if (NetStream.Read(sPacket, 0, 4000) > 18)
+                                    if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                                     {
                                         CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                                         strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
@@ -602,7 +602,7 @@ namespace CNCNetLib
                         l_length = CommClass.MakePacket(sPacket, sHWPacket, (ushort)sHWPacket.Length, sPayLoad, (uint)lLen, lPlaneNO, (ushort)sPayLoad.Length);
                         NetStream.Write(sPacket, 0, l_length);
 
-                        if (NetStream.Read(sPacket, 0, 4000) > 18)
+                        if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                         {
                             CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                             strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
@@ -637,7 +637,7 @@ namespace CNCNetLib
                                     else
                                     {
 
-                                        if (NetStream.Read(sPacket, 0, 4000) > 18)
+                                        if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                                         {
                                             CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                                             strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
@@ -674,7 +674,7 @@ namespace CNCNetLib
 
                                 if (bFinishFlag)
                                 {
-                                    if (NetStream.Read(sPacket, 0, 4000) > 18)
+                                    if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                                     {
                                         CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                                         strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
@@ -807,7 +807,7 @@ namespace CNCNetLib
                         l_length = CommClass.MakePacket(sPacket, sHWPacket, (ushort)sHWPacket.Length, sPayLoad, (uint)lLen, lPlaneNO, (ushort)sPayLoad.Length);
                         NetStream.Write(sPacket, 0, l_length);
 
-                        if (NetStream.Read(sPacket, 0, 4000) > 18)
+                        if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                         {
                             CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                             strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
@@ -842,7 +842,7 @@ namespace CNCNetLib
                                     else
                                     {
 
-                                        if (NetStream.Read(sPacket, 0, 4000) > 18)
+                                        if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                                         {
                                             CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                                             strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
@@ -879,7 +879,7 @@ namespace CNCNetLib
 
                                 if (bFinishFlag)
                                 {
-                                    if (NetStream.Read(sPacket, 0, 4000) > 18)
+                                    if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                                     {
                                         CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                                         strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
@@ -1010,7 +1010,7 @@ namespace CNCNetLib
                         l_length = CommClass.MakePacket(sPacket, sHWPacket, (ushort)sHWPacket.Length, sPayLoad, (uint)lLen, lPlaneNO, (ushort)sPayLoad.Length);
                         NetStream.Write(sPacket, 0, l_length);
 
-                        if (NetStream.Read(sPacket, 0, 4000) > 18)
+                        if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                         {
                             CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                             strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
@@ -1045,7 +1045,7 @@ namespace CNCNetLib
                                     else
                                     {
 
-                                        if (NetStream.Read(sPacket, 0, 4000) > 18)
+                                        if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                                         {
                                             CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                                             strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
@@ -1082,7 +1082,7 @@ namespace CNCNetLib
 
                                 if (bFinishFlag)
                                 {
-                                    if (NetStream.Read(sPacket, 0, 4000) > 18)
+                                    if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                                     {
                                         CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                                         strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
@@ -1208,7 +1208,7 @@ namespace CNCNetLib
                         l_length = CommClass.MakePacket(sPacket, sHWPacket, (ushort)sHWPacket.Length, sPayLoad, (uint)lLen, lPlaneNO, wPayLoad);
                         NetStream.Write(sPacket, 0, l_length);
 
-                        if (NetStream.Read(sPacket, 0, 4000) > 18)
+                        if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                         {
                             // wPayLoad is reused here. ParsePacket overwrites it with the reply
                             // payload length, so the request length computed above no longer
@@ -1246,7 +1246,7 @@ namespace CNCNetLib
                                     else
                                     {
 
-                                        if (NetStream.Read(sPacket, 0, 4000) > 18)
+                                        if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                                         {
                                             CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                                             strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
@@ -1283,7 +1283,7 @@ namespace CNCNetLib
 
                                 if (bFinishFlag)
                                 {
-                                    if (NetStream.Read(sPacket, 0, 4000) > 18)
+                                    if (NetStream.Read(sPacket, 0, 4000) > MinPacketSize)
                                     {
                                         CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                                         strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);

@@ -130,7 +130,7 @@ namespace CNCNetLib
                     // A read of 18 bytes or fewer is treated as no usable reply. Only a single
                     // Read is done, so a reply split across TCP segments is parsed from whatever
                     // arrived first.
-                    if (stream.Read(tot_buff, 0, 4000) > 18)
+                    if (stream.Read(tot_buff, 0, 4000) > MinPacketSize)
                     {
 
                         // ParsePacket also refreshes the alarm, reset and running flags on every
@@ -180,7 +180,7 @@ namespace CNCNetLib
                                 else
                                 {
                                     #region ----(step-3.1) Receive step-2 ack or err
-                                    if (stream.Read(tot_buff, 0, 4000) > 18)
+                                    if (stream.Read(tot_buff, 0, 4000) > MinPacketSize)
                                     {
                                         CCMD.ParsePacket(tot_buff, cCMD, ref cCMD_Len, cDATA, ref TDATALEN, ref npacket, ref s_DATA_len, out mAlarm, out mResetAct, out m_bRunning);
                                         if (string.Compare(System.Text.Encoding.ASCII.GetString(cCMD, 0, cCMD_Len), "ACK") == 0)
@@ -215,7 +215,7 @@ namespace CNCNetLib
                             {
                                 // The final reply echoes the command name and holds the result
                                 // code as ASCII text.
-                                if (stream.Read(tot_buff, 0, 4000) > 18)
+                                if (stream.Read(tot_buff, 0, 4000) > MinPacketSize)
                                 {
                                     CCMD.ParsePacket(tot_buff, cCMD, ref cCMD_Len, cDATA, ref TDATALEN, ref npacket, ref s_DATA_len, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -334,7 +334,7 @@ namespace CNCNetLib
                     stream.Write(tot_buff, 0, len);
 
                     // --Receive
-                    if (stream.Read(tot_buff, 0, 4000) > 18)
+                    if (stream.Read(tot_buff, 0, 4000) > MinPacketSize)
                     {
                         CCMD.ParsePacket(tot_buff, cCMD, ref cCMD_Len, cDATA, ref TDATALEN, ref npacket, ref s_DATA_len, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(cCMD, 0, cCMD_Len), snd_CMD) == 0)
@@ -464,7 +464,7 @@ namespace CNCNetLib
                     stream.Write(tot_buff, 0, len);
 
                     // --Receive
-                    if (stream.Read(tot_buff, 0, 4000) > 18)
+                    if (stream.Read(tot_buff, 0, 4000) > MinPacketSize)
                     {
                         CCMD.ParsePacket(tot_buff, cCMD, ref cCMD_Len, cDATA, ref TDATALEN, ref npacket, ref s_DATA_len, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(cCMD, 0, cCMD_Len), snd_CMD) == 0)
@@ -618,7 +618,7 @@ namespace CNCNetLib
 
 
                     // --Receive
-                    if (stream.Read(tot_buff, 0, 4000) > 18)
+                    if (stream.Read(tot_buff, 0, 4000) > MinPacketSize)
                     {
                         CCMD.ParsePacket(tot_buff, cCMD, ref cCMD_Len, cDATA, ref TDATALEN, ref npacket, ref s_DATA_len, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(cCMD, 0, cCMD_Len), snd_CMD) == 0)
@@ -771,7 +771,7 @@ namespace CNCNetLib
 
 
                     // --Receive
-                    if (stream.Read(tot_buff, 0, 4000) > 18)
+                    if (stream.Read(tot_buff, 0, 4000) > MinPacketSize)
                     {
                         CCMD.ParsePacket(tot_buff, cCMD, ref cCMD_Len, cDATA, ref TDATALEN, ref npacket, ref s_DATA_len, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(cCMD, 0, cCMD_Len), snd_CMD) == 0)
@@ -888,7 +888,7 @@ namespace CNCNetLib
 
 
                     // --Receive
-                    if (stream.Read(tot_buff, 0, 4000) > 18)
+                    if (stream.Read(tot_buff, 0, 4000) > MinPacketSize)
                     {
                         CCMD.ParsePacket(tot_buff, cCMD, ref cCMD_Len, cDATA, ref TDATALEN, ref npacket, ref s_DATA_len, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(cCMD, 0, cCMD_Len), snd_CMD) == 0)
@@ -1009,7 +1009,7 @@ namespace CNCNetLib
                     stream.Write(tot_buff, 0, len);
 
                     // --Receive
-                    if (stream.Read(tot_buff, 0, 4000) > 18)
+                    if (stream.Read(tot_buff, 0, 4000) > MinPacketSize)
                     {
                         CCMD.ParsePacket(tot_buff, cCMD, ref cCMD_Len, cDATA, ref TDATALEN, ref npacket, ref s_DATA_len, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(cCMD, 0, cCMD_Len), snd_CMD) == 0)
@@ -1111,7 +1111,7 @@ namespace CNCNetLib
                     stream.Write(tot_buff, 0, len);
 
                     // --Receive
-                    if (stream.Read(tot_buff, 0, 4000) > 18)
+                    if (stream.Read(tot_buff, 0, 4000) > MinPacketSize)
                     {
                         CCMD.ParsePacket(tot_buff, cCMD, ref cCMD_Len, cDATA, ref TDATALEN, ref npacket, ref s_DATA_len, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(cCMD, 0, cCMD_Len), snd_CMD) == 0)
@@ -1212,7 +1212,7 @@ namespace CNCNetLib
                     stream.Write(tot_buff, 0, len);
 
                     // --Receive
-                    if (stream.Read(tot_buff, 0, 4000) > 18)
+                    if (stream.Read(tot_buff, 0, 4000) > MinPacketSize)
                     {
                         CCMD.ParsePacket(tot_buff, cCMD, ref cCMD_Len, cDATA, ref TDATALEN, ref npacket, ref s_DATA_len, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(cCMD, 0, cCMD_Len), snd_CMD) == 0)

@@ -50,7 +50,7 @@ namespace CNCNetLib
 
                 // The reply is read into the send buffer, overwriting the request. A reply of 18
                 // bytes or fewer counts as no valid packet and returns -9.
-                if (mTcpClientStream.Read(SendBUf, 0, 4000) > 18)
+                if (mTcpClientStream.Read(SendBUf, 0, 4000) > MinPacketSize)
                 {
                     // ParsePacket also refreshes the alarm, reset and running state fields from
                     // every reply.
@@ -118,7 +118,7 @@ namespace CNCNetLib
 
                 mTcpClientStream.Write(SendBUf, 0, iSendLength);
 
-                if (mTcpClientStream.Read(SendBUf, 0, 4000) > 18)
+                if (mTcpClientStream.Read(SendBUf, 0, 4000) > MinPacketSize)
                 {
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
@@ -183,7 +183,7 @@ namespace CNCNetLib
 
                 mTcpClientStream.Write(SendBUf, 0, iSendLength);
 
-                if (mTcpClientStream.Read(SendBUf, 0, 4000) > 18)
+                if (mTcpClientStream.Read(SendBUf, 0, 4000) > MinPacketSize)
                 {
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
@@ -249,7 +249,7 @@ namespace CNCNetLib
 
                 mTcpClientStream.Write(SendBUf, 0, iSendLength);
 
-                if (mTcpClientStream.Read(SendBUf, 0, 4000) > 18)
+                if (mTcpClientStream.Read(SendBUf, 0, 4000) > MinPacketSize)
                 {
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
@@ -467,7 +467,7 @@ namespace CNCNetLib
 
                 mTcpClientStream.Write(SendBUf, 0, iSendLength);
 
-                if (mTcpClientStream.Read(SendBUf, 0, 4000) > 18)
+                if (mTcpClientStream.Read(SendBUf, 0, 4000) > MinPacketSize)
                 {
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
@@ -589,7 +589,7 @@ namespace CNCNetLib
 
                 mTcpClientStream.Write(SendBUf, 0, iSendLength);
 
-                if (mTcpClientStream.Read(SendBUf, 0, 4000) > 18)
+                if (mTcpClientStream.Read(SendBUf, 0, 4000) > MinPacketSize)
                 {
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
@@ -671,7 +671,7 @@ namespace CNCNetLib
 
                 mTcpClientStream.Write(SendBUf, 0, iSendLength);
 
-                if (mTcpClientStream.Read(SendBUf, 0, 4000) > 18)
+                if (mTcpClientStream.Read(SendBUf, 0, 4000) > MinPacketSize)
                 {
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
@@ -740,7 +740,7 @@ namespace CNCNetLib
 
                 mTcpClientStream.Write(SendBUf, 0, iSendLength);
 
-                if (mTcpClientStream.Read(SendBUf, 0, 4000) > 18)
+                if (mTcpClientStream.Read(SendBUf, 0, 4000) > MinPacketSize)
                 {
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
@@ -803,7 +803,7 @@ namespace CNCNetLib
 
                 mTcpClientStream.Write(SendBUf, 0, iSendLength);
 
-                if (mTcpClientStream.Read(SendBUf, 0, 4000) > 18)
+                if (mTcpClientStream.Read(SendBUf, 0, 4000) > MinPacketSize)
                 {
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
@@ -869,7 +869,7 @@ namespace CNCNetLib
 
                 mTcpClientStream.Write(SendBUf, 0, iSendLength);
 
-                if (mTcpClientStream.Read(SendBUf, 0, 4000) > 18)
+                if (mTcpClientStream.Read(SendBUf, 0, 4000) > MinPacketSize)
                 {
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆

@@ -915,7 +915,7 @@ namespace CNCNetLib
 
                     // Reads of 18 bytes or fewer are treated as no response (-9). A header-only
                     // packet of exactly 18 bytes is rejected the same way.
-                    if (iRead > 18)
+                    if (iRead > MinPacketSize)
                     {
                         // Parsing any reply also overwrites the cached alarm, restart action and
                         // running flags. A permission query therefore refreshes what READ_CNCFlag
@@ -1071,7 +1071,7 @@ namespace CNCNetLib
                     streamSocket.Write(btSendBuffer, 0, iSend);
                     iRead = streamSocket.Read(btSendBuffer, 0, 4000);
 
-                    if (iRead > 18)
+                    if (iRead > MinPacketSize)
                     {
                         clsCommon.ParsePacket(btSendBuffer, btDst, ref iSrc, btRcv, ref iReserved1, ref iReserved2, ref iRcv, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1154,7 +1154,7 @@ namespace CNCNetLib
                     streamSocket.Write(btSendBuffer, 0, iSend);
                     iRead = streamSocket.Read(btSendBuffer, 0, 4000);
 
-                    if (iRead > 18)
+                    if (iRead > MinPacketSize)
                     {
                         clsCommon.ParsePacket(btSendBuffer, btDst, ref iSrc, btRcv, ref iReserved1, ref iReserved2, ref iRcv, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1247,7 +1247,7 @@ namespace CNCNetLib
                     streamSocket.Write(btSendBuffer, 0, iSend);
                     iRead = streamSocket.Read(btSendBuffer, 0, 4000);
 
-                    if (iRead > 18)
+                    if (iRead > MinPacketSize)
                     {
                         clsCommon.ParsePacket(btSendBuffer, btDst, ref iSrc, btRcv, ref iReserved1, ref iReserved2, ref iRcv, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1344,7 +1344,7 @@ namespace CNCNetLib
                     streamSocket.Write(btSendBuffer, 0, iSend);
                     iRead = streamSocket.Read(btSendBuffer, 0, 4000);
 
-                    if (iRead > 18)
+                    if (iRead > MinPacketSize)
                     {
                         clsCommon.ParsePacket(btSendBuffer, btDst, ref iSrc, btRcv, ref iReserved1, ref iReserved2, ref iRcv, out mAlarm, out mResetAct, out m_bRunning);
 
