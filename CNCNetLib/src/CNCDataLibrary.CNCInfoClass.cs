@@ -55,7 +55,7 @@ namespace CNCNetLib {
 							// CMDNameBuffer.Length and the 4-byte result sits right after a
 							// 13-byte header and the name. Example: "W_GRAPH_START" is 13 bytes,
 							// so the result is read at offset 26.
-							int nIndex = 13 + CMDNameBuffer.Length;
+							int nIndex = CommonClass.HEADER_SIZE + CMDNameBuffer.Length;
 							// This early return still releases the semaphore through the finally
 							// block.
 							if (DataSize == 0)
@@ -132,7 +132,7 @@ namespace CNCNetLib {
 						if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), mCMD) == 0) {
 							// Result offset is 13 header bytes plus the command name length, valid
 							// because the reply name matched mCMD.
-							int nIndex = 13 + CMDNameBuffer.Length;
+							int nIndex = CommonClass.HEADER_SIZE + CMDNameBuffer.Length;
 							if (DataSize == 0)
 								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 							executeResult = BitConverter.ToInt32(pSendPacket, nIndex);
@@ -204,7 +204,7 @@ namespace CNCNetLib {
 						if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), mCMD) == 0) {
 							// Result offset is 13 header bytes plus the command name length, valid
 							// because the reply name matched mCMD.
-							int nIndex = 13 + CMDNameBuffer.Length;
+							int nIndex = CommonClass.HEADER_SIZE + CMDNameBuffer.Length;
 							if (DataSize == 0)
 								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 							executeResult = BitConverter.ToInt32(pSendPacket, nIndex);
@@ -275,7 +275,7 @@ namespace CNCNetLib {
 						if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), mCMD) == 0) {
 							// Result offset is 13 header bytes plus the command name length, valid
 							// because the reply name matched mCMD.
-							int nIndex = 13 + CMDNameBuffer.Length;
+							int nIndex = CommonClass.HEADER_SIZE + CMDNameBuffer.Length;
 							if (DataSize == 0)
 								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 							executeResult = BitConverter.ToInt32(pSendPacket, nIndex);
@@ -780,7 +780,7 @@ namespace CNCNetLib {
 						if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), mCMD) == 0) {
 							// Result offset is 13 header bytes plus the command name length, valid
 							// because the reply name matched mCMD.
-							int nIndex = 13 + CMDNameBuffer.Length;
+							int nIndex = CommonClass.HEADER_SIZE + CMDNameBuffer.Length;
 							if (DataSize == 0)
 								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 							executeResult = BitConverter.ToInt32(pSendPacket, nIndex);
@@ -853,7 +853,7 @@ namespace CNCNetLib {
 						if (String.Compare(System.Text.Encoding.ASCII.GetString(RevCMDNameBuffer, 0, NameSize), mCMD) == 0) {
 							// Result offset is 13 header bytes plus the command name length, valid
 							// because the reply name matched mCMD.
-							int nIndex = 13 + CMDNameBuffer.Length;
+							int nIndex = CommonClass.HEADER_SIZE + CMDNameBuffer.Length;
 							if (DataSize == 0)
 								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 							executeResult = BitConverter.ToInt32(pSendPacket, nIndex);

@@ -270,7 +270,7 @@ namespace CNCNetLib
 
                         if (String.Compare(System.Text.Encoding.ASCII.GetString(bRxCmd, 0, cmdLen), sCmd) == 0 )
                         {
-                            int ptr = 13 + (int)(bCmdBuffer.Length);
+                            int ptr = CommonClass.HEADER_SIZE + (int)(bCmdBuffer.Length);
 
                             if (rxSize == 0)
                                 return -999;
@@ -785,7 +785,7 @@ namespace CNCNetLib
 
                         if (String.Compare(System.Text.Encoding.ASCII.GetString(bRxCmd, 0, cmdLen), sCmd ) == 0)
                         {
-                            int ptr = 13 + (int)(bCmdBuffer.Length);
+                            int ptr = CommonClass.HEADER_SIZE + (int)(bCmdBuffer.Length);
 
                             if (rxSize == 0)
                                 return -999;
@@ -883,7 +883,7 @@ namespace CNCNetLib
 
                         if (String.Compare(System.Text.Encoding.ASCII.GetString(bRxCmd, 0, cmdLen), sCmd ) == 0 )
                         {
-                            int ptr = 13 + (int)(bCmdBuffer.Length);
+                            int ptr = CommonClass.HEADER_SIZE + (int)(bCmdBuffer.Length);
 
                             if (rxSize == 0)
                                 return -999;

@@ -161,7 +161,7 @@ namespace CNCNetLib
                         //
                         if (String.Compare(Encoding.ASCII.GetString(rxCMD, 0, rCMDLen), cmdString) == 0)       // comare command
                         {
-                            int rBuffLength = 13 + txCMD.Length;
+                            int rBuffLength = CommonClass.HEADER_SIZE + txCMD.Length;
                             //
                             if (rPartDataLen == 0) return -999;
                             retVal = BitConverter.ToInt32(txData, 0);
@@ -237,7 +237,7 @@ namespace CNCNetLib
                         {
                             // The payload starts after a 13-byte header and the echoed command
                             // name. For "R_ALARMCUR_COUNT" (16 bytes) that is offset 29.
-                            int rBuffLength = 13 + txCMD.Length;
+                            int rBuffLength = CommonClass.HEADER_SIZE + txCMD.Length;
                             //
                             if (rPartDataLen == 0) return -999;
 
@@ -317,7 +317,7 @@ namespace CNCNetLib
                         {
                             // For "R_ALARMHIS_COUNT" (16 bytes) the payload starts at 13 + 16 =
                             // 29. The status is at 29 and the count at 33.
-                            int rBuffLength = 13 + txCMD.Length;
+                            int rBuffLength = CommonClass.HEADER_SIZE + txCMD.Length;
                             //
                             if (rPartDataLen == 0) return -999;
 
@@ -618,7 +618,7 @@ namespace CNCNetLib
                         {
                             // For "R_ALARMCURRENT" (14 bytes), the payload starts at 13 + 14 = 27.
                             // The 4-byte count is at 27 and the first record at 31.
-                            int rBuffLength = 13 + txCMD.Length;
+                            int rBuffLength = CommonClass.HEADER_SIZE + txCMD.Length;
                             //
                             if (rPartDataLen == 0) return -9;
                             rRecvLen = ReadReplyAtLeast(myStream, txBuff, rRecvLen, rBuffLength + 4);
@@ -743,7 +743,7 @@ namespace CNCNetLib
                         //
                         if (String.Compare(Encoding.ASCII.GetString(rxCMD, 0, rCMDLen), cmdString) == 0)       // comare command
                         {
-                            int rBuffLength = 13 + txCMD.Length;
+                            int rBuffLength = CommonClass.HEADER_SIZE + txCMD.Length;
                             //
                             if (rPartDataLen == 0) return -9;
                             rRecvLen = ReadReplyAtLeast(myStream, txBuff, rRecvLen, rBuffLength + 4);

@@ -542,7 +542,7 @@ namespace CNCNetLib
                             // The payload in the raw packet starts 13 bytes in, plus the length of
                             // the echoed command name. For "S_VARMON_MLCVAR" (15 bytes) that is
                             // offset 28.
-                            int index = 13 + TempCmd.Length;
+                            int index = CommonClass.HEADER_SIZE + TempCmd.Length;
 
                             // An empty payload returns -999. The return happens inside try, so
                             // finally still releases the semaphore.
@@ -671,7 +671,7 @@ namespace CNCNetLib
                           
                             // For "R_CODESEARCH_LINENO" (19 bytes) the payload starts at offset 32
                             // of the raw packet.
-                            int index = 13 + TempCmd.Length;
+                            int index = CommonClass.HEADER_SIZE + TempCmd.Length;
 
                             if (sProcessedLength == 0) return -999;
 
@@ -791,7 +791,7 @@ namespace CNCNetLib
                         {
 
                             // For "R_CODESEARCH_COORD" (18 bytes) the payload starts at offset 31.
-                            int index = 13 + TempCmd.Length;
+                            int index = CommonClass.HEADER_SIZE + TempCmd.Length;
 
                             if (sProcessedLength == 0) return -999;
 
@@ -935,7 +935,7 @@ namespace CNCNetLib
 
                         if ((str.CompareTo(Encoding.ASCII.GetString(rcmdbuf, 0, strchk_ref))) == 0)
                         {
-                            int index = 13 + TempCmd.Length;
+                            int index = CommonClass.HEADER_SIZE + TempCmd.Length;
 
                             if (sProcessedLength == 0) return -999;
 
@@ -1038,7 +1038,7 @@ namespace CNCNetLib
 
                         if ((str.CompareTo(Encoding.ASCII.GetString(rcmdbuf, 0, strchk_ref))) == 0)
                         {
-                            int index = 13 + TempCmd.Length;
+                            int index = CommonClass.HEADER_SIZE + TempCmd.Length;
 
                             if (sProcessedLength == 0) return -999;
 
@@ -1133,7 +1133,7 @@ namespace CNCNetLib
 
 
                             
-                            int index = 13 + TempCmd.Length;
+                            int index = CommonClass.HEADER_SIZE + TempCmd.Length;
 
                             if (sProcessedLength == 0) return -999;
 
@@ -1250,7 +1250,7 @@ namespace CNCNetLib
 
                         if ((str.CompareTo(Encoding.ASCII.GetString(rcmdbuf, 0, strchk_ref))) == 0)
                         {
-                            int index = 13 + TempCmd.Length;
+                            int index = CommonClass.HEADER_SIZE + TempCmd.Length;
 
                             if (sProcessedLength == 0) return -999;
 

@@ -654,7 +654,7 @@ namespace CNCNetLib
                             // The quota is read from the raw reply buffer. It starts 13 bytes plus
                             // the command name's length into the buffer, not from the parsed
                             // message.
-                            int j = 13 + strCommand.Length;
+                            int j = CommonClass.HEADER_SIZE + strCommand.Length;
 
                             // An empty value section means the reply has no quota field to read.
                             if (0 == valLen)
@@ -749,7 +749,7 @@ namespace CNCNetLib
 
                         if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), cmd))
                         {
-                            int j = 13 + strCommand.Length;
+                            int j = CommonClass.HEADER_SIZE + strCommand.Length;
 
                             if (0 == valLen)
                                 return (int)APIReturnCode.API_RET_UNKNOWN_ERR;

@@ -98,7 +98,7 @@ namespace CNCNetLib
                                 // resdatabuf. It starts 13 bytes past the start plus the echoed
                                 // command length. For "W_EXP_SCODE" (11 bytes), the status is at
                                 // offset 24.
-                                int ptr = 13 + cmdbuf.Length;
+                                int ptr = CommonClass.HEADER_SIZE + cmdbuf.Length;
 
                                 // An echoed command with no data carries no status, so -999 is
                                 // returned before the status is read.
@@ -210,7 +210,7 @@ namespace CNCNetLib
                             {
                                 // For "R_EXP_SCODE_SIZE" (16 bytes), the status is at offset 29
                                 // and the length follows it at offset 33.
-                                int ptr = 13 + cmdbuf.Length;
+                                int ptr = CommonClass.HEADER_SIZE + cmdbuf.Length;
 
                                 if (resdbyte == 0)
                                 {
@@ -323,7 +323,7 @@ namespace CNCNetLib
 
                             if (string.Compare(Encoding.ASCII.GetString(rescmdbuf, 0, rescbyte), strCmd) == 0)
                             {
-                                int ptr = 13 + cmdbuf.Length;
+                                int ptr = CommonClass.HEADER_SIZE + cmdbuf.Length;
 
                                 if (resdbyte == 0)
                                 {

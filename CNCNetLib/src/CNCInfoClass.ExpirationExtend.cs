@@ -858,7 +858,7 @@ namespace CNCNetLib
                         CmdCls.ParsePacket(Packet, FromData, ref FromLength, ToData, ref reserved, ref offset, ref ToLength, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(System.Text.Encoding.ASCII.GetString(FromData, 0, FromLength), cu1_CMD_UL) == 0)
                         {
-                            int i = 13 + From.Length;
+                            int i = CommonClass.HEADER_SIZE + From.Length;
                             if (ToLength == 0)
                                 return (-999);
                             CNC_rtncode = System.BitConverter.ToInt32(Packet, i);

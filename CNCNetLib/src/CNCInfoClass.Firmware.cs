@@ -285,7 +285,7 @@ namespace CNCNetLib{
                             // name. For "R_FW_VERSION", which is 12 bytes, the result code sits at
                             // offset 25 and the count at offset 29. This relies on the reply name
                             // being the same length as the sent one.
-                            int addr = 13 + cmdName.Length;
+                            int addr = CommonClass.HEADER_SIZE + cmdName.Length;
                             if (Para3Size == 0)
                             {
                                 // A matching reply with no payload carries no result code, so it
@@ -895,7 +895,7 @@ namespace CNCNetLib{
                         {
                             // For "R_EXP_MID", which is 9 bytes, the payload starts at 13 + 9 =
                             // 22: the result code at 22 and the ID length at 26.
-                            int addr = 13 + cmdName.Length;
+                            int addr = CommonClass.HEADER_SIZE + cmdName.Length;
                             if (Para3Size == 0)
                             {
                                 return (Int32)(APIReturnCode.API_RET_UNKNOWN_ERR);
@@ -1031,7 +1031,7 @@ namespace CNCNetLib{
                         {
                             // For "W_EXP_LCODE", which is 11 bytes, the controller's result code
                             // is at offset 24. No other payload is read.
-                            int addr = 13 + cmdName.Length;
+                            int addr = CommonClass.HEADER_SIZE + cmdName.Length;
                             if (Para3Size == 0)
                             {
                                 return (Int32)(APIReturnCode.API_RET_UNKNOWN_ERR);
@@ -1126,7 +1126,7 @@ namespace CNCNetLib{
                             // For "R_EXP_LCODE_SIZE", which is 16 bytes, the result is at offset
                             // 29 and the length at offset 33. The length itself is not
                             // range-checked here.
-                            int addr = 13 + cmdName.Length;
+                            int addr = CommonClass.HEADER_SIZE + cmdName.Length;
                             if (Para3Size == 0)
                             {
                                 return (Int32)(APIReturnCode.API_RET_UNKNOWN_ERR);
@@ -1229,7 +1229,7 @@ namespace CNCNetLib{
                         {
                             // For "R_EXP_RCODE", which is 11 bytes, the result is at offset 24 and
                             // the code length at offset 28.
-                            int addr = 13 + cmdName.Length;
+                            int addr = CommonClass.HEADER_SIZE + cmdName.Length;
                             if (Para3Size == 0)
                             {
                                 return (Int32)(APIReturnCode.API_RET_UNKNOWN_ERR);

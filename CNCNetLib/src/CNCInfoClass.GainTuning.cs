@@ -79,7 +79,7 @@ namespace CNCNetLib
                             // The reply payload starts after a 13-byte header plus the echoed
                             // command name. For "R_GAIN_CURT_ESTJ" (16 chars) the Int32 return
                             // code is at 29, Curt at 33 and EstJ at 37.
-                            int PktIdx = 13 + strCmd.Length;
+                            int PktIdx = CommonClass.HEADER_SIZE + strCmd.Length;
 
                             // This return leaves through the finally block, so the semaphore is
                             // still released.
@@ -187,7 +187,7 @@ namespace CNCNetLib
                            ref PacketNo, ref PacketSetNo, ref uiRspLen, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(Encoding.ASCII.GetString(bCmd, 0, (int)uiReqLen), strCmd) == 0)
                         {
-                            int PktIdx = 13 + strCmd.Length;
+                            int PktIdx = CommonClass.HEADER_SIZE + strCmd.Length;
 
                             if (uiRspLen == 0)
                                 return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
@@ -271,7 +271,7 @@ namespace CNCNetLib
                            ref PacketNo, ref PacketSetNo, ref uiRspLen, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(Encoding.ASCII.GetString(bCmd, 0, (int)uiReqLen), strCmd) == 0)
                         {
-                            int PktIdx = 13 + strCmd.Length;
+                            int PktIdx = CommonClass.HEADER_SIZE + strCmd.Length;
 
                             if (uiRspLen == 0)
                                 return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
@@ -354,7 +354,7 @@ namespace CNCNetLib
                            ref PacketNo, ref PacketSetNo, ref uiRspLen, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(Encoding.ASCII.GetString(bCmd, 0, (int)uiReqLen), strCmd) == 0)
                         {
-                            int PktIdx = 13 + strCmd.Length;
+                            int PktIdx = CommonClass.HEADER_SIZE + strCmd.Length;
 
                             if (uiRspLen == 0)
                                 return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
@@ -436,7 +436,7 @@ namespace CNCNetLib
                            ref PacketNo, ref PacketSetNo, ref uiRspLen, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(Encoding.ASCII.GetString(bCmd, 0, (int)uiReqLen), strCmd) == 0)
                         {
-                            int PktIdx = 13 + strCmd.Length;
+                            int PktIdx = CommonClass.HEADER_SIZE + strCmd.Length;
 
                             if (uiRspLen == 0)
                                 return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
@@ -520,7 +520,7 @@ namespace CNCNetLib
                            ref PacketNo, ref PacketSetNo, ref uiRspLen, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(Encoding.ASCII.GetString(bCmd, 0, (int)uiReqLen), strCmd) == 0)
                         {
-                            int PktIdx = 13 + strCmd.Length;
+                            int PktIdx = CommonClass.HEADER_SIZE + strCmd.Length;
 
                             if (uiRspLen == 0)
                                 return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
@@ -1294,7 +1294,7 @@ namespace CNCNetLib
                            ref PacketNo, ref PacketSetNo, ref uiRspLen, out mAlarm, out mResetAct, out m_bRunning);
                         if (String.Compare(Encoding.ASCII.GetString(bCmd, 0, (int)uiReqLen), strCmd) == 0)
                         {
-                            int PktIdx = 13 + strCmd.Length;
+                            int PktIdx = CommonClass.HEADER_SIZE + strCmd.Length;
 
                             if (uiRspLen == 0)
                                 return (int)APIReturnCode.API_RET_UNKNOWN_ERR;

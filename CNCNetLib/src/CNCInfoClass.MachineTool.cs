@@ -63,7 +63,7 @@ namespace CNCNetLib
                             // The result starts just past the fixed 13-byte header and the echoed
                             // command name, so for "W_COLLISION_DATA" (16 bytes) the value sits at
                             // offset 29 of the raw buffer.
-                            int posTemp = 13 + cmd_buff.Length;
+                            int posTemp = CommonClass.HEADER_SIZE + cmd_buff.Length;
                             // A matching reply with no payload has no result to read, so -999 is
                             // returned. The semaphore is still released in finally.
                             if (0 == sendDataLength)

@@ -533,7 +533,7 @@ namespace CNCNetLib
                             // The reply's data section starts at 13 + command length in the raw
                             // receive buffer. For C_MDI_CLEAR that is 13 + 11 = 24. The first 4
                             // bytes there are the controller's result.
-                            int offset = 13 + strCMD.Length;
+                            int offset = CommonClass.HEADER_SIZE + strCMD.Length;
                             // A matching reply with no data section returns -999, which is outside
                             // the APIReturnCode values used here. The finally still releases the
                             // semaphore.
@@ -634,7 +634,7 @@ namespace CNCNetLib
                         {
                             // For R_MDI_LOAD_STATUS the data starts at 13 + 17 = 30: a 4-byte
                             // result, then a 1-byte bool at 34.
-                            int offset = 13 + strCMD.Length;
+                            int offset = CommonClass.HEADER_SIZE + strCMD.Length;
                             if (RcvDataSecLen == 0)
                                 return -999;
                             rtn = BitConverter.ToInt32(SendBuf, offset);
@@ -733,7 +733,7 @@ namespace CNCNetLib
                         {
                             // For R_MDI_CURRENT_FILE the data starts at 13 + 18 = 31. Layout:
                             // 4-byte result, 4-byte layer index, then a 256-byte name slot.
-                            int offset = 13 + strCMD.Length;
+                            int offset = CommonClass.HEADER_SIZE + strCMD.Length;
                             if (RcvDataSecLen == 0)
                                 return -999;
                             rtn = BitConverter.ToInt32(SendBuf, offset);
@@ -835,7 +835,7 @@ namespace CNCNetLib
                         {
                             // For R_GAIN_PAR the data starts at 13 + 10 = 23: a 4-byte result,
                             // then the gain values.
-                            int offset = 13 + strCMD.Length;
+                            int offset = CommonClass.HEADER_SIZE + strCMD.Length;
                             if (RcvDataSecLen == 0)
                                 return -999;
                             rtn = BitConverter.ToInt32(SendBuf, offset);
@@ -948,7 +948,7 @@ namespace CNCNetLib
                         {
                             // Only the controller's 4-byte result comes back. For W_GAIN_PAR it is
                             // at offset 23.
-                            int offset = 13 + strCMD.Length;
+                            int offset = CommonClass.HEADER_SIZE + strCMD.Length;
                             if (RcvDataSecLen == 0)
                                 return -999;
                             rtn = BitConverter.ToInt32(SendBuf, offset);
@@ -1047,7 +1047,7 @@ namespace CNCNetLib
                         if (string.Compare(ASCIIEncoding.ASCII.GetString(RevCMD, 0, RcvCMDLen), strCMD) == 0)
                         {
                             // For R_COMGAIN_PAR the data starts at 13 + 13 = 26.
-                            int offset = 13 + strCMD.Length;
+                            int offset = CommonClass.HEADER_SIZE + strCMD.Length;
                             if (RcvDataSecLen == 0)
                                 return -999;
                             rtn = BitConverter.ToInt32(SendBuf, offset);
@@ -1155,7 +1155,7 @@ namespace CNCNetLib
                         {
                             // For W_GAIN_POSITION the data starts at 13 + 15 = 28: a 4-byte
                             // result, then an 8-byte double.
-                            int offset = 13 + strCMD.Length;
+                            int offset = CommonClass.HEADER_SIZE + strCMD.Length;
                             if (RcvDataSecLen == 0)
                                 return -999;
                             rtn = BitConverter.ToInt32(SendBuf, offset);
@@ -1256,7 +1256,7 @@ namespace CNCNetLib
                         if (string.Compare(ASCIIEncoding.ASCII.GetString(RevCMD, 0, RcvCMDLen), strCMD) == 0)
                         {
                             // For W_GAIN_JOG the 4-byte result sits at offset 13 + 10 = 23.
-                            int offset = 13 + strCMD.Length;
+                            int offset = CommonClass.HEADER_SIZE + strCMD.Length;
                             if (RcvDataSecLen == 0)
                                 return -999;
                             rtn = BitConverter.ToInt32(SendBuf, offset);

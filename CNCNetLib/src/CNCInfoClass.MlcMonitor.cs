@@ -497,7 +497,7 @@ namespace CNCNetLib
                         pLib.ParsePacket(SendBuff, RecvCMD, ref CMDLen, RecvData, ref PKTLen, ref TotalLen, ref DataLen, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(Encoding.ASCII.GetString(RecvCMD, 0, CMDLen), StrCmd) == 0)
                         {
-                            int idx = 13 + SendCMD.Length;
+                            int idx = CommonClass.HEADER_SIZE + SendCMD.Length;
 
                             if (DataLen == 0)
                                 return -999;
@@ -608,7 +608,7 @@ namespace CNCNetLib
                         pLib.ParsePacket(SendBuff, RecvCMD, ref CMDLen, RecvData, ref PKTLen, ref TotalLen, ref DataLen, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(Encoding.ASCII.GetString(RecvCMD, 0, CMDLen), StrCmd) == 0)
                         {
-                            int idx = 13 + SendCMD.Length;
+                            int idx = CommonClass.HEADER_SIZE + SendCMD.Length;
 
                             if (DataLen == 0)
                                 return -999;
@@ -850,7 +850,7 @@ namespace CNCNetLib
                         pLib.ParsePacket(SendBuff, RecvCMD, ref CMDLen, RecvData, ref PKTLen, ref TotalLen, ref DataLen, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(Encoding.ASCII.GetString(RecvCMD, 0, CMDLen), StrCmd) == 0)
                         {
-                            int idx = 13 + SendCMD.Length;
+                            int idx = CommonClass.HEADER_SIZE + SendCMD.Length;
 
                             if (DataLen == 0) return -9;
 

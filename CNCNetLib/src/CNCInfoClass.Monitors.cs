@@ -92,7 +92,7 @@ namespace CNCNetLib
                             // The status int is read from the raw receive buffer, not from
                             // recvPayload. It sits 13 bytes plus the command length into the
                             // buffer. For "W_SF_ALL" (8 bytes) that is offset 21.
-                            int sendOffset = (13 + CMDBytes.Length);
+                            int sendOffset = (CommonClass.HEADER_SIZE + CMDBytes.Length);
                             // A reply that names the command but carries no payload has no status
                             // int to read.
                             if(payloadOffset==0)
@@ -196,7 +196,7 @@ namespace CNCNetLib
                         {
                             // For "R_SF_LIMIT" (10 bytes) the status is at offset 23, and the four
                             // limits follow at 27, 31, 35 and 39.
-                            int sendOffset = (13 + CMDBytes.Length);
+                            int sendOffset = (CommonClass.HEADER_SIZE + CMDBytes.Length);
 
                             if (payloadOffset == 0)
                                 return -999;
@@ -307,7 +307,7 @@ namespace CNCNetLib
                         if (String.Compare(Encoding.ASCII.GetString(recvCommand, 0, commandLength), CMD) == 0)
                         {
                             // For "S_KEY_RESET" (11 bytes) the status int is at offset 24.
-                            int sendOffset = (13 + CMDBytes.Length);
+                            int sendOffset = (CommonClass.HEADER_SIZE + CMDBytes.Length);
 
                             if (payloadOffset == 0)
                                 return -999;
@@ -407,7 +407,7 @@ namespace CNCNetLib
                         {
                             // For "S_RIOMONITOR" (12 bytes) the status is at offset 25 and the
                             // 2-byte count at 29.
-                            int sendOffset = (13 + CMDBytes.Length);
+                            int sendOffset = (CommonClass.HEADER_SIZE + CMDBytes.Length);
 
                             if (payloadOffset == 0)
                                 return -999;
@@ -555,7 +555,7 @@ namespace CNCNetLib
                         {
                             // For "S_SRVOMONITOR" (13 bytes) the status is at offset 26 and Num at
                             // 30.
-                            int sendOffset = (13 + CMDBytes.Length);
+                            int sendOffset = (CommonClass.HEADER_SIZE + CMDBytes.Length);
 
                             if (payloadOffset == 0)
                                 return -999;
@@ -740,7 +740,7 @@ namespace CNCNetLib
                         if (String.Compare(Encoding.ASCII.GetString(recvCommand, 0, commandLength), CMD) == 0)
                         {
                             // For "W_HOME_SETTING" (14 bytes) the status int is at offset 27.
-                            int sendOffset = (13 + CMDBytes.Length);
+                            int sendOffset = (CommonClass.HEADER_SIZE + CMDBytes.Length);
 
                             if (payloadOffset == 0)
                                 return -999;
@@ -838,7 +838,7 @@ namespace CNCNetLib
                         {
                             // For "R_NC_POINT" (10 bytes) the status is at offset 23. LineNum
                             // follows at 27 and MDILineNum at 31.
-                            int sendOffset = (13 + CMDBytes.Length);
+                            int sendOffset = (CommonClass.HEADER_SIZE + CMDBytes.Length);
 
                             if (payloadOffset == 0)
                                 return -999;
@@ -947,7 +947,7 @@ namespace CNCNetLib
                         {
                             // For "S_VARMON_SYSVAR" (15 bytes) the status is at offset 28, then
                             // the two 2-byte counts.
-                            int sendOffset = (13 + CMDBytes.Length);
+                            int sendOffset = (CommonClass.HEADER_SIZE + CMDBytes.Length);
 
                             if (payloadOffset == 0)
                                 return -999;
@@ -1088,7 +1088,7 @@ namespace CNCNetLib
                         {
                             // For "S_VARMON_CHVAR" (14 bytes) the status is at offset 27. The
                             // three 2-byte counts follow at 31, 33 and 35.
-                            int sendOffset = (13 + CMDBytes.Length);
+                            int sendOffset = (CommonClass.HEADER_SIZE + CMDBytes.Length);
 
                             if (payloadOffset == 0)
                                 return -999;

@@ -579,7 +579,7 @@ namespace CNCNetLib
                             // 13-byte header plus the command name. For "R_NCMOTION" that means
                             // offset 23. This depends on the header size used by MakePacket and
                             // ParsePacket.
-                            Start_offset = 13 + tempCMD.Length;
+                            Start_offset = CommonClass.HEADER_SIZE + tempCMD.Length;
 
                             // Returning here still releases the semaphore through finally.
                             if (PayloadLength == 0)
@@ -739,7 +739,7 @@ namespace CNCNetLib
                         {
                             // Data starts after the 13-byte header plus the command name. For
                             // "R_FEED_SPINDLE" that is offset 27.
-                            Start_offset = 13 + tempCMD.Length;
+                            Start_offset = CommonClass.HEADER_SIZE + tempCMD.Length;
 
                             if (PayloadLength == 0)
                                 return (int)APIReturnCode.API_RET_RETURN_NULL;

@@ -81,7 +81,7 @@ namespace CNCNetLib
                             // For "R_SPINDLE_TEMP" (14 chars) the status word starts at byte 13 +
                             // 14 = 27. The axis count follows at 31 and the first axis record at
                             // 33.
-                            int index = 13 + SendCMD.Length;
+                            int index = CommonClass.HEADER_SIZE + SendCMD.Length;
                             // This return runs inside the try block, so the finally block still
                             // releases the semaphore.
                             if(ContentSize == 0) return -999;
@@ -189,7 +189,7 @@ namespace CNCNetLib
                         obj.ParsePacket(SendData, rECV, ref rECVSize, recvBuf, ref reqLID, ref ackLID, ref ContentSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(rECV, 0, rECVSize), cmd) == 0)
                         {
-                            int index = 13 + SendCMD.Length;// 代表CMD的固定值(13) + 指令的長度
+                            int index = CommonClass.HEADER_SIZE + SendCMD.Length;// 代表CMD的固定值(13) + 指令的長度
                             if (ContentSize == 0) return -999;
 
                             ret = BitConverter.ToInt32(SendData, index); index += 4;
@@ -278,7 +278,7 @@ namespace CNCNetLib
                             // Payload layout on success: status (4), a 2-byte field, group (2),
                             // sub-group (2), channel (2), axis (2), data type (1), data size (1),
                             // then DataSize bytes of raw data.
-                            int index = 13 + SendCMD.Length;
+                            int index = CommonClass.HEADER_SIZE + SendCMD.Length;
                             if (ContentSize == 0) return -999;
 
                             ret = BitConverter.ToInt32(SendData, index); index += 4;
@@ -410,7 +410,7 @@ namespace CNCNetLib
                             // The reply echoes the same command name, so its length also fixes
                             // where the payload starts. For "W_CNCPARAM_SINGLE" (17 chars) the
                             // status word starts at byte 30.
-                            int index = 13 + SendCMD.Length;// 代表CMD的固定值(13) + 指令的長度
+                            int index = CommonClass.HEADER_SIZE + SendCMD.Length;// 代表CMD的固定值(13) + 指令的長度
                             if (ContentSize == 0) return -999;
 
                             ret = BitConverter.ToInt32(SendData, index); index += 4;
@@ -512,7 +512,7 @@ namespace CNCNetLib
                         obj.ParsePacket(SendData, rECV, ref rECVSize, recvBuf, ref reqLID, ref ackLID, ref ContentSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(rECV, 0, rECVSize), cmd) == 0)
                         {
-                            int index = 13 + SendCMD.Length;// 代表CMD的固定值(13) + 指令的長度
+                            int index = CommonClass.HEADER_SIZE + SendCMD.Length;// 代表CMD的固定值(13) + 指令的長度
                             if (ContentSize == 0) return -999;
 
                             ret = BitConverter.ToInt32(SendData, index); index += 4;
@@ -601,7 +601,7 @@ namespace CNCNetLib
                         obj.ParsePacket(SendData, rECV, ref rECVSize, recvBuf, ref reqLID, ref ackLID, ref ContentSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(rECV, 0, rECVSize), cmd) == 0)
                         {
-                            int index = 13 + SendCMD.Length;
+                            int index = CommonClass.HEADER_SIZE + SendCMD.Length;
                             if(ContentSize == 0) return -999;
 
                             ret = BitConverter.ToInt32(SendData, index); index += 4;
@@ -688,7 +688,7 @@ namespace CNCNetLib
                         obj.ParsePacket(SendData, rECV, ref rECVSize, recvBuf, ref reqLID, ref ackLID, ref ContentSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(rECV, 0, rECVSize), cmd) == 0)
                         {
-                            int index = 13 + SendCMD.Length;
+                            int index = CommonClass.HEADER_SIZE + SendCMD.Length;
                             if (ContentSize == 0) return -999;
 
                             ret = BitConverter.ToInt32(SendData, index); index += 4;
@@ -813,7 +813,7 @@ namespace CNCNetLib
                         obj.ParsePacket(SendData, rECV, ref rECVSize, recvBuf, ref reqLID, ref ackLID, ref ContentSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(rECV, 0, rECVSize), cmd) == 0)
                         {
-                            int index = 13 + SendCMD.Length;// 代表CMD的固定值(13) + 指令的長度
+                            int index = CommonClass.HEADER_SIZE + SendCMD.Length;// 代表CMD的固定值(13) + 指令的長度
                             if (ContentSize == 0) return -999;
                             ret = BitConverter.ToInt32(SendData, index); index += 4;
                         }
@@ -943,7 +943,7 @@ namespace CNCNetLib
                         obj.ParsePacket(SendData, rECV, ref rECVSize, recvBuf, ref reqLID, ref ackLID, ref ContentSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(rECV, 0, rECVSize), cmd) == 0)
                         {
-                            int index = 13 + SendCMD.Length;// 代表CMD的固定值(13) + 指令的長度
+                            int index = CommonClass.HEADER_SIZE + SendCMD.Length;// 代表CMD的固定值(13) + 指令的長度
                             if (ContentSize == 0) return -999;
                             
                             ret = BitConverter.ToInt32(SendData, index); index += 4;

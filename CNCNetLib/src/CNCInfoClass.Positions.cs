@@ -100,7 +100,7 @@ namespace CNCNetLib
                             // buffer, not from RcvBytes. They start after a 13-byte header plus
                             // the echoed tag; for "R_POSITION" (10 bytes) the first record sits at
                             // offset 23.
-                            int iTmp = 13 + SendTag_bytes.Length;
+                            int iTmp = CommonClass.HEADER_SIZE + SendTag_bytes.Length;
                             if (SndBytesSize == 0)
                                 return -999;
                             iNumberOfCoordinate = SndBytesSize / 44;
@@ -450,7 +450,7 @@ namespace CNCNetLib
                         cmclass.ParsePacket(SendBuf, RcvBuf, ref RcvCMDSize, RcvBytes, ref dwSeq, ref dwFrag, ref SndBytesSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(Encoding.ASCII.GetString(RcvBuf, 0, RcvCMDSize), SendTag) == 0)
                         {
-                            int iTmp = 13 + SendTag_bytes.Length;
+                            int iTmp = CommonClass.HEADER_SIZE + SendTag_bytes.Length;
 
                             if (SndBytesSize == 0)
                                 return -999;
@@ -684,7 +684,7 @@ namespace CNCNetLib
                         cmclass.ParsePacket(SendBuf, RcvBuf, ref RcvCMDSize, RcvBytes, ref dwSeq, ref dwFrag, ref SndBytesSize, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(Encoding.ASCII.GetString(RcvBuf, 0, RcvCMDSize), SendTag) == 0)
                         {                            
-                            int iTmp = 13 + SendTag_bytes.Length;
+                            int iTmp = CommonClass.HEADER_SIZE + SendTag_bytes.Length;
 
                             if (SndBytesSize == 0)
                                 return -999;
@@ -782,7 +782,7 @@ namespace CNCNetLib
                         if (string.Compare(Encoding.ASCII.GetString(RcvBuf, 0, RcvCMDSize), SendTag) == 0)
                         {
                             
-                            int iTmp = 13 + SendTag_bytes.Length;
+                            int iTmp = CommonClass.HEADER_SIZE + SendTag_bytes.Length;
 
                             if (SndBytesSize == 0)
                                 return -999;

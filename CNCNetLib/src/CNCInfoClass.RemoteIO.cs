@@ -141,7 +141,7 @@ namespace CNCNetLib
                             // the same for the request and the reply because the names matched
                             // just above. For "R_PORT_INFO" (11 bytes), the Int32 status sits at
                             // offset 24, PortNum at 28 and the first port record at 30.
-                            iListCounter = 13 + ByteCNetCMD.Length;
+                            iListCounter = CommonClass.HEADER_SIZE + ByteCNetCMD.Length;
 
                             // An empty data part means the CNC sent no status word, so -999 is
                             // returned before any offset is read.
@@ -313,7 +313,7 @@ namespace CNCNetLib
                         {
                             // For "R_RIO_STATUS" (12 bytes), the status is at offset 25, the count
                             // at 29 and the first flag at 31.
-                            iListCounter = 13 + ByteCNetCMD.Length;
+                            iListCounter = CommonClass.HEADER_SIZE + ByteCNetCMD.Length;
 
                             // Without a data part there is no status word to read, so the call
                             // stops here with -999.
@@ -506,7 +506,7 @@ namespace CNCNetLib
                         {
                             // For "R_RIO_SETTING_S" (15 bytes), the status is at offset 28 and the
                             // setting starts at 32.
-                            iListCounter = 13 + ByteCNetCMD.Length;
+                            iListCounter = CommonClass.HEADER_SIZE + ByteCNetCMD.Length;
 
                             // An empty data part returns -999 with all outputs still at their
                             // defaults.
@@ -662,7 +662,7 @@ namespace CNCNetLib
                         {
                             // For "R_RIO_SETTING_A" (15 bytes), the status is at offset 28, the
                             // count at 32 and the first record at 34.
-                            iListCounter = 13 + ByteCNetCMD.Length;
+                            iListCounter = CommonClass.HEADER_SIZE + ByteCNetCMD.Length;
 
                             if (rusDataLen == 0) // CNC internal error
                                 return -999;
@@ -863,7 +863,7 @@ namespace CNCNetLib
                         {
                             // A write reply holds only the Int32 status, at offset 28 for
                             // "W_RIO_SETTING_S".
-                            iListCounter = 13 + ByteCNetCMD.Length;
+                            iListCounter = CommonClass.HEADER_SIZE + ByteCNetCMD.Length;
 
                             // A missing status is reported as -999 even though the write may
                             // already have reached the CNC.
@@ -1043,7 +1043,7 @@ namespace CNCNetLib
                         if (String.Compare(Encoding.ASCII.GetString(ByteCNetCMDRes, 0, rusCMDLen), sCMDType) == 0)
                         {
                             // For "W_RIO_SETTING_A" (15 bytes), the Int32 status is at offset 28.
-                            iListCounter = 13 + ByteCNetCMD.Length;
+                            iListCounter = CommonClass.HEADER_SIZE + ByteCNetCMD.Length;
 
                             if (rusDataLen == 0) // CNC internal error
                                 return -999;
@@ -1177,7 +1177,7 @@ namespace CNCNetLib
                         {
                             // For "R_RIO_HOME_LIMIT" (16 bytes), the status is at offset 29, the
                             // count at 33 and the flags from 35.
-                            iListCounter = 13 + ByteCNetCMD.Length;
+                            iListCounter = CommonClass.HEADER_SIZE + ByteCNetCMD.Length;
 
                             if (rusDataLen == 0) // CNC internal error
                                 return -999;
@@ -1347,7 +1347,7 @@ namespace CNCNetLib
                         if (String.Compare(Encoding.ASCII.GetString(ByteCNetCMDRes, 0, rusCMDLen), sCMDType) == 0)
                         {
                             // For "W_RIO_HOME_LIMIT" (16 bytes), the Int32 status is at offset 29.
-                            iListCounter = 13 + ByteCNetCMD.Length;
+                            iListCounter = CommonClass.HEADER_SIZE + ByteCNetCMD.Length;
 
                             if (rusDataLen == 0) // CNC internal error
                                 return -999;
@@ -1472,7 +1472,7 @@ namespace CNCNetLib
                         {
                             // For "R_RIO_FILTER" (12 bytes), the status is at offset 25 and the
                             // 2-byte level at 29.
-                            iListCounter = 13 + ByteCNetCMD.Length;
+                            iListCounter = CommonClass.HEADER_SIZE + ByteCNetCMD.Length;
 
                             if (rusDataLen == 0) // CNC internal error
                                 return -999;
@@ -1609,7 +1609,7 @@ namespace CNCNetLib
                         if (String.Compare(Encoding.ASCII.GetString(ByteCNetCMDRes, 0, rusCMDLen), sCMDType) == 0)
                         {
                             // For "W_RIO_FILTER" (12 bytes), the Int32 status is at offset 25.
-                            iListCounter = 13 + ByteCNetCMD.Length;
+                            iListCounter = CommonClass.HEADER_SIZE + ByteCNetCMD.Length;
 
                             if (rusDataLen == 0) // CNC internal error
                                 return -999;
@@ -1749,7 +1749,7 @@ namespace CNCNetLib
                         {
                             // For "R_CUTTERMAGA" (12 bytes), the status is at offset 25, the five
                             // header fields at 29 to 38 and the slot IDs from 39.
-                            iListCounter = 13 + ByteCNetCMD.Length;
+                            iListCounter = CommonClass.HEADER_SIZE + ByteCNetCMD.Length;
 
                             if (rusDataLen == 0) // CNC internal error
                                 return -999;

@@ -203,7 +203,7 @@ namespace CNCNetLib
                             // The payload is taken to start 13 bytes plus the command name into
                             // the reply. "R_AXISCOUNT" is 11 bytes, so the status sits at 24..27
                             // and the count at 28..29.
-                            int idx = 13 + CMD_Name.Length;
+                            int idx = CommonClass.HEADER_SIZE + CMD_Name.Length;
                             // Returning inside try still runs finally, so the semaphore is
                             // released here too.
                             if (ParamLen == 0) return -999;
@@ -306,7 +306,7 @@ namespace CNCNetLib
                         {
                             // "R_SPINDLECOUNT" is 14 bytes, so the status sits at 27..30 and the
                             // count at 31..32.
-                            int idx = 13 + CMD_Name.Length;
+                            int idx = CommonClass.HEADER_SIZE + CMD_Name.Length;
                             if (ParamLen == 0) return -999;
                             st = BitConverter.ToInt32(FinalBuffer, idx);
                             idx += 4;
@@ -409,7 +409,7 @@ namespace CNCNetLib
                         {
                             // "R_SERVO_CURRENT" is 15 bytes, so the status sits at 28..31, the
                             // count at 32..33, and records start at 34.
-                            int idx = 13 + CMD_Name.Length;
+                            int idx = CommonClass.HEADER_SIZE + CMD_Name.Length;
                             if (ParamLen == 0) return -999;
                             nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 6);
                             st = BitConverter.ToInt32(FinalBuffer, idx);
@@ -540,7 +540,7 @@ namespace CNCNetLib
                         {
                             // "R_SPINDLE_CURRENT" is 17 bytes, so the status sits at 30..33, the
                             // count at 34..35, and 7-byte records start at 36.
-                            int idx = 13 + CMD_Name.Length;
+                            int idx = CommonClass.HEADER_SIZE + CMD_Name.Length;
                             if (ParamLen == 0) return -999;
                             nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 6);
                             st = BitConverter.ToInt32(FinalBuffer, idx);
@@ -664,7 +664,7 @@ namespace CNCNetLib
                         {
                             // "R_SERVO_LOAD" is 12 bytes, so the status sits at 25..28, the count
                             // at 29..30, and records start at 31. Two axes end at 31 + 14 = 45.
-                            int idx = 13 + CMD_Name.Length;
+                            int idx = CommonClass.HEADER_SIZE + CMD_Name.Length;
                             if (ParamLen == 0) return -999;
                             nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 6);
                             st = BitConverter.ToInt32(FinalBuffer, idx);
@@ -788,7 +788,7 @@ namespace CNCNetLib
                         {
                             // "R_SPINDLE_LOAD" is 14 bytes, so the status sits at 27..30, the
                             // count at 31..32, and records start at 33.
-                            int idx = 13 + CMD_Name.Length;
+                            int idx = CommonClass.HEADER_SIZE + CMD_Name.Length;
                             if (ParamLen == 0) return -999;
                             nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 6);
                             st = BitConverter.ToInt32(FinalBuffer, idx);
@@ -911,7 +911,7 @@ namespace CNCNetLib
                         {
                             // "R_SERVO_SPEED" is 13 bytes, so the status sits at 26..29, the count
                             // at 30..31, and records start at 32.
-                            int idx = 13 + CMD_Name.Length;
+                            int idx = CommonClass.HEADER_SIZE + CMD_Name.Length;
                             if (ParamLen == 0) return -999;
                             nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 6);
                             st = BitConverter.ToInt32(FinalBuffer, idx);
@@ -1035,7 +1035,7 @@ namespace CNCNetLib
                         {
                             // "R_SPINDLE_SPEED" is 15 bytes, so the status sits at 28..31, the
                             // count at 32..33, and records start at 34.
-                            int idx = 13 + CMD_Name.Length;
+                            int idx = CommonClass.HEADER_SIZE + CMD_Name.Length;
                             if (ParamLen == 0) return -999;
                             nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 6);
                             st = BitConverter.ToInt32(FinalBuffer, idx);
@@ -1158,7 +1158,7 @@ namespace CNCNetLib
                         {
                             // "R_SERVO_TEMP" is 12 bytes, so the status sits at 25..28, the count
                             // at 29..30, and records start at 31.
-                            int idx = 13 + CMD_Name.Length;
+                            int idx = CommonClass.HEADER_SIZE + CMD_Name.Length;
                             if (ParamLen == 0) return -999;
                             nRead = ReadReplyAtLeast(nt, FinalBuffer, nRead, idx + 6);
                             st = BitConverter.ToInt32(FinalBuffer, idx);

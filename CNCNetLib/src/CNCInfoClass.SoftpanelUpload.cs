@@ -253,7 +253,7 @@ namespace CNCNetLib
                                 // the header length after its start. For example, with the 11-byte
                                 // "REFLASH_MLC" it begins at byte 24, and any value other than 1
                                 // is reported as -20.
-                                int pos = 13 + sHWPacket.Length;
+                                int pos = CommonClass.HEADER_SIZE + sHWPacket.Length;
                                 // A matching reply with an empty payload returns -999 straight
                                 // from inside the try. The finally block still runs, so the
                                 // semaphore is released.

@@ -342,7 +342,7 @@ namespace CNCNetLib
                             // Payload fields start 13 bytes plus the echoed command name into the
                             // raw frame, so this offset depends on the reply echoing exactly the
                             // command name that was sent.
-                            int cf_step = 13 + C_CMD.Length;
+                            int cf_step = CommonClass.HEADER_SIZE + C_CMD.Length;
                             // A reply with no payload returns -999 before any field is read; the
                             // semaphore is still released by the finally block.
                             if (s_DATA_len == 0)
@@ -469,7 +469,7 @@ namespace CNCNetLib
                         CCMD.ParsePacket(tot_buff, cCMD, ref cCMD_Len, cDATA, ref TDATALEN, ref npacket, ref s_DATA_len, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(cCMD, 0, cCMD_Len), snd_CMD) == 0)
                         {
-                            int cf_step = 13 + C_CMD.Length;
+                            int cf_step = CommonClass.HEADER_SIZE + C_CMD.Length;
                             if (s_DATA_len == 0)
                                 return -999;
 
@@ -627,7 +627,7 @@ namespace CNCNetLib
 
                             UInt16 MainProgLen, CurrentProgLen;
 
-                            int cf_step = 13 + C_CMD.Length;
+                            int cf_step = CommonClass.HEADER_SIZE + C_CMD.Length;
                             if (s_DATA_len == 0)
                                 return -999;
 
@@ -779,7 +779,7 @@ namespace CNCNetLib
                             #region --------->ack
 
 
-                            int cf_step = 13 + C_CMD.Length;
+                            int cf_step = CommonClass.HEADER_SIZE + C_CMD.Length;
                             if (s_DATA_len == 0)
                                 return -999;
                             // The 20 bytes are copied into a char array, so each char holds one
@@ -896,7 +896,7 @@ namespace CNCNetLib
                             #region --------->ack
 
 
-                            int cf_step = 13 + C_CMD.Length;
+                            int cf_step = CommonClass.HEADER_SIZE + C_CMD.Length;
                             if (s_DATA_len == 0)
                                 return -999;
 
@@ -1014,7 +1014,7 @@ namespace CNCNetLib
                         CCMD.ParsePacket(tot_buff, cCMD, ref cCMD_Len, cDATA, ref TDATALEN, ref npacket, ref s_DATA_len, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(cCMD, 0, cCMD_Len), snd_CMD) == 0)
                         {
-                            int cf_step = 13 + C_CMD.Length;
+                            int cf_step = CommonClass.HEADER_SIZE + C_CMD.Length;
                             if (s_DATA_len == 0)
                                 return -999;
 
@@ -1116,7 +1116,7 @@ namespace CNCNetLib
                         CCMD.ParsePacket(tot_buff, cCMD, ref cCMD_Len, cDATA, ref TDATALEN, ref npacket, ref s_DATA_len, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(cCMD, 0, cCMD_Len), snd_CMD) == 0)
                         {
-                            int cf_step = 13 + C_CMD.Length;
+                            int cf_step = CommonClass.HEADER_SIZE + C_CMD.Length;
                             if (s_DATA_len == 0)
                                 return -999;
 
@@ -1217,7 +1217,7 @@ namespace CNCNetLib
                         CCMD.ParsePacket(tot_buff, cCMD, ref cCMD_Len, cDATA, ref TDATALEN, ref npacket, ref s_DATA_len, out mAlarm, out mResetAct, out m_bRunning);
                         if (string.Compare(System.Text.Encoding.ASCII.GetString(cCMD, 0, cCMD_Len), snd_CMD) == 0)
                         {
-                            int cf_step = 13 + C_CMD.Length;
+                            int cf_step = CommonClass.HEADER_SIZE + C_CMD.Length;
                             if (s_DATA_len == 0)
                                 return -999;
 

@@ -85,7 +85,7 @@ namespace CNCNetLib
 						{
 							// The reply data starts after the 13 header bytes plus the echoed
 							// command name. For "W_EQUIPVAR" that is 13 + 10 = 23.
-							int idx = 13 + _cmdMessage.Length;							//5+4+4
+							int idx = CommonClass.HEADER_SIZE + _cmdMessage.Length;							//5+4+4
 							// A matching reply with an empty data area is reported as ERR_RECVDATA
 							// rather than read as an alarm code.
 							if (_RecvDataLen == 0)
@@ -190,7 +190,7 @@ namespace CNCNetLib
 						if (String.Compare(Encoding.ASCII.GetString(_RecvCmdMessage, 0, (int)_RecvCMDLength), _MachineCommand) == 0)
 						{
 							// For "W_EQUIPVAR" the alarm code starts at 13 + 10 = 23.
-							int idx = 13 + _cmdMessage.Length;							//5+4+4
+							int idx = CommonClass.HEADER_SIZE + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
 								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
@@ -281,7 +281,7 @@ namespace CNCNetLib
 						if (String.Compare(Encoding.ASCII.GetString(_RecvCmdMessage, 0, (int)_RecvCMDLength), _MachineCommand) == 0)
 						{
 							// For "C_EQUIPVAR" the alarm code starts at 23.
-							int idx = 13 + _cmdMessage.Length;							//5+4+4
+							int idx = CommonClass.HEADER_SIZE + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
 								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
@@ -382,7 +382,7 @@ namespace CNCNetLib
 						{
 							// For "R_SYS_STATUS" (12 bytes) the alarm code starts at 13 + 12 = 25,
 							// and the parameter count at 29.
-							int idx = 13 + _cmdMessage.Length;							//5+4+4
+							int idx = CommonClass.HEADER_SIZE + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
 								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
@@ -530,7 +530,7 @@ namespace CNCNetLib
 						if (String.Compare(Encoding.ASCII.GetString(_RecvCmdMessage, 0, (int)_RecvCMDLength), _MachineCommand) == 0)
 						{
 							// For "R_FW_VERSION" the alarm code starts at 25 and the count at 29.
-							int idx = 13 + _cmdMessage.Length;							//5+4+4
+							int idx = CommonClass.HEADER_SIZE + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
 								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
@@ -660,7 +660,7 @@ namespace CNCNetLib
 						if (String.Compare(Encoding.ASCII.GetString(_RecvCmdMessage, 0, (int)_RecvCMDLength), _MachineCommand) == 0)
 						{
 							// For "R_HW_VERSION" the alarm code starts at 25.
-							int idx = 13 + _cmdMessage.Length;							//5+4+4
+							int idx = CommonClass.HEADER_SIZE + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
 								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
@@ -786,7 +786,7 @@ namespace CNCNetLib
 						if (String.Compare(Encoding.ASCII.GetString(_RecvCmdMessage, 0, (int)_RecvCMDLength), _MachineCommand) == 0)
 						{
 							// For "R_EQUIP_INFO" the alarm code starts at 25 and the count at 29.
-							int idx = 13 + _cmdMessage.Length;							//5+4+4
+							int idx = CommonClass.HEADER_SIZE + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
 								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
@@ -908,7 +908,7 @@ namespace CNCNetLib
 						if (String.Compare(Encoding.ASCII.GetString(_RecvCmdMessage, 0, (int)_RecvCMDLength), _MachineCommand) == 0)
 						{
 							// For "W_EQUIP_INFO" the alarm code starts at 25.
-							int idx = 13 + _cmdMessage.Length;							//5+4+4
+							int idx = CommonClass.HEADER_SIZE + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
 								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
@@ -1003,7 +1003,7 @@ namespace CNCNetLib
 						if (String.Compare(Encoding.ASCII.GetString(_RecvCmdMessage, 0, (int)_RecvCMDLength), _MachineCommand) == 0)
 						{
 							// For "C_EQUIP_INFO" the alarm code starts at 25.
-							int idx = 13 + _cmdMessage.Length;							//5+4+4
+							int idx = CommonClass.HEADER_SIZE + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
 								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
@@ -1099,7 +1099,7 @@ namespace CNCNetLib
 						if (String.Compare(Encoding.ASCII.GetString(_RecvCmdMessage, 0, (int)_RecvCMDLength), _MachineCommand) == 0)
 						{
 							// For "W_SF_S" (6 bytes) the alarm code starts at 13 + 6 = 19.
-							int idx = 13 + _cmdMessage.Length;							//5+4+4
+							int idx = CommonClass.HEADER_SIZE + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
 								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 
@@ -1195,7 +1195,7 @@ namespace CNCNetLib
 						if (String.Compare(Encoding.ASCII.GetString(_RecvCmdMessage, 0, (int)_RecvCMDLength), _MachineCommand) == 0)
 						{
 							// For "W_SF_F" the alarm code starts at 19.
-							int idx = 13 + _cmdMessage.Length;							//5+4+4
+							int idx = CommonClass.HEADER_SIZE + _cmdMessage.Length;							//5+4+4
 							if (_RecvDataLen == 0)
 								return (int)APIReturnCode.API_RET_UNKNOWN_ERR;
 

@@ -57,7 +57,7 @@ namespace CNCNetLib
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
                     {
-                        int iReadIndex = 13 + CMD.Length;
+                        int iReadIndex = CommonClass.HEADER_SIZE + CMD.Length;
                         // A matching reply with no payload has no result code to read and returns
                         // -999.
                         if (DataBytesLen == 0) return -999;
@@ -123,7 +123,7 @@ namespace CNCNetLib
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
                     {
-                        int iReadIndex = 13 + CMD.Length;
+                        int iReadIndex = CommonClass.HEADER_SIZE + CMD.Length;
                         if (DataBytesLen == 0) return -999;
                         else
                             res = BitConverter.ToInt32(SendBUf, iReadIndex);
@@ -188,7 +188,7 @@ namespace CNCNetLib
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
                     {
-                        int iReadIndex = 13 + CMD.Length;
+                        int iReadIndex = CommonClass.HEADER_SIZE + CMD.Length;
                         if (DataBytesLen == 0) return -999;
                         else
                             res = BitConverter.ToInt32(SendBUf, iReadIndex);
@@ -254,7 +254,7 @@ namespace CNCNetLib
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
                     {
-                        int iReadIndex = 13 + CMD.Length;
+                        int iReadIndex = CommonClass.HEADER_SIZE + CMD.Length;
                         if (DataBytesLen == 0) return -999;
                         else
                             res = BitConverter.ToInt32(SendBUf, iReadIndex);
@@ -475,7 +475,7 @@ namespace CNCNetLib
                         // The reply echoes the command name, so the 4-byte result code starts at
                         // 13 plus the command name length in the raw receive buffer. Later fields
                         // follow it in order.
-                        int iReadIndex = 13 + CMD.Length;
+                        int iReadIndex = CommonClass.HEADER_SIZE + CMD.Length;
                         if (DataBytesLen == 0) return -999;
                         else
                             res = BitConverter.ToInt32(SendBUf, iReadIndex);
@@ -594,7 +594,7 @@ namespace CNCNetLib
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
                     {
-                        int iReadIndex = 13 + CMD.Length;
+                        int iReadIndex = CommonClass.HEADER_SIZE + CMD.Length;
                         if (DataBytesLen == 0) return -999;
                         else
                             res = BitConverter.ToInt32(SendBUf, iReadIndex);
@@ -676,7 +676,7 @@ namespace CNCNetLib
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
                     {
-                        int iReadIndex = 13 + CMD.Length;
+                        int iReadIndex = CommonClass.HEADER_SIZE + CMD.Length;
                         if (DataBytesLen == 0) return -999;
                         else
                             res = BitConverter.ToInt32(SendBUf, iReadIndex);
@@ -745,7 +745,7 @@ namespace CNCNetLib
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
                     {
-                        int iReadIndex = 13 + CMD.Length;
+                        int iReadIndex = CommonClass.HEADER_SIZE + CMD.Length;
                         if (DataBytesLen == 0) return -999;
                         else
                             res = BitConverter.ToInt32(SendBUf, iReadIndex);
@@ -808,7 +808,7 @@ namespace CNCNetLib
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
                     {
-                        int iReadIndex = 13 + CMD.Length;
+                        int iReadIndex = CommonClass.HEADER_SIZE + CMD.Length;
                         if (DataBytesLen == 0) return -999;
                         else
                             res = BitConverter.ToInt32(SendBUf, iReadIndex);
@@ -874,7 +874,7 @@ namespace CNCNetLib
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆
                     {
-                        int iReadIndex = 13 + CMD.Length;
+                        int iReadIndex = CommonClass.HEADER_SIZE + CMD.Length;
                         if (DataBytesLen == 0) return -999;
                         else
                             res = BitConverter.ToInt32(SendBUf, iReadIndex);

@@ -1164,7 +1164,7 @@ namespace CNCNetLib
                             // btRcv. The offset 13 plus the command name length is taken to be
                             // where the payload begins after the header and the echoed name. If
                             // the packet layout changes, this offset must change with it.
-                            iUsedLen = 13 + btSrc.Length;
+                            iUsedLen = CommonClass.HEADER_SIZE + btSrc.Length;
                             // This return happens inside the try block, so the finally block still
                             // releases the semaphore.
                             if (iRcv == 0)
@@ -1256,7 +1256,7 @@ namespace CNCNetLib
                             // Same raw-buffer offset as in CHECK_CNC_permission: 13 bytes plus the
                             // length of "CHKAUTH" points at the first payload byte, read here as a
                             // 32-bit result.
-                            iUsedLen = 13 + btSrc.Length;
+                            iUsedLen = CommonClass.HEADER_SIZE + btSrc.Length;
                             if (iRcv == 0)
                                 return -999;
                             iRet = BitConverter.ToInt32(btSendBuffer, iUsedLen);
@@ -1352,7 +1352,7 @@ namespace CNCNetLib
                         {
                             // Same raw-buffer offset rule: 13 plus the length of "CHKDEFAULTPWD"
                             // (13 characters) gives offset 26 into btSendBuffer.
-                            iUsedLen = 13 + btSrc.Length;
+                            iUsedLen = CommonClass.HEADER_SIZE + btSrc.Length;
                             if (iRcv == 0)
                                 return -999;
                             iRet = BitConverter.ToInt32(btSendBuffer, iUsedLen);
