@@ -464,7 +464,7 @@ namespace CNCNetLib
 			return _result;
 		}
 
-		//REV#-P19(F/W version Check)
+		//F/W version check
 		public int READ_FW_version(out ushort ParaCount, out ushort[] ParaID, out string[] ParaName, out ushort[] DataType, out ushort[] DataSize, out byte[,] Data)
 		{
 			int _result = 0;
@@ -600,7 +600,7 @@ namespace CNCNetLib
 			return _result;
 		}
 
-		//REV#-P19(HAEDWARE version Check)
+		//hardware version check
 		public int READ_HW_version(out ushort ParaCount, out ushort[] ParaID, out string[] ParaName, out ushort[] DataType, out ushort[] DataSize, out byte[,] Data)
 		{
 			int _result = 0;
