@@ -269,11 +269,7 @@ namespace CNCNetLib
                                     // The final reply names the command, or is ERR, and carries the
                                     // result code as ASCII text. A reply with any other name leaves
                                     // iErr at 0.
-                                    if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), cmd))
-                                    {
-                                        iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
-                                    }
-                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ERR"))
+                                    if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), cmd) || 0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ERR"))
                                     {
                                         iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                                     }
@@ -530,11 +526,7 @@ namespace CNCNetLib
                                 {
                                     cc.ParsePacket(recv, tmp, ref tmpLen, msg, ref recvTotal, ref recvIndex, ref valLen, out mAlarm, out mResetAct, out m_bRunning);
 
-                                    if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), cmd))
-                                    {
-                                        iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
-                                    }
-                                    else if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ERR"))
+                                    if (0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), cmd) || 0 == string.Compare(Encoding.ASCII.GetString(tmp, 0, tmpLen), "ERR"))
                                     {
                                         iErr = Convert.ToInt32(Encoding.ASCII.GetString(msg, 0, valLen));
                                     }

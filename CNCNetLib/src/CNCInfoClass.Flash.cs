@@ -471,14 +471,10 @@ namespace CNCNetLib
                                     cComClass.ParsePacket(CMDBuff, RecvMarker, ref RecvMarkerLen, RecvData,
                                                             ref MAXTotalLen, ref RecvOffset,
                                                             ref RecvDataLen, out mAlarm, out mResetAct, out m_bRunning);
-                                    if (String.Compare(System.Text.Encoding.ASCII.GetString(RecvMarker, 0, RecvMarkerLen), "W_HMIFLASH") == 0)
+                                    if (String.Compare(System.Text.Encoding.ASCII.GetString(RecvMarker, 0, RecvMarkerLen), "W_HMIFLASH") == 0 || String.Compare(System.Text.Encoding.ASCII.GetString(RecvMarker, 0, RecvMarkerLen), "ERR") == 0)
                                     {
                                         // The number in the closing W_HMIFLASH reply becomes the
                                         // result of the whole upload.
-                                        iRet = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RecvData, 0, RecvDataLen));
-                                    }
-                                    else if (String.Compare(System.Text.Encoding.ASCII.GetString(RecvMarker, 0, RecvMarkerLen), "ERR") == 0)
-                                    {
                                         iRet = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RecvData, 0, RecvDataLen));
                                     }
                                 }
@@ -740,14 +736,10 @@ namespace CNCNetLib
                                     cComClass.ParsePacket(CMDBuff, RecvMarker, ref RecvMarkerLen, RecvData,
                                                             ref MAXTotalLen, ref RecvOffset,
                                                             ref RecvDataLen, out mAlarm, out mResetAct, out m_bRunning);
-                                    if (String.Compare(System.Text.Encoding.ASCII.GetString(RecvMarker, 0, RecvMarkerLen), "W_HMIFLASH") == 0)
+                                    if (String.Compare(System.Text.Encoding.ASCII.GetString(RecvMarker, 0, RecvMarkerLen), "W_HMIFLASH") == 0 || String.Compare(System.Text.Encoding.ASCII.GetString(RecvMarker, 0, RecvMarkerLen), "ERR") == 0)
                                     {
                                         // The number in the closing W_HMIFLASH reply becomes the
                                         // result of the whole upload.
-                                        iRet = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RecvData, 0, RecvDataLen));
-                                    }
-                                    else if (String.Compare(System.Text.Encoding.ASCII.GetString(RecvMarker, 0, RecvMarkerLen), "ERR") == 0)
-                                    {
                                         iRet = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(RecvData, 0, RecvDataLen));
                                     }
                                 }

@@ -1167,11 +1167,7 @@ namespace CNCNetLib
                                     // A final reply tagged SendTag or ERR gives the result, one
                                     // with an unexpected tag leaves iResult at 0, and a short read
                                     // gives -9.
-                                    if (string.Compare(Encoding.ASCII.GetString(RcvBuf, 0, RcvCMDSize), SendTag) == 0)
-                                    {
-                                        iResult = Convert.ToInt32(Encoding.ASCII.GetString(RcvBytes, 0, SndBytesSize));
-                                    }
-                                    else if (string.Compare(Encoding.ASCII.GetString(RcvBuf, 0, RcvCMDSize), "ERR") == 0)
+                                    if (string.Compare(Encoding.ASCII.GetString(RcvBuf, 0, RcvCMDSize), SendTag) == 0 || string.Compare(Encoding.ASCII.GetString(RcvBuf, 0, RcvCMDSize), "ERR") == 0)
                                     {
                                         iResult = Convert.ToInt32(Encoding.ASCII.GetString(RcvBytes, 0, SndBytesSize));
                                     }

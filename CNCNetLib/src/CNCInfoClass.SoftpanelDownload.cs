@@ -1021,12 +1021,7 @@ namespace CNCNetLib
                             if (nRead > MinPacketSize)
                             {
                                 commClass.ParsePacket(packet, rxBuf, ref taglen, dat, ref size, ref replyId, ref dataLen, out this.mAlarm, out this.mResetAct, out this.m_bRunning);
-                                if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) == 0)
-                                {
-                                    nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
-                                    break;
-                                }
-                                if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
+                                if (string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), cmdTag) == 0 || string.Compare(Encoding.ASCII.GetString(rxBuf, 0, taglen), "ERR") == 0)
                                 {
                                     nRet = Convert.ToInt32(Encoding.ASCII.GetString(dat, 0, dataLen));
                                     break;

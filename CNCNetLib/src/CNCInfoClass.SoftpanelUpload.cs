@@ -475,11 +475,7 @@ namespace CNCNetLib
                                     {
                                         CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                                         strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
-                                        if (string.Compare(strMsgHeader, "UL_SP_CIN") == 0)
-                                        {
-                                            nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
-                                        }
-                                        else if (string.Compare(strMsgHeader, "ERR") == 0)
+                                        if (string.Compare(strMsgHeader, "UL_SP_CIN") == 0 || string.Compare(strMsgHeader, "ERR") == 0)
                                         {
                                             nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
                                         }
@@ -680,11 +676,7 @@ namespace CNCNetLib
                                         strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
                                         // A "UL_SP_IMG" or "ERR" reply sets the result. Any other
                                         // header leaves 0, which reads as success.
-                                        if (string.Compare(strMsgHeader, "UL_SP_IMG") == 0)
-                                        {
-                                            nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
-                                        }
-                                        else if (string.Compare(strMsgHeader, "ERR") == 0)
+                                        if (string.Compare(strMsgHeader, "UL_SP_IMG") == 0 || string.Compare(strMsgHeader, "ERR") == 0)
                                         {
                                             nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
                                         }
@@ -883,11 +875,7 @@ namespace CNCNetLib
                                     {
                                         CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                                         strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
-                                        if (string.Compare(strMsgHeader, "UL_SP_SCI") == 0)
-                                        {
-                                            nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
-                                        }
-                                        else if (string.Compare(strMsgHeader, "ERR") == 0)
+                                        if (string.Compare(strMsgHeader, "UL_SP_SCI") == 0 || string.Compare(strMsgHeader, "ERR") == 0)
                                         {
                                             nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
                                         }
@@ -1086,11 +1074,7 @@ namespace CNCNetLib
                                     {
                                         CommClass.ParsePacket(sPacket, rHWPacket, ref wAPI, rPayLoad, ref lTotLength, ref lPlaneNO, ref wPayLoad, out mAlarm, out mResetAct, out m_bRunning);
                                         strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
-                                        if (string.Compare(strMsgHeader, "UL_SP_COM") == 0)
-                                        {
-                                            nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
-                                        }
-                                        else if (string.Compare(strMsgHeader, "ERR") == 0)
+                                        if (string.Compare(strMsgHeader, "UL_SP_COM") == 0 || string.Compare(strMsgHeader, "ERR") == 0)
                                         {
                                             nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
                                         }
@@ -1289,11 +1273,7 @@ namespace CNCNetLib
                                         strMsgHeader = Encoding.ASCII.GetString(rHWPacket, 0, wAPI);
                                         // A "UL_SP_ETH" or "ERR" reply sets the result. Any other
                                         // reply leaves 0.
-                                        if (string.Compare(strMsgHeader, "UL_SP_ETH") == 0)
-                                        {
-                                            nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
-                                        }
-                                        else if (string.Compare(strMsgHeader, "ERR") == 0)
+                                        if (string.Compare(strMsgHeader, "UL_SP_ETH") == 0 || string.Compare(strMsgHeader, "ERR") == 0)
                                         {
                                             nReturn = Convert.ToInt32(Encoding.ASCII.GetString(rPayLoad, 0, wPayLoad));
                                         }
