@@ -67,6 +67,14 @@ public class CncMonitoringTests
             cnc.Disconnect();
             Assert.Equal(-1, cnc.Permission_Account_List(out count, out levels, out names, out pwds));
         }
+        // A list of 30 accounts that reaches the PC in pieces is read whole.
+        using (CncTestHost host = new CncTestHost("R_USR_LIST 00000000" + string.Concat(Enumerable.Repeat(op1.Insert(4, "0100"), 30))))
+        {
+            ushort count;
+            string[] names;
+            Assert.Equal(0, host.ConnectInPieces().Permission_Account_List(out count, out _, out names, out _));
+            Assert.Equal(Enumerable.Repeat("op1", 30), names);
+        }
     }
 
     [Fact]
@@ -216,6 +224,23 @@ public class CncMonitoringTests
             double[,] read;
             Assert.Equal(0, host.Connect().READ_cutter(0, 0, 128, out read));
             Assert.Equal(128 * 20 - 1, read[127, 19]);
+        }
+        // Work offsets (2 KB packets) and the controller's tool table (2400 bytes) that reach the
+        // PC in pieces are read whole.
+        byte[] offsets = Enumerable.Range(0, 300).SelectMany(i => BitConverter.GetBytes(i * 0.5)).ToArray();
+        byte[] tools = Enumerable.Range(0, 1200).SelectMany(i => BitConverter.GetBytes((short)i)).ToArray();
+        using (CncTestHost host = new CncTestHost("R_GPOSITION " + Hex(offsets.Take(2048).ToArray()) + "\nR_GPOSITION " + Hex(offsets.Skip(2048).ToArray())
+            + "\nR_NCCUTTER " + Hex(tools.Take(2048).ToArray()) + "\nR_NCCUTTER " + Hex(tools.Skip(2048).ToArray())))
+        {
+            CNCInfoClass cnc = host.ConnectInPieces();
+            double[] coords;
+            Assert.Equal(0, cnc.READ_Offset_Coord(0, 0, out coords));
+            Assert.Equal(Enumerable.Range(0, 300).Select(i => i * 0.5), coords);
+            int[] life;
+            short[,] maga;
+            Assert.Equal(0, cnc.READ_NCCUTTER(0, out _, out _, out _, out _, out life, out maga));
+            Assert.Equal(BitConverter.ToInt32(tools, 1996), life[99]);
+            Assert.Equal(1199, maga[1, 99]);
         }
     }
 }

@@ -116,6 +116,22 @@ public class CncParamVarTests
             Assert.Contains("C_USERVAR total=0 id=0 data=0300 ", log);
             Assert.Contains("W_EQUIPVAR total=0 id=0 data=" + Hex((ushort)1, (ushort)4, (ushort)7) + " ", log);
         }
+        // Replies that reach the PC in pieces are read whole: 500 macro values in two packets, and
+        // 320 system variables in one packet of more than 4000 bytes.
+        double[] many = Enumerable.Range(0, 500).Select(i => i * 0.25).ToArray();
+        string sysVars = Hex(0, (ushort)320, (ushort)0) + string.Concat(Enumerable.Range(0, 320).Select(i => Hex((ushort)1, (ushort)i, new byte[] { 2 }, i * 0.5)));
+        using (CncTestHost host = new CncTestHost("R_MACROVAR " + Hex(many.Take(256).Cast<object>().ToArray()) + "\nR_MACROVAR " + Hex(many.Skip(256).Cast<object>().ToArray()) + "\nR_SYSVAR " + sysVars))
+        {
+            CNCInfoClass cnc = host.ConnectInPieces();
+            double[] values;
+            Assert.Equal(0, cnc.READ_MacroVariable(1, 3, 0, 500, out values));
+            Assert.Equal(many, values);
+            ushort[] sysId;
+            byte[,] sysVal;
+            Assert.Equal(0, cnc.READ_system_variable(out _, out _, out _, out sysId, out _, out sysVal, out _, out _, out _, out _, out _, out _));
+            Assert.Equal(Enumerable.Range(0, 320).Select(i => (ushort)i), sysId);
+            Assert.Equal(159.5, BitConverter.ToDouble(sysVal.Cast<byte>().Skip(319 * 8).Take(8).ToArray(), 0));
+        }
     }
 
     [Fact]

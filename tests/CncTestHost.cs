@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using CncController;
@@ -61,6 +62,59 @@ public sealed class CncTestHost : IDisposable
         Assert.Equal(0, cnc.SetConnectInfo("127.0.0.1", Address, 3000));
         Assert.Equal(0, cnc.Connect());
         return cnc;
+    }
+
+    /// <summary>
+    /// Connect through a relay that passes each of the stand-in's sends of more than 1000 bytes on
+    /// in two pieces a moment apart, as a packet split across TCP segments arrives.
+    /// </summary>
+    public CNCInfoClass ConnectInPieces()
+    {
+        TcpListener relay;
+        while (true)
+        {
+            relay = new TcpListener(IPAddress.Parse("127.0.0." + (Interlocked.Increment(ref s_next) % 250 + 2)), 6000);
+            try
+            {
+                relay.Start();
+                break;
+            }
+            catch (SocketException)
+            {
+            }
+        }
+        new Thread(() =>
+        {
+            TcpClient pc = relay.AcceptTcpClient();
+            relay.Stop();
+            pc.NoDelay = true;
+            NetworkStream controller = new TcpClient(Address, 6000).GetStream();
+            new Thread(() => Pass(pc.GetStream(), controller)) { IsBackground = true }.Start();
+            Pass(controller, pc.GetStream());
+        }) { IsBackground = true }.Start();
+        CNCInfoClass cnc = new CNCInfoClass();
+        Assert.Equal(0, cnc.SetConnectInfo("127.0.0.1", ((IPEndPoint)relay.LocalEndpoint).Address.ToString(), 3000));
+        Assert.Equal(0, cnc.Connect());
+        return cnc;
+    }
+
+    private static void Pass(NetworkStream from, NetworkStream to)
+    {
+        byte[] buf = new byte[65536];
+        try
+        {
+            for (int n; (n = from.Read(buf, 0, buf.Length)) > 0; )
+            {
+                int first = n > 1000 ? n / 2 : n;
+                to.Write(buf, 0, first);
+                Thread.Sleep(first < n ? 200 : 0);
+                to.Write(buf, first, n - first);
+            }
+        }
+        catch (Exception)
+        {
+        }
+        to.Close();
     }
 
     public void Dispose()

@@ -123,9 +123,9 @@ namespace CNCNetLib
 
                     length = SvsLib.MakePacket(TxBuffer, tempCMD, (ushort)tempCMD.Length, tempPayload, 0, 0, PayloadLength);
                     ns.Write(TxBuffer, 0, length);
-                    // A read of 18 bytes or fewer is treated as no reply and mapped to TIMEOUT. A
-                    // single Read is assumed to deliver one whole packet.
-                    if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
+                    // A packet of 18 bytes or fewer is treated as no reply and mapped to TIMEOUT.
+                    // Each packet is read whole, however many reads it arrives in.
+                    if (SvsLib.ReadPacket(ns, ref TxBuffer) > MinPacketSize)
                     {
                         SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -149,7 +149,7 @@ namespace CNCNetLib
                             // and stops after the third packet.
                             while (!bAckFlag && Offset < TotalLength)
                             {
-                                if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
+                                if (SvsLib.ReadPacket(ns, ref TxBuffer) > MinPacketSize)
                                 {
                                     SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -857,7 +857,7 @@ namespace CNCNetLib
                     length = SvsLib.MakePacket(TxBuffer, tempCMD, (ushort)tempCMD.Length, tempPayload, 0, 0, PayloadLength);
                     ns.Write(TxBuffer, 0, length);
 
-                    if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
+                    if (SvsLib.ReadPacket(ns, ref TxBuffer) > MinPacketSize)
                     {
                         SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -872,7 +872,7 @@ namespace CNCNetLib
 
                             while (!bAckFlag && Offset < TotalLength)
                             {
-                                if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
+                                if (SvsLib.ReadPacket(ns, ref TxBuffer) > MinPacketSize)
                                 {
                                     SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1126,7 +1126,7 @@ namespace CNCNetLib
                     length = SvsLib.MakePacket(TxBuffer, tempCMD, (ushort)tempCMD.Length, tempPayload, 0, 0, PayloadLength);
                     ns.Write(TxBuffer, 0, length);
 
-                    if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
+                    if (SvsLib.ReadPacket(ns, ref TxBuffer) > MinPacketSize)
                     {
                         SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
 
@@ -1141,7 +1141,7 @@ namespace CNCNetLib
 
                             while (!bAckFlag && Offset < TotalLength)
                             {
-                                if (ns.Read(TxBuffer, 0, 4000) > MinPacketSize)
+                                if (SvsLib.ReadPacket(ns, ref TxBuffer) > MinPacketSize)
                                 {
                                     SvsLib.ParsePacket(TxBuffer, tempAckNack, ref tempLength, tempRetPayload, ref TotalLength, ref parmLength, ref PayloadLength, out mAlarm, out mResetAct, out m_bRunning);
 

@@ -467,7 +467,7 @@ namespace CNCNetLib
 
                 mTcpClientStream.Write(SendBUf, 0, iSendLength);
 
-                if (mTcpClientStream.Read(SendBUf, 0, 4000) > MinPacketSize)
+                if (mNetClass.ReadPacket(mTcpClientStream, ref SendBUf) > MinPacketSize)
                 {
                     mNetClass.ParsePacket(SendBUf, RecCMD, ref RecCMDLen, RecDataBytes, ref ResCode, ref Options, ref DataBytesLen, out mAlarm, out mResetAct, out m_bRunning);
                     if (String.Compare(Encoding.ASCII.GetString(RecCMD, 0, RecCMDLen), CMD1) == 0)//正常回覆

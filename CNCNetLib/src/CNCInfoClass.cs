@@ -909,9 +909,8 @@ namespace CNCNetLib
                     iSend = clsCommon.MakePacket(btSendBuffer, btSrc, (UInt16)btSrc.Length, btSnd, 0, 0, 0);
 
                     streamSocket.Write(btSendBuffer, 0, iSend);
-                    // A single Read is taken as the whole reply. A reply longer than 4000 bytes,
-                    // or one that arrives split across reads, is not reassembled.
-                    iRead = streamSocket.Read(btSendBuffer, 0, 4000);
+                    // The reply is read whole, however many reads it arrives in.
+                    iRead = clsCommon.ReadPacket(streamSocket, ref btSendBuffer);
 
                     // Reads of 18 bytes or fewer are treated as no response (-9). A header-only
                     // packet of exactly 18 bytes is rejected the same way.

@@ -107,6 +107,34 @@ namespace CNCNetLib
         }
 
         /// <summary>
+        /// Reads one whole packet, however many reads it arrives in: the header, then the tag, data
+        /// and tail it announces. packet grows when it is too small. Returns the bytes read, fewer
+        /// than the packet when the link closes first.
+        /// </summary>
+        public int ReadPacket(NetworkStream s, ref byte[] packet)
+        {
+            int have = 0, need = HEADER_SIZE;
+            while (have < need)
+            {
+                int n = s.Read(packet, have, need - have);
+                if (n <= 0)
+                {
+                    break;
+                }
+                have += n;
+                if (have == HEADER_SIZE)
+                {
+                    need = HEADER_SIZE + (int)GetLE(packet, 1, 2) + (int)GetLE(packet, 11, 2) + 5;
+                    if (need > packet.Length)
+                    {
+                        Array.Resize(ref packet, need);
+                    }
+                }
+            }
+            return have;
+        }
+
+        /// <summary>
         /// zlib (RFC 1950): 2-byte header, raw deflate, big-endian Adler-32 of the input.
         /// </summary>
         public void CompressData(byte[] src, out byte[] dst)
