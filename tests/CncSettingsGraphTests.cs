@@ -127,6 +127,16 @@ public class CncSettingsGraphTests
             Assert.Equal(new[] { "DL_SP_CIN", "DL_SP_SCI", "DL_SP_COM" }, new[] { "HMI.cin", "HMI.sci", "PLCComm1.o" }.Select(s => File.ReadAllText(file(s))));
             Assert.Equal(-17, cnc.UPLOAD_Softpanel(null, file("a.lcm"), file("a.gmc"), ""));
         }
+        // An error after the last LAD or LCM chunk fails the MLC upload before the reflash.
+        using (CncTestHost host = new CncTestHost("UL_MLCGMC ACK\nUL_MLCGMC 30\nUL_MLCLAD ACK\nUL_MLCLAD ERR -21\nUL_MLCLCM ACK\nUL_MLCLCM ERR -22\nREFLASH_MLC 01000000"))
+        {
+            string mlc = Path.Combine(host.Root, "a.mlc");
+            File.WriteAllText(mlc, "MLC");
+            CNCInfoClass cnc = host.Connect();
+            Assert.Equal(-21, cnc.UPLOAD_MLC(mlc, mlc, ""));
+            Assert.Equal(-22, cnc.UPLOAD_MLC(mlc, "", mlc));
+            Assert.DoesNotContain("REFLASH_MLC", host.Log);
+        }
         // The controller's error after the last chunk fails the upload; a controller that goes
         // away while the MLC is reflashed ends the wait.
         CncTestHost failing = new CncTestHost("UL_SP_CIN ACK\nUL_SP_CIN ERR -21\nUL_MLCGMC ACK\nUL_MLCGMC 30\nREFLASH_MLC ACK");

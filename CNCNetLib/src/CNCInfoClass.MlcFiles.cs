@@ -534,8 +534,8 @@ namespace CNCNetLib
                             {
                                 // After the final chunk, ACK packets are skipped until the
                                 // UL_MLCGMC or ERR result arrives. A short read gives
-                                // NETWORK_TRANSFER, and any other reply leaves nRet as it was,
-                                // normally 0.
+                                // NETWORK_TRANSFER, and any other reply RETURN_CMD_ERR, as in the
+                                // chunk loop.
                                 while (true)
                                 {
                                   
@@ -559,6 +559,7 @@ namespace CNCNetLib
                                         }
                                         else
                                         {
+                                            nRet = (int)APIReturnCode.API_RET_RETURN_CMD_ERR;
                                             break;
                                         }
                                     }
@@ -916,8 +917,8 @@ namespace CNCNetLib
                             }
 
                             // Only after the last chunk has been written is the controller's
-                            // single UL_MLCLAD result read. A missing or unexpected reply leaves
-                            // nRet at 0.
+                            // single UL_MLCLAD or ERR result read. A short read gives
+                            // NETWORK_TRANSFER, and an unexpected reply leaves nRet at 0.
                             if (bChange)
                             {
                                
@@ -925,10 +926,14 @@ namespace CNCNetLib
                                 {
                                     m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalLengthReceiveData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 
-                                    if (string.Compare(Encoding.ASCII.GetString(recCmd, 0, lengthRecData), "UL_MLCLAD") == 0)
+                                    if (string.Compare(Encoding.ASCII.GetString(recCmd, 0, lengthRecData), "UL_MLCLAD") == 0 || string.Compare(Encoding.ASCII.GetString(recCmd, 0, lengthRecData), "ERR") == 0)
                                     {
                                         nRet = Convert.ToInt32(Encoding.ASCII.GetString(recData, 0, m_sequenceNumber));
                                     }
+                                }
+                                else
+                                {
+                                    nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                 }
                             }
                         }
@@ -1273,12 +1278,16 @@ namespace CNCNetLib
                                 {
                                     m_common.ParsePacket(sndPacket, recCmd, ref lengthRecData, recData, ref totalLengthReceiveData, ref m_checkSum, ref m_sequenceNumber, out mAlarm, out mResetAct, out m_bRunning);
 
-                                    // The final result is accepted only under the UL_MLCLCM
-                                    // command name.
-                                    if (string.Compare(Encoding.ASCII.GetString(recCmd, 0, lengthRecData), "UL_MLCLCM") == 0)
+                                    // The final result comes under the UL_MLCLCM command name
+                                    // or as ERR.
+                                    if (string.Compare(Encoding.ASCII.GetString(recCmd, 0, lengthRecData), "UL_MLCLCM") == 0 || string.Compare(Encoding.ASCII.GetString(recCmd, 0, lengthRecData), "ERR") == 0)
                                     {
                                         nRet = Convert.ToInt32(Encoding.ASCII.GetString(recData, 0, m_sequenceNumber));
                                     }
+                                }
+                                else
+                                {
+                                    nRet = (int)APIReturnCode.API_RET_NETWORK_TRANSFER;
                                 }
                             }
                         }
