@@ -20,6 +20,7 @@ public class QmtoStringTests
 
         Assert.Equal("开启打开", Qm2String.FindTrans("Open"));
         Assert.Equal("保存", Qm2String.FindTrans("Save"));
+        Assert.Equal("保存 <并关闭>", Qm2String.FindTrans("Save & Close"));
         Assert.Equal("no match translation", Qm2String.FindTrans("Nope"));
     }
 }

@@ -70,14 +70,14 @@ namespace QmtoString_library
                          case System.Xml.XmlNodeType.Element:
                                           //Store data to a dictionary.
                                           if(XmlReader.Name=="source") 
-                                                Source=XmlReader.ReadInnerXml();
+                                                Source=XmlReader.ReadString();
 
-                                           // This is a separate if rather than an else because
-                                           // ReadInnerXml moves the reader on. A translation
-                                           // element that directly follows a source can then be
-                                           // handled in the same pass.
+                                           // ReadString gives the text with &amp; and the like
+                                           // resolved and stops on the element's end tag, so the
+                                           // translation that follows is handled when the loop
+                                           // reaches it.
                                            if(XmlReader.Name=="translation"){
-                                              Translation=XmlReader.ReadInnerXml();
+                                              Translation=XmlReader.ReadString();
                                                if(Source_Trans.ContainsKey(Source)==false){
                                                    Source_Trans.Add(Source,Translation);                                           
                                                }

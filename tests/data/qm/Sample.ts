@@ -11,6 +11,10 @@
         <source>Save</source>
         <translation>保存</translation>
     </message>
+    <message>
+        <source>Save &amp; Close</source>
+        <translation>保存 &lt;并关闭&gt;</translation>
+    </message>
 </context>
 <context>
     <name>FileDialog</name>
