@@ -1601,11 +1601,12 @@ internal unsafe partial class Module1
                         }
                         catch (System.OutOfMemoryException)
                         {
-                            // After OutOfMemory, a smaller reallocation is tried before giving up.
+                            // After OutOfMemory, a smaller reallocation of two more slots is tried
+                            // before giving up.
                             System.IntPtr grown = System.Runtime.InteropServices.Marshal.ReAllocHGlobal(new System.IntPtr((void*)begin), new System.IntPtr((int)(*__pexit_list_size * 4 + 8)));
                             end = (delegate*<void>*)((byte*)grown.ToPointer() + used);
                             begin = (delegate*<void>*)grown.ToPointer();
-                            *__pexit_list_size = *__pexit_list_size + 4;
+                            *__pexit_list_size = *__pexit_list_size + 2;
                         }
                     }
                     *end = func;
