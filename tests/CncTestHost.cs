@@ -32,7 +32,7 @@ public sealed class CncTestHost : IDisposable
         File.WriteAllText(Path.Combine(m_dir, "replies"), replies);
         for (int tries = 0; m_controller == null; tries++)
         {
-            Address = "127.0.0." + (Interlocked.Increment(ref s_next) % 250 + 2);
+            Address = NextAddress();
             try
             {
                 m_controller = Controller.Start(new[] { "--addr", Address, "--root", Root, "--replies", Path.Combine(m_dir, "replies"), "--log", m_log }.Concat(options).ToArray());
@@ -41,6 +41,12 @@ public sealed class CncTestHost : IDisposable
             {
             }
         }
+    }
+
+    /// <summary>The next of the loopback addresses 127.0.0.2 to 127.0.0.251, in turn.</summary>
+    private static string NextAddress()
+    {
+        return "127.0.0." + (Interlocked.Increment(ref s_next) % 250 + 2);
     }
 
     /// <summary>Every request the stand-in got so far, one line each: "TAG total=N id=N data=HEX text=...".</summary>
@@ -71,15 +77,15 @@ public sealed class CncTestHost : IDisposable
     public CNCInfoClass ConnectInPieces()
     {
         TcpListener relay;
-        while (true)
+        for (int tries = 0; ; tries++)
         {
-            relay = new TcpListener(IPAddress.Parse("127.0.0." + (Interlocked.Increment(ref s_next) % 250 + 2)), 6000);
+            relay = new TcpListener(IPAddress.Parse(NextAddress()), 6000);
             try
             {
                 relay.Start();
                 break;
             }
-            catch (SocketException)
+            catch (SocketException) when (tries < 250)
             {
             }
         }
